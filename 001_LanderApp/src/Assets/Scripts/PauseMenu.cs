@@ -1,0 +1,47 @@
+using Daldevio.Engine.Resources;
+using FarseerPhysics;
+using FarseerPhysics.DemoBaseXNA.ScreenSystem;
+using FarseerPhysics.Dynamics;
+using FarseerPhysics.Factories;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+namespace Lander
+{
+    internal sealed class PauseMenuScreen : IPhysicsWorld
+    {
+        public enum SpriteTypes
+        {
+            keepgoing,
+
+            restart,
+
+            quit
+        }
+
+        private const int SpriteCount = 3;
+
+        public static string[] ItemNames;
+
+        static PauseMenuScreen()
+        {
+            PauseMenuScreen.ItemNames = new string[3];
+            for (int num = 0; num < 3; num++)
+            {
+                PauseMenuScreen.ItemNames[num] = ((PauseMenuScreen.SpriteTypes)num).ToString();
+            }
+        }
+
+        public PauseMenuScreen() : base()
+        {
+        }
+
+        public override void LoadContent(GraphicsDevice device, ContentManager content)
+        {
+            this.SpriteMap = content.Load<SpriteMapResource>("PauseMenuAtlas");
+            this.View = new MenuView(base.GetSpriteMap(), PauseMenuScreen.ItemNames);
+        }
+    }
+}

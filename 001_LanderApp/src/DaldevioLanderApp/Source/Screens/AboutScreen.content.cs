@@ -1,0 +1,44 @@
+using FarseerPhysics.DemoBaseXNA.Screens;
+
+namespace Lander
+{
+    partial class AboutScreen
+    {
+        private void AddMenuEntry(string text, Sprite content)
+        {
+            MenuEntry entry = new MenuEntry(text);
+            entry.EnableSelection = true;
+            entry.Selected += delegate { SetActiveEntry(content); };
+            MenuEntries.Add(entry);
+        }
+
+        protected Sprite CreateSprite(UiSpriteAtlas.SpriteTypes type, int top, int bottom)
+        {
+            return base.CreateSprite((int)type, top, bottom);
+        }
+
+        protected void SetActiveEntry(Sprite entry)
+        {
+            if (_ActiveContent != null)
+                _ActiveContent.IsVisible = false;
+            _ActiveContent = entry;
+            entry.IsVisible = true;
+        }
+
+        public void OnLicenseSelected(Sprite sprite, PointerEventArgs args)
+        {
+        }
+
+        public void OnGameSelected(Sprite sprite, PointerEventArgs args)
+        {
+        }
+
+        public void OnSupportSelected(Sprite sprite, PointerEventArgs args)
+        {
+        }
+
+        public void OnFeedbackSelected(Sprite sprite, PointerEventArgs args)
+        {
+        }
+    }
+}

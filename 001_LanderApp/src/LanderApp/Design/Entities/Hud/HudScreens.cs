@@ -1,0 +1,133 @@
+using Daldevio.Engine.Resources;
+using Microsoft.Xna.Framework.Graphics;
+namespace Lander {
+	public sealed class LanderHudScreen :
+		IPhysicsWorld {
+		public static string[] SpriteTypeNames;
+		public enum SpriteTypes {
+			AirLabel,
+			AirTick,
+			OverdriveLabel,
+			OverdriveReady,
+			OverdriveTick,
+			DockLabel,
+			DockTick,
+			FuelLabel,
+			FuelTick,
+			GameOver,
+			ShipIcon,
+			LandingPad,
+			NewHigh,
+			PadIndicator,
+			Ship,
+			rings,
+			RotateLeft,
+			RotateRight,
+			Tap,
+			thrustcontrol,
+			Yes,
+			No,
+			OK,
+			zoomindicator,
+			zoomrange,
+		}//SpriteTypes
+		const int SpriteCount = 25;
+		static LanderHudScreen() {
+			SpriteTypeNames =
+				new string[SpriteCount];
+			for (int index = 0; index < SpriteCount; index++) {
+				SpriteTypeNames[index] =
+					((SpriteTypes) index).ToString();
+			}
+		}
+		enum ToggleState {
+			Off,
+			On,
+		}//ToggleState
+		public LanderHudScreen() {
+		}
+		public override void LoadContent(GraphicsDevice device,
+			Microsoft.Xna.Framework.Content.ContentManager content) {
+			spriteMapResource =
+				content.Load<SpriteMapResource>("LanderAtlas");
+			spriteAtlas = new
+			MenuView(
+				GetSpriteMap(),
+				SpriteTypeNames
+			);
+		}
+		public static Microsoft.Xna.Framework.Graphics.
+			VertexPositionColorTexture[] BuildSpriteVertices(
+			int x,
+			int y,
+			SpriteTypes spriteType) {
+			Microsoft.Xna.Framework.Graphics.VertexPositionColorTexture[] vertices =
+				new Microsoft.Xna.Framework.Graphics.
+				VertexPositionColorTexture[4];
+			var transform = Microsoft.Xna.Framework.Matrix.Identity;
+			var texture = GameSession.Instance.GetBackgroundRenderer().
+				GetSpriteMap().SpriteMap;
+			Daldevio.Engine.Resources.SpriteItemResource item =
+				GameSession.Instance.GetBackgroundRenderer().
+				GetAtlas().GetItem(
+				(int) spriteType);
+			SpriteRenderer.WriteQuad(texture, item,
+				0, x, y, ref transform, Microsoft.Xna.Framework.Color.White, 0, vertices);
+			return vertices;
+		}
+		public static Microsoft.Xna.Framework.Graphics.
+			VertexPositionColorTexture[] BuildSpriteVertices(
+			int x,
+			int y,
+			SpriteTypes spriteType,
+			float scale) {
+			Microsoft.Xna.Framework.Graphics.VertexPositionColorTexture[] vertices =
+				new Microsoft.Xna.Framework.Graphics.
+				VertexPositionColorTexture[4];
+			var transform = Microsoft.Xna.Framework.Matrix.CreateScale(scale);
+			transform.M41 = x;
+			transform.M42 = y;
+			var texture = GameSession.Instance.GetBackgroundRenderer().
+				GetSpriteMap().SpriteMap;
+			Daldevio.Engine.Resources.SpriteItemResource item =
+				GameSession.Instance.GetBackgroundRenderer().
+				GetAtlas().GetItem(
+				(int) spriteType);
+			SpriteRenderer.WriteQuad(texture, item,
+				0, 0, 0, ref transform, Microsoft.Xna.Framework.Color.White, 0, vertices);
+			return vertices;
+		}
+	}//LanderHudScreen
+	public sealed class HelpScreen :
+		IPhysicsWorld {
+		public static string[] HelpSpriteNames;
+		public enum SpriteTypes {
+			MenuB,
+			Objective,
+			HowToFly,
+			Landing,
+			FuelAir,
+		}//SpriteTypes
+		const int SpriteCount = 5;
+		static HelpScreen() {
+			HelpSpriteNames =
+				new string[SpriteCount];
+			for (int index = 0; index < SpriteCount; index++) {
+				HelpSpriteNames[index] =
+					((SpriteTypes) index).ToString();
+			}
+		}
+		public HelpScreen() {
+		}
+		public override void LoadContent(GraphicsDevice device,
+			Microsoft.Xna.Framework.Content.ContentManager content) {
+			spriteMapResource =
+				content.Load<SpriteMapResource>("Images/HelpAtlas");
+			spriteAtlas = new
+			MenuView(
+				GetSpriteMap(),
+				HelpSpriteNames
+			);
+		}
+	}//HelpScreen
+}//Lander

@@ -1,0 +1,96 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using FarseerPhysics.DemoBaseXNA;
+using Microsoft.Xna.Framework.Content;
+using FarseerPhysics.DemoBaseXNA.Screens;
+using Microsoft.Xna.Framework.Input;
+using Daldevio.LanderApp;
+using Microsoft.Xna.Framework.Input.Touch;
+using Microsoft.Xna.Framework.GamerServices;
+
+namespace Lander
+{
+    sealed class HelpScreen2 : GameMenuScreen
+    {
+        const int iw = 856;
+        const int ih = 360;
+        Sprite objective_sprite;
+        Sprite how_to_fly_sprite;
+        Sprite landing_sprite;
+        Sprite fuelair_sprite;
+        Sprite last_sprite;
+        Sprite menub_sprite;
+
+        public HelpScreen2()
+            : base("Help")
+        {
+            // Create our menu entries.
+            MenuEntry objective = new MenuEntry("Objective");
+            objective.EnableSelection = true;
+            objective.Selected += objectiveMenuEntrySelected;
+            MenuEntry how_to_fly = new MenuEntry("How to Fly");
+            how_to_fly.EnableSelection = true;
+            how_to_fly.Selected += how_to_flyMenuEntrySelected;
+            MenuEntry hud = new MenuEntry("HUD");
+            hud.EnableSelection = true;
+            hud.Selected += hudMenuEntrySelected;
+            MenuEntry landing = new MenuEntry("Landing");
+            landing.EnableSelection = true;
+            landing.Selected += landingMenuEntrySelected;
+
+            // Add entries to the menu.
+            MenuEntries.Add(objective);
+            MenuEntries.Add(how_to_fly);
+            MenuEntries.Add(landing);
+            MenuEntries.Add(hud);
+
+            Layer = new Background(GameSession.Instance.GetRenderContext(), 1, (IPhysicsWorld)GameSession.Instance.GetTerrainRenderer());
+
+            landing_sprite = CreateSprite(HelpScreen.SpriteTypes.Landing, iw, ih);
+            how_to_fly_sprite = CreateSprite(HelpScreen.SpriteTypes.HowToFly, iw, ih);
+            objective_sprite = CreateSprite(HelpScreen.SpriteTypes.Objective, iw, ih);
+            fuelair_sprite = CreateSprite(HelpScreen.SpriteTypes.FuelAir, iw, ih);
+            ShowSprite(objective_sprite);
+
+            menub_sprite = CreateSprite(HelpScreen.SpriteTypes.MenuB, 640, 648);
+            ((DrawableSprite)menub_sprite).IsVisible = true;
+        }
+
+        protected Sprite CreateSprite(HelpScreen.SpriteTypes spritename, int w, int h)
+        {
+            return base.CreateSprite((int)spritename, w, h);
+        }
+
+        protected void ShowSprite(Sprite sprite)
+        {
+            if(last_sprite != null)
+            {
+                ((DrawableSprite)last_sprite).IsVisible = false;
+            }
+            last_sprite = sprite;
+            ((DrawableSprite)sprite).IsVisible = true;
+        }
+
+        void objectiveMenuEntrySelected(object sender, PlayerIndexEventArgs e)
+        {
+            ShowSprite(objective_sprite);
+        }
+
+        void how_to_flyMenuEntrySelected(object sender, PlayerIndexEventArgs e)
+        {
+            ShowSprite(how_to_fly_sprite);
+        }
+
+        void hudMenuEntrySelected(object sender, PlayerIndexEventArgs e)
+        {
+            ShowSprite(fuelair_sprite);
+        }
+
+
+        void landingMenuEntrySelected(object sender, PlayerIndexEventArgs e)
+        {
+            ShowSprite(landing_sprite);
+        }
+
+    }
+}

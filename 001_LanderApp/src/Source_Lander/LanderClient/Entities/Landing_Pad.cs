@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+using FarseerPhysics.Common;
+using FarseerPhysics.Factories;
+
+using FarseerPhysics.Collision.Shapes;
+
+using FarseerPhysics.Dynamics;
+using FarseerPhysics.Dynamics.Contacts;
+using Daldevio.Engine.Hidef;
+
+using Daldevio.Engine.Resources;
+using Daldevio.Framework;
+#pragma warning disable 1591
+
+namespace Lander
+{
+	sealed class LandingPad : IGameObject, ISceneNode, IDisposable
+	{
+        private LanderHudScreen screen;
+        private Int32 spriteIndex;
+		private List<Fixture> fixtures;
+
+		private Int32 frameCounter;
+		private Int32 padId;
+
+		private NodeLink<ISceneNode> nodeLink = NodeLink<ISceneNode>.Create();
+		private VertexPositionColorTexture[] vertices = new VertexPositionColorTexture[ 6 ];
+
+		public LandingPad( World world, LanderHudScreen screen,
+			Vector2 position, Int32 type )
+		{
+			this.screen = screen;
+			padId = type;
+
+			spriteIndex = this.screen.GetSpriteLookup().FindBySpriteName( Textures.LandPad_W );
+
+			fixtures = FixtureFactory.CreateCompoundPolygon( world,
+				this.screen.GetResources().GetRigidBody( "LandingPad_C" ).VertexLists, 1 );
+
+			fixtures[ 0 ].Body.BodyType = BodyType.Static;
+			fixtures[ 0 ].Body.Position = position;
+			fixtures[ 0 ].Body.UserData = this;
+		 }
+
+		public NodeLink<ISceneNode> GetNodeLink()
+		{
+			return nodeLink;
+		}
+
+		public Int32 PadId()
+		{
+			return padId; 
+		}
+
+		public void AddChild( UpdateContext context )
+		{
+			SpriteItemResource item = screen.GetResources().SpriteItems[ spriteIndex ];
+			Single scale = 10.5f / item.SourceWidth;
+
+			Matrix transform = Matrix.CreateScale( scale );
+
+			Vector2 position = fixtures[ 0 ].Body.Position;
+			transform.Translation = new Vector3( position.X, -position.Y, 0 );
+
+			++frameCounter;
+			screen.RenderSprite3D( spriteIndex, frameCounter % 10 == 0 ? 1 : 0, 0, 0, ref transform, Color.White, 0, vertices );
+			screen.AddTriangles( context.RenderState, vertices );
+
+			Camera camera = GameSession.Instance.Camera;
+			Vector2 offset = position - camera.Position;
+			Single distance = offset.Length();
+
+			if (distance > 250f)
+				return;
+
+			Single size = 0.015f * camera.Zoom.X * (0.2f + 0.8f * Easing.EaseInOut( Easing.Normalize( distance, 300f, 100f ) ));
+
+			Single alpha = 1f;
+			Vector2 cameraPosition = camera.Position;
+
+			Vector2 nearest = default( Vector2 );
+			Vector2 farthest = default( Vector2 );
+
+			camera.Zoom = camera.Zoom * 0.7f;
+
+			switch ( LandingChecker.Check( ref cameraPosition, ref position, ref camera, ref nearest, ref farthest ) )
+			{
+				case LandingResult.Middle:
+					{
+						SpriteItemResource lineItem = screen.GetSpriteLookup().GetSpriteItem( Textures.LineBetweenCenters_W );
+
+						scale = 0.1f * size;
+						Matrix lineTransform = Matrix.Identity;
+
+						offset.Normalize();
+						lineTransform.M21 = -offset.X * scale;
+						lineTransform.M22 = offset.Y * scale;
+						lineTransform.M11 = offset.Y * scale;
+						lineTransform.M12 = offset.X * scale;
+
+						lineTransform.M41 = nearest.X;
+						lineTransform.M42 = -nearest.Y;
+						lineTransform.M43 = 0.01f;
+
+						Color color = Color.White;
+						color.A = ( Byte )( 255 * alpha );
+
+						SpriteRenderer.RenderSprite3D( screen.GetResources().SpriteMap, lineItem, 0, 0, 0, ref lineTransform, color, 0, vertices );
+						screen.AddTriangles( context.RenderState, vertices );
+						break;
+					}
+			}
+		}
+
+		public void RemoveChild( UpdateContext context )
+		{
+		}
+
+		public void Clear()
+		{
+		}
+
+		public void Dispose()
+		{
+			fixtures[ 0 ].Dispose();
+			fixtures = null;
+		}
+
+		public Guid TypeId()
+		{
+			return LandingPadType.TypeGuid;
+		}
+
+		public void Serialize( Stream stream )
+		{
+			VectorSerializer.Write( stream, fixtures[ 0 ].Body.Position );
+			IntSerializer.Write( stream, padId );
+		}
+
+		public void Register()
+		{
+			GameSession.Instance.GetObjects().Add( this );
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using System.Xml.Serialization;
+
+namespace Geometry
+{
+    public sealed class EmptyContext
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Geometry
+{
+    public class BaseMarkerAttribute : Attribute
+    {
+        public BaseMarkerAttribute()
+        {
+        }
+    }
+}

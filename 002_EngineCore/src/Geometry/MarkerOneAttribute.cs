@@ -1,0 +1,6 @@
+namespace Geometry
+{
+    public sealed class MarkerOneAttribute : BaseMarkerAttribute
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace App.Input
+{
+    internal sealed class DefaultInputHandler : InputHandler
+    {
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+
+namespace App.Input
+{
+    public sealed class BatchDispatcher<T> : IDisposable
+    {
+
+        protected Action<T> Consumer;
+        DeferredActionQueue queue;
+        ActionBuffer<T> buffer = new ActionBuffer<T>();
+
+        public BatchDispatcher( DeferredActionQueue e,  Action<T> f)
+        {
+            DebugAssert.NotNull( e );
+            DebugAssert.NotNull( f );
+            Consumer = f;
+            queue = e;
+        }
+
+        public void Dispose()
+        {
+            DebugAssert.NotNull( buffer );
+            lock( buffer ) {
+                DebugAssert.IsTrue( buffer.Count( ) == 0);
+                buffer = null;
+            }
+            queue.RemoveHandler(Drain);
+            queue = null;
+            Consumer = null;
+        }
+
+        public void Push( T e )
+        {
+            lock( buffer ) {
+                if ( buffer.Count() == 0 ) {
+                    queue.AddHandler(Drain);
+                }
+                buffer.Add( e );
+            }
+        }
+
+        internal void Drain()
+        {
+            lock( buffer ) {
+                DebugAssert.IsTrue(buffer.Count() > 0);
+                T[] actions = buffer.ToArray();
+                buffer.Clear();
+                queue.RemoveHandler(Drain);
+                for ( int i = 0; i < actions.Length; ++i ) {
+                    Consumer( actions[ i ] );
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+
+namespace App.Input
+{
+    public sealed class ActionQueue : IDisposable
+    {
+        DeferredActionQueue queue;
+
+        private static Action<Action> invokeAction;
+        List<Action> actions = new List<Action>();
+
+        public ActionQueue(DeferredActionQueue e)
+        {
+            DebugAssert.NotNull(e);
+            queue = e;
+        }
+
+        public void Dispose()
+        {
+            DebugAssert.NotNull(actions);
+            lock (actions)
+            {
+                DebugAssert.IsTrue(actions.Count == 0);
+                actions = null;
+            }
+            queue.RemoveHandler(Drain);
+            queue = null;
+        }
+
+        public void Enqueue(Action e)
+        {
+            lock (actions)
+            {
+                actions.Add( e );
+                if (actions.Count == 1)
+                {
+                    queue.AddHandler(Drain);
+                }
+            }
+        }
+
+        private void Drain()
+        {
+            lock (actions)
+            {
+
+                DebugAssert.IsTrue(actions.Count > 0);
+
+                actions.ForEach((invokeAction ?? (invokeAction = Invoke)));
+
+                actions.Clear();
+
+                queue.RemoveHandler(Drain);
+            }
+        }
+
+        private static void Invoke(Action e)
+        {
+            e.Invoke();
+        }
+    }
+}

@@ -1,0 +1,495 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework.Storage;
+using Microsoft.Xna.Framework.GamerServices;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Media;
+
+namespace App.Input
+{
+    public sealed class GamerStorageManager
+    {
+        public SignedInGamer Gamer;
+        public GamerProfile Profile;
+        public Texture2D GamerPicture;
+        public DefaultComparer<GamerStorageManager> Dispatcher;
+        public bool IsLive;
+        public bool IsEnabled;
+        internal CursorMode LogLevel = CursorMode.Locked;
+
+        public GamerStorageManager() : base()
+        {
+            this.Dispatcher = DefaultComparer<GamerStorageManager>.Create();
+        }
+
+
+        public event System.Action<GamerStorageManager> ProfileLoaded;
+        bool mModalState = false;
+        public bool ShouldSkipSync => mModalState || IsLive;
+
+        public bool HasSignedInGamer => Gamer != null;
+
+        internal void TogglePause()
+        {
+            mModalState = !mModalState;
+        }
+
+        private static string[] ButtonsArray = new string[] { "Ok" };
+
+        internal void ClearProfile()
+        {
+            Gamer = null;
+            Profile = null;
+            GamerPicture = null;
+        }
+
+        internal void SetSignedInGamer(SignedInGamer gamer)
+        {
+            this.Gamer = gamer;
+
+            if (gamer.IsSignedInToLive)
+            {
+                var result = gamer.BeginGetProfile(OnProfileLoadComplete, gamer);
+            }
+            /////  lets be optimistic and do this anyways.
+
+            CallTheShow();
+        }
+
+        internal void ResetAndNotify()
+        {
+            ClearProfile();
+
+            CallTheShow();
+        }
+
+        private void CallTheShow()
+        {
+            if(ProfileLoaded != null)
+            {
+                this.ProfileLoaded(this);
+            }
+  
+        }
+
+        void OnProfileLoadComplete(IAsyncResult asyncResult)
+        {
+
+            var gamer = asyncResult.AsyncState as SignedInGamer;
+
+            var cachedPlayerIndex = gamer.PlayerIndex;
+            var myProfile = gamer.EndGetProfile(asyncResult);
+
+            this.Profile = myProfile;
+
+            var myPicture = myProfile.GetGamerPicture();
+            this.GamerPicture = Texture2D.FromStream(EngineContext.GraphicsDevice(), myPicture);
+
+        }
+
+        private void TryToExecute(Action augh)
+        {
+            if (augh != null)
+            {
+                augh();
+            }
+
+        }
+
+        /// <summary>
+        /// Gets whether a device is currently selected.
+        /// </summary>
+        public bool HasStorageDevice
+        {
+            get { return this.CurrentStorageDevice != null; }
+        }
+
+        private StorageDevice CurrentStorageDevice;
+
+        private bool IsAccessingStorage;
+
+        public void ShowStorageSelector(PlayerIndex playerIndex, Action<StorageDevice> UponCompletionOfDeviceSelect)
+        {
+            CurrentStorageDevice = null;
+
+            try
+            {
+                if (!Guide.IsVisible)
+                    StorageDevice.BeginShowSelector(
+                        playerIndex,
+                        result =>
+                        {
+                            try
+                            {
+                                this.CurrentStorageDevice = StorageDevice.EndShowSelector(result);
+                            }
+                            catch (Exception)
+                            {
+                                CurrentStorageDevice = null;
+                            }
+
+                            var actionable = result.AsyncState as Action<StorageDevice>;
+
+                            if (actionable != null)
+                            {
+                                actionable(CurrentStorageDevice);
+                            }
+                        },
+                        UponCompletionOfDeviceSelect);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private bool ShowDeviceSelectError = false;
+
+        internal void ShowStorageFailureMessage()
+        {
+            try
+            {
+                if (ShowDeviceSelectError == true)
+                {
+                    Guide.BeginShowMessageBox("Storage Device Failure", "An unexpected error occurred while accessing the storage device.", ButtonsArray, 0,
+                        Microsoft.Xna.Framework.GamerServices.MessageBoxIcon.Error,
+                        DeviceFaileAccessCallBack, null
+                    );
+
+
+                    ShowDeviceSelectError = false;
+                }
+            }
+            catch (Exception)
+            {
+                // this just means BeginShowMessageboxed failed and we are screwed anyway.
+            }
+
+        }
+
+
+        private void DeviceFaileAccessCallBack(IAsyncResult result)
+        {
+            // don't care. 
+        }
+
+        static int SignedInToGuide = 0;
+        public static bool IsStorageBusy { get => SignedInToGuide > 0 || Guide.IsVisible; }
+
+        private static void BeginStorageAction()
+        {
+            gEventStorageAccess.WaitOne();
+            lock (gEventStorageAccess)
+            {
+                DebugAssert.Assert(SignedInToGuide == 0);
+
+                DebugLog.Log("Begin Storage Action");
+                Interlocked.Increment(ref SignedInToGuide);
+                gEventStorageAccess.Reset();
+            }
+
+        }
+
+        private static void EndStorageAction()
+        {
+            lock (gEventStorageAccess)
+            {
+                DebugLog.Log("End Storage Action");
+                DebugAssert.Assert(SignedInToGuide == 1);
+
+                Interlocked.Decrement(ref SignedInToGuide);
+                gEventStorageAccess.Set();
+            }
+        }
+
+        private static ManualResetEvent gEventStorageAccess = new ManualResetEvent(true);
+
+        private static DefaultComparer<StorageScheduler> gStorageScheduler = DefaultComparer<StorageScheduler>.Create();
+
+        private static uint gStorageJobId;
+
+        internal void RequestStorageDevice(PlayerIndex playerIndex, DeviceFilter function, Action uponFinishOrError)
+        {
+            DeviceSelectionState state = new DeviceSelectionState();
+            state.Filter = function;
+            state.Player = playerIndex;
+            state.OnComplete = uponFinishOrError;
+
+            EngineContext.Content().Schedule(gStorageScheduler, new StorageCallback(ExecuteStorageRequest), gStorageJobId++, state);
+        }
+
+        internal void ExecuteStorageRequest(uint job, StorageOperationState operationState)
+        {
+            DeviceSelectionState state = (DeviceSelectionState)operationState;
+            PlayerIndex playerIndex = state.Player;
+            DeviceFilter function = state.Filter;
+            Action uponFinishOrError = state.OnComplete;
+
+            if (!IsSignedIn)
+            {
+                if (state.OnComplete != null)
+                {
+                    state.OnComplete();
+                }
+                return;
+            }
+
+            BeginStorageAction();
+
+            if (this.CurrentStorageDevice != null)
+            {
+                try
+                {
+                    ShowDeviceSelectError = !function(CurrentStorageDevice);
+                }
+                catch (Exception)
+                {
+                    ShowDeviceSelectError = true;
+                }
+
+                state.IsCompleted = true;
+
+                IsAccessingStorage = false;
+
+                EndStorageAction();
+
+                return;
+            }
+
+            if (!ShowDeviceSelectError)
+            {
+                CurrentStorageDevice = null;
+
+                try
+                {
+                    if (!Guide.IsVisible)
+                        StorageDevice.BeginShowSelector(playerIndex, OnCompleteStorageDeviceSelect, state);
+                }
+                catch (Exception) 
+                {
+                    ShowDeviceSelectError = true;
+                }
+            }
+
+            if (ShowDeviceSelectError)
+            {
+                CurrentStorageDevice = null;
+                if (uponFinishOrError != null)
+                {
+                    uponFinishOrError();
+                }
+
+                IsAccessingStorage = false;
+
+                state.IsCompleted = true;
+
+
+                EndStorageAction();
+
+
+            }
+        }
+
+        private void IgnoredCallBack(IAsyncResult result)
+        {
+        }
+
+        private void OnCompleteStorageDeviceSelect(IAsyncResult result)
+        {
+            try
+            {
+                this.CurrentStorageDevice = StorageDevice.EndShowSelector(result);
+            }
+            catch (Exception)
+            {
+                CurrentStorageDevice = null;
+            }
+
+            DeviceSelectionState state = (DeviceSelectionState)result.AsyncState;
+
+            if (CurrentStorageDevice != null)
+            {
+                if (CurrentStorageDevice.IsConnected)
+                {
+                    if (state.Filter != null)
+                    {
+                        try
+                        {
+                            state.Filter(CurrentStorageDevice);
+                        }
+                        catch (Exception)
+                        {
+                            ShowDeviceSelectError = true;
+                            CurrentStorageDevice = null;
+                            if (state.OnComplete != null)
+                            {
+                                state.OnComplete();
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    if (state.OnComplete != null)
+                    {
+                        state.OnComplete();
+                    }
+                }
+
+            }
+            else
+            {
+                if (state.OnComplete != null)
+                {
+                    state.OnComplete();
+                }
+            }
+
+            IsAccessingStorage = false;
+
+            state.IsCompleted = true;
+
+            EndStorageAction();
+
+        }
+
+        public bool CanPurchaseContent
+        {
+            get
+            {
+                if (Gamer == null)
+                {
+                    return false;
+                }
+
+                return Gamer.Privileges.AllowPurchaseContent;
+            }
+        }
+
+        internal bool IsSignedIn { get => Gamer != null; }
+
+        internal void QueueFileRead(PlayerIndex playerIndex, string container, string filename, StreamValidator openAndDo, Action uponFinishOrError)
+        {
+            RequestStorageDevice(playerIndex, (StorageDevice device) => { return OnDoActionStorageDevice(device, container, filename, openAndDo); }, uponFinishOrError);
+        }
+
+        private bool OnDoActionStorageDevice(StorageDevice device, string container, string filename, StreamValidator openAndDo)
+        {
+            using (StorageContainer directory = WaitForContainer(device, container))
+            {
+                {
+
+                    if (directory.FileExists(filename))
+                    {
+                        using (FileStream fileStreamer = (FileStream)directory.OpenFile(filename, FileMode.Open))
+                        {
+                            bool result = openAndDo(fileStreamer);
+
+                            fileStreamer.Close();
+
+                            return result;
+                        }
+                    }
+
+                    openAndDo(null);
+
+                    return true;
+
+                }
+            }
+        }
+
+        internal AsyncResult<Thing> ReadFile<Thing>(PlayerIndex playerIndex,
+            string container, string filename)
+            where Thing : class
+        {
+            AsyncResult<Thing> goOutside = new AsyncResult<Thing>();
+            goOutside.IsCompleted = true;
+
+            QueueFileRead(playerIndex, container, filename,
+                (Stream streamin) => { bool result = goOutside.ReadFromStream(streamin); goOutside.IsCompleted = false; return result; }, delegate
+                {
+                    ManualResetEvent manualReset = goOutside.GetWaitHandle();
+                    manualReset.Set(); goOutside.IsCompleted = false;
+                });
+
+
+            return goOutside;
+        }
+
+        internal void QueueFileWrite(PlayerIndex playerIndex, string container, string filename, StreamValidator openAndDo, Action uponFinishOrError)
+        {
+            RequestStorageDevice(playerIndex, (StorageDevice device) => { return OnLoadActionStorage(device, container, filename, openAndDo); }, uponFinishOrError);
+        }
+
+        private bool OnLoadActionStorage(StorageDevice device, string container, string filename, StreamValidator openAndDo)
+        {
+            using (StorageContainer directory = WaitForContainer(device, container))
+            {
+                using (FileStream fileStreamer = (FileStream)directory.OpenFile(filename, FileMode.Create))
+                {
+                    bool result = openAndDo(fileStreamer);
+
+                    fileStreamer.Close();
+
+                    return result;
+                }
+            }
+        }
+
+        internal AsyncResult<Thing> WriteFile<Thing>(PlayerIndex playerIndex,
+    AsyncResult<Thing> loaded, string container, string filename)
+    where Thing : class
+        {
+
+            AsyncResult<Thing> goOutside = new AsyncResult<Thing>();
+            goOutside.IsCompleted = true;
+
+            QueueFileWrite(playerIndex, container, filename, (Stream streamin) => { bool result = loaded.WriteToStream(streamin); goOutside.IsCompleted = false; return result; },
+                delegate
+                {
+                    goOutside.GetWaitHandle().Set();
+                    goOutside.IsCompleted = false;
+                }
+                );
+
+
+            return goOutside;
+        }
+
+        private static StorageContainer WaitForContainer(StorageDevice device, String containerName)
+        {
+            IAsyncResult requestResult = device.BeginOpenContainer(containerName, null, null);
+
+            // wait it out.
+            requestResult.AsyncWaitHandle.WaitOne();
+
+            StorageContainer container = device.EndOpenContainer(requestResult);
+
+            // close the wait handle to relase the memory.
+            requestResult.AsyncWaitHandle.Close();
+
+            return container;
+        }
+
+        private sealed class DeviceSelectionState : StorageOperationState, IDisposable
+        {
+            public PlayerIndex Player;
+            public DeviceFilter Filter;
+            public Action OnComplete;
+            public bool IsCompleted;
+
+            public void Dispose()
+            {
+                if (!IsCompleted)
+                {
+                    if (OnComplete != null)
+                    {
+                        OnComplete();
+                    }
+                }
+            }
+        }
+    }
+}

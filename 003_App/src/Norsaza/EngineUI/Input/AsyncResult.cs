@@ -1,0 +1,7 @@
+namespace App.Input
+{
+    public sealed class AsyncResult<TValue> : AsyncOperationBase<TValue> where TValue : class
+    {
+        public bool IsCompleted;
+    }
+}

@@ -1,0 +1,6 @@
+namespace App.Input
+{
+    public delegate void CanvasHandler(SceneIndex canvas);
+
+    public delegate void TransformHandler(ref TransformMatrix matrix);
+}
