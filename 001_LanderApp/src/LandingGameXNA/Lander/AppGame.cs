@@ -26,6 +26,7 @@ namespace Lander
 			graphics.PreferredBackBufferWidth = 1280;
 			graphics.PreferredBackBufferHeight = 720;
 			graphics.IsFullScreen = true;
+			Content = new Daldevio.Engine.Resources.XmlContentManager(Services);
 			Content.RootDirectory = "Content";
 			IsMouseVisible = true;
 			ScreenManager = new GameScreenManager(this);
