@@ -123,13 +123,13 @@ namespace Geometry
         public void SetTransformData(ref AffineMatrix data)
         {
             this.LocalTransform.M11 = data.M11;
-            this.LocalTransform.M13 = data.M13;
-            this.LocalTransform.M31 = data.M31;
-            this.LocalTransform.M33 = data.M33;
-            this.LocalTransform.M41 = data.M41;
-            this.LocalTransform.M43 = data.M43;
-            this.localBounds.Center.X = data.M41;
-            this.localBounds.Center.Z = data.M43;
+            this.LocalTransform.M13 = data.M12;
+            this.LocalTransform.M31 = data.M21;
+            this.LocalTransform.M33 = data.M22;
+            this.LocalTransform.M41 = data.OffsetX;
+            this.LocalTransform.M43 = data.OffsetY;
+            this.localBounds.Center.X = data.OffsetX;
+            this.localBounds.Center.Z = data.OffsetY;
             this.transformCacheValid = false;
             this.boundsCacheValid = false;
             this.ScheduleUpdate();
@@ -256,6 +256,12 @@ namespace Geometry
                 current = System.Threading.Interlocked.CompareExchange(ref this.produced, reduced, expected);
             }
             while ((object)current != (object)expected);
+        }
+
+        public event ProducerAction Produced
+        {
+            add { this.AddProduced(value); }
+            remove { this.RemoveProduced(value); }
         }
 
         public void AddProducedHandler(ProducerAction handler)

@@ -1,8 +1,6 @@
-using Daldevio.Engine.Visuals2D;
 using Daldevio.Engine.Visuals3D;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Daldevio.Engine.Xna;
 
 namespace Geometry
 {

@@ -3,8 +3,6 @@ using B = Daldevio.Engine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Daldevio.Engine.Xna;
-using Daldevio.Engine.Visuals2D;
 using Daldevio.Engine.Resources;
 using Microsoft.Xna.Framework.Content;
 using Daldevio.Engine.Visuals3D;
@@ -57,6 +55,12 @@ namespace Geometry
                             new BoundingSphere(c, scale.X));
                 }
             }
+        }
+
+        public void ApplyTransform(Renderer renderer, ref Matrix transform)
+        {
+            RecomputeBounds(ref transform);
+            ApplyToInstances(renderer);
         }
 
         public void ApplyToInstances(Renderer drawable)

@@ -48,7 +48,9 @@ namespace Geometry
 
     public interface IShortIndexed
     {
-        ushort Index { get; set; }
+        ushort Index { get; }
+
+        void SetIndex(ushort a);
     }
 
     public enum ActorState : int

@@ -60,9 +60,8 @@ namespace Geometry
             Bounds = Implement_source.Bounds;
         }
 
-        public override float GetDepthBias
+        public override float GetDepthBias()
         {
-            get
             {
                 return Implement_source.Bounds.Radius;
             }
@@ -134,9 +133,8 @@ namespace Geometry
             SetWorldMatrix(ref Transform);
         }
 
-        public override float GetDepthBias
+        public override float GetDepthBias()
         {
-            get
             {
                 if(IsVisible == true)
                 {

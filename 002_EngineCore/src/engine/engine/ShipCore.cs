@@ -41,16 +41,19 @@ namespace Geometry
 			path = shape;
 			Body.GetMatrix().TransformPoint(ref path.Centroid, out worldCenter);
 		}
-		public override AABox2 Bounds()
+		public override AABox2 Bounds
 		{
-			if (ZoomLevel() != null)
+			get
 			{
-				float size = ZoomLevel().Size;
-				return new AABox2(Body.GetMatrix().OffsetX, Body.GetMatrix().OffsetY, size, size);
+				if (ZoomLevel != null)
+				{
+					float size = ZoomLevel.Value;
+					return new AABox2(Body.GetMatrix().OffsetX, Body.GetMatrix().OffsetY, size, size);
+				}
+				float x = Body.GetMatrix().OffsetX;
+				AffineMatrix matrix = Body.GetMatrix();
+				return new AABox2(x, matrix.OffsetY);
 			}
-			float x = Body.GetMatrix().OffsetX;
-			AffineMatrix matrix = Body.GetMatrix();
-			return new AABox2(x, matrix.OffsetY);
 		}
 		public Transform2D Motion
 		{
@@ -64,30 +67,42 @@ namespace Geometry
 				RaiseDestroyed();
 			}
 		}
-		public override AffineMatrix Appearance()
+		public override AffineMatrix Appearance
 		{
-			return Body.GetMatrix();
-		}
-		public override void set_Space(AffineMatrix space)
-		{
-			Body.SetMatrix(space);
-			RaiseDestroyed();
-		}
-		public override Vector2 Position()
-		{
-			return Body.GetPosition();
-		}
-		public override void set_Position(Vector2 position)
-		{
-			if (Body.GetPosition() != position)
+			get
 			{
-				Body.SetPosition(position);
+				return Body.GetMatrix();
+			}
+		}
+		public override AffineMatrix Space
+		{
+			set
+			{
+				Body.SetMatrix(value);
 				RaiseDestroyed();
 			}
 		}
-		public override Vector2 Offset()
+		public override Vector2 Position
 		{
-			return Body.Offset;
+			get
+			{
+				return Body.GetPosition();
+			}
+			set
+			{
+				if (Body.GetPosition() != value)
+				{
+					Body.SetPosition(value);
+					RaiseDestroyed();
+				}
+			}
+		}
+		public override Vector2 Offset
+		{
+			get
+			{
+				return Body.Offset;
+			}
 		}
 		public Vector2 SpaceOffset
 		{
@@ -386,26 +401,55 @@ namespace Geometry
 		{
 			MatrixMath2D.CreateTranslation(out matrix, position);
 		}
-		public override AABox2 Bounds()
+		public override AABox2 Bounds
 		{
-			if (ZoomLevel() != null)
+			get
 			{
-				float size = ZoomLevel().Size;
-				return new AABox2(matrix.OffsetX, matrix.OffsetY, size, size);
+				if (ZoomLevel != null)
+				{
+					float size = ZoomLevel.Value;
+					return new AABox2(matrix.OffsetX, matrix.OffsetY, size, size);
+				}
+				return new AABox2(matrix.OffsetX, matrix.OffsetY);
 			}
-			return new AABox2(matrix.OffsetX, matrix.OffsetY);
 		}
-		public override AffineMatrix Appearance()
+		public override AffineMatrix Appearance
 		{
-			return matrix;
+			get
+			{
+				return matrix;
+			}
 		}
-		public override Vector2 Position()
+		public override AffineMatrix Space
 		{
-			return matrix.GetTranslation();
+			set
+			{
+				matrix = value;
+				RaiseDestroyed();
+			}
 		}
-		public override Vector2 Offset()
+		public override Vector2 Position
 		{
-			return new Vector2(0f, 0f);
+			get
+			{
+				return matrix.GetTranslation();
+			}
+			set
+			{
+				if (matrix.GetTranslation() != value)
+				{
+					matrix.OffsetX = value.X;
+					matrix.OffsetY = value.Y;
+					RaiseDestroyed();
+				}
+			}
+		}
+		public override Vector2 Offset
+		{
+			get
+			{
+				return new Vector2(0f, 0f);
+			}
 		}
 	}
 }

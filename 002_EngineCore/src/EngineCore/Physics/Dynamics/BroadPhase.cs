@@ -23,7 +23,7 @@ private readonly ushort lowerX = BroadPhase.Endpoint.Allocate(65535,float.Negati
 private readonly ushort upperX = BroadPhase.Endpoint.Allocate(65535,float.PositiveInfinity,false  );
 private readonly ushort lowerY = BroadPhase.Endpoint.Allocate(65535,float.NegativeInfinity,true  );
 private readonly ushort upperY = BroadPhase.Endpoint.Allocate(65535,float.PositiveInfinity,false  );
-private FixtureRegistry<SceneNode> fixtures = new FixtureRegistry<SceneNode>(500);
+private ManagedHandleTable<SceneNode> fixtures = new ManagedHandleTable<SceneNode>(500);
 private static FixedBuffers buffers = default(FixedBuffers);
 private struct FixedBuffers {
 [StructLayout( LayoutKind.Sequential, Size =MaxFixtures*sizeof(ushort))]
@@ -95,7 +95,7 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 	}
 
 	public int PairCount(){
-		return pairs.Count();
+		return pairs.Count;
 	}
 
 	public unsafe BroadPhase()
@@ -134,8 +134,8 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 
 	public bool TestOverlap( SceneNode a,SceneNode b)
 	{
-		ushort indexA=a.Index();
-		ushort indexB=b.Index();
+		ushort indexA=a.Index;
+		ushort indexB=b.Index;
 		return pairs.Contains(indexA,indexB);
 	}
 
@@ -211,7 +211,7 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 				return;
 			}
 			fixed (ushort* moveSlots = &buffers.moveBuffer.Element){
-				ushort slot;moveSlots[slot=moveCount]=a.Index();moveCount=(ushort)(slot+1);}
+				ushort slot;moveSlots[slot=moveCount]=a.Index;moveCount=(ushort)(slot+1);}
 			a.Pivot.MoveIndex=moveCount;
 		}
 	}
@@ -220,7 +220,7 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 	{
 		ushort index=NullId;
 		lock(fixtures){
-			index=fixtures.Add(a);
+			index=fixtures.Attach(a);
 		}
 		
 		lock(syncRoot){
@@ -237,7 +237,7 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 	{
 		lock(syncRoot){
 			fixed (ushort* pendingSlots = &buffers.pendingBuffer.Element){
-				ushort slot;pendingSlots[slot=queuedCount]=a.Index();queuedCount=(ushort)(slot+1);}
+				ushort slot;pendingSlots[slot=queuedCount]=a.Index;queuedCount=(ushort)(slot+1);}
 			a.Pivot.QueueIndex=queuedCount;
 		}
 	}
@@ -258,21 +258,21 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 	internal void ReportPairs(System.Action<bool, SceneNode, SceneNode> a){
 		for (int i = 0; i <  MaxFixtures - 1 ; ++ i)
 		{
-			SceneNode nodeA=fixtures.Items[i];
+			SceneNode nodeA=fixtures.items[i];
 			if(nodeA!=null)
 			{
 				if(!nodeA.Pivot.IsInserted)
 					continue;
-				ushort indexA=nodeA.Index();
+				ushort indexA=nodeA.Index;
 				for(int j =  i+1; j <  MaxFixtures; ++ j)
 				{
-					SceneNode nodeB=fixtures.Items[j];
+					SceneNode nodeB=fixtures.items[j];
 					if(nodeB!=null)
 					{
 						if(!nodeB.Pivot.IsInserted)
 							continue;
 						
-						ushort indexB=nodeB.Index();
+						ushort indexB=nodeB.Index;
 						bool  shouldCollide=CollisionFilter.ShouldCollide(indexA,indexB);
 						Guard.Assert(shouldCollide==pairs.Contains(indexA,indexB));
 						if(a!=null)
@@ -299,7 +299,7 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 	public void Dispose()
 	{
 		pairs.FreeAll();for(int i=0;i<MaxFixtures;++i){
-			SceneNode node=fixtures.Items[i];
+			SceneNode node=fixtures.items[i];
 			if(node!=null)
 			{
 				node.Destroyed -= movedHandler;

@@ -151,7 +151,7 @@ namespace Geometry
 
         public void Detach(T item)
         {
-            ushort index = item.Index();
+            ushort index = item.Index;
 
             items[index] = default(T);
             Release(index);

@@ -1,0 +1,5 @@
+namespace Geometry {
+    public abstract class ComponentBase
+	{
+	}
+}

@@ -1,0 +1,10 @@
+namespace Geometry
+{
+    public class Context
+    {
+    }
+
+    public class View
+    {
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+
+namespace Geometry
+{
+    /// <summary>
+    /// What a CompressionStream does: kCompress_1 and Create compress, kDecompress and Open decompress.
+    /// </summary>
+    public enum CompressionMode
+    {
+        kCompress_1,
+        kDecompress,
+        Create,
+        Open,
+    }
+
+    /// <summary>
+    /// A deflate stream opened with the engine's compression modes.
+    /// </summary>
+    public sealed class CompressionStream : DeflateStream
+    {
+        public CompressionStream(
+            Stream stream,
+            CompressionMode mode)
+            :
+            this(stream, mode, false)
+        {
+        }
+
+        public CompressionStream(
+            Stream stream,
+            CompressionMode mode,
+            bool leaveOpen)
+            :
+            base(stream, IsDecompress(mode) ? System.IO.Compression.CompressionMode.Decompress : System.IO.Compression.CompressionMode.Compress, leaveOpen)
+        {
+        }
+
+        private static bool IsDecompress(
+            CompressionMode mode)
+        {
+            return mode == CompressionMode.kDecompress || mode == CompressionMode.Open;
+        }
+    }
+
+    /// <summary>
+    /// Integers written 7 bits a byte, low bits first; the high bit says another byte follows.
+    /// </summary>
+    public static class VarInt
+    {
+        public static void Write(
+            Stream stream,
+            int value)
+        {
+            uint rest = (uint)value;
+            while (rest >= 0x80)
+            {
+                stream.WriteByte((byte)(rest | 0x80));
+                rest >>= 7;
+            }
+            stream.WriteByte((byte)rest);
+        }
+
+        public static void Read(
+            Stream stream,
+            ref int value)
+        {
+            uint result = 0;
+            int shift = 0;
+            int next;
+            do
+            {
+                next = stream.ReadByte();
+                if (next < 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                result |= (uint)(next & 0x7F) << shift;
+                shift += 7;
+            }
+            while ((next & 0x80) != 0);
+            value = (int)result;
+        }
+    }
+}

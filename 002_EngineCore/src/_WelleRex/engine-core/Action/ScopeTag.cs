@@ -1,0 +1,4 @@
+namespace Geometry {
+    //Tags the scope ids of commands
+    public sealed class ScopeTag { }
+}
