@@ -38,21 +38,21 @@ namespace Geometry
             {
                 if (node.Key.Extents.X > this.size || node.Key.Extents.Y > this.size)
                 {
-                    if (box.Right() < node.Key.Center.X)
+                    if (box.Right < node.Key.Center.X)
                     {
-                        if (box.Left() > node.Key.Left())
+                        if (box.Left > node.Key.Left)
                         {
-                            if (box.Bottom() > node.Key.Center.Y)
+                            if (box.Bottom > node.Key.Center.Y)
                             {
-                                if (box.Top() < node.Key.Top())
+                                if (box.Top < node.Key.Top)
                                 {
                                     quadrant = 1;
                                     return true;
                                 }
                             }
-                            else if (box.Top() < node.Key.Center.Y)
+                            else if (box.Top < node.Key.Center.Y)
                             {
-                                if (box.Bottom() > node.Key.Bottom())
+                                if (box.Bottom > node.Key.Bottom)
                                 {
                                     quadrant = 2;
                                     return true;
@@ -60,21 +60,21 @@ namespace Geometry
                             }
                         }
                     }
-                    else if (box.Left() > node.Key.Center.X)
+                    else if (box.Left > node.Key.Center.X)
                     {
-                        if (box.Right() < node.Key.Right())
+                        if (box.Right < node.Key.Right)
                         {
-                            if (box.Bottom() > node.Key.Center.Y)
+                            if (box.Bottom > node.Key.Center.Y)
                             {
-                                if (box.Top() < node.Key.Top())
+                                if (box.Top < node.Key.Top)
                                 {
                                     quadrant = 3;
                                     return true;
                                 }
                             }
-                            else if (box.Top() < node.Key.Center.Y)
+                            else if (box.Top < node.Key.Center.Y)
                             {
-                                if (box.Bottom() > node.Key.Bottom())
+                                if (box.Bottom > node.Key.Bottom)
                                 {
                                     quadrant = 4;
                                     return true;

@@ -215,7 +215,7 @@ namespace Geometry
 
         public static void CreateFromBounds(out AffineMatrix result, ref AABox2 bounds)
         {
-            result = new AffineMatrix((float)bounds.Width(), 0f, 0f, (float)bounds.Height(), (float)bounds.Left(), (float)bounds.Bottom());
+            result = new AffineMatrix((float)bounds.Width, 0f, 0f, (float)bounds.Height, (float)bounds.Left, (float)bounds.Bottom);
         }
 
         /// <summary>
@@ -223,29 +223,29 @@ namespace Geometry
         /// </summary>
         public static void WrapPosition(ref AffineMatrix value, AABox2 bounds)
         {
-            float x = value.OffsetX - (float)bounds.Left();
-            float y = value.OffsetY - (float)bounds.Bottom();
-            float width = (float)bounds.Width();
+            float x = value.OffsetX - (float)bounds.Left;
+            float y = value.OffsetY - (float)bounds.Bottom;
+            float width = (float)bounds.Width;
             if (width <= 0f)
             {
-                x = (float)bounds.Left();
+                x = (float)bounds.Left;
             }
             else
             {
                 x %= width;
                 if (x < 0f) x += width;
-                x += (float)bounds.Left();
+                x += (float)bounds.Left;
             }
-            float height = (float)bounds.Height();
+            float height = (float)bounds.Height;
             if (height <= 0f)
             {
-                y = (float)bounds.Bottom();
+                y = (float)bounds.Bottom;
             }
             else
             {
                 y %= height;
                 if (y < 0f) y += height;
-                y += (float)bounds.Bottom();
+                y += (float)bounds.Bottom;
             }
             value.OffsetX = x;
             value.OffsetY = y;

@@ -167,7 +167,7 @@ namespace Geometry {
 
         public bool HasPendingWork {
             get {
-                return _workers.AllComplete;
+                return _workers.AllComplete();
             }
         }
         #endregion
@@ -213,7 +213,7 @@ namespace Geometry {
 
         #region Actor procedures
         public int ActorCount {
-            get { return SpatialIndex<Actor>.ItemCount; }
+            get { return SpatialIndex<Actor>.ItemCount(); }
         }
 
         private void ValidateActor(ActorScene scene, Actor actor) {
@@ -238,7 +238,7 @@ namespace Geometry {
 
         private void DeactivateAll() {
             EnterLock();
-            List<Actor> actors = new List<Actor>(SpatialIndex<Actor>.AllItems);
+            List<Actor> actors = new List<Actor>(SpatialIndex<Actor>.AllItems());
             foreach (Actor actor in actors) {
                 actor.IsSuspended = false;
                 if (actor.AttachDepth2 == 0u)
@@ -287,7 +287,7 @@ namespace Geometry {
             _dispatcher.FlushPhase(PhasedDispatcher.Phase.Setup);
             _dispatcher.FlushPhase(PhasedDispatcher.Phase.Load);
             _dispatcher.FlushPhase(PhasedDispatcher.Phase.Update);
-            SpatialIndex<Actor>.Stats.Reset();
+            SpatialIndex<Actor>.Stats.InvokeAll();
             _dispatcher.FlushPhase(PhasedDispatcher.Phase.Render);
             _dispatcher.FlushPhase(PhasedDispatcher.Phase.PostRender);
             _dispatcher.FlushPhase(PhasedDispatcher.Phase.Flush);
@@ -338,7 +338,7 @@ namespace Geometry {
         #region Emitters and culling
         public void UpdateActors(Emitter emitter) {
             EnterLock();
-            foreach (Actor actor in SpatialIndex<Actor>.AllItems)
+            foreach (Actor actor in SpatialIndex<Actor>.AllItems())
                 actor.Detach(emitter);
             ExitLock();
         }
@@ -354,7 +354,7 @@ namespace Geometry {
             Array.Sort(_visibleSlots, 0, _queryCount);
 
             int emitted = 0;
-            foreach (ushort index in emitter.Indices)
+            foreach (ushort index in emitter.Indices())
                 _emitterSlots[emitted++] = index;
             Array.Sort(_emitterSlots, 0, emitted);
 

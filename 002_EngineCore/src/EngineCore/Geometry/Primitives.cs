@@ -4,13 +4,13 @@ namespace Geometry
 {
     public struct PackedRegion
     {
-        public ushort Left;
+        public ushort MoveIndex;
 
-        public ushort Top;
+        public ushort FreeIndex;
 
-        public ushort Right;
+        public ushort QueueIndex;
 
-        public bool IsActive;
+        public bool IsInserted;
     }
 
     public struct PackedBounds

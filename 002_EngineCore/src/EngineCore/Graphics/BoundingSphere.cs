@@ -27,18 +27,18 @@ namespace Geometry
 
         static bool Get_Vector2(Actor PhysicalObject, out AABox2 Physical2D)
         {
-            if (float.IsPositiveInfinity(PhysicalObject.WorldBounds().Radius))
+            if (float.IsPositiveInfinity(PhysicalObject.WorldBounds.Radius))
             {
-                Physical2D = new AABox2(PhysicalObject.WorldBounds().Center.X,
-                    PhysicalObject.WorldBounds().Center.Y,
+                Physical2D = new AABox2(PhysicalObject.WorldBounds.Center.X,
+                    PhysicalObject.WorldBounds.Center.Y,
                     float.PositiveInfinity,
                     float.PositiveInfinity);
                 return false;
             }
 
-            Physical2D = new AABox2(PhysicalObject.WorldBounds().Center.X,
-                PhysicalObject.WorldBounds().Center.Z,
-                PhysicalObject.WorldBounds().Radius);
+            Physical2D = new AABox2(PhysicalObject.WorldBounds.Center.X,
+                PhysicalObject.WorldBounds.Center.Z,
+                PhysicalObject.WorldBounds.Radius);
 
             return true;
         }

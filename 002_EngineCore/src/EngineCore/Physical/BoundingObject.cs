@@ -48,6 +48,14 @@ namespace Geometry
             }
         }
 
+        public SkeletonInstance Skeleton
+        {
+            get
+            {
+                return Implement_source;
+            }
+        }
+
         public override void ApplyWorldTransform(ref Matrix Transform)
         {
             if (Implement_FEventOperator != null)

@@ -264,12 +264,12 @@ namespace Geometry
 
         IEnumerator<T> IEnumerable<T>.GetEnumerator()
         {
-            return new KeyEnumerator<T, bool>(set);
+            return set.Keys.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return new KeyEnumerator<T, bool>(set);
+            return set.Keys.GetEnumerator();
         }
     }
 }

@@ -13,20 +13,20 @@ namespace Geometry
 		public ScheduledAction2(UniqueId2<Group> groupId, ref UniqueId2<ScheduledAction2> id) :
 			base(groupId, UniqueId2<ScheduledAction2>.Next())
 		{
-			if (id.HasValue()) throw new ArgumentException("Action Id cannot be valid when using automatic Id assignment.");
+			if (id.HasValue) throw new ArgumentException("Action Id cannot be valid when using automatic Id assignment.");
 
-			id = Id();
+			id = Id;
 		}
 			
 		[CLSCompliant(false)]
 		public ScheduledAction2(ref UniqueId2<Group> groupId, ref UniqueId2<ScheduledAction2> id) :
 			base(UniqueId2<Group>.Next(), UniqueId2<ScheduledAction2>.Next())
 		{
-			if (id.HasValue()) throw new ArgumentException("Action Id cannot be valid when using automatic Id assignment.");
-			if (groupId.HasValue()) throw new ArgumentException("Action group Id cannot be valid when using automatic Id assignment.");
+			if (id.HasValue) throw new ArgumentException("Action Id cannot be valid when using automatic Id assignment.");
+			if (groupId.HasValue) throw new ArgumentException("Action group Id cannot be valid when using automatic Id assignment.");
 
-			groupId = Group();
-			id = Id();
+			groupId = Group;
+			id = Id;
 		}
 			
 		public ScheduledAction2(UniqueId2<Group> groupId) : base(groupId, UniqueId2<ScheduledAction2>.Next())

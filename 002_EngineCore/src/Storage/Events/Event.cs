@@ -18,7 +18,7 @@ namespace Geometry
         public void RemoveHandler(Action cb)
         {
             bool removed = handlers.Remove(cb);
-            if (handlers.Count() == 0) handlers = null;
+            if (handlers.Count == 0) handlers = null;
         }
         public void Raise()
         {
@@ -45,7 +45,7 @@ namespace Geometry
         public void RemoveHandler(Action<T> cb)
         {
             bool removed = handlers.Remove(cb);
-            if (handlers.Count() == 0) handlers = null;
+            if (handlers.Count == 0) handlers = null;
         }
         public void Raise(T value)
         {
@@ -72,7 +72,7 @@ namespace Geometry
         public void RemoveHandler(Action<TSender, T1> cb)
         {
             bool removed = handlers.Remove(cb);
-            if (handlers.Count() == 0) handlers = null;
+            if (handlers.Count == 0) handlers = null;
         }
         public void Raise(TSender sender, T1 arg)
         {
@@ -99,7 +99,7 @@ namespace Geometry
         public void RemoveHandler(Action<TSender, T1, T2> cb)
         {
             handlers.Remove(cb);
-            if (handlers.Count() == 0) handlers = null;
+            if (handlers.Count == 0) handlers = null;
         }
         public void Raise(TSender sender, T1 arg1, T2 arg2)
         {

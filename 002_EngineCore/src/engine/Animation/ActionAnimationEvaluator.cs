@@ -18,7 +18,7 @@ namespace Geometry
                 if (channel.Rotation != null)
                 {
                     int index = ((int) frame) % channel.Rotation.Length;
-                    Matrix.Transform(ref baseTransform, ref channel.Rotation[index], out this.Transform);
+                    this.Transform = baseTransform * Matrix.CreateFromQuaternion(channel.Rotation[index]);
                 }
                 else
                 {
@@ -112,7 +112,7 @@ namespace Geometry
 
         public void OnFrame(Actor actor)
         {
-            TransformedCollider behavior = actor.Shape() as TransformedCollider;
+            TransformedCollider behavior = actor.Shape as TransformedCollider;
             if (behavior != null)
             {
                 switch (this.Mode)
@@ -133,7 +133,7 @@ namespace Geometry
                     case Stage.End:
                         break;
                 }
-                this.EvaluateChannels(behavior.Skeleton.Asset.Resource.BindPose, this.frame);
+                this.EvaluateChannels(behavior.Skeleton.Asset.SkeletonData.InverseBindPoses, this.frame);
                 SkeletonInstance skeleton = behavior.Skeleton;
                 BoneChannelResource[] boneChannels = this.resource.BoneChannels;
                 if (boneChannels != null)

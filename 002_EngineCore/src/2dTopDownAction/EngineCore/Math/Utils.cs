@@ -12,16 +12,16 @@ namespace Geometry
 		public static bool Intersects(Segment a, BoundingCircle b)
 		{
 			Vector2 m = a.ClosestPoint(b.Center);
-			float d = Vector2Math.DistanceSquared(m, b.Center);
+			float d = VectorMath.DistanceSquared(m, b.Center);
 			return (d <= b.RadiusSquared());
 		}
 
 		public static bool Intersects(AABox2 a, BoundingCircle b)
 		{
-			if (a.Left() - b.Radius > b.Center.X
-				|| a.Right() + b.Radius < b.Center.X
-				|| a.Top() + b.Radius < b.Center.Y
-				|| a.Bottom() - b.Radius > b.Center.Y)
+			if (a.Left - b.Radius > b.Center.X
+				|| a.Right + b.Radius < b.Center.X
+				|| a.Top + b.Radius < b.Center.Y
+				|| a.Bottom - b.Radius > b.Center.Y)
 			{
 				return false;
 			}
@@ -42,10 +42,10 @@ namespace Geometry
 				return true;
 			}
 
-			if (Intersects(a.LeftEdgeReversed(), b)
-				|| Intersects(a.RightEdge(), b)
-				|| Intersects(a.TopEdge(), b)
-				|| Intersects(a.BottomEdgeReversed(), b))
+			if (Intersects(a.LeftEdgeReversed, b)
+				|| Intersects(a.RightEdge, b)
+				|| Intersects(a.TopEdge, b)
+				|| Intersects(a.BottomEdgeReversed, b))
 			{
 				return true;
 			}
@@ -123,10 +123,10 @@ namespace Geometry
 
 		public static Quality ClassifySegment(ref Vector2 a, ref Vector2 b, ref AABox2 rect, ref float t, ref float s)
 		{
-			Vector2 bottomLeft = rect.BottomLeft(),
-					   topRight = rect.TopRight(),
-					   topLeft = rect.TopLeft(),
-					   bottomRight = rect.BottomRight();
+			Vector2 bottomLeft = rect.BottomLeft,
+					   topRight = rect.TopRight,
+					   topLeft = rect.TopLeft,
+					   bottomRight = rect.BottomRight;
 
 			if (a.X > bottomLeft.X && a.X < topRight.X
 			 && a.Y < topLeft.Y && a.Y > bottomRight.Y

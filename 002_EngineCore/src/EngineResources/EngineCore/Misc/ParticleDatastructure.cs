@@ -118,16 +118,16 @@ namespace Geometry
 
         public void Attach(SceneNode sceneNode)
         {
-            Guard.AssertNull(sceneNode.Id());
-            sceneNode.SetBody(this);
+            Guard.AssertNull(sceneNode.Id);
+            sceneNode.Id = this;
             sceneNode.RaiseLinked();
             broadPhase.AddFixture(sceneNode);
         }
 
         public void Detach(SceneNode sceneNode)
         {
-            Guard.AssertTrue(Equals(sceneNode.Id()));
-            sceneNode.SetBody(null);
+            Guard.AssertTrue(Equals(sceneNode.Id));
+            sceneNode.Id = null;
             sceneNode.RaiseLinked();
             broadPhase.QueueMove(sceneNode);
         }
@@ -182,5 +182,7 @@ namespace Geometry
         public float Total { get { return min + max; } }
 
         public bool Enabled { set { enabled = value; } get { return enabled; } }
+
+        public void SetCosts(float costs) { min = costs; }
     }
 }

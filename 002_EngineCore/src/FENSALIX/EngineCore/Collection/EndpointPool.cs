@@ -3,7 +3,6 @@ using System;
 namespace Geometry
 {
     //Object pool whose buffer is worked on in place (by ref or through pointers)
-    [CLSCompliant(false)]
     public sealed class EndpointPool<T> : ObjectPool<T>
     {
         public EndpointPool(UInt16 capacity) : base(capacity)

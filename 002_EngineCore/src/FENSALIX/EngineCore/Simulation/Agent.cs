@@ -84,10 +84,10 @@ namespace Geometry
             if (action == null)
                 throw new ArgumentNullException();
 
-            if (!action.Id().HasValue())
+            if (!action.Id.HasValue)
                 throw new ArgumentException("Invalid id");
 
-            if (!action.Group().HasValue())
+            if (!action.Group.HasValue)
                 throw new ArgumentException("Invalid group id");
         }
 
@@ -111,7 +111,7 @@ namespace Geometry
             Validate(action);
             actions.Unregister(action);
 
-            if (actions.Count() == 0)
+            if (actions.Count == 0)
                 actions = null;
         }
 

@@ -5,7 +5,7 @@ namespace Geometry {
         private UniqueId2<ScopeTag> scope;
 
         protected Command(UniqueId2<Command> id, string name, UniqueId2<ScopeTag> scope) {
-            id.Validate();
+            id.ErrorChecking();
             this.id = id;
             this.name = name;
             this.scope = scope;

@@ -16,8 +16,8 @@ namespace Geometry {
 
         public void Register(UniqueId2<Command> parentId, Command command) { Command parent; CommandGroup group; if (parentId.Equals(rootId)) group = root; else { if (!commands.TryGetValue(parentId, out parent)) throw new ArgumentException("Parent command not found in this manager."); group = (CommandGroup)parent; } Register(command); group.Add(command); }
 
-        IEnumerator IEnumerable.GetEnumerator() { return new ValueEnumerator<UniqueId2<Command>, Command>(commands); }
-        IEnumerator<Command> IEnumerable<Command>.GetEnumerator() { return new ValueEnumerator<UniqueId2<Command>, Command>(commands); }
+        IEnumerator IEnumerable.GetEnumerator() { return commands.Values.GetEnumerator(); }
+        IEnumerator<Command> IEnumerable<Command>.GetEnumerator() { return commands.Values.GetEnumerator(); }
         public Command GetCommand(UniqueId2<Command> id) { return commands[id]; }
         public bool Contains(UniqueId2<Command> id) { return commands.ContainsKey(id); }
         public bool TryGetCommand(UniqueId2<Command> id, out Command command) { return commands.TryGetValue(id, out command); }

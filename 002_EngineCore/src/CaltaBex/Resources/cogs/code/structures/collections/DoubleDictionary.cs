@@ -101,7 +101,7 @@ namespace Geometry
 					Range costs = this.CostEvaluator(value.Cost(), value.State(), current);
 					PathFinder<TKey, TState>.Node entry = new PathFinder<TKey, TState>.Node(current, value, costs);
 					this.Map.Add(entry, key);
-					if (!costs.Enabled())
+					if (!costs.Enabled)
 					{
 						this.Heap.Insert(entry, key);
 					}
@@ -127,7 +127,7 @@ namespace Geometry
 			{
 				return null;
 			}
-			while (this.ReachedGoalEntry.Cost().Enabled())
+			while (this.ReachedGoalEntry.Cost().Enabled)
 			{
 				IEnumerator<KeyValuePair<PathFinder<TKey, TState>.Node, TKey>> enumerator = this.Heap.GetEnumerator();
 				if (!enumerator.MoveNext())
@@ -210,7 +210,7 @@ namespace Geometry
 			public int Compare(PathFinder<TKey, TState>.Node x, PathFinder<TKey, TState>.Node y)
 			{
 				Range costs = x.Cost();
-				if (costs.Total() > y.Cost().Total())
+				if (costs.Total > y.Cost().Total)
 				{
 					return 1;
 				}

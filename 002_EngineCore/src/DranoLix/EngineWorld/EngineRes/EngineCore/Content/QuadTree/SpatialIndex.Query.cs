@@ -8,7 +8,6 @@ namespace Geometry
     /// <summary>
     /// Appends to results, from count on, the ids of the items in the cells the frustum reaches.
     /// </summary>
-    [CLSCompliant(false)]
     public static void Query(ref BoundingFrustum frustum, ushort[] results,
       ref int count)
     {

@@ -48,18 +48,18 @@ namespace Geometry
         var minX = x - radius;
         if (maxX <= node.Bounds.Center.X)
         {
-          if (minX > node.Bounds.Left())
+          if (minX > node.Bounds.Left)
           {
             var minZ = z - radius;
             var maxZ = z + radius;
             if (minZ > node.Bounds.Center.Y &&
-              maxZ < node.Bounds.Top())
+              maxZ < node.Bounds.Top)
             {
               slot = 1;
               return true;
             }
             if (maxZ < node.Bounds.Center.Y &&
-              minZ > node.Bounds.Bottom())
+              minZ > node.Bounds.Bottom)
             {
               slot = 2;
               return true;
@@ -67,18 +67,18 @@ namespace Geometry
           }
         }
         else if (minX > node.Bounds.Center.X &&
-          maxX < node.Bounds.Right())
+          maxX < node.Bounds.Right)
         {
           var minZ = z - radius;
           var maxZ = z + radius;
           if (minZ > node.Bounds.Center.Y &&
-            maxZ < node.Bounds.Top())
+            maxZ < node.Bounds.Top)
           {
             slot = 3;
             return true;
           }
           if (maxZ < node.Bounds.Center.Y && minZ >
-            node.Bounds.Bottom())
+            node.Bounds.Bottom)
           {
             slot = 4;
             return true;
@@ -216,8 +216,8 @@ namespace Geometry
       {
         var box = nodes.Items[nodeIndex].Bounds;
         var containment = frustum.Contains(new BoundingBox(
-          new Vector3(box.Left(), 0f, box.Bottom()),
-          new Vector3(box.Right(), 0f, box.Top())));
+          new Vector3(box.Left, 0f, box.Bottom),
+          new Vector3(box.Right, 0f, box.Top)));
         switch (containment)
         {
           case ContainmentType.Intersects:
