@@ -48,6 +48,14 @@ namespace Geometry
             }
         }
 
+        public SkeletonInstance Skeleton
+        {
+            get
+            {
+                return Implement_source;
+            }
+        }
+
         public override void ApplyWorldTransform(ref Matrix Transform)
         {
             if (Implement_FEventOperator != null)
@@ -60,9 +68,8 @@ namespace Geometry
             Bounds = Implement_source.Bounds;
         }
 
-        public override float GetDepthBias
+        public override float GetDepthBias()
         {
-            get
             {
                 return Implement_source.Bounds.Radius;
             }
@@ -134,9 +141,8 @@ namespace Geometry
             SetWorldMatrix(ref Transform);
         }
 
-        public override float GetDepthBias
+        public override float GetDepthBias()
         {
-            get
             {
                 if(IsVisible == true)
                 {
