@@ -1,7 +1,7 @@
 namespace App.Input
 {
-    using EngineCore;
-    using EngineResources;
+    using Geometry;
+    using Scene = Geometry.ActorScene;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using System;
@@ -20,10 +20,10 @@ namespace App.Input
             camera.SetZoomSmoothing(0.1f);
             camera.smoothingEnabled = true;
             camera.SetZoomSpeed(0.1f);
-            camera.distanceRange.Min = 50;
-            camera.distanceRange.Max = 5000;
-            camera.pitchRange.Max = -0.0001f;
-            camera.pitchRange.Min = -1.2f;
+            camera.distanceRange.Minimum = 50;
+            camera.distanceRange.Maximum = 5000;
+            camera.pitchRange.Maximum = -0.0001f;
+            camera.pitchRange.Minimum = -1.2f;
             sceneView = new SceneViewControl(GetEmitter(), new ViewportKey()
                 {
                     Width = 1280,

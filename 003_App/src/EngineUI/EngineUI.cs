@@ -1,6 +1,5 @@
 namespace App.Input
 {
-	using EngineCore;
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Graphics;
 	public sealed class FrameSize

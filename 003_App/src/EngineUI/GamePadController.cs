@@ -160,8 +160,8 @@ public sealed class GamePadController
             }
 
             ISpriteBatch batch = element.owner;
-            CursorX = batch.Origin().X + pt.X;
-            CursorY = batch.Origin().Y + pt.Y;
+            CursorX = batch.Origin.X + pt.X;
+            CursorY = batch.Origin.Y + pt.Y;
         }
 
         void ScreenPointerHookProcessed(Nullable<PlayerIndex> slot)
@@ -234,7 +234,7 @@ public sealed class GamePadController
         {
             get
             {
-                return EngineContext.Window().IsPlayerActive(ControllingPlayer);
+                return EngineContext.Window.IsSignedIn(ControllingPlayer);
             }
         }
 
@@ -453,8 +453,8 @@ public sealed class GamePadController
 
             int index = source.MapIndex((int)ControllingPlayer);
             Matrix translation = Matrix.CreateTranslation(
-                CursorX - batch.Origin().X,
-                CursorY - batch.Origin().Y,
+                CursorX - batch.Origin.X,
+                CursorY - batch.Origin.Y,
                 0f);
             Matrix view;
             batch.GetMatrix(index, out view);
@@ -655,8 +655,8 @@ public sealed class GamePadController
                 ISpriteBatch batch = pad.owner;
                 if (pad.HitTest(ref pt))
                 {
-                    CursorX = pt.X + batch.Origin().X;
-                    CursorY = pt.Y + batch.Origin().Y;
+                    CursorX = pt.X + batch.Origin.X;
+                    CursorY = pt.Y + batch.Origin.Y;
                 }
             }
         }

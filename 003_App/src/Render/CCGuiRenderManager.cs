@@ -1,4 +1,11 @@
 using Microsoft.Xna.Framework;
+using Geometry;
+using SceneNode = Geometry.Emitter;
+using IIdentified = Geometry.IProducer;
+using ItemAddedHandler = Geometry.ProducerAction;
+using RenderState = Geometry.SpatialElement;
+using Combiner = Geometry.Tick;
+using MatrixMath = Geometry.MatrixHelper2;
 
 namespace App.Input
 {
@@ -22,15 +29,15 @@ namespace App.Input
 
 		void SceneIndexChanged(SceneIndex index)
 		{
-			Matrix current = index.World().GetCamera().GetTransform();
-			isVisible = MatrixMath.NearlyEqual(ref current, ref this.OriginalProjectionMatrix, 0.001f, 0.01f);
+			Matrix current = index.World().GetTransform();
+			isVisible = MatrixMath.IsApproximatelyEqual(ref current, ref this.OriginalProjectionMatrix, 0.001f, 0.01f);
 			if (!isVisible)
 			{
 				this.OriginalProjectionMatrix = current;
 			}
 		}
 
-		public override bool GetIsVisible()
+		public override bool IsActive()
 		{
 			return isVisible;
 		}
@@ -40,41 +47,41 @@ namespace App.Input
 			isVisible = value;
 		}
 
-		public override bool IntersectsSphere(ref BoundingSphere sphere)
+		public override bool Intersects(ref BoundingSphere sphere)
 		{
 			return this._sceneIndex.IntersectsSphere(ref sphere);
 		}
 
-		public override void Update(RenderState state, float time)
+		public override void Add(RenderState state, float time)
 		{
 			this._sceneIndex.Add(state, time);
 		}
 
-		public override bool Contains(IIdentified item)
+		public override bool TryAccept(IIdentified item)
 		{
 			return this._sceneIndex.Contains(item);
 		}
 
-		public override void Render(RenderState state)
+		public override void Remove(RenderState state)
 		{
 			this._sceneIndex.Remove(state);
 		}
 
-		public override void Update(IIdentified item)
+		public override void Add(IIdentified item)
 		{
 			this._sceneIndex.Register(item);
-			item.Subscribe(_itemAddedHandler);
-			base.OnAttached(item);
+			item.Produced += _itemAddedHandler;
+			base.RaiseItemAdded(item);
 		}
 
-		public override void Render(IIdentified item)
+		public override void Remove(IIdentified item)
 		{
 			this._sceneIndex.Unregister(item);
-			item.Unsubscribe(_itemAddedHandler);
-			base.OnDetached(item);
+			item.Produced -= _itemAddedHandler;
+			base.RaiseItemRemoved(item);
 		}
 
-		public override System.Collections.Generic.IEnumerable<ushort> GetIndices()
+		public override System.Collections.Generic.IEnumerable<ushort> Indices()
 		{
 			return this._sceneIndex.Ids();
 		}
@@ -99,28 +106,28 @@ namespace App.Input
 			}
 			for (int i = 0; i < items.Length; i++)
 			{
-				items[i].Bind(this);
+				items[i].Detach(this);
 			}
 		}
 
 		public Combiner GetGroup()
 		{
-			return _group;
+			return Input;
 		}
 
 		public void SetGroup(Combiner value)
 		{
-			_group = value;
+			Input = value;
 		}
 
 		public Combiner GetCullGroup()
 		{
-			return _cullGroup;
+			return Output;
 		}
 
 		public void SetCullGroup(Combiner value)
 		{
-			_cullGroup = value;
+			Output = value;
 		}
 	}
 }

@@ -9,6 +9,9 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
+using Geometry;
+using DebugAssert = Geometry.Guard;
+using IIdAllocator = Geometry.HandleAllocator;
 namespace App.Input
 {
     public sealed partial class TubeRenderer
@@ -47,7 +50,7 @@ namespace App.Input
         float[] VV;
         public float Radius = 1;
         int[] trianglesIndices;
-        IdTable<HostRing> ribbonInfos = new IdTable<HostRing>((ushort)MaxRingCount);
+        ReferenceHandleTable<HostRing> ribbonInfos = new ReferenceHandleTable<HostRing>((ushort)MaxRingCount);
         List<TubeRingRef> ribbonInfo = new List<TubeRingRef>();
         struct TubeRingRef
         {
@@ -66,7 +69,7 @@ namespace App.Input
             texture = t;
             Radius = w;
             var maxVertexCount = NumberOfTrianglesInTube;
-            DebugAssert.Report(maxVertexCount <= (GraphicsAdapter.DefaultAdapter.IsProfileSupported(GraphicsProfile.HiDef) ? 1048575 : 65535));
+            DebugAssert.Assert(maxVertexCount <= (GraphicsAdapter.DefaultAdapter.IsProfileSupported(GraphicsProfile.HiDef) ? 1048575 : 65535));
             const int NumberOfTubeVertices = NumberOfVertices;
             Vertices = new VertexPositionNormalTexture[NumberOfTubeVertices];
             SetupEffect();
@@ -107,7 +110,7 @@ namespace App.Input
             
         }
 
-        int ribbonCount { get { return ((IIdAllocator)ribbonInfos).Count(); } }
+        int ribbonCount { get { return ((IIdAllocator)ribbonInfos).Count; } }
 
         void SetupEffect()
         {
@@ -245,7 +248,7 @@ namespace App.Input
             HostRing tube;
             lock (SyncRoot)
             {
-                tube = ribbonInfos.GetValue(ribbonId);
+                tube = ribbonInfos.Get(ribbonId);
                 Refresh(tube);
             }
         }
@@ -255,7 +258,7 @@ namespace App.Input
             int lastRing; int ringIndex;
             lock (SyncRoot)
             {
-                tube = ribbonInfos.GetValue(ribbonId);
+                tube = ribbonInfos.Get(ribbonId);
                 rings = tube.Segments;
                 ringIndices = ChangedRings[0];
                 cacheRingIndices = ChangedRings[1];
@@ -263,12 +266,12 @@ namespace App.Input
                 cacheDirtyState = DirtyState[1];
                 for (int i = 0; i < rings.Length; i++)
                 {
-                    ringIndex = rings[i];DebugAssert.Report(ringIndex < MaxRingCount);
+                    ringIndex = rings[i];DebugAssert.Assert(ringIndex < MaxRingCount);
                     lastRing = ribbonInfo.Count - 1;
                     if (ringIndex != lastRing)
                     {
                         var info = ribbonInfo[lastRing];
-                        var lastTube = ribbonInfos.GetValue(info.TubeIndex);
+                        var lastTube = ribbonInfos.Get(info.TubeIndex);
                         lastTube.Segments[info.TubeVertexIndex - 1] = ringIndex;
                         if (info.TubeIndex != ribbonId)
                         {
@@ -301,7 +304,7 @@ namespace App.Input
                             if (info.TubeVertexIndex > 1)
                             {
                                 var prevRing = lastTube.Segments[info.TubeVertexIndex - 2];
-                                DebugAssert.Report(prevRing < MaxRingCount);
+                                DebugAssert.Assert(prevRing < MaxRingCount);
                                 ringIndices.Add(prevRing); cacheRingIndices.Add(prevRing);
                                 dirtyState.Set(prevRing, true); cacheDirtyState.Set(prevRing, true);
                                 SetUpIndicesFor2Rings(prevRing, ringIndex);
@@ -316,7 +319,7 @@ namespace App.Input
                         ribbonInfo.RemoveAt(ringIndex);
                     }
                 }
-                ribbonInfos.Remove(ribbonId);
+                ribbonInfos.Release(ribbonId);
             }
         }
 
@@ -325,7 +328,7 @@ namespace App.Input
             lock (SyncRoot)
             {
                 ushort ribbonId = ((IIdAllocator)ribbonInfos).Allocate();
-                DebugAssert.Report(currentRingCount < maxNumberOfSegmentsInTube);
+                DebugAssert.Assert(currentRingCount < maxNumberOfSegmentsInTube);
                 float ratio = (float)currentRingCount / (float)maxNumberOfSegmentsInTube;
                 HostRing tube = new HostRing(points, ribbonWidth, ratio, ribbonId);
                 int[] tubeRings = tube.Segments;
@@ -336,18 +339,18 @@ namespace App.Input
                     tubeInfo.TubeVertexIndex = (ushort)(i + 1);
                     int count = ribbonInfo.Count;
                     tubeInfo.RingIndex = tubeRings[i] = count;
-                    DebugAssert.Report(ribbonInfo.Count < MaxRingCount);
+                    DebugAssert.Assert(ribbonInfo.Count < MaxRingCount);
                     ribbonInfo.Add(tubeInfo);
                 }
                 Refresh(tube);
-                ribbonInfos.cache[(int)ribbonId] = tube;
+                ribbonInfos.items[(int)ribbonId] = tube;
                 return ribbonId;
             }
         }
 
         public object GetTube(ushort ribbonId)
         {
-            return ribbonInfos.GetValue(ribbonId);
+            return ribbonInfos.Get(ribbonId);
         }
 
         

@@ -1,21 +1,28 @@
 using System;
 using Microsoft.Xna.Framework;
+using Geometry;
+using Subscriber = Geometry.ScheduledAction2;
+using ValueSource = Geometry.Group;
+using Host = Geometry.TickInterval;
+using Scene = Geometry.ActorScene;
+using Animator = Geometry.Node;
+using ChangedHandler = Geometry.Node.Handler;
 
 namespace App.Input
 {
     public sealed class ChangeNotifier
     {
-        public static readonly DefaultComparer<ValueSource> EmptySource = default(DefaultComparer<ValueSource>);
+        public static readonly UniqueId2<ValueSource> EmptySource = default(UniqueId2<ValueSource>);
         internal Subscriber Subject;
         public readonly Host Host;
         internal Scene Scheduler;
-        public readonly DefaultComparer<Subscriber> Initial = default(DefaultComparer<Subscriber>);
+        public readonly UniqueId2<Subscriber> Initial = default(UniqueId2<Subscriber>);
 
         public ChangeNotifier(Scene e, Host f)
         {
             this.Scheduler = e;
             this.Subject = new Subscriber(EmptySource, this.Initial);
-            ((ISource<DefaultComparer<Subscriber>, DefaultComparer<ValueSource>, Animator>)this.Subject).Subscribe(new ValueEventArgs<Animator>(this.OnValueChanged));
+            ((NamedAction<UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Subject).AddHandler(new DataAction<Animator>(this.OnValueChanged));
             this.Host = f;
             return;
         }

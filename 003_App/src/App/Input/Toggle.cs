@@ -1,6 +1,12 @@
 namespace App.Input
 {
     using Microsoft.Xna.Framework;
+    using Geometry;
+    using Subscriber = Geometry.ScheduledAction2;
+    using ValueSource = Geometry.Group;
+    using Scene = Geometry.ActorScene;
+    using Animator = Geometry.Node;
+    using Combiner = Geometry.Tick;
 
     public sealed class Toggle
     {
@@ -10,7 +16,7 @@ namespace App.Input
         public Toggle(ChangeNotifier e, Animator f)
         {
             this.Notifier = e;
-            this.Store = new ValueStore(e.Scheduler.GetChannel(Scene.ChannelKind.Input), f);
+            this.Store = new ValueStore(e.Scheduler.GetChannel(Scene.Layer.Static), f);
             return;
         }
 
@@ -18,23 +24,23 @@ namespace App.Input
         {
             get
             {
-                return ((IStore<DefaultComparer<ValueStore>, DefaultComparer<Subscriber>, DefaultComparer<ValueSource>, Animator>)this.Store).IsEnabled;
+                return ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).IsEnabled;
             }
             set
             {
-                if (((IStore<DefaultComparer<ValueStore>, DefaultComparer<Subscriber>, DefaultComparer<ValueSource>, Animator>)this.Store).IsEnabled == value)
+                if (((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).IsEnabled == value)
                 {
                     return;
                 }
 
-                ((IStore<DefaultComparer<ValueStore>, DefaultComparer<Subscriber>, DefaultComparer<ValueSource>, Animator>)this.Store).IsEnabled = value;
+                ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).IsEnabled = value;
                 if (value)
                 {
-                    ((IStore<DefaultComparer<ValueStore>, DefaultComparer<Subscriber>, DefaultComparer<ValueSource>, Animator>)this.Store).Start(this.Notifier.Subject, Combiner.Combine(this.Notifier.Scheduler.GetTime(), this.Notifier.Host), this.Notifier.Host);
+                    ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).Schedule(this.Notifier.Subject, Combiner.Add(this.Notifier.Scheduler.CurrentTick, this.Notifier.Host), this.Notifier.Host);
                     return;
                 }
 
-                ((IStore<DefaultComparer<ValueStore>, DefaultComparer<Subscriber>, DefaultComparer<ValueSource>, Animator>)this.Store).Reset();
+                ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).Reset();
             }
         }
     }

@@ -1,4 +1,11 @@
 using System;
+using Geometry;
+using Span = Geometry.TriggerCommand;
+using Token = Geometry.Command;
+using Provider = Geometry.CommandManager;
+using Factory = Geometry.ScopeTag;
+using Callback = Geometry.EventAction;
+using Completion = Geometry.FloatProvider;
 
 namespace App.Input
 {
@@ -32,14 +39,14 @@ namespace App.Input
         {
             this.provider = new Provider();
             this.tracker = new CommandRouter();
-            this.tracker.SetProvider(this.provider);
-            this.tracker.SetKeyboard(e);
-            this.tracker.SetEnabled(true);
+            this.tracker.CommandResolver = this.provider;
+            this.tracker.InputSource = e;
+            this.tracker.IsEnabled = true;
         }
 
-        private Span CreateCore(String e, KeyCombo f, DefaultComparer<Factory> g, Callback h, Callback i, Callback j, Completion k)
+        private Span CreateCore(String e, KeyCombo f, UniqueId2<Factory> g, Callback h, Callback i, Callback j, Completion k)
         {
-            DefaultComparer<Token> l = DefaultComparer<Token>.Create();
+            UniqueId2<Token> l = UniqueId2<Token>.Next();
             this.Tracker.Bind(f, l);
             Span m = new Span(l, e, g, h, i, j, k);
             this.Provider.Register(m);
@@ -48,15 +55,15 @@ namespace App.Input
 
         public Span Create(String e, KeyCombo f)
         {
-            return this.CreateCore(e, f, DefaultComparer<Factory>.Empty, null, null, null, null);
+            return this.CreateCore(e, f, UniqueId2<Factory>.Empty, null, null, null, null);
         }
 
-        public Span Create(String e, KeyCombo f, DefaultComparer<Factory> g)
+        public Span Create(String e, KeyCombo f, UniqueId2<Factory> g)
         {
             return this.CreateCore(e, f, g, null, null, null, null);
         }
 
-        public Span Create(String e, KeyCombo f, DefaultComparer<Factory> g, Callback h, Callback i, Callback j, Completion k)
+        public Span Create(String e, KeyCombo f, UniqueId2<Factory> g, Callback h, Callback i, Callback j, Completion k)
         {
             if (h != null && i == null)
             {
@@ -72,10 +79,10 @@ namespace App.Input
 
         public Span Create(String e, KeyCombo f, Callback g, Callback h, Callback i, Completion j)
         {
-            return this.CreateCore(e, f, DefaultComparer<Factory>.Empty, g, h, i, j);
+            return this.CreateCore(e, f, UniqueId2<Factory>.Empty, g, h, i, j);
         }
 
-        public Span Create(String e, KeyCombo f, DefaultComparer<Factory> g, Callback h, Callback i)
+        public Span Create(String e, KeyCombo f, UniqueId2<Factory> g, Callback h, Callback i)
         {
             if (h != null && i != null)
             {
@@ -87,39 +94,39 @@ namespace App.Input
 
         public Span Create(String e, KeyCombo f, Callback g, Callback h)
         {
-            return this.CreateCore(e, f, DefaultComparer<Factory>.Empty, g, h, null, null);
+            return this.CreateCore(e, f, UniqueId2<Factory>.Empty, g, h, null, null);
         }
 
-        public Span Create(String e, KeyCombo f, DefaultComparer<Factory> g, Callback h)
+        public Span Create(String e, KeyCombo f, UniqueId2<Factory> g, Callback h)
         {
             return this.CreateCore(e, f, g, null, null, h, null);
         }
 
         public Span Create(String e, KeyCombo f, Callback g)
         {
-            return this.CreateCore(e, f, DefaultComparer<Factory>.Empty, null, null, g, null);
+            return this.CreateCore(e, f, UniqueId2<Factory>.Empty, null, null, g, null);
         }
 
-        private Span CreateCore(DefaultComparer<Token> e, String f, KeyCombo g, DefaultComparer<Factory> h, Callback i, Callback j, Callback k, Completion l)
+        private Span CreateCore(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h, Callback i, Callback j, Callback k, Completion l)
         {
-            DefaultComparer<Token> m = DefaultComparer<Token>.Create();
+            UniqueId2<Token> m = UniqueId2<Token>.Next();
             this.Tracker.Bind(g, m);
             Span n = new Span(m, f, h, i, j, k, l);
             this.Provider.Register(e, n);
             return n;
         }
 
-        public Span Create(DefaultComparer<Token> e, String f, KeyCombo g)
+        public Span Create(UniqueId2<Token> e, String f, KeyCombo g)
         {
-            return this.CreateCore(e, f, g, DefaultComparer<Factory>.Empty, null, null, null, null);
+            return this.CreateCore(e, f, g, UniqueId2<Factory>.Empty, null, null, null, null);
         }
 
-        public Span Create(DefaultComparer<Token> e, String f, KeyCombo g, DefaultComparer<Factory> h)
+        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h)
         {
             return this.CreateCore(e, f, g, h, null, null, null, null);
         }
 
-        public Span Create(DefaultComparer<Token> e, String f, KeyCombo g, DefaultComparer<Factory> h, Callback i, Callback j, Callback k, Completion l)
+        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h, Callback i, Callback j, Callback k, Completion l)
         {
             if (i != null && j == null)
             {
@@ -133,12 +140,12 @@ namespace App.Input
             return this.CreateCore(e, f, g, h, i, j, k, l);
         }
 
-        public Span Create(DefaultComparer<Token> e, String f, KeyCombo g, Callback h, Callback i, Callback j, Completion k)
+        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, Callback h, Callback i, Callback j, Completion k)
         {
-            return this.CreateCore(e, f, g, DefaultComparer<Factory>.Empty, h, i, j, k);
+            return this.CreateCore(e, f, g, UniqueId2<Factory>.Empty, h, i, j, k);
         }
 
-        public Span Create(DefaultComparer<Token> e, String f, KeyCombo g, DefaultComparer<Factory> h, Callback i, Callback j)
+        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h, Callback i, Callback j)
         {
             if (i != null && j != null)
             {
@@ -148,19 +155,19 @@ namespace App.Input
             throw new ArgumentNullException("Both delegates must be valid.");
         }
 
-        public Span Create(DefaultComparer<Token> e, String f, KeyCombo g, Callback h, Callback i)
+        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, Callback h, Callback i)
         {
-            return this.CreateCore(e, f, g, DefaultComparer<Factory>.Empty, h, i, null, null);
+            return this.CreateCore(e, f, g, UniqueId2<Factory>.Empty, h, i, null, null);
         }
 
-        public Span Create(DefaultComparer<Token> e, String f, KeyCombo g, DefaultComparer<Factory> h, Callback i)
+        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h, Callback i)
         {
             return this.CreateCore(e, f, g, h, null, null, i, null);
         }
 
-        public Span Create(DefaultComparer<Token> e, String f, KeyCombo g, Callback h)
+        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, Callback h)
         {
-            return this.CreateCore(e, f, g, DefaultComparer<Factory>.Empty, null, null, h, null);
+            return this.CreateCore(e, f, g, UniqueId2<Factory>.Empty, null, null, h, null);
         }
     }
 }

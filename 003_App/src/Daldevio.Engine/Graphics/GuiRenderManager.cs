@@ -163,8 +163,8 @@ namespace App.Input
 			float x = Position.X;
 			float y = Position.Y;
 
-			SpriteMapRenderer s = Batch.CurrentTransform();
-			SpriteFontResource font = s.MapResource.FontItems[mFontId];
+			SpriteMapRenderer s = Batch.CurrentTransform;
+			SpriteFontResource font = s.get_MapResource().FontItems[mFontId];
 			byte charFirst = font.FirstCharacter;
 			byte charLast = font.LastCharacter;
 

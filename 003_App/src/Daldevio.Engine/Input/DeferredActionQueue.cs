@@ -1,4 +1,5 @@
 using System;
+using Geometry;
 
 namespace App.Input
 {
@@ -7,7 +8,7 @@ namespace App.Input
 		bool _disposed;
 		ActionQueue _guard;
 		BatchDispatcher<Action> _dispatcher;
-		ActionBuffer<Action> _pending = new ActionBuffer<Action>();
+		ObjectSet<Action> _pending = new ObjectSet<Action>();
 
 		public DeferredActionQueue()
 		{
@@ -20,7 +21,7 @@ namespace App.Input
 			lock (_pending)
 			{
 				_pending.Add(action);
-				if (_pending.GetCount() == 1)
+				if (_pending.Count == 1)
 					RunPending();
 			}
 		}

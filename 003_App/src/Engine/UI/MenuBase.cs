@@ -4,6 +4,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Daldevio.Engine.Core.IO;
+using Geometry;
+using IContentLoader = Geometry.IResourceProvider;
 
 namespace App.Input
 {
@@ -56,7 +58,7 @@ namespace App.Input
                 m_batchItems1[i] = new List<RevealingText>();
             }
         }
-        protected DefaultComparer<MenuBase> Description = DefaultComparer<MenuBase>.Create();
+        protected UniqueId2<MenuBase> Description = UniqueId2<MenuBase>.Next();
         public List<InputElement> Children = new List<InputElement>();
 
         public Point Origin

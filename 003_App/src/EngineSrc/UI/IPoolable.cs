@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Geometry;
+using DebugAssert = Geometry.Guard;
 
 namespace App.Input
 {
@@ -8,7 +10,7 @@ namespace App.Input
 
         protected Action<T> Consumer;
         DeferredActionQueue queue;
-        ActionBuffer<T> buffer = new ActionBuffer<T>();
+        ObjectSet<T> buffer = new ObjectSet<T>();
 
         public BatchDispatcher( DeferredActionQueue e,  Action<T> f)
         {
@@ -22,7 +24,7 @@ namespace App.Input
         {
             DebugAssert.NotNull( buffer );
             lock( buffer ) {
-                DebugAssert.IsTrue( buffer.Count( ) == 0);
+                DebugAssert.Assert( buffer.Count( ) == 0);
                 buffer = null;
             }
             queue.RemoveHandler(Drain);
@@ -43,7 +45,7 @@ namespace App.Input
         internal void Drain()
         {
             lock( buffer ) {
-                DebugAssert.IsTrue(buffer.Count() > 0);
+                DebugAssert.Assert(buffer.Count() > 0);
                 T[] actions = buffer.ToArray();
                 buffer.Clear();
                 queue.RemoveHandler(Drain);

@@ -5,6 +5,14 @@ using Microsoft.Xna.Framework;
 using System.Threading;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Geometry;
+using Scene = Geometry.ActorScene;
+using SceneNode = Geometry.Emitter;
+using IIdentified = Geometry.IProducer;
+using ItemAddedHandler = Geometry.ProducerAction;
+using FollowTarget = Geometry.Actor;
+using NodeHandler = Geometry.ActorAction;
+using Combiner = Geometry.Tick;
 
 namespace App.Input
 {
@@ -30,14 +38,14 @@ namespace App.Input
 
 		private int frameInterval = 15;
 		private AutoResetEvent renderSignal = new AutoResetEvent(false);
-		private readonly ActionBuffer<IIdentified> pendingActions = 
-			new ActionBuffer<IIdentified>();
-		private readonly ActionBuffer<IIdentified> changedNodes = 
-			new ActionBuffer<IIdentified>();
-		private readonly ActionBuffer<IIdentified> releasedNodes = 
-			new ActionBuffer<IIdentified>();
-		private readonly ActionBuffer<IIdentified> workBuffer = 
-			new ActionBuffer<IIdentified>();
+		private readonly ObjectSet<IIdentified> pendingActions = 
+			new ObjectSet<IIdentified>();
+		private readonly ObjectSet<IIdentified> changedNodes = 
+			new ObjectSet<IIdentified>();
+		private readonly ObjectSet<IIdentified> releasedNodes = 
+			new ObjectSet<IIdentified>();
+		private readonly ObjectSet<IIdentified> workBuffer = 
+			new ObjectSet<IIdentified>();
 
 
 		public SceneViewBase(OrbitCamera camera, ViewportKey viewport)
@@ -54,13 +62,13 @@ namespace App.Input
 			engine = new SceneIndex(camera);
 			ActiveScene = new SceneNodeProxy(engine);
 
-			ActiveScene.AddUpdatedHandler(new ItemAddedHandler(OnFrameUpdated));
-			ActiveScene.AddChangedHandler(new ItemAddedHandler(OnNodeChanged));
+			ActiveScene.AddItemAdded(new ItemAddedHandler(OnFrameUpdated));
+			ActiveScene.AddItemRemoved(new ItemAddedHandler(OnNodeChanged));
 		}
 
 		public bool IsRendererIdle()
         {
-			return renderer.Looping;
+			return renderer.get_Looping();
 		}
 		public SpriteAnimator GetRenderer()
         {
@@ -212,10 +220,10 @@ namespace App.Input
 		}
 		private void OnCameraUpdated(OrbitCamera camera)
 		{
-			ActiveScene.SetCullGroup(Scene.GetActiveGroup());
+			ActiveScene.SetCullGroup(Scene.SharedTick);
 			Microsoft.Xna.Framework.BoundingFrustum frustum;
 			engine.World().GetLens().GetFrustum(out frustum);
-			renderContext.Cull(ActiveScene, ref frustum);
+			renderContext.CullActors(ActiveScene, ref frustum);
 		}
 		private void AttachRenderContext()
 		{
@@ -223,12 +231,12 @@ namespace App.Input
 			{
 				return;
 			}
-			renderContext.AddSignal(renderSignal);
-			renderContext.AddNodeAdded(new NodeHandler(OnNodeAdded));
-			renderContext.AddNodeRemoved(new NodeHandler(OnNodeRemoved));
+			renderContext.AddWaitHandle(renderSignal);
+			renderContext.ActorActivated += new NodeHandler(OnNodeAdded);
+			renderContext.ActorDeactivated += new NodeHandler(OnNodeRemoved);
 			Microsoft.Xna.Framework.BoundingFrustum frustum;
 			engine.World().GetLens().GetFrustum(out frustum);
-			renderContext.Cull(ActiveScene, ref frustum);
+			renderContext.CullActors(ActiveScene, ref frustum);
 		}
 		private void DetachRenderContext()
 		{
@@ -236,24 +244,24 @@ namespace App.Input
 			{
 				return;
 			}
-			renderContext.RemoveSignal(renderSignal);
-			renderContext.RemoveNodeAdded(new NodeHandler(OnNodeAdded));
-			renderContext.RemoveNodeRemoved(new NodeHandler(OnNodeRemoved));
+			renderContext.RemoveWaitHandle(renderSignal);
+			renderContext.ActorActivated -= new NodeHandler(OnNodeAdded);
+			renderContext.ActorDeactivated -= new NodeHandler(OnNodeRemoved);
 		}
 		private void OnNodeAdded(FollowTarget node)
 		{
-			node.AddChanged(queueHandler);
+			node.AddProducedHandler(queueHandler);
 		}
 		private void OnNodeRemoved(FollowTarget node)
 		{
-			if (ActiveScene.Contains(node))
+			if (ActiveScene.TryAccept(node))
 			{
 				lock (this.changedNodes)
 				{
 					this.changedNodes.Add(node);
 				}
 			}
-			node.RemoveChanged(new ItemAddedHandler(QueueChangedNode));
+			node.RemoveProducedHandler(new ItemAddedHandler(QueueChangedNode));
 		}
 		private void QueueChangedNode(IIdentified item)
 		{
@@ -265,18 +273,18 @@ namespace App.Input
 		}
 		private void ProcessQueues()
 		{
-			bool wasVisible = ActiveScene.GetIsVisible();
+			bool wasVisible = ActiveScene.IsActive();
 			ActiveScene.SetIsVisible(false);
-			ActiveScene.SetCullGroup(Scene.GetActiveGroup());
+			ActiveScene.SetCullGroup(Scene.SharedTick);
 			lock (this.pendingActions)
 			{
-				if (this.pendingActions.GetCount() > 0)
+				if (this.pendingActions.Count > 0)
 				{
-					using (IEnumerator<IIdentified> items = this.pendingActions.GetItems())
+					using (IEnumerator<IIdentified> items = this.pendingActions.EnumerateItems())
 					{
 						while (items.MoveNext())
 						{
-							items.Current.Apply(ActiveScene);
+							items.Current.Detach(ActiveScene);
 						}
 					}
 					this.pendingActions.Clear();
@@ -285,38 +293,38 @@ namespace App.Input
 			ActiveScene.SetIsVisible(wasVisible);
 			lock (this.changedNodes)
 			{
-				if (this.changedNodes.GetCount() > 0)
+				if (this.changedNodes.Count > 0)
 				{
 					this.workBuffer.AddRange(changedNodes);
 					changedNodes.Clear();
 				}
 			}
-			if (this.workBuffer.GetCount() > 0)
+			if (this.workBuffer.Count > 0)
 			{
-				using (IEnumerator<IIdentified> items = this.workBuffer.GetItems())
+				using (IEnumerator<IIdentified> items = this.workBuffer.EnumerateItems())
 				{
 					while (items.MoveNext())
 					{
-						items.Current.Apply(ActiveScene);
+						items.Current.Detach(ActiveScene);
 					}
 				}
 				this.workBuffer.Clear();
 			}
 			lock (this.releasedNodes)
 			{
-				if (this.releasedNodes.GetCount() > 0)
+				if (this.releasedNodes.Count > 0)
 				{
 					this.workBuffer.AddRange(releasedNodes);
 					releasedNodes.Clear();
 				}
 			}
-			if (this.workBuffer.GetCount() > 0)
+			if (this.workBuffer.Count > 0)
 			{
-				using (IEnumerator<IIdentified> items = this.workBuffer.GetItems())
+				using (IEnumerator<IIdentified> items = this.workBuffer.EnumerateItems())
 				{
 					while (items.MoveNext())
 					{
-						items.Current.Release();
+						items.Current.Clear();
 					}
 				}
 				this.workBuffer.Clear();
@@ -355,8 +363,8 @@ namespace App.Input
 		}
 		public void SyncRenderer()
 		{
-			renderer.MoveTo(renderContext.GetCombiner(), Scene.GetActiveGroup());
-			ActiveScene.SetCullGroup(Scene.GetActiveGroup());
+			renderer.MoveTo(renderContext.CurrentTick, Scene.SharedTick);
+			ActiveScene.SetCullGroup(Scene.SharedTick);
 		}
 		public bool IsEnabled()
         {
@@ -373,9 +381,9 @@ namespace App.Input
 			ProcessQueues();
 			ActiveScene.FlushQueue();
 			SceneNodeProxy scene = ActiveScene;
-			scene.SetGroup(Combiner.Next(scene.GetGroup()));
+			scene.SetGroup(Combiner.Increment(scene.GetGroup()));
 			this.SetRenderState(ActiveScene.GetGroup());
-			FollowTarget.EndFrame();
+			FollowTarget.InvokeCompletionCallbacks();
 		}
 		
 		public Vector2 ProjectToScreen(Vector3 position)
@@ -384,7 +392,7 @@ namespace App.Input
 		}
 		public Vector2 ProjectNode(FollowTarget node)
 		{
-			Vector3 translation = node.Transform.Translation;
+			Vector3 translation = node.WorldTransform.Translation;
 			return engine.World().GetLens().ProjectToScreen(translation);
 		}
 		private delegate void ActionHandler();

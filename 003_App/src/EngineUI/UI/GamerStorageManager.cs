@@ -6,6 +6,12 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
+using Geometry;
+using DebugAssert = Geometry.Guard;
+using DebugLog = Geometry.TraceLog;
+using StorageScheduler = Geometry.JobScheduler;
+using StorageCallback = Geometry.JobCompletedHandler;
+using StorageOperationState = Geometry.CallbackArgs;
 
 namespace App.Input
 {
@@ -14,14 +20,14 @@ namespace App.Input
         public SignedInGamer Gamer;
         public GamerProfile Profile;
         public Texture2D GamerPicture;
-        public DefaultComparer<GamerStorageManager> Dispatcher;
+        public UniqueId2<GamerStorageManager> Dispatcher;
         public bool IsLive;
         public bool IsEnabled;
         internal CursorMode LogLevel = CursorMode.Locked;
 
         public GamerStorageManager() : base()
         {
-            this.Dispatcher = DefaultComparer<GamerStorageManager>.Create();
+            this.Dispatcher = UniqueId2<GamerStorageManager>.Next();
         }
 
 
@@ -85,7 +91,7 @@ namespace App.Input
             this.Profile = myProfile;
 
             var myPicture = myProfile.GetGamerPicture();
-            this.GamerPicture = Texture2D.FromStream(EngineContext.GraphicsDevice(), myPicture);
+            this.GamerPicture = Texture2D.FromStream(EngineContext.GraphicsDevice, myPicture);
 
         }
 
@@ -205,7 +211,7 @@ namespace App.Input
 
         private static ManualResetEvent gEventStorageAccess = new ManualResetEvent(true);
 
-        private static DefaultComparer<StorageScheduler> gStorageScheduler = DefaultComparer<StorageScheduler>.Create();
+        private static System.Threading.Tasks.Task gStorageScheduler = StorageScheduler.EmptyHandle;
 
         private static uint gStorageJobId;
 
@@ -216,7 +222,7 @@ namespace App.Input
             state.Player = playerIndex;
             state.OnComplete = uponFinishOrError;
 
-            EngineContext.Content().Schedule(gStorageScheduler, new StorageCallback(ExecuteStorageRequest), gStorageJobId++, state);
+            EngineContext.Content.Enqueue(gStorageScheduler, new StorageCallback(ExecuteStorageRequest), gStorageJobId++, state);
         }
 
         internal void ExecuteStorageRequest(uint job, StorageOperationState operationState)
@@ -408,9 +414,9 @@ namespace App.Input
             goOutside.IsCompleted = true;
 
             QueueFileRead(playerIndex, container, filename,
-                (Stream streamin) => { bool result = goOutside.ReadFromStream(streamin); goOutside.IsCompleted = false; return result; }, delegate
+                (Stream streamin) => { bool result = goOutside.Load(streamin); goOutside.IsCompleted = false; return result; }, delegate
                 {
-                    ManualResetEvent manualReset = goOutside.GetWaitHandle();
+                    EventWaitHandle manualReset = goOutside.LoadedEvent;
                     manualReset.Set(); goOutside.IsCompleted = false;
                 });
 
@@ -446,10 +452,10 @@ namespace App.Input
             AsyncResult<Thing> goOutside = new AsyncResult<Thing>();
             goOutside.IsCompleted = true;
 
-            QueueFileWrite(playerIndex, container, filename, (Stream streamin) => { bool result = loaded.WriteToStream(streamin); goOutside.IsCompleted = false; return result; },
+            QueueFileWrite(playerIndex, container, filename, (Stream streamin) => { bool result = loaded.Save(streamin); goOutside.IsCompleted = false; return result; },
                 delegate
                 {
-                    goOutside.GetWaitHandle().Set();
+                    goOutside.LoadedEvent.Set();
                     goOutside.IsCompleted = false;
                 }
                 );

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using CurveMath = Geometry.ScalarMath;
 
 namespace App.Input
 {
@@ -55,7 +56,7 @@ namespace App.Input
             if (IsDirect)
             {
                 value -= (TargetX - InputX) * 0.005f;
-                value = CurveMath.Clamp01(value);
+                value = CurveMath.Saturate(value);
                 return true;
             }
             Vector2 direction = Direction;
@@ -73,7 +74,7 @@ namespace App.Input
                 }
                 else
                 {
-                    value = CurveMath.Clamp01(mapped);
+                    value = CurveMath.Saturate(mapped);
                 }
             }
             else

@@ -1,3 +1,5 @@
+using StorageScheduler = Geometry.JobScheduler;
+
 namespace App.Input
 {
     public static class EngineContext

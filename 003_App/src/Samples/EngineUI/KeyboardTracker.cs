@@ -11,7 +11,7 @@ namespace App.Input
         private bool[] keyStates = new bool[256];
         public KeyboardTracker()
         {
-            eventBus.Subscribe("Input",new InputCallback(OnKeyEvent),null,5,InputPriority.High);
+            eventBus.Subscribe("Input",new InputCallback(OnKeyEvent),null,5,Priority.High);
         }
         public event ChangedHandler2 Pressed
         {

@@ -7,10 +7,10 @@ namespace App.Input
         public int Spacing = 0;
         internal Microsoft.Xna.Framework.Rectangle ComputeFrameBounds(ISpriteBatch batch, int frame)
         {
-            Microsoft.Xna.Framework.Point origin = batch.Origin();
+            Microsoft.Xna.Framework.Point origin = batch.Origin;
             if (SpriteIndex >= 0)
             {
-                Daldevio.Engine.Resources.SpriteItemResource sprite = batch.CurrentTransform().GetSpriteResource().SpriteItems[SpriteIndex];
+                Daldevio.Engine.Resources.SpriteItemResource sprite = batch.CurrentTransform.get_MapResource().SpriteItems[SpriteIndex];
                 Microsoft.Xna.Framework.Rectangle[] rectangles = sprite.Rectangles;
                 Microsoft.Xna.Framework.Point[] offsets = sprite.Offsets;
                 Microsoft.Xna.Framework.Rectangle rectangle = rectangles[0];

@@ -1,5 +1,9 @@
 using System;
 using Microsoft.Xna.Framework;
+using Geometry;
+using Scene = Geometry.ActorScene;
+using Animator = Geometry.Node;
+using FollowTarget = Geometry.Actor;
 
 namespace App.Input {
     public sealed class OrbitCamera {
@@ -19,11 +23,11 @@ namespace App.Input {
             pitch = 
                 targetPitch = 
                 InitialPitch;
-            animator = new Animator(scene.GetClock());
-            animator.AddUpdateHandler(this.OnUpdate);
-            animator.AddRenderHandler(this.OnRender);
+            animator = new Animator(scene.Body);
+            animator.AddMovedHandler(this.OnUpdate);
+            animator.AddAttachedHandler(this.OnRender);
             
-            SetOrbitProjection(DefaultZoom, lensRange.Min, lensRange.Max, 1f);
+            SetOrbitProjection(DefaultZoom, lensRange.Minimum, lensRange.Maximum, 1f);
         }
 		
 		public Lens GetLens() {
@@ -41,7 +45,7 @@ namespace App.Input {
         public void SetPanSpeed(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             panSpeed = value;
         }
         
@@ -54,7 +58,7 @@ namespace App.Input {
         public void SetZoomSpeed(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             zoomSpeed = value;
         }
         
@@ -72,7 +76,7 @@ namespace App.Input {
         public void SetDistance(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             distance = 
                 targetDistance =
                 smoothingEnabled 
@@ -91,7 +95,7 @@ namespace App.Input {
         public void SetDistanceSmoothing(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             distanceSmoothing = value;
         }
         
@@ -108,8 +112,8 @@ namespace App.Input {
         public void SetInitialPitch(
                 float value
             ) {
-            DebugAssert.InRange(
-                    value, pitchRange.Min, pitchRange.Max
+            Guard.Assert(
+                    pitchRange.Contains(value)
                 );
             SetPitch(
                 InitialPitch = value
@@ -119,7 +123,7 @@ namespace App.Input {
         public void SetPitch(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             pitch = 
                 targetPitch =
                 smoothingEnabled 
@@ -140,7 +144,7 @@ namespace App.Input {
         public void SetTargetPitch(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             targetPitch = 
                 smoothingEnabled 
                 ? 
@@ -160,7 +164,7 @@ namespace App.Input {
         public void SetHeading(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             heading = 
                 targetHeading = value;
             snapRotation =
@@ -174,7 +178,7 @@ namespace App.Input {
         public void SetTargetHeading(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             targetHeading = value;
             targetRotationDirty = true;
         }
@@ -191,7 +195,7 @@ namespace App.Input {
         public void SetYaw(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             value = 
                 smoothingEnabled
                 ? 
@@ -214,7 +218,7 @@ namespace App.Input {
         public void SetTargetYaw(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             targetYaw = 
                 smoothingEnabled 
                 ?
@@ -232,7 +236,7 @@ namespace App.Input {
         public void SetYawSmoothing(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             yawSmoothing = value;
         }
         
@@ -254,7 +258,7 @@ namespace App.Input {
         public void SetZoom(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             value = smoothingEnabled ? zoomRange.Clamp(value) : value;
             SetTargetZoom(
                 value
@@ -274,7 +278,7 @@ namespace App.Input {
         public void SetTargetZoom(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             targetZoom = smoothingEnabled ? zoomRange.Clamp(
                 value
             ) : value;
@@ -289,7 +293,7 @@ namespace App.Input {
         public void SetZoomSmoothing(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             zoomSmoothing = 
                 value;
         }
@@ -326,7 +330,7 @@ namespace App.Input {
         public void SetPivot(
                 Vector3 value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertValid(value);
             pivot =
             targetPivot =
             value;
@@ -339,7 +343,7 @@ namespace App.Input {
         public void SetTargetPivot(
                 Vector3 value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertValid(value);
             targetPivot = value;
         }
         
@@ -352,7 +356,7 @@ namespace App.Input {
         public void SetTargetDistance(
                 float value
             ) {
-            DebugAssert.IsFinite(value);
+            Guard.AssertFinite(value);
             targetDistance = 
                 smoothingEnabled ? distanceRange.Clamp(
                     value
@@ -430,10 +434,10 @@ namespace App.Input {
             ) {
             renderSize = 
                 frame.RenderSize;
-            DebugAssert.IsTrue(
+            Guard.Assert(
                     renderSize.X > 0
                 );
-            DebugAssert.IsTrue(
+            Guard.Assert(
                     renderSize.Y > 0
                 );
             bool unchanged = 
@@ -449,7 +453,7 @@ namespace App.Input {
                 ViewportKey.Convert(renderSize);
             GetLens().AspectRatio = 
                     renderSize.X / renderSize.Y;
-            DebugAssert.IsFinite(
+            Guard.AssertFinite(
                     GetLens().AspectRatio
                 );
             ApplyLens();
@@ -506,7 +510,7 @@ namespace App.Input {
                 Animator sender
             ) {
             if (followTarget != null) {
-                targetPivot = followTarget.World.Translation;
+                targetPivot = followTarget.WorldTransform.Translation;
             }            
             Vector3
                 pivotDelta = targetPivot - pivot;
@@ -516,7 +520,7 @@ namespace App.Input {
             }
             float distanceDelta = targetDistance - distance;
             Approach(ref distance, targetDistance, distanceDelta * distanceSmoothing);
-            if (!FiniteCheck.IsFinite(rotation)) {
+            if (!FiniteChecks.IsFinite(rotation)) {
                 rotation = Quaternion.Identity;
             }
             transform = Matrix.Identity;
@@ -536,20 +540,20 @@ namespace App.Input {
                     pitchRotation = Quaternion.CreateFromAxisAngle(new Vector3(1, 0, 0), targetPitch);
                 Quaternion.Concatenate(ref pitchRotation, ref headingRotation, out targetRotation);
             }
-            DebugAssert.IsFinite(
+            Guard.Assert(FiniteChecks.IsFinite(
                     targetRotation
-                );
+                ));
             rotation = Quaternion.Slerp(
                     rotation, 
                     targetRotation, 
                     0.1f
                 );
-            if (!FiniteCheck.IsFinite(rotation)) {
+            if (!FiniteChecks.IsFinite(rotation)) {
                 rotation = Quaternion.Identity;
             }
-            AngleSample sample = AngleSample.FromQuaternion(ref rotation);
+            Vector3 sampleAxis; float sampleAngle; AxisAngleHelper.ToAxisAngle(ref rotation, out sampleAxis, out sampleAngle);
             double 
-                roundedAngle = Math.Round(sample.Angle, 5);
+                roundedAngle = Math.Round(sampleAngle, 5);
             Matrix 
                 rotationMatrix = Matrix.CreateFromQuaternion(rotation);
             Matrix.Multiply(ref transform, ref rotationMatrix, out transform);
@@ -561,7 +565,7 @@ namespace App.Input {
                 pivot + 
                 rotatedOffset;
             transform.Translation = position;
-            DebugAssert.IsFinite(transform);
+            Guard.Assert(FiniteChecks.IsFinite(transform));
             
             SmoothYaw();
         }

@@ -38,6 +38,7 @@ namespace Geometry
 
         public ushort Allocate()
         {
+            if (FreeTop == FreeHandles.Length) return NoHandle;
             ushort handle = FreeHandles[FreeTop++];
 
             //access -> given, access_to

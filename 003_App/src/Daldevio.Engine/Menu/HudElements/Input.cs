@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
+using TextNormalizer = Geometry.FileNameSanitizer;
 
 namespace App.Input
 {
@@ -48,7 +49,7 @@ namespace App.Input
                 callback = delegate (IAsyncResult result)
                 {
                     string text = Guide.EndShowKeyboardInput(result);
-                    string normalized = TextNormalizer.Normalize(text);
+                    string normalized = TextNormalizer.SanitizeFileName(text);
                     onResult(normalized);
                 };
                 IAsyncResult pending = Guide.BeginShowKeyboardInput(player, title, description, defaultText, callback, state);
@@ -82,7 +83,7 @@ namespace App.Input
         internal static bool IsButtonHeld(PlayerIndex player, Buttons button)
         {
             GamePadController controller = Instance.GetPlayer(player);
-            return controller.Snapshot.State.IsButtonDown(button);
+            return controller.Snapshot.GamePad.IsButtonDown(button);
         }
 
         public static bool IsPlayerActive(PlayerIndex player)

@@ -1,5 +1,7 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
+using Combiner = Geometry.Tick;
+using Host = Geometry.TickInterval;
 
 namespace App.Input
 {
@@ -31,8 +33,8 @@ namespace App.Input
         public void set_Interactive(bool e) { IsInteractive = e; }
         public bool get_Paused() { return IsPaused; }
         public void set_Paused(bool e) { IsPaused = e; }
-        public bool get_Loaded() { return view.GetRenderContext().get_Loaded(); }
-        public void set_Loaded(bool e) { view.GetRenderContext().set_Loaded(e); }
+        public bool get_Loaded() { return view.GetRenderContext().IsStarted; }
+        public void set_Loaded(bool e) { view.GetRenderContext().IsStarted = e; }
 
         public bool get_Waiting() { return view.IsRunning(); }
         public bool get_Finished() { return view.GetStarted(); }
@@ -46,7 +48,7 @@ namespace App.Input
             RenderInterval = e;
         }
 
-        public int get_FrameCount() { return view.GetEngine().GetBatchDraws(); }
+        public int get_FrameCount() { return view.GetEngine().Count(); }
 
         Combiner previousPosition;
         Combiner currentPosition;
@@ -90,7 +92,7 @@ namespace App.Input
         public void MoveTo(Combiner e, Combiner f)
         {
             targetPosition = f;
-            if (previousPosition == Combiner.Zero)
+            if (Combiner.IsEqual(previousPosition, Combiner.Zero))
             {
                 //Must wait for 2 frames having fps to count.
                 previousPosition = currentPosition = e;
@@ -101,7 +103,7 @@ namespace App.Input
             {
                 previousPosition = currentPosition;
                 currentPosition = e;
-                stepCount = (uint) Host.GetStepCount(currentPosition - previousPosition);
+                stepCount = (uint) Host.ToInt64(Combiner.Subtract(currentPosition, previousPosition));
                 stepRate = 1f / stepCount;
             }
         }

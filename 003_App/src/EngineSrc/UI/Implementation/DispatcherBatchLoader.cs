@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DebugAssert = Geometry.Guard;
 
 namespace App.Input
 {
@@ -21,7 +22,7 @@ namespace App.Input
             DebugAssert.NotNull(actions);
             lock (actions)
             {
-                DebugAssert.IsTrue(actions.Count == 0);
+                DebugAssert.Assert(actions.Count == 0);
                 actions = null;
             }
             queue.RemoveHandler(Drain);
@@ -45,7 +46,7 @@ namespace App.Input
             lock (actions)
             {
 
-                DebugAssert.IsTrue(actions.Count > 0);
+                DebugAssert.Assert(actions.Count > 0);
 
                 actions.ForEach((invokeAction ?? (invokeAction = Invoke)));
 

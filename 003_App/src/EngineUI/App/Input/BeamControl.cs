@@ -121,7 +121,7 @@ namespace App.Input
 			this.hoverIndex = ((this.GetHoverIndex != null) ? this.GetHoverIndex() : -1);
 			Point labelOffset = default(Point);
 			Int32 frame = 0;
-			SpriteSheet sheet = this.owner.CurrentTransform().GetSpriteSheet();
+			SpriteSheet sheet = this.owner.CurrentTransform.get_Drawer();
 			Int32 spriteIndex = sheet.GetSpriteIndex(this.spriteId);
 			if (this.hoverIndex >= 0)
 			{
@@ -209,8 +209,8 @@ namespace App.Input
 
 		public override void GetBounds(out Rectangle bounds)
 		{
-			this.owner.CurrentTransform().GetSpriteSheet().GetBounds(this.spriteId, (this.hoverIndex < 0) ? 0 : this.hoverIndex, this.X + this.offsetX, this.Y + this.offsetY, out bounds);
-			Point origin = this.owner.Origin();
+			this.owner.CurrentTransform.get_Drawer().GetBounds(this.spriteId, (this.hoverIndex < 0) ? 0 : this.hoverIndex, this.X + this.offsetX, this.Y + this.offsetY, out bounds);
+			Point origin = this.owner.Origin;
 			bounds.X += origin.X;
 			bounds.Y += origin.Y;
 		}

@@ -11,6 +11,8 @@ using Daldevio;
 using Daldevio.Engine;
 using Daldevio.Engine.UI;
 using Daldevio.Engine.UI.Effects.Beam;
+using Geometry;
+using IParticlePool = Geometry.HandleAllocator;
 namespace App.Input
 {
 	public sealed partial class BeamRenderer : DrawableGameComponent
@@ -31,7 +33,7 @@ namespace App.Input
 
 		private EffectParameter currentTimeParameter;
 
-		private ParticlePool<VertexData> pool;
+		private ValueHandleTable<VertexData> pool;
 
 		private UInt16 pendingReleaseCount;
 
@@ -55,7 +57,7 @@ namespace App.Input
 
 		public unsafe void SetEndpoints(UInt16 index, ref Vector3 start, ref Vector3 end)
 		{
-			fixed (VertexData* beam = &((ParticleStorage<VertexData>)this.pool).Items[(Int32)index])
+			fixed (VertexData* beam = &((HandleTable<VertexData>)this.pool).items[(Int32)index])
 			{
 				(*beam).Position = start;
 				(*beam).Normal = end;
@@ -65,9 +67,9 @@ namespace App.Input
 		protected override void LoadContent()
 		{
 			this.settings = this.content.Load<BeamSettings>("Beams/" + this.settingsName);
-			this.pool = new ParticlePool<VertexData>(this.settings.MaxActive);
+			this.pool = new ValueHandleTable<VertexData>(this.settings.MaxActive);
 			this.pendingReleases = new UInt16[(Int32)this.settings.MaxActive];
-			Int32 length = (Int32)(this.settings.MaxActive * 12);
+			Int32 length = (Int32)(this.settings.MaxActive * 18);
 			this.vertices = new VertexPositionColorTexture[length];
 			this.InitializeEffect();
 			this.vertexBuffer = new DynamicVertexBuffer(base.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, length, BufferUsage.WriteOnly);
@@ -96,7 +98,7 @@ namespace App.Input
 
 		public void DrawBeams(Camera camera)
 		{
-			Int32 activeCount = ((IParticlePool)this.pool).ActiveCount();
+			Int32 activeCount = ((IParticlePool)this.pool).Count;
 			if (activeCount == 0)
 			{
 				return;
@@ -109,7 +111,7 @@ namespace App.Input
 			this.BuildVertices(camera);
 			this.SetRenderStates();
 			Int32 primitiveCount = activeCount * 6;
-			using (List<EffectPass>.Enumerator passEnumerator = ((Effect)this.effect).CurrentTechnique.Passes.GetEnumerator())
+			using (EffectPassCollection.Enumerator passEnumerator = ((Effect)this.effect).CurrentTechnique.Passes.GetEnumerator())
 			{
 				while (passEnumerator.MoveNext())
 				{
@@ -152,7 +154,7 @@ namespace App.Input
 				return index;
 			}
 			Color tint = new Color((Int32)((Byte)BeamRenderer.random.Next(255)), (Int32)((Byte)BeamRenderer.random.Next(255)), (Int32)((Byte)BeamRenderer.random.Next(255)), (Int32)((Byte)BeamRenderer.random.Next(255)));
-			fixed (VertexData* beam = &((ParticleStorage<VertexData>)this.pool).Items[(Int32)index])
+			fixed (VertexData* beam = &((HandleTable<VertexData>)this.pool).items[(Int32)index])
 			{
 				(*beam).Tint = tint;
 				(*beam).Align = VertexData.Alignment.Start;
@@ -181,12 +183,12 @@ namespace App.Input
 
 		public void StartFade(UInt16 index)
 		{
-			((ParticleStorage<VertexData>)this.pool).Items[(Int32)index].Align = VertexData.Alignment.Middle;
+			((HandleTable<VertexData>)this.pool).items[(Int32)index].Align = VertexData.Alignment.Middle;
 		}
 
 		public unsafe void ClearBeam(UInt16 index)
 		{
-			fixed (VertexData* beam = &((ParticleStorage<VertexData>)this.pool).Items[(Int32)index])
+			fixed (VertexData* beam = &((HandleTable<VertexData>)this.pool).items[(Int32)index])
 			{
 				(*beam).Align = VertexData.Alignment.End;
 				(*beam).Scale = 0f;

@@ -4,6 +4,7 @@ namespace Daldevio.Engine.UI.Effects.Beam
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Graphics;
 	using System;
+	using System.Reflection;
 
 	[Obfuscation(Exclude = true)]
 	public class BeamSettings

@@ -1,6 +1,8 @@
+using Geometry;
+
 namespace App.Input
 {
-    public sealed class AsyncResult<TValue> : AsyncOperationBase<TValue> where TValue : class
+    public sealed class AsyncResult<TValue> : XmlDataSlot<TValue> where TValue : class
     {
         public bool IsCompleted;
     }

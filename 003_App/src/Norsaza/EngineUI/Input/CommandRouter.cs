@@ -1,5 +1,11 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Geometry;
+using Token = Geometry.Command;
+using Provider = Geometry.CommandManager;
+using Combiner = Geometry.Tick;
+using CommandChange = Geometry.Mode;
+using CommandInvocation = Geometry.InputEventArgs;
 
 namespace App.Input
 {
@@ -19,8 +25,8 @@ namespace App.Input
         private bool _isEnabled;
         private List<InputKey> _pressedKeys = new List<InputKey>();
         private readonly KeyCombo[] _activeChords = new KeyCombo[3];
-        private BindingMap<KeyCombo, ActionBuffer<DefaultComparer<Token>>> _bindings = new BindingMap<KeyCombo, ActionBuffer<DefaultComparer<Token>>>();
-        private Combiner _invocationId = Combiner.Seed;
+        private Dictionary<KeyCombo, ObjectSet<UniqueId2<Token>>> _bindings = new Dictionary<KeyCombo, ObjectSet<UniqueId2<Token>>>();
+        private Combiner _invocationId = Combiner.Zero;
 
         public bool IsChordActive
         {
@@ -98,44 +104,44 @@ namespace App.Input
             int index = 0;
             foreach (var key in _pressedKeys)
             {
-                _currentCombo.Set(index++, key);
+                _currentCombo[index++] = key;
             }
 
             PrimaryCommand = _currentCombo.First;
             SecondaryCommand = _currentCombo.Second;
             TertiaryCommand = _currentCombo.Third;
             QuaternaryCommand = _currentCombo.Fourth;
-            _isChordActive = _currentCombo.IsUnique;
+            _isChordActive = _currentCombo.IsUnique();
         }
 
-        public void Bind(KeyCombo combo, DefaultComparer<Token> binding)
+        public void Bind(KeyCombo combo, UniqueId2<Token> binding)
         {
-            ActionBuffer<DefaultComparer<Token>> comboBindings;
+            ObjectSet<UniqueId2<Token>> comboBindings;
             if (!_bindings.TryGetValue(combo, out comboBindings))
             {
-                comboBindings = new ActionBuffer<DefaultComparer<Token>>();
-                _bindings.Set(combo, comboBindings);
+                comboBindings = new ObjectSet<UniqueId2<Token>>();
+                _bindings[combo] = comboBindings;
             }
 
             comboBindings.Add(binding);
         }
 
-        public void Unbind(KeyCombo combo, DefaultComparer<Token> binding)
+        public void Unbind(KeyCombo combo, UniqueId2<Token> binding)
         {
-            ActionBuffer<DefaultComparer<Token>> comboBindings;
+            ObjectSet<UniqueId2<Token>> comboBindings;
             if (!_bindings.TryGetValue(combo, out comboBindings))
             {
                 throw new System.ArgumentException("InputKeyCombo not present in command map");
             }
 
-            if (!comboBindings.Overlaps(binding))
+            if (!comboBindings.Contains(binding))
             {
                 throw new System.ArgumentException("Command ID not present in command map");
             }
 
             comboBindings.Remove(binding);
 
-            if (comboBindings.CountFilled() == 0)
+            if (comboBindings.Count == 0)
             {
                 _bindings.Remove(combo);
             }
@@ -143,33 +149,33 @@ namespace App.Input
 
         private void Subscribe()
         {
-            InputSource.AddReleasedHandler(OnKeyPressed);
-            InputSource.AddChangedHandler(OnKeyReleased);
+            InputSource.Released += OnKeyPressed;
+            InputSource.Changed += OnKeyReleased;
         }
 
         private void Unsubscribe()
         {
-            InputSource.RemoveReleasedHandler(OnKeyPressed);
-            InputSource.RemoveChangedHandler(OnKeyReleased);
+            InputSource.Released -= OnKeyPressed;
+            InputSource.Changed -= OnKeyReleased;
         }
 
         public bool TryResolveCommands(KeyCombo combo, CommandChange change, CommandEventArgs args, out IEnumerable<Token> commands)
         {
-            ActionBuffer<DefaultComparer<Token>> comboBindings;
+            ObjectSet<UniqueId2<Token>> comboBindings;
             if (!_bindings.TryGetValue(combo, out comboBindings))
             {
                 commands = null;
                 return false;
             }
 
-            _invocationId = Combiner.Next(_invocationId);
+            _invocationId = Combiner.Increment(_invocationId);
             var invocation = new CommandInvocation(change, args.GetContext(), _invocationId);
-            return _commandResolver.TryResolveCommands(comboBindings, invocation, out commands);
+            return _commandResolver.TryGetCommands(comboBindings, invocation, out commands);
         }
 
         private bool Dispatch(KeyCombo combo, CommandChange change, CommandEventArgs args)
         {
-            ActionBuffer<DefaultComparer<Token>> comboBindings;
+            ObjectSet<UniqueId2<Token>> comboBindings;
             if (!_bindings.TryGetValue(combo, out comboBindings))
             {
                 return false;
@@ -178,9 +184,9 @@ namespace App.Input
             bool handled = true;
             foreach (var binding in comboBindings)
             {
-                _invocationId = Combiner.Next(_invocationId);
+                _invocationId = Combiner.Increment(_invocationId);
                 var invocation = new CommandInvocation(change, args.GetContext(), _invocationId);
-                handled = _commandResolver.Execute(binding, invocation);
+                handled = _commandResolver.DispatchInput(binding, invocation);
             }
 
             return handled;
@@ -203,16 +209,16 @@ namespace App.Input
             _lastPressedKey = key;
             RebuildCombo();
 
-            Dispatch(key, CommandChange.Pressed, args);
+            Dispatch(key, CommandChange.Off, args);
 
             if (!_currentCombo.Second.IsSet())
             {
                 return;
             }
 
-            DebugAssert.Assert(_activeChordCount < 3);
+            Guard.Assert(_activeChordCount < 3);
 
-            if (!Dispatch(_currentCombo, CommandChange.Pressed, args))
+            if (!Dispatch(_currentCombo, CommandChange.Off, args))
             {
                 return;
             }
@@ -236,23 +242,23 @@ namespace App.Input
 
             _pressedKeys.Remove(key);
 
-            if (key.Matches(_lastPressedKey) && _currentCombo.IsUnique)
+            if (key.Matches(_lastPressedKey) && _currentCombo.IsUnique())
             {
-                if (!Dispatch(_currentCombo, CommandChange.Clicked, args))
+                if (!Dispatch(_currentCombo, CommandChange.Backward, args))
                 {
-                    Dispatch(key, CommandChange.Clicked, args);
+                    Dispatch(key, CommandChange.Backward, args);
                 }
             }
 
-            Dispatch(key, CommandChange.Released, args);
+            Dispatch(key, CommandChange.Forward, args);
 
-            if (_currentCombo.CountFilled() > 1 && _activeChordCount > 0)
+            if (_currentCombo.CountFilled > 1 && _activeChordCount > 0)
             {
                 for (int index = _activeChordCount - 1; index >= 0; index--)
                 {
                     if (_activeChords[index].Overlaps(key))
                     {
-                        Dispatch(_activeChords[index], CommandChange.Released, args);
+                        Dispatch(_activeChords[index], CommandChange.Forward, args);
                         _activeChords[index].Reset();
                         _activeChordCount--;
                         _activeChords[index] = _activeChords[_activeChordCount];

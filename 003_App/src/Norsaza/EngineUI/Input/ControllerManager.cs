@@ -78,7 +78,7 @@ namespace App.Input
                     continue;
                 }
 
-                if (playerInput.HasSignedInGamer())
+                if (playerInput.HasSignedInGamer)
                 {
                     continue;
                 }

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
+using Geometry;
 namespace App.Input
 {
 		public sealed class MarkerRegistry
 		{
 			public float OffsetX;
 			public float OffsetY;
+			public float Width;
+			public float Height;
 			private List<KeyboardState2> markers = new List<KeyboardState2>();
-			private ActionBuffer<KeyboardState2> markerSet = new ActionBuffer<KeyboardState2>();
+			private ObjectSet<KeyboardState2> markerSet = new ObjectSet<KeyboardState2>();
 			public bool IsEmpty()
 			{
 				return this.markers.Count == 0;
@@ -17,14 +20,14 @@ namespace App.Input
 				MarkerRegistry.AddState addState = new MarkerRegistry.AddState();
 				addState.owner = this;
 				addState.marker = e;
-				EngineContext.Timer().Pending().Add(new Action(addState.ApplyAdd));
+				EngineContext.Timer.AddHandler(new Action(addState.ApplyAdd));
 			}
 			public void RemoveMarker(KeyboardState2 e)
 			{
 				MarkerRegistry.RemoveState removeState = new MarkerRegistry.RemoveState();
 				removeState.owner = this;
 				removeState.marker = e;
-				EngineContext.Timer().Pending().Add(new Action(removeState.ApplyRemove));
+				EngineContext.Timer.AddHandler(new Action(removeState.ApplyRemove));
 			}
 			private sealed class AddState
 			{

@@ -2,6 +2,9 @@ using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Geometry;
+using IIdentified = Geometry.IProducer;
+using RenderState = Geometry.SpatialElement;
 namespace App.Input
 {
 		public sealed class SceneIndex
@@ -9,7 +12,7 @@ namespace App.Input
 			private sealed class ScoreKey : IComparable<SceneIndex.ScoreKey>
 			{
 				private readonly double score;
-				private readonly DefaultComparer<SceneIndex.ScoreKey> sequence = DefaultComparer<SceneIndex.ScoreKey>.Create();
+				private readonly UniqueId2<SceneIndex.ScoreKey> sequence = UniqueId2<SceneIndex.ScoreKey>.Next();
 				public ScoreKey(double e)
 				{
 					this.score = e;
@@ -49,8 +52,8 @@ namespace App.Input
 			private FrameSize anchor;
 			private OrbitCamera world;
 			private CanvasHandler changed;
-			private ActionBuffer<ushort> ids = new ActionBuffer<ushort>();
-			private SortedEntries<SceneIndex.ScoreKey, RenderState> entries = new SortedEntries<SceneIndex.ScoreKey, RenderState>();
+			private ObjectSet<ushort> ids = new ObjectSet<ushort>();
+			private SortedList<SceneIndex.ScoreKey, RenderState> entries = new SortedList<SceneIndex.ScoreKey, RenderState>();
 			public SceneIndex(OrbitCamera e)
 			{
 				SceneIndex.instance = this;
@@ -67,7 +70,7 @@ namespace App.Input
 			}
 			public int Count()
 			{
-				return this.entries.Count();
+				return this.entries.Count;
 			}
 			public void Add(RenderState e, double f)
 			{
@@ -76,7 +79,7 @@ namespace App.Input
 			}
 			public void Remove(RenderState e)
 			{
-				int num = this.entries.IndexOf(e);
+				int num = this.entries.IndexOfValue(e);
 				bool flag = num >= 0;
 				if (flag)
 				{
@@ -85,9 +88,9 @@ namespace App.Input
 			}
 			public bool Contains(IIdentified e)
 			{
-				ushort value = e.Id();
+				ushort value = e.Priority;
 				bool result;
-				ActionBuffer<ushort> syncRoot;
+				ObjectSet<ushort> syncRoot;
 				Monitor.Enter(syncRoot = this.ids);
 				try
 				{
@@ -101,8 +104,8 @@ namespace App.Input
 			}
 			public void Register(IIdentified e)
 			{
-				ushort value = e.Id();
-				ActionBuffer<ushort> syncRoot;
+				ushort value = e.Priority;
+				ObjectSet<ushort> syncRoot;
 				Monitor.Enter(syncRoot = this.ids);
 				try
 				{
@@ -115,8 +118,8 @@ namespace App.Input
 			}
 			public void Unregister(IIdentified e)
 			{
-				ushort value = e.Id();
-				ActionBuffer<ushort> syncRoot;
+				ushort value = e.Priority;
+				ObjectSet<ushort> syncRoot;
 				Monitor.Enter(syncRoot = this.ids);
 				try
 				{
@@ -174,11 +177,11 @@ namespace App.Input
 			}
 			public void DrawEntries(BatchContext e)
 			{
-				IList<RenderState> il = this.entries.Values();
+				IList<RenderState> il = this.entries.Values;
 				int i = 0;
 				while (i < il.Count)
 				{
-					il[i].Draw(e);
+					il[i].Render(e.GetRenderer());
 					i++;
 				}
 				e.Flush();

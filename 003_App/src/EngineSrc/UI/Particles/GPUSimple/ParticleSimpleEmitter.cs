@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
+using TransformMatrix = Geometry.AffineMatrix;
 
 namespace App.Input
 {
@@ -51,7 +52,7 @@ namespace App.Input
         {
             if (ListenerCount > 0)
             {
-                Target.Subscribe(ChangedHandler);
+                Target.AddProducedHandler(ChangedHandler);
             }
         }
 
@@ -59,7 +60,7 @@ namespace App.Input
         {
             if (ListenerCount == 0)
             {
-                Target.Unsubscribe(ChangedHandler);
+                Target.RemoveProducedHandler(ChangedHandler);
             }
         }
 
@@ -69,12 +70,12 @@ namespace App.Input
             {
                 return;
             }
-            BoundingSphere val = Target.GetBoundingSphere();
+            BoundingSphere val = Target.WorldBounds;
             Vector3 center = val.Center;
             float radius = val.Radius;
-            ViewportKey val2 = parent.Data();
-            center.X -= (float)Math.IEEERemainder(center.X, (double)(parent.CurrentHandle().Width / val2.Width));
-            center.Y -= (float)Math.IEEERemainder(center.Y, (double)(parent.CurrentHandle().Height / val2.Height));
+            ViewportKey val2 = parent.Data;
+            center.X -= (float)Math.IEEERemainder(center.X, (double)(parent.CurrentHandle.Width / val2.Width));
+            center.Y -= (float)Math.IEEERemainder(center.Y, (double)(parent.CurrentHandle.Height / val2.Height));
             Transform = new TransformMatrix(radius, 0f, 0f, radius, center.X, center.Y);
         }
 
@@ -96,9 +97,9 @@ namespace App.Input
                 return;
             }
             UpdateBounds();
-            ViewportKey val = parent.Data();
-            double xOffsetBuckets = parent.CurrentHandle().Width / val.Width;
-            double yOffsetBuckets = parent.CurrentHandle().Height / val.Height;
+            ViewportKey val = parent.Data;
+            double xOffsetBuckets = parent.CurrentHandle.Width / val.Width;
+            double yOffsetBuckets = parent.CurrentHandle.Height / val.Height;
             if (Math.Abs(lastOffsetX - GetWorldTransform().OffsetX) > xOffsetBuckets || Math.Abs(lastOffsetY - GetWorldTransform().OffsetY) > yOffsetBuckets)
             {
                 UpdateTransform(ref Transform);

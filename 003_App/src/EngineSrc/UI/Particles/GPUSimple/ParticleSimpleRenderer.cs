@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 using Daldevio.Engine.UI.Particles.GPUSimple;
+using Animator = Geometry.Node;
 
 namespace App.Input
 {
@@ -33,7 +34,7 @@ namespace App.Input
             ZOffset = 0.110f;
             content = f;
             settingsName = g;
-            h.AddCallback(new Animator.AnimatorCallback(OnTick));
+            h.AddMovedHandler(new Animator.Handler(OnTick));
             LoadContent(e.GraphicsDevice);
         }
 

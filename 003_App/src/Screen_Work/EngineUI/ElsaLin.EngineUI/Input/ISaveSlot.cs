@@ -16,7 +16,7 @@ namespace App.Input
     public interface ISaveSlot
         : IHandleProvider
     {
-        GridSize Data { get; }
+        ViewportKey Data { get; }
 
         void Load(ParticleEmitterNode node);
     }

@@ -6,18 +6,18 @@ namespace App.Input
 
     public delegate void VisualChangedHandler(
         IVisualTree item,
-        VisualNode currentVisual,
-        VisualNode previousVisual,
+        KeyboardState2 currentVisual,
+        KeyboardState2 previousVisual,
         bool expired);
 
     public interface IVisualTree
     {
         event VisualChangedHandler VisualChanged;
 
-        VisualNode GetCurrentVisual { get; }
+        KeyboardState2 GetCurrentVisual { get; }
 
-        void Attach(SceneNode2 node);
+        void Attach(KeyEventArgs node);
 
-        void Detach(SceneNode2 node);
+        void Detach(KeyEventArgs node);
     }
 }

@@ -5,11 +5,11 @@ namespace App.Input
 {
     public interface ITileRenderer
     {
-        void DrawTile(TileMap map, int column, int row, int x, int y, float depth);
+        void DrawTile(RenderTarget map, int column, int row, int x, int y, float depth);
 
-        void DrawIndexed(TileMap map, int index, int frame, int x, int y, float depth);
+        void DrawIndexed(RenderTarget map, int index, int frame, int x, int y, float depth);
 
-        void DrawIndexedAtProgress(TileMap map, int index, float progress, int x, int y, float depth);
+        void DrawIndexedAtProgress(RenderTarget map, int index, float progress, int x, int y, float depth);
 
         Rectangle GetBounds(int column, int row);
 

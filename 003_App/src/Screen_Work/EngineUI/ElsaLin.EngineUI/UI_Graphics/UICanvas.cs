@@ -1,3 +1,5 @@
+using TransformMatrix = Geometry.AffineMatrix;
+
 namespace App.Input
 {
     public delegate void CanvasHandler(SceneIndex canvas);
