@@ -152,7 +152,7 @@ namespace Geometry
 
         public void Detach(T item)
         {
-            ushort index = item.Index();
+            ushort index = item.Index;
 
             items[index] = default(T);
             Release(index);
