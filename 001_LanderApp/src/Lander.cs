@@ -36,19 +36,19 @@ namespace Lander
 		}
 		private void OnTryAgainSelected (object e, PlayerIndexEventArgs f)
 		{
-			GameSession.Instance.GetAudioManager().PlaySelectSound();
+			GameSession.Instance.GetAudioManager().PlayFeedbackOne();
 			base.ExitScreen();
 			this.gameScreen.UnloadContent();
 		}
 		private void OnResumeSelected (object e, PlayerIndexEventArgs f)
 		{
-			GameSession.Instance.GetAudioManager().PlaySelectSound();
+			GameSession.Instance.GetAudioManager().PlayFeedbackOne();
 			base.ExitScreen();
 			this.gameScreen.LoadContent2();
 		}
 		private void OnQuitSelected (object e, PlayerIndexEventArgs f)
 		{
-			GameSession.Instance.GetAudioManager().PlayBackSound();
+			GameSession.Instance.GetAudioManager().PlayFeedbackTwo();
 			base.ExitScreen();
 			this.gameScreen.Update2();
 		}
@@ -58,7 +58,7 @@ namespace Lander
 		}
 		protected override void OnCancel (PlayerIndex playerIndex)
 		{
-			GameSession.Instance.GetAudioManager().PlayBackSound();
+			GameSession.Instance.GetAudioManager().PlayFeedbackTwo();
 			base.OnCancel(playerIndex);
 			base.ExitScreen();
 			this.gameScreen.Initialize();
@@ -161,7 +161,7 @@ namespace Lander
 				this.ship.Restart();
 				this.ship.mainBurnRate = 0f;
 				this.ResetCamera();
-				base.ScreenManager.Camera.Position = this.ship.ShipPosition();
+				base.ScreenManager.Camera.Position = this.ship.ShipPosition;
 				MusicPlayer.Play("mainmenu_song1", true);
 				return ;
 			}
@@ -178,7 +178,7 @@ namespace Lander
 			this.particleGrid = e.GetStarField();
 			this.hudScreen = e.GetBackgroundRenderer();
 			this.ship = new ShipController(this.world, this.hudScreen);
-			this.ship.ShipIgnoreGravity(true);
+			this.ship.ShipIgnoreGravity = true;
 			this.objects = new ObjectCollection();
 			this.ship.Restart();
 			this.ship.mainBurnRate = 0f;
@@ -200,12 +200,12 @@ namespace Lander
 		public override void Update (GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
 		{
 			if (!coveredByOtherScreen) {
-				GameSession.Instance.Defaults.Phase = PhaseTracker.Phase.Loading;
+				GameSession.Instance.Defaults.CurrentPhase = PhaseTracker.Phase.Loading;
 				base.ScreenManager.Camera.MinPosition = new Vector2(-10000f, -10000f);
 				base.ScreenManager.Camera.MaxPosition = new Vector2(10000f, 10000f);
 				this.particleGrid.Push(base.ScreenManager.Camera.Position);
 				base.ScreenManager.Camera.Zoom = 1.5f;
-				base.ScreenManager.Camera.TargetPosition = this.ship.ShipPosition() + new Vector2(-8f, 0f);
+				base.ScreenManager.Camera.TargetPosition = this.ship.ShipPosition + new Vector2(-8f, 0f);
 				base.ScreenManager.Camera.TargetPositionTolerance = new Vector2(this.cameraTolerance / base.ScreenManager.Camera.Zoom, this.cameraTolerance / base.ScreenManager.Camera.Zoom);
 				Vector3 e;
 				int f;
@@ -232,30 +232,30 @@ namespace Lander
 		private void DrawHud (GameTime e)
 		{
 			GameSession f = GameSession.Instance;
-			RenderContext g = f.GetSecondaryTarget().GetContext();
+			RenderContext g = (RenderContext)f.GetSecondaryTarget().GetCamera();
 			g.Projection = Matrix.CreateOrthographicOffCenter(0f, (float)base.ScreenManager.GraphicsDevice.Viewport.Width, (float)base.ScreenManager.GraphicsDevice.Viewport.Height, 0f, 0f, 1f);
 			g.View = Matrix.Identity;
 			g.Apply();
 			Matrix h = Matrix.Identity;
-			Daldevio.Engine.Resources.SpriteMapResource i = f.GetHudRenderer().GetSpriteMap();
-			Daldevio.Engine.Resources.SpriteItemResource j = f.GetHudRenderer().GetSpriteSheet().GetItem(5);
+			Daldevio.Engine.Resources.SpriteMapResource i = f.GetHudRenderer().get_MapResource();
+			Daldevio.Engine.Resources.SpriteItemResource j = f.GetHudRenderer().get_Drawer().GetSpriteItem(5);
 			Matrix k = Matrix.CreateTranslation(640f, 112f, 0f);
 			Color l = Color.White;
-			SpriteRenderer.FillSpriteVertices(i.SpriteMap, j, 0, 0, 0, ref k, l, 0, this.hudVertices);
+			SpriteRenderer.WriteQuad(i.SpriteMap, j, 0, 0, 0, ref k, l, 0, this.hudVertices);
 			f.GetRenderContext().Begin(g, ref h);
-			f.GetHudRenderer().DrawVertices(f.GetRenderContext(), this.hudVertices);
+			f.GetHudRenderer().DrawNormalMapped(f.GetRenderContext(), this.hudVertices);
 			f.GetRenderContext().End();
 		}
 		public override void Draw (GameTime gameTime)
 		{
 			GameSession e = GameSession.Instance;
-			RenderContext f = e.GetPrimaryTarget().GetContext();
+			RenderContext f = (RenderContext)e.GetPrimaryTarget().GetCamera();
 			f.Projection = Camera2D.Projection;
 			f.View = Camera2D.View;
 			f.Apply();
 			f.Time = gameTime;
 			this.updateContext.Time = gameTime;
-			this.objects.UpdateObjects(this.updateContext);
+			this.objects.AddChild(this.updateContext);
 			this.particleGrid.Draw();
 			e.GetRenderContext().End();
 			base.Draw(gameTime);

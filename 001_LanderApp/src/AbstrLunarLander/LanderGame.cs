@@ -9,6 +9,8 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 
 using Daldevio.Engine.Resources;
+using AudioEmitter = App.Input.Bounds;
+using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
 {
@@ -78,7 +80,7 @@ namespace Lander
         public float sideBurnRate = 0.04f;
 
         VertexPositionColorTexture[] _shadowVerts = new VertexPositionColorTexture[6];
-        NodeLink<ISceneNode> _nodeLink = NodeLink<ISceneNode>.CreateInstance();
+        NodeLink<ISceneNode> _nodeLink = NodeLink<ISceneNode>.Create();
         Vector2[] _rayCastData = new Vector2[] {
             new Vector2(-100f, 0),
             new Vector2(-100f,-100f),
@@ -90,19 +92,19 @@ namespace Lander
         {
             _screen = s;
 
-            _shipBodyFixtureList = FixtureFactory.CreateCompoundPolygon(w, _screen.Resource.GetRigidBody("ShipBody").VertexLists, 1f);
+            _shipBodyFixtureList = FixtureFactory.CreateCompoundPolygon(w, _screen.get_MapResource().GetRigidBody("ShipBody").VertexLists, 1f);
             Body shipBody = _shipBodyFixtureList[0].Body;
             shipBody.BodyType = BodyType.Dynamic;
 
             LoadFixtureHelper(out _shipFootLeftFixtureList, "ShipFootLeft_C", 0x0002);
             LoadFixtureHelper(out _shipFootRightFixtureList, "ShipFootRight_C", 0x0004);
 
-            _shipSpriteItemResourceIdx = _screen.SpriteCatalog.IndexOf(14);
+            _shipSpriteItemResourceIdx = _screen.get_Drawer().GetSpriteIndex(14);
 
-            SpriteItemResource res = _screen.Resource.SpriteItems[_shipSpriteItemResourceIdx];
+            SpriteItemResource res = _screen.get_MapResource().SpriteItems[_shipSpriteItemResourceIdx];
             float scale = 10.5f / res.SourceWidth;
-            _thrusterLoc[0] = _screen.Resource.GetLocator("thrust_l").Location[0] * scale;
-            _thrusterLoc[1] = _screen.Resource.GetLocator("thrust_r").Location[0] * scale;
+            _thrusterLoc[0] = _screen.get_MapResource().GetLocator("thrust_l").Location[0] * scale;
+            _thrusterLoc[1] = _screen.get_MapResource().GetLocator("thrust_r").Location[0] * scale;
             _thrusterLoc[0].Y *= -1;
             _thrusterLoc[1].Y *= -1;
 
@@ -239,7 +241,7 @@ namespace Lander
 
         void ConfigureBurnRates()
         {
-            float avgVelocity = GameSession.Instance.GetStatistics().ReportAvgVelocity();
+            float avgVelocity = GameSession.Instance.GetStatistics().LevelNumber;
             if (avgVelocity > 20f)
             {
                 avgVelocity = 20f;
@@ -271,7 +273,7 @@ namespace Lander
 
         void LoadFixtureHelper(out List<Fixture> fixtureList, string compPath, long userBit)
         {
-            fixtureList = FixtureFactory.CreateCompoundPolygon(_screen.Resource.GetRigidBody(compPath).VertexLists,
+            fixtureList = FixtureFactory.CreateCompoundPolygon(_screen.get_MapResource().GetRigidBody(compPath).VertexLists,
                 0.0001f,
                 _shipBodyFixtureList[0].Body,
                 null);
@@ -356,7 +358,7 @@ namespace Lander
             }
 
             Body shipBody = this._shipBodyFixtureList[0].Body;
-            shipBody.AngularVelocity = Easing.Clamp(shipBody.AngularVelocity, -this._stableAngularVelocityDrag, this._stableAngularVelocityDrag);
+            shipBody.AngularVelocity = ScalarMath.Clamp(shipBody.AngularVelocity, -this._stableAngularVelocityDrag, this._stableAngularVelocityDrag);
 
             if (this.MainFuel > 0f)
             {
@@ -394,7 +396,7 @@ namespace Lander
                 this.MainFuel = 100f;
             }
 
-            if (GameSession.Instance.Defaults.get_Phase() == PhaseTracker.Phase.Active && !this.IsStillLanded)
+            if (GameSession.Instance.Defaults.CurrentPhase == PhaseTracker.Phase.Closing && !this.IsStillLanded)
             {
                 this.ReserveFuel -= this.sideBurnRate;
 
@@ -506,9 +508,9 @@ namespace Lander
                 {
                     AudioEmitter d = new AudioEmitter
                     {
-                        Volume = depth,
-                        Source = l0,
-                        Destination = touchV,
+                        Radius = depth,
+                        Min = l0,
+                        Max = touchV,
                     };
                     this._audioQueue.Activate(5 + i, GamePhase.Running, ref d);
                 }
@@ -533,10 +535,10 @@ namespace Lander
                 Vector2.Dot(ref thrustDir, ref nv, out dot);
                 float horizVelo = vertVelo.Length();
                 float retroThrust = this._kickStart ? 1 : (dot + 0.3f) * hitscore;
-                float retroRequest = hitscore * Easing.Ramp(horizVelo, DefaultShipMaxLandingSpeed / 2, 0);
+                float retroRequest = hitscore * ScalarMath.InverseLerp(horizVelo, DefaultShipMaxLandingSpeed / 2, 0);
                 float thrusterRequest = Easing.Ease(System.Math.Max(retroThrust, retroRequest));
 
-                float sustainedThrust = 0.5f * Easing.Ease(Easing.Ramp(hitscore * horizVelo, 0, DefaultShipMaxLandingSpeed));
+                float sustainedThrust = 0.5f * Easing.Ease(ScalarMath.InverseLerp(hitscore * horizVelo, 0, DefaultShipMaxLandingSpeed));
 
                 this._audioQueue.Activate(3, EffectsManager.FxAudio.Thrust1, this.MkAudioData(thrusterRequest));
                 this._audioQueue.Activate(4, EffectsManager.FxAudio.Thrust2, this.MkAudioData(sustainedThrust));
@@ -551,9 +553,9 @@ namespace Lander
             {
                 var a = new AudioEmitter
                 {
-                    Volume = 0.1f,
-                    Source = new Vector3(shipBody.Position, 0),
-                    Destination = new Vector3(shipBody.LinearVelocity, 0)
+                    Radius = 0.1f,
+                    Min = new Vector3(shipBody.Position, 0),
+                    Max = new Vector3(shipBody.LinearVelocity, 0)
                 };
                 this._audioQueue.Activate(0, EffectsManager.FxAudio.Attitude, ref a);
                 return;
@@ -567,9 +569,9 @@ namespace Lander
             Body shipBody = this._shipBodyFixtureList[0].Body;
             AudioEmitter d = new AudioEmitter
             {
-                Volume = makeVolume,
-                Source = new Vector3(shipBody.Position, 0),
-                Destination = new Vector3(shipBody.LinearVelocity, 0)
+                Radius = makeVolume,
+                Min = new Vector3(shipBody.Position, 0),
+                Max = new Vector3(shipBody.LinearVelocity, 0)
             };
             return d;
         }
@@ -621,7 +623,7 @@ namespace Lander
             }
 
             this._impactSoundCooldown = 3;
-            float vol = Easing.Ease(Easing.Ramp(force, 0f, maxRequest));
+            float vol = Easing.Ease(ScalarMath.InverseLerp(force, 0f, maxRequest));
             this._audioQueue.Activate(8, clip, vol);
         }
 
@@ -696,11 +698,11 @@ namespace Lander
             {
                 if (isLeftFoot)
                 {
-                    GameSession.Instance.GetAudioManager().LeftWaveBank.PlayCue(1, scale, pitch, 0.1f);
+                    GameSession.Instance.GetAudioManager().leftPulse.Start(1, scale, pitch, 0.1f);
                 }
                 else
                 {
-                    GameSession.Instance.GetAudioManager().GameWaveBank.PlayCue(1, scale, pitch, 0.1f);
+                    GameSession.Instance.GetAudioManager().rightPulse.Start(1, scale, pitch, 0.1f);
                 }
                 return true;
             }
@@ -751,12 +753,12 @@ namespace Lander
 
             AudioEmitter a = new AudioEmitter
             {
-                Volume = 1.0f,
-                Source = new Vector3(shipBody.Position, 0),
+                Radius = 1.0f,
+                Min = new Vector3(shipBody.Position, 0),
             };
             this._audioQueue.Activate(7, GamePhase.Finished, ref a);
 
-            GameSession.Instance.GetAudioManager().PlaySound(2, 1.0f, 1000, 1.0f);
+            GameSession.Instance.GetAudioManager().StartPulse(2, 1.0f, 1000, 1.0f);
             this.shipRegistry.OnButtonReleased(this);
         }
 
@@ -772,9 +774,9 @@ namespace Lander
             this._audioQueue.ResetAll();
         }
 
-        public NodeLink<ISceneNode> GetNodeLink
+        public NodeLink<ISceneNode> GetNodeLink()
         {
-            get { return this._nodeLink; }
+            return this._nodeLink;
         }
 
         public void AddChild(UpdateContext context)
@@ -790,13 +792,13 @@ namespace Lander
             shipBody.GetTransform(out trans);
             Matrix rotation = Matrix.CreateRotationZ(-shipBody.Rotation);
             Vector2 position = trans.Position;
-            SpriteItemResource res = _screen.Resource.SpriteItems[_shipSpriteItemResourceIdx];
+            SpriteItemResource res = _screen.get_MapResource().SpriteItems[_shipSpriteItemResourceIdx];
             float scale = 10.5f / res.SourceWidth;
             Matrix scalingResult = Matrix.CreateScale(scale);
             Matrix worldAdjustment = scalingResult * rotation;
             worldAdjustment.Translation = new Vector3(position.X, -position.Y, 0);
-            this._screen.TwinRender(_shipSpriteItemResourceIdx, 0, 0, 0, ref worldAdjustment, Color.White, 0, this._shadowVerts);
-            this._screen.AddEdge(renderer, this._shadowVerts);
+            this._screen.DrawTransformed(_shipSpriteItemResourceIdx, 0, 0, 0, ref worldAdjustment, Color.White, 0, this._shadowVerts);
+            this._screen.DrawNormalMapped(renderer, this._shadowVerts);
         }
 
         public void RemoveChild(UpdateContext context)

@@ -1,10 +1,11 @@
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Daldevio.Engine.Resources;
+using App.Input;
 
 namespace Lander
 {
-    public sealed class UiSpriteAtlas : IPhysicsWorld
+    public sealed class UiSpriteAtlas : SpriteMapRenderer
     {
         private const int TypeCount = 11;
 
@@ -23,8 +24,8 @@ namespace Lander
 
         public override void LoadContent(GraphicsDevice device, ContentManager content)
         {
-            SpriteResource = content.Load<SpriteMapResource>("Images/UIAtlas");
-            Atlas = new MenuView(base.GetSpriteMap(), SpriteNames);
+            spriteMapResource = content.Load<SpriteMapResource>("Images/UIAtlas");
+            spriteSheet = new SpriteSheet(base.get_MapResource(), SpriteNames);
         }
 
         public enum SpriteTypes

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using Daldevio.Engine.Resources;
 using Microsoft.Xna.Framework;
+using ParticleBatch = App.Input.TexturedSpriteBatch;
+using RenderContext2 = App.Input.BatchContext;
+using ScaleRange = Geometry.FloatRange;
+using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
 {
@@ -54,9 +58,9 @@ namespace Lander
             // create sprite batch
             int iTotalCount = emitter.GetTotalCount();
             this.m_ParticleBatch = new ParticleBatch(emitter.Context, iTotalCount * 6);
-            this.m_ParticleBatch.SetTexture(emitter.SpriteMap.SpriteMap);
-            this.m_ParticleBatch.DepthStencilState = DepthStencilState.DepthRead;
-            this.m_ParticleBatch.BlendState = BlendState.NonPremultiplied;
+            this.m_ParticleBatch.Texture = emitter.SpriteMap.SpriteMap;
+            this.m_ParticleBatch.DepthState = DepthStencilState.DepthRead;
+            this.m_ParticleBatch.Blend = BlendState.NonPremultiplied;
 
             // create the item
 
@@ -90,7 +94,7 @@ namespace Lander
                         ref _Orientation, _mycolor, i * 6, _AllVert);
                 }
 
-                this.m_ParticleBatch.AddVertices(_AllVert);
+                this.m_ParticleBatch.AppendTriangles(_AllVert);
             }
 
 
@@ -98,45 +102,45 @@ namespace Lander
                 new Vector3(_iWidthPos * emitter.HalfWidth * 2, _iHeightPos * emitter.HalfHeight * 2,
                     s_fBaseZOffset));
 
-            this.m_ParticleBatch.Transform(ref zOffsetMatrix);
+            this.m_ParticleBatch.SetWorld(ref zOffsetMatrix);
         }
 
         static float s_fBaseZOffset = -0.25f;
 
         public void Draw()
         {
-            this.m_ParticleBatch.Draw();
+            this.m_ParticleBatch.Flush();
         }
 
         internal void PushFrom(Vector2 deviceVector, float edgeDeltaX, float edgeDeltaY)
         {
-            Matrix _currentMatrix = this.m_ParticleBatch.GetTransform();
+            Matrix _currentMatrix = this.m_ParticleBatch.GetWorldMatrix();
 
             Vector3 _currentVec = _currentMatrix.Translation;
             Vector3 _tempVec = _currentVec;
 
 
-            if (Easing.WithInRangeMax(deviceVector.X, _currentVec.X, _currentVec.X + edgeDeltaX))
+            if (ScalarMath.IsCloserThan(deviceVector.X, _currentVec.X, _currentVec.X + edgeDeltaX))
             {
                 _tempVec.X = _currentVec.X + edgeDeltaX;
             }
-            if (Easing.WithInRangeMax(deviceVector.X, _currentVec.X, _currentVec.X - edgeDeltaX))
+            if (ScalarMath.IsCloserThan(deviceVector.X, _currentVec.X, _currentVec.X - edgeDeltaX))
             {
                 _tempVec.X = _currentVec.X - edgeDeltaX;
             }
 
-            if (Easing.WithInRangeMax(deviceVector.Y, _currentVec.Y, _currentVec.Y + edgeDeltaY))
+            if (ScalarMath.IsCloserThan(deviceVector.Y, _currentVec.Y, _currentVec.Y + edgeDeltaY))
             {
                 _tempVec.Y = _currentVec.Y + edgeDeltaY;
             }
-            if (Easing.WithInRangeMax(deviceVector.Y, _currentVec.Y, _currentVec.Y - edgeDeltaY))
+            if (ScalarMath.IsCloserThan(deviceVector.Y, _currentVec.Y, _currentVec.Y - edgeDeltaY))
             {
                 _tempVec.Y = _currentVec.Y - edgeDeltaY;
             }
 
             _currentMatrix.Translation = _tempVec;
 
-            this.m_ParticleBatch.Transform(ref _currentMatrix);
+            this.m_ParticleBatch.SetWorld(ref _currentMatrix);
         }
     }
 }

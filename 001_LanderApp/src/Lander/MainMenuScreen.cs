@@ -4,13 +4,15 @@ using FarseerPhysics.DemoBaseXNA.ScreenSystem;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using App.Input;
+using PointerEventArgs = App.Input.ButtonBinding;
 
 namespace Lander
 {
     public sealed class MainMenuScreen : GameMenuScreen
     {
-        private Background _background;
-        private ContentManager2 _text;
+        private TransformMenu _background;
+        private RevealingText _text;
         private Sprite _playButton;
         private Sprite _cancelButton;
 
@@ -19,16 +21,16 @@ namespace Lander
         {
             GameSession session = GameSession.Instance;
 
-            _background = new Background(session.GetRenderContext(), 1, session.GetBackgroundRenderer());
-            _background.SetScreenSize(new Rectangle(0, 0, 800, 480));
+            _background = new TransformMenu(session.GetRenderContext(), 1, session.GetBackgroundRenderer());
+            _background.Bounds = new Rectangle(0, 0, 800, 480);
 
-            _text = _background.CreateTextRender(0, 0, Color.White, 24, 0, 0);
-            _text.HasShadow = true;
+            _text = _background.AddOverlay(0, 0, Color.White, 24, 0, 0);
+            _text.AutoWrap = true;
             _text.SetText(text);
-            _text.Alignment = TextAlignment.Middle;
+            _text.Scale = SortOrder.Descending;
 
             _text.Position = new Vector2(640, 270);
-            _text.MaxLetterCount = 20;
+            _text.LineSpacing = 20;
 
             this.TransitionOnTime = TimeSpan.FromSeconds(0.2);
             this.TransitionOffTime = TimeSpan.FromSeconds(0.2);
@@ -57,7 +59,7 @@ namespace Lander
 
         void Play(PlayerIndex playerIndex)
         {
-            GameSession.Instance.GetAudioManager().PlaySound_CoinPortalUse();
+            GameSession.Instance.GetAudioManager().PlayFeedbackOne();
 
             if (Played != null)
                 Played(this, new PlayerIndexEventArgs(playerIndex));
@@ -67,7 +69,7 @@ namespace Lander
 
         void Cancel(PlayerIndex playerIndex)
         {
-            GameSession.Instance.GetAudioManager().PlaySound_MenuBack();
+            GameSession.Instance.GetAudioManager().PlayFeedbackTwo();
 
             if (Cancelled != null)
                 Cancelled(this, new PlayerIndexEventArgs(playerIndex));
@@ -94,10 +96,10 @@ namespace Lander
             if (input.CurrentMouseState.LeftButton == ButtonState.Pressed &&
                  input.LastMouseState.LeftButton == ButtonState.Released)
             {
-                PickResult result = null;
+                InputElement result = null;
                 float x = input.CurrentMouseState.X;
                 float y = input.CurrentMouseState.Y;
-                _background.OnInput(PlayerIndex.One, x, y, Buttons.A, ref result);
+                _background.TryMoveFocus(PlayerIndex.One, x, y, Buttons.A, ref result);
             }
         }
 
@@ -107,27 +109,27 @@ namespace Lander
             SpriteRenderer renderer = session.GetRenderContext();
 
             Matrix projection = Matrix.Identity;
-            renderer.Projection(session.GetSecondaryTarget().GetProjection(), ref projection);
+            renderer.Begin((RenderContext)session.GetSecondaryTarget().GetCamera(), ref projection);
 
-            _background.Draw(PlayerIndex.One, 0, ScreenManager.GraphicsDevice, gameTime);
-            session.GetRenderContext().Reset();
+            _background.DrawLayer(PlayerIndex.One, 0, ScreenManager.GraphicsDevice, gameTime);
+            session.GetRenderContext().End();
 
             base.Draw(gameTime);
         }
 
         void PlayClicked(Sprite sender, PointerEventArgs e)
         {
-            Play(e.PlayerIndex);
+            Play(e.Player);
         }
 
         void CancelClicked(Sprite sender, PointerEventArgs e)
         {
-            Cancel(e.PlayerIndex);
+            Cancel(e.Player);
         }
 
         void StartClicked(Sprite sender, PointerEventArgs e)
         {
-            Play(e.PlayerIndex);
+            Play(e.Player);
         }
     }
 }

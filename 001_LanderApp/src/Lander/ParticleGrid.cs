@@ -1,6 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Daldevio.Engine.Resources;
+using RenderContext2 = App.Input.BatchContext;
+using ScaleRange = Geometry.FloatRange;
 
 namespace Lander
 {

@@ -7,10 +7,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using App.Input;
 
 namespace Lander
 {
-    internal sealed class PauseMenuScreen : IPhysicsWorld
+    internal sealed class PauseMenuScreen : SpriteMapRenderer
     {
         public enum SpriteTypes
         {
@@ -40,8 +41,8 @@ namespace Lander
 
         public override void LoadContent(GraphicsDevice device, ContentManager content)
         {
-            this.SpriteMap = content.Load<SpriteMapResource>("PauseMenuAtlas");
-            this.View = new MenuView(base.GetSpriteMap(), PauseMenuScreen.ItemNames);
+            this.spriteMapResource = content.Load<SpriteMapResource>("PauseMenuAtlas");
+            this.spriteSheet = new SpriteSheet(base.get_MapResource(), PauseMenuScreen.ItemNames);
         }
     }
 }

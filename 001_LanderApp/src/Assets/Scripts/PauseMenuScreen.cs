@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System;
+using App.Input;
 
 namespace Lander
 {
@@ -16,7 +17,7 @@ namespace Lander
 
         private Sprite titleSprite;
 
-        private ContentManager2 pressStartLabel;
+        private RevealingText pressStartLabel;
 
         public bool IsPaused;
 
@@ -28,7 +29,7 @@ namespace Lander
 
         private float pulseMin = 0.5f;
 
-        public TitleScreen() : base((IPhysicsWorld)GameSession.Instance.GetHudRenderer(), 2)
+        public TitleScreen() : base((SpriteMapRenderer)GameSession.Instance.GetHudRenderer(), 2)
         {
             this.upperButton = this.CreateBody(5);
             this.upperButton.SetX(640);
@@ -37,22 +38,22 @@ namespace Lander
             this.lowerButton.SetX(640);
             this.lowerButton.SetY(520);
             this.titleSprite = this.CreateBody(6, 1);
-            this.pressStartLabel = ((TextFactory)this.world).CreateText(0, 1, Color.White, 30, 0, 0);
+            this.pressStartLabel = ((MenuBase)this.world).AddOverlay(0, 1, Color.White, 30, 0, 0);
             this.pressStartLabel.SetText("Press Start");
             this.pressStartLabel.Position = new Vector2(640f, 410f);
-            this.pressStartLabel.Alignment = TextAlignment.Center;
+            this.pressStartLabel.Scale = SortOrder.Descending;
         }
 
         public override void Draw(Microsoft.Xna.Framework.GameTime gameTime)
         {
-            this.pressStartLabel.IsVisible = this.IsPaused;
-            ((DrawableSprite)this.titleSprite).IsVisible = !this.IsPaused;
+            this.pressStartLabel.Visible = this.IsPaused;
+            ((Element)this.titleSprite).IsVisible = !this.IsPaused;
             if (this.IsPaused)
             {
                 Matrix transform = Matrix.CreateScale(this.pulseScale);
                 transform.M41 = 640f;
                 transform.M42 = 410f;
-                this.world.SetLayerTransform(1, ref transform);
+                this.world.SetTransform(1, ref transform);
                 this.pulseScale += this.pulseStep;
                 if (this.pulseScale > this.pulseMax)
                 {

@@ -5,6 +5,7 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using Microsoft.Xna.Framework;
+using Camera = Geometry.AABox2;
 
 namespace Lander
 {
@@ -77,7 +78,7 @@ namespace Lander
                 }
             }
             TerrainSettings settings = this.generator.GetSettings();
-            this.ViewTransform = Camera.FromBounds(this.GetOrigin(), new Vector2(this.GetOrigin().X + settings.Width, this.GetOrigin().Y + this.generator.GetMaxHeight()));
+            this.ViewTransform = Camera.FromMinMax(this.GetOrigin(), new Vector2(this.GetOrigin().X + settings.Width, this.GetOrigin().Y + this.generator.GetMaxHeight()));
         }
 
         [System.Runtime.CompilerServices.SpecialName]

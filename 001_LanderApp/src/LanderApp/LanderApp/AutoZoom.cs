@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
 {
@@ -79,7 +80,7 @@ namespace Lander
 			}
 
 			IsActive |= !settled;
-			current = Easing.Lerp(current, target, Smoothing);
+			current = ScalarMath.LerpClamped(current, target, Smoothing);
 
 			if (current < 0)
 			{
@@ -110,8 +111,8 @@ namespace Lander
 			}
 			wasActive = IsActive;
 
-			Velocity = Easing.Lerp(Velocity, TargetBlend, 0.3f);
-			Decay = Easing.Lerp(Decay, Weight, 0.2f);
+			Velocity = ScalarMath.LerpClamped(Velocity, TargetBlend, 0.3f);
+			Decay = ScalarMath.LerpClamped(Decay, Weight, 0.2f);
 			IsActive = false;
 		}
 

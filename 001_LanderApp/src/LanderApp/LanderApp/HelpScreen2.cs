@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Input;
 using Daldevio.LanderApp;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.GamerServices;
+using App.Input;
 
 namespace Lander
 {
@@ -44,7 +45,7 @@ namespace Lander
             MenuEntries.Add(landing);
             MenuEntries.Add(hud);
 
-            Layer = new Background(GameSession.Instance.GetRenderContext(), 1, (IPhysicsWorld)GameSession.Instance.GetTerrainRenderer());
+            Layer = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, (SpriteMapRenderer)GameSession.Instance.GetTerrainRenderer());
 
             landing_sprite = CreateSprite(HelpScreen.SpriteTypes.Landing, iw, ih);
             how_to_fly_sprite = CreateSprite(HelpScreen.SpriteTypes.HowToFly, iw, ih);
@@ -53,7 +54,7 @@ namespace Lander
             ShowSprite(objective_sprite);
 
             menub_sprite = CreateSprite(HelpScreen.SpriteTypes.MenuB, 640, 648);
-            ((DrawableSprite)menub_sprite).IsVisible = true;
+            ((Element)menub_sprite).IsVisible = true;
         }
 
         protected Sprite CreateSprite(HelpScreen.SpriteTypes spritename, int w, int h)
@@ -65,10 +66,10 @@ namespace Lander
         {
             if(last_sprite != null)
             {
-                ((DrawableSprite)last_sprite).IsVisible = false;
+                ((Element)last_sprite).IsVisible = false;
             }
             last_sprite = sprite;
-            ((DrawableSprite)sprite).IsVisible = true;
+            ((Element)sprite).IsVisible = true;
         }
 
         void objectiveMenuEntrySelected(object sender, PlayerIndexEventArgs e)

@@ -9,6 +9,8 @@ using Daldevio.LanderApp;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
+using PlaybackState = Geometry.CallbackArgs;
+using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
 {
@@ -22,7 +24,7 @@ namespace Lander
         static string queuedName = null;
         static bool queuedRepeat;
         static float targetworld;
-        static NodeLink<InputHandler> task = NodeLink<InputHandler>.GetTask();
+        static System.Threading.Tasks.Task task = Geometry.JobScheduler.EmptyHandle;
         static float volume = 0.3f;
         static float fadeAmount = 10f / 1000f;
         #region Known File Caches
@@ -106,7 +108,7 @@ namespace Lander
             {
                 if (instant < volume)
                 {
-                    instant = Easing.Clamp(instant += fadeAmount * gameTime.ElapsedGameTime.Milliseconds);
+                    instant = ScalarMath.Saturate(instant += fadeAmount * gameTime.ElapsedGameTime.Milliseconds);
                     try
                     {
                         MediaPlayer.Volume = instant;
@@ -119,7 +121,7 @@ namespace Lander
             }
             if (instant > 0)
             {
-                instant = Easing.Clamp(instant -= fadeAmount * gameTime.ElapsedGameTime.Milliseconds);
+                instant = ScalarMath.Saturate(instant -= fadeAmount * gameTime.ElapsedGameTime.Milliseconds);
                 try
                 {
                     MediaPlayer.Volume = instant;

@@ -8,6 +8,15 @@ using Microsoft.Xna.Framework.Content;
 using EngineCore;
 using EngineResources;
 using Microsoft.Xna.Framework.Graphics;
+using AudioEmitter = App.Input.Bounds;
+using DynamicAudioManager = Geometry.Node;
+using FxBeamRenderer = App.Input.BeamRenderer;
+using Guard = Geometry.Guard;
+using Logger = Geometry.TraceLog;
+using MessageBus = Geometry.PhasedDispatcher;
+using ParticleSystem = App.Input.GpuParticleRenderer;
+using RenderContext2 = App.Input.BatchContext;
+using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
 {
@@ -78,7 +87,7 @@ namespace Lander
         [System.Diagnostics.Conditional("LOGTIMES")]
         static void Log(string v)
         {
-            Logger.Write(v);
+            Logger.Log(v);
         }
 
         public static void Initialize2(Game game, GraphicsDeviceManager graphics, ContentManager content, MessageBus messageBus)
@@ -161,6 +170,14 @@ namespace Lander
             }
         }
 
+        public static void DrawBeams(App.Input.Camera camera)
+        {
+            for (int i = 0; i < fxBeamSystemCount; i++)
+            {
+                fxBeamSystems[i].DrawBeams(camera);
+            }
+        }
+
         internal static void Update(GameTime gameTime)
         {
             backgroundSound.Update(gameTime);
@@ -170,7 +187,7 @@ namespace Lander
         {
             for (int i = 0; i < FxParticleSystemCount; i++)
             {
-                fxParticleSystems[i].Clear();
+                fxParticleSystems[i].Reset();
             }
         }
 
@@ -183,7 +200,7 @@ namespace Lander
         {
             if (slot.Value != NoSlot)
             {
-                SoundVoice current = fxSounds.Items[slot.Value];
+                SoundVoice current = fxSounds.items[slot.Value];
                 if (current.Effect == audio && !current.Finished)
                 {
                     current.Update(ref emitter);
@@ -200,7 +217,7 @@ namespace Lander
 
             if (slot.Value == NoSlot)
             {
-                if (fxSounds.Count + 1 >= fxSounds.Capacity)
+                if (fxSounds.Count + 1 >= fxSounds.items.Length)
                     return;
 
                 slot.Value = fxSounds.Allocate();
@@ -212,7 +229,7 @@ namespace Lander
             if (voice == null)
             {
                 voice = new SoundVoice(slot.Value, audio, ref emitter);
-                fxSounds.Items[slot.Value] = voice;
+                fxSounds.items[slot.Value] = voice;
                 return;
             }
 
@@ -223,7 +240,7 @@ namespace Lander
         {
             if (slot.Value != NoSlot)
             {
-                SoundVoice voice = fxSounds.Items[slot.Value];
+                SoundVoice voice = fxSounds.items[slot.Value];
                 voice.RequestStop();
                 slot.Value = NoSlot;
             }
@@ -236,7 +253,7 @@ namespace Lander
 
         internal static void SetLoopDelay(ref SlotId slot, float seconds)
         {
-            SoundVoice voice = fxSounds.Items[slot.Value];
+            SoundVoice voice = fxSounds.items[slot.Value];
             voice.SetLoopDelay(seconds);
         }
 
@@ -245,13 +262,13 @@ namespace Lander
             if (slot.Value == NoSlot)
                 return false;
 
-            SoundVoice voice = fxSounds.Items[slot.Value];
+            SoundVoice voice = fxSounds.items[slot.Value];
             return !voice.Finished;
         }
 
         internal static void SetPaused(ref SlotId slot, bool paused)
         {
-            SoundVoice voice = fxSounds.Items[slot.Value];
+            SoundVoice voice = fxSounds.items[slot.Value];
             voice.Paused = paused;
         }
 
@@ -267,8 +284,8 @@ namespace Lander
 
             public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
             {
-                fxParticleSystems[(int)FxParticleSystem.Exhaust01xHeat].Emit(ref emitter, HeatParticles);
-                fxParticleSystems[(int)FxParticleSystem.Exhaust01xSmoke].Emit(ref emitter, SmokeParticles);
+                fxParticleSystems[(int)FxParticleSystem.Exhaust01xHeat].EmitMany(ref emitter, HeatParticles);
+                fxParticleSystems[(int)FxParticleSystem.Exhaust01xSmoke].EmitMany(ref emitter, SmokeParticles);
             }
         }
 
@@ -278,7 +295,7 @@ namespace Lander
 
             public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
             {
-                fxParticleSystems[(int)FxParticleSystem.Exhaust02xHeat].Emit(ref emitter, HeatParticles);
+                fxParticleSystems[(int)FxParticleSystem.Exhaust02xHeat].EmitMany(ref emitter, HeatParticles);
             }
         }
 
@@ -289,8 +306,8 @@ namespace Lander
 
             public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
             {
-                fxParticleSystems[(int)FxParticleSystem.Explosion].Emit(ref emitter, ExplosionParticles);
-                fxParticleSystems[(int)FxParticleSystem.ExplosionSmoke].Emit(ref emitter, SmokeParticles);
+                fxParticleSystems[(int)FxParticleSystem.Explosion].EmitMany(ref emitter, ExplosionParticles);
+                fxParticleSystems[(int)FxParticleSystem.ExplosionSmoke].EmitMany(ref emitter, SmokeParticles);
                 Play(ref slot, FxAudio.Explosion, ref emitter);
             }
         }
@@ -302,8 +319,8 @@ namespace Lander
 
             public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
             {
-                fxParticleSystems[(int)FxParticleSystem.Explosion].Emit(ref emitter, ExplosionParticles);
-                fxParticleSystems[(int)FxParticleSystem.ExplosionSmoke].Emit(ref emitter, SmokeParticles);
+                fxParticleSystems[(int)FxParticleSystem.Explosion].EmitMany(ref emitter, ExplosionParticles);
+                fxParticleSystems[(int)FxParticleSystem.ExplosionSmoke].EmitMany(ref emitter, SmokeParticles);
             }
         }
 
@@ -363,7 +380,7 @@ namespace Lander
                     {
                         ushort handle = killedSoundList[i];
                         soundList.Remove(handle);
-                        fxSounds.Free(handle);
+                        fxSounds.Release(handle);
                     }
 
                     Zip(soundBuffer, singleBuffer);
@@ -538,7 +555,7 @@ namespace Lander
                 stopRequested = false;
                 Effect = effect;
                 AudioResource resource = samples[(int)Effect];
-                volume = emitter.Volume * emitter.Volume;
+                volume = emitter.Radius * emitter.Radius;
                 previousVolume = 0f;
                 position = 0;
                 loopDelay = resource.LoopDelay;
@@ -553,11 +570,11 @@ namespace Lander
             internal void Update(ref AudioEmitter emitter)
             {
                 if (paused)
-                    fade = Easing.Clamp01(fade - FadeStep);
+                    fade = ScalarMath.Saturate(fade - FadeStep);
                 else
-                    fade = Easing.Clamp01(fade + FadeStep);
+                    fade = ScalarMath.Saturate(fade + FadeStep);
 
-                volume = emitter.Volume * emitter.Volume * fade;
+                volume = emitter.Radius * emitter.Radius * fade;
             }
 
             internal bool Mix(AudioMixer mixer)

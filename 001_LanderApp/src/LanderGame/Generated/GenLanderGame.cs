@@ -14,24 +14,24 @@ namespace Lander
         public const int ReferenceHeight = 648;
         public static int DefaultScale = 100;
     }
-    internal sealed class TintedLayer : ContentManager2
+    internal sealed class TintedLayer : global::App.Input.RevealingText
     {
-        public TintedLayer(LayerHost host, global::System.Int32 x, global::System.Int32 y, global::Microsoft.Xna.Framework.Color color, global::System.Byte alpha, global::System.Int64 start, global::System.Int64 end)
+        public TintedLayer(global::App.Input.ISpriteBatch host, global::System.Int32 x, global::System.Int32 y, global::Microsoft.Xna.Framework.Color color, global::System.Byte alpha, global::System.Int64 start, global::System.Int64 end)
             : base(host, x, y, color, alpha, end, end)
         {
         }
     }
     public sealed class TerrainDecal : global::System.IDisposable
     {
-        public TerrainDecal(RenderContext2 context, global::Microsoft.Xna.Framework.Graphics.Texture2D texture, global::FarseerPhysics.Dynamics.World world, TerrainSettings settings, global::System.Int32 index, global::System.Int32 seed)
+        public TerrainDecal(global::App.Input.BatchContext context, global::Microsoft.Xna.Framework.Graphics.Texture2D texture, global::FarseerPhysics.Dynamics.World world, TerrainSettings settings, global::System.Int32 index, global::System.Int32 seed)
         {
             terrainBody = new global::Lander.TerrainBody(world, settings, index, this, seed);
             global::Lander.TerrainDecal.DecalRequest request = new global::Lander.TerrainDecal.DecalRequest();
             request.Body = context;
             request.Texture = texture;
-            GameSession.Instance.GetInputHandler().Schedule(InputHandler.Deferred, new ScheduleCallback(this.OnBuildRequested), 0u, request);
+            GameSession.Instance.GetInputHandler().Enqueue(global::Geometry.JobScheduler.EmptyHandle, new global::Geometry.JobCompletedHandler(this.OnBuildRequested), 0u, request);
         }
-        private void OnBuildRequested(global::System.UInt32 id, PlaybackState state)
+        private void OnBuildRequested(global::System.UInt32 id, global::Geometry.CallbackArgs state)
         {
             global::Lander.TerrainDecal.DecalRequest request = (global::Lander.TerrainDecal.DecalRequest)state;
             this.BuildFill(request.Body, request.Texture);
@@ -44,12 +44,12 @@ namespace Lander
             {
                 return;
             }
-            this.fillBatch.Render();
-            this.edgeBatch.Render();
+            this.fillBatch.Flush();
+            this.edgeBatch.Flush();
         }
         public void Dispose()
         {
-            global::Lander.Guard.IsTrue(this.IsBuilt);
+            global::Geometry.Guard.AssertTrue(this.IsBuilt);
             this.terrainBody.Dispose();
             global::Lander.TerrainDecal.FillBatchPool.Add(this.fillBatch);
             global::Lander.TerrainDecal.EdgeBatchPool.Add(this.edgeBatch);
@@ -87,30 +87,30 @@ namespace Lander
                 return false;
             }
             global::System.Int32 pick = random.Next(candidateCount);
-            global::FarseerPhysics.Common.Vertices segment = this.terrainBody.GetGenerator().Segments[this.sortedSegments[pick].Index];
+            global::FarseerPhysics.Common.Vertices segment = this.terrainBody.GetGenerator().Polygons[this.sortedSegments[pick].Index];
             point = (segment[0] + segment[3]) * 0.5f;
             point = point + this.terrainBody.GetOrigin();
             return true;
         }
-        private void BuildFill(RenderContext2 context, global::Microsoft.Xna.Framework.Graphics.Texture2D texture)
+        private void BuildFill(global::App.Input.BatchContext context, global::Microsoft.Xna.Framework.Graphics.Texture2D texture)
         {
-            global::System.Collections.Generic.List<global::FarseerPhysics.Common.Vertices> segments = this.terrainBody.GetGenerator().Segments;
+            global::System.Collections.Generic.List<global::FarseerPhysics.Common.Vertices> segments = this.terrainBody.GetGenerator().Polygons;
             global::System.Int32 count = segments.Count;
             if (global::Lander.TerrainDecal.FillBatchPool.Count > 0)
             {
                 this.fillBatch = global::Lander.TerrainDecal.FillBatchPool[global::Lander.TerrainDecal.FillBatchPool.Count - 1];
                 global::Lander.TerrainDecal.FillBatchPool.RemoveAt(global::Lander.TerrainDecal.FillBatchPool.Count - 1);
-                this.fillBatch.Reset(context.GraphicsDevice, count * 2);
+                this.fillBatch.Resize(context.GraphicsDevice, count * 2);
             }
             else
             {
-                this.fillBatch = new global::ParticleBatch(context, count * 2);
-                ((global::BatchBase)this.fillBatch).SamplerState = global::Microsoft.Xna.Framework.Graphics.SamplerState.LinearWrap;
-                ((global::BatchBase)this.fillBatch).DepthStencilState = global::Microsoft.Xna.Framework.Graphics.DepthStencilState.Default;
+                this.fillBatch = new global::App.Input.TexturedSpriteBatch(context, count * 2);
+                ((global::App.Input.RenderableBase)this.fillBatch).Sampler = global::Microsoft.Xna.Framework.Graphics.SamplerState.LinearWrap;
+                ((global::App.Input.RenderableBase)this.fillBatch).DepthState = global::Microsoft.Xna.Framework.Graphics.DepthStencilState.Default;
             }
             global::Microsoft.Xna.Framework.Vector2 origin = this.terrainBody.GetOrigin();
             global::Microsoft.Xna.Framework.Matrix world = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(new global::Microsoft.Xna.Framework.Vector3(origin, global::Lander.TerrainDecal.DepthOffset));
-            ((global::BatchBase)this.fillBatch).SetWorld(ref world);
+            ((global::App.Input.RenderableBase)this.fillBatch).SetWorld(ref world);
             global::Microsoft.Xna.Framework.Graphics.VertexPositionColorTexture[] vertices = new global::Microsoft.Xna.Framework.Graphics.VertexPositionColorTexture[count * 4];
             global::System.Int32 vertexIndex = 0;
             global::System.Single textureScale = 0.03f;
@@ -158,32 +158,32 @@ namespace Lander
                 vertices[topRightIndex].Color = global::Microsoft.Xna.Framework.Color.White;
                 vertexIndex += 4;
             }
-            ((global::IVertexSink)this.fillBatch).SetVertices(vertices);
-            this.fillBatch.SetTexture(texture);
-            global::Lander.Guard.NotNull(texture);
+            this.fillBatch.AppendQuads(vertices);
+            this.fillBatch.Texture = texture;
+            global::Geometry.Guard.NotNull(texture);
             entries.Sort(global::Lander.TerrainDecal.CompareByKey);
             this.sortedSegments = entries.ToArray();
         }
-        private void BuildEdge(RenderContext2 context)
+        private void BuildEdge(global::App.Input.BatchContext context)
         {
-            global::System.Collections.Generic.List<global::FarseerPhysics.Common.Vertices> segments = this.terrainBody.GetGenerator().Segments;
+            global::System.Collections.Generic.List<global::FarseerPhysics.Common.Vertices> segments = this.terrainBody.GetGenerator().Polygons;
             global::System.Int32 count = segments.Count;
             if (global::Lander.TerrainDecal.EdgeBatchPool.Count > 0)
             {
                 this.edgeBatch = global::Lander.TerrainDecal.EdgeBatchPool[global::Lander.TerrainDecal.EdgeBatchPool.Count - 1];
                 global::Lander.TerrainDecal.EdgeBatchPool.RemoveAt(global::Lander.TerrainDecal.EdgeBatchPool.Count - 1);
-                this.edgeBatch.Reset(context.GraphicsDevice, count * 2);
+                this.edgeBatch.Resize(context.GraphicsDevice, count * 2);
             }
             else
             {
-                this.edgeBatch = new global::ParticleBatch(context, count * 2);
-                ((global::BatchBase)this.edgeBatch).SamplerState = global::Microsoft.Xna.Framework.Graphics.SamplerState.LinearWrap;
-                ((global::BatchBase)this.edgeBatch).DepthStencilState = global::Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
-                ((global::BatchBase)this.edgeBatch).BlendState = global::Microsoft.Xna.Framework.Graphics.BlendState.NonPremultiplied;
+                this.edgeBatch = new global::App.Input.TexturedSpriteBatch(context, count * 2);
+                ((global::App.Input.RenderableBase)this.edgeBatch).Sampler = global::Microsoft.Xna.Framework.Graphics.SamplerState.LinearWrap;
+                ((global::App.Input.RenderableBase)this.edgeBatch).DepthState = global::Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
+                ((global::App.Input.RenderableBase)this.edgeBatch).Blend = global::Microsoft.Xna.Framework.Graphics.BlendState.NonPremultiplied;
             }
             global::Microsoft.Xna.Framework.Vector2 origin = this.terrainBody.GetOrigin();
             global::Microsoft.Xna.Framework.Matrix world = global::Microsoft.Xna.Framework.Matrix.CreateTranslation(new global::Microsoft.Xna.Framework.Vector3(origin, global::Lander.TerrainDecal.DepthOffset));
-            ((global::BatchBase)this.edgeBatch).SetWorld(ref world);
+            ((global::App.Input.RenderableBase)this.edgeBatch).SetWorld(ref world);
             global::Microsoft.Xna.Framework.Graphics.VertexPositionColorTexture[] vertices = new global::Microsoft.Xna.Framework.Graphics.VertexPositionColorTexture[count * 4];
             global::System.Int32 vertexIndex = 0;
             global::System.Single textureScale = 0.03f;
@@ -277,9 +277,9 @@ namespace Lander
                 vertices[topRightIndex].Color = new global::Microsoft.Xna.Framework.Color(255, 255, 255, 255);
                 vertexIndex += 4;
             }
-            ((global::IVertexSink)this.edgeBatch).SetVertices(vertices);
-            global::Lander.Guard.NotNull(GameSession.Instance.GetSurfaceTexture());
-            this.edgeBatch.SetTexture(GameSession.Instance.GetSurfaceTexture());
+            this.edgeBatch.AppendQuads(vertices);
+            global::Geometry.Guard.NotNull(GameSession.Instance.GetSurfaceTexture());
+            this.edgeBatch.Texture = GameSession.Instance.GetSurfaceTexture();
         }
         private static global::System.Int32 CompareByKey(global::Lander.TerrainDecal.SortEntry first, global::Lander.TerrainDecal.SortEntry second)
         {
@@ -294,11 +294,11 @@ namespace Lander
             return -1;
         }
         private static global::System.Single DepthOffset = 0.1f;
-        private static global::System.Collections.Generic.List<global::ParticleBatch> FillBatchPool = new global::System.Collections.Generic.List<global::ParticleBatch>();
-        private static global::System.Collections.Generic.List<global::ParticleBatch> EdgeBatchPool = new global::System.Collections.Generic.List<global::ParticleBatch>();
+        private static global::System.Collections.Generic.List<global::App.Input.TexturedSpriteBatch> FillBatchPool = new global::System.Collections.Generic.List<global::App.Input.TexturedSpriteBatch>();
+        private static global::System.Collections.Generic.List<global::App.Input.TexturedSpriteBatch> EdgeBatchPool = new global::System.Collections.Generic.List<global::App.Input.TexturedSpriteBatch>();
         private global::Lander.TerrainBody terrainBody;
-        private global::ParticleBatch fillBatch;
-        private global::ParticleBatch edgeBatch;
+        private global::App.Input.TexturedSpriteBatch fillBatch;
+        private global::App.Input.TexturedSpriteBatch edgeBatch;
         private static global::System.Single EdgeOffset = 0.4f;
         private static global::System.Single EdgeWidth = 3f;
         private global::Lander.TerrainDecal.SortEntry[] sortedSegments;
@@ -314,9 +314,9 @@ namespace Lander
             public global::System.Int32 Index;
             public global::System.Single Key;
         }
-        private sealed class DecalRequest : global::Lander.PlaybackState, global::System.IDisposable
+        private sealed class DecalRequest : global::Geometry.CallbackArgs, global::System.IDisposable
         {
-            public RenderContext2 Body;
+            public global::App.Input.BatchContext Body;
             public global::Microsoft.Xna.Framework.Graphics.Texture2D Texture;
             public DecalRequest()
                 : base()

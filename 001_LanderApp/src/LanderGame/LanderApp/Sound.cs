@@ -1,3 +1,5 @@
+using AudioEmitter = App.Input.Bounds;
+
 namespace Lander
 {
 	/// <summary>
@@ -64,26 +66,26 @@ namespace Lander
 			}
 		}
 
-		internal void TriggerEffect(int index, GamePhase phase, ref AudioEmitter emitter)
+		internal void Activate(int index, GamePhase phase, ref AudioEmitter emitter)
 		{
 			EffectsManager.TriggerEffect(ref Slots[index], phase, ref emitter);
 		}
 
-		internal void TriggerEffect(int index, EffectsManager.FxAudio effect, AudioEmitter emitter)
+		internal void Activate(int index, EffectsManager.FxAudio effect, AudioEmitter emitter)
 		{
-			EffectsManager.PlayEffect(ref Slots[index], effect, ref emitter);
+			EffectsManager.Play(ref Slots[index], effect, ref emitter);
 		}
 
-		internal void TriggerEffect(int index, EffectsManager.FxAudio effect, ref AudioEmitter emitter)
+		internal void Activate(int index, EffectsManager.FxAudio effect, ref AudioEmitter emitter)
 		{
-			EffectsManager.PlayEffect(ref Slots[index], effect, ref emitter);
+			EffectsManager.Play(ref Slots[index], effect, ref emitter);
 		}
 
-		internal void TriggerEffect(int index, EffectsManager.FxAudio effect, float volume)
+		internal void Activate(int index, EffectsManager.FxAudio effect, float volume)
 		{
 			AudioEmitter emitter = default(AudioEmitter);
-			emitter.Volume = volume;
-			EffectsManager.PlayEffect(ref Slots[index], effect, ref emitter);
+			emitter.Radius = volume;
+			EffectsManager.Play(ref Slots[index], effect, ref emitter);
 		}
 
 		internal void SetVolume(int index, float volume)

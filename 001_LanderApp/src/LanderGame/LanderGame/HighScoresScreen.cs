@@ -24,7 +24,7 @@ namespace Lander
 		bool highScoresReady;
 		int highScoresMode;
 		Sprite background;
-		FileStore<HighScoreData> highScoreStore;
+		Geometry.StorageRequest<HighScoreData> highScoreStore;
 		int listOffset;
 
 		// One row per shown score.
@@ -75,7 +75,7 @@ namespace Lander
 		/// <summary>
 		/// Resets the high scores.
 		/// </summary>
-		public void Reload()
+		public void ResetScores()
 		{
 			highScoreData = new HighScoreData();
 			highScoreData.Initialize();
@@ -160,21 +160,21 @@ namespace Lander
 
 		private bool UpdateHighScores(bool waitForLoad)
 		{
-			IStorageResult<HighScoreData> result = highScoreStore;
-			if (!result.IsComplete())
+			Geometry.XmlDataSlot<HighScoreData> result = highScoreStore;
+			if (!result.IsLoaded)
 			{
-				if (!waitForLoad || !highScoreStore.IsPending())
+				if (!waitForLoad || !highScoreStore.IsBusy)
 				{
 					return false;
 				}
-				result.GetWaitHandle().WaitOne();
+				result.LoadedEvent.WaitOne();
 			}
 			var newHighScoreData = result.Data;
 			if (newHighScoreData != null && newHighScoreData.HighScores != null && newHighScoreData.HighScores.Count == 4)
 			{
 				highScoreData = newHighScoreData;
 			}
-			highScoreStore.Clear();
+			highScoreStore.Reset2();
 
 			if (highScoreData == null)
 			{
@@ -188,7 +188,7 @@ namespace Lander
 		/// Tests whether a given score should appear in the highscore list
 		/// of the current mode and, if asked to, stores it there.
 		/// </summary>
-		public bool TryAddScore(int score, bool saveScore)
+		public bool Submit(int score, bool saveScore)
 		{
 			if (score <= 0)
 			{
@@ -219,7 +219,7 @@ namespace Lander
 
 			if (saveScore)
 			{
-				LicenseInfo gamer = GameSession.Instance.GetDelayedAction().GetPlayerInfo(GameSession.Instance.optionalPlayer.Value);
+				App.Input.GamerStorageManager gamer = GameSession.Instance.GetDelayedAction().GetSlot(GameSession.Instance.optionalPlayer.Value);
 				string playerName;
 				if (gamer != null && gamer.Gamer != null)
 				{
@@ -262,14 +262,14 @@ namespace Lander
 			{
 				return;
 			}
-			highScoreStore.Save(GameSession.Instance.GetInputHandler(), highScoreData, filename);
+			highScoreStore.BeginSave(GameSession.Instance.GetInputHandler(), highScoreData, filename);
 		}
 		#endregion
 
 		/// <summary>
 		/// Check the current high score (eg game beat current top)
 		/// </summary>
-		internal bool IsHighScore(int newTimeScore)
+		internal bool IsNewHighScore(int newTimeScore)
 		{
 			if (newTimeScore <= 0)
 			{
@@ -295,48 +295,48 @@ namespace Lander
 
 		internal void BeginLoad()
 		{
-			highScoreStore = new FileStore<HighScoreData>(GameSession.Instance.GetProgressTracker(), GameSession.Instance.SaveDataFolder);
-			highScoreStore.Load(GameSession.Instance.GetInputHandler(), filename);
+			highScoreStore = new Geometry.StorageRequest<HighScoreData>(GameSession.Instance.GetProgressTracker(), GameSession.Instance.SaveDataFolder);
+			highScoreStore.BeginLoad(GameSession.Instance.GetInputHandler(), filename);
 		}
 
 		#region Local type
 		private sealed class HighScoreRow
 		{
-			public HighScoreRow(TextFactory factory)
+			public HighScoreRow(App.Input.MenuBase factory)
 			{
-				RankEntry = factory.CreateText(0, 1, Color.White, 6, 0, 0);
-				ScoreEntry = factory.CreateText(0, 1, Color.White, 20, 0, 0);
-				NameEntry = factory.CreateText(0, 1, Color.White, 20, 0, 0);
+				RankEntry = factory.AddOverlay(0, 1, Color.White, 6, 0, 0);
+				ScoreEntry = factory.AddOverlay(0, 1, Color.White, 20, 0, 0);
+				NameEntry = factory.AddOverlay(0, 1, Color.White, 20, 0, 0);
 			}
 
 			public void SetValues(int listIndex, int rank, int score, string name)
 			{
-				NameEntry.IsVisible = true;
+				NameEntry.Visible = true;
 
 				int top = 170 + listIndex * 40;
 
 				RankEntry.Position = new Vector2(700f, top);
 				ScoreEntry.Position = new Vector2(1152f, top);
-				ScoreEntry.TextAlignment = TextAlignment.Right;
+				ScoreEntry.Scale = App.Input.SortOrder.Unsorted;
 				NameEntry.Position = new Vector2(450f, top);
 
-				RankEntry.IsVisible = false;
+				RankEntry.Visible = false;
 				RankEntry.SetText(rank.ToString());
 				ScoreEntry.SetText(score.ToString());
 				NameEntry.SetText(name);
-				ScoreEntry.IsVisible = score > 0;
+				ScoreEntry.Visible = score > 0;
 			}
 
 			public void Hide()
 			{
-				ScoreEntry.IsVisible = false;
-				NameEntry.IsVisible = false;
-				RankEntry.IsVisible = false;
+				ScoreEntry.Visible = false;
+				NameEntry.Visible = false;
+				RankEntry.Visible = false;
 			}
 
-			public TextLabel RankEntry;
-			public TextLabel ScoreEntry;
-			public TextLabel NameEntry;
+			public App.Input.RevealingText RankEntry;
+			public App.Input.RevealingText ScoreEntry;
+			public App.Input.RevealingText NameEntry;
 		}
 		#endregion
 	}

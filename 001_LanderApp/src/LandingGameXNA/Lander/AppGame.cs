@@ -61,7 +61,7 @@ namespace Lander
 		[Conditional("LOGTIMES")]
 		private void LogTime(string message)
 		{
-			Logger.Write(message);
+			Geometry.TraceLog.Log(message);
 		}
 
 		private void LoadAsync(object state)
@@ -104,7 +104,7 @@ namespace Lander
 					titleScreen = null;
 					ScreenManager.AddScreen(physicsTestScreen, GameSession.Instance.optionalPlayer);
 					ScreenManager.AddScreen(mainMenu, GameSession.Instance.optionalPlayer);
-					if (GameSession.Instance.GetStatistics().IsRestartPending())
+					if (GameSession.Instance.GetStatistics().IsRestartPending)
 					{
 						ScreenManager.AddScreen(GameSession.Instance.GetStatistics(), GameSession.Instance.optionalPlayer);
 						GameSession.Instance.IsActive = true;

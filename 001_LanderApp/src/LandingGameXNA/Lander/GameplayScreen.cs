@@ -3,22 +3,24 @@ using Microsoft.Xna.Framework.Input;
 using FarseerPhysics.DemoBaseXNA;
 using FarseerPhysics.DemoBaseXNA.ScreenSystem;
 using Daldevio.LanderApp;
+using App.Input;
+using Guard = Geometry.Guard;
 
 namespace Lander
 {
 	internal class GameplayScreen : GameScreen
 	{
-		protected Background world;
+		protected TransformMenu world;
 
-		protected GameplayScreen(IPhysicsWorld physics)
+		protected GameplayScreen(SpriteMapRenderer physics)
 		{
-			world = new Background(GameSession.Instance.GetRenderContext(), 1, physics);
+			world = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, physics);
 		}
 
-		protected GameplayScreen(IPhysicsWorld physics, int layerCount)
+		protected GameplayScreen(SpriteMapRenderer physics, int layerCount)
 		{
 			Guard.Assert(layerCount > 0);
-			world = new Background(GameSession.Instance.GetRenderContext(), layerCount, physics);
+			world = new TransformMenu(GameSession.Instance.GetRenderContext(), layerCount, physics);
 		}
 
 		protected static Vector2 LastCameraPosition;
@@ -27,7 +29,7 @@ namespace Lander
 
 		protected Sprite CreateBody(int type)
 		{
-			Sprite result = new Sprite((TextFactory)world, 0, type);
+			Sprite result = new Sprite((MenuBase)world, 0, type);
 			return result;
 		}
 
@@ -35,14 +37,14 @@ namespace Lander
 		{
 			if (layer >= 0)
 			{
-				bool condition = layer < ((TextFactory)world).GetLayerCount();
+				bool condition = layer < ((MenuBase)world).LayerCount;
 				Guard.Assert(condition);
 			}
 			else
 			{
 				Guard.Assert(false);
 			}
-			Sprite result = new Sprite((TextFactory)world, layer, type);
+			Sprite result = new Sprite((MenuBase)world, layer, type);
 			return result;
 		}
 
@@ -57,35 +59,35 @@ namespace Lander
 			ScreenManager.Camera.MaxPosition = new Vector2(10000f, 10000f);
 			ScreenManager.Camera.TargetPosition += CameraOffset;
 			LastCameraPosition = ScreenManager.Camera.Position;
-			session.GetStarField().Update(LastCameraPosition);
+			session.GetStarField().Push(LastCameraPosition);
 		}
 
 		public override void Draw(GameTime gameTime)
 		{
 			GameSession session = GameSession.Instance;
-			RenderContext modelViewMatrix = session.GetPrimaryTarget().CreateContext();
+			RenderContext modelViewMatrix = (RenderContext)session.GetPrimaryTarget().GetCamera();
 			modelViewMatrix.Projection = Camera2D.Projection;
 			modelViewMatrix.View = Camera2D.View;
-			modelViewMatrix.UpdateMatrices();
-			modelViewMatrix.GameTime = gameTime;
-			session.GetUpdateContext().GameTime = gameTime;
+			modelViewMatrix.Apply();
+			modelViewMatrix.Time = gameTime;
+			session.GetUpdateContext().Time = gameTime;
 			if (session.GetStarField() != null)
 			{
 				session.GetStarField().Draw();
 			}
-			modelViewMatrix = session.GetSecondaryTarget().CreateContext();
+			modelViewMatrix = (RenderContext)session.GetSecondaryTarget().GetCamera();
 			modelViewMatrix.Projection = Matrix.CreateOrthographicOffCenter(0f, ((DrawableGameComponent)ScreenManager).GraphicsDevice.Viewport.Width, (float)((DrawableGameComponent)ScreenManager).GraphicsDevice.Viewport.Height, 0f, 0f, 1f);
 			modelViewMatrix.View = Matrix.Identity;
-			modelViewMatrix.UpdateMatrices();
+			modelViewMatrix.Apply();
 			Matrix transform = Matrix.CreateScale(1f);
 			session.GetRenderContext().Begin(modelViewMatrix, ref transform);
 			int num = 0;
-			while (num < ((TextFactory)world).GetLayerCount())
+			while (num < ((MenuBase)world).LayerCount)
 			{
-				((TextFactory)world).Draw(PlayerIndex.One, num, ((DrawableGameComponent)ScreenManager).GraphicsDevice, gameTime);
+				((MenuBase)world).DrawLayer(PlayerIndex.One, num, ((DrawableGameComponent)ScreenManager).GraphicsDevice, gameTime);
 				num++;
 			}
-			((TextFactory)world).DrawRegion(new Rectangle(0, 0, 800, 480));
+			((MenuBase)world).Bounds = new Rectangle(0, 0, 800, 480);
 			base.Draw(gameTime);
 			session.GetRenderContext().End();
 		}
@@ -95,7 +97,7 @@ namespace Lander
 			if (base.IsActive)
 			{
 				UpdateCamera();
-				((TextFactory)world).Update(gameTime);
+				((MenuBase)world).Update(gameTime);
 			}
 			base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 		}
@@ -108,10 +110,10 @@ namespace Lander
 			}
 			if (input.CurrentMouseState.LeftButton == ButtonState.Released && input.LastMouseState.LeftButton == ButtonState.Pressed)
 			{
-				PickResult cursor = null;
+				InputElement cursor = null;
 				float x = (float)input.LastMouseState.X;
 				float y = (float)input.LastMouseState.Y;
-				((TextFactory)world).HandleClick(PlayerIndex.One, x, y, Buttons.A, ref cursor);
+				((MenuBase)world).TryMoveFocus(PlayerIndex.One, x, y, Buttons.A, ref cursor);
 			}
 			base.HandleInput(input);
 		}

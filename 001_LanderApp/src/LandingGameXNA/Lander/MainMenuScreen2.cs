@@ -46,8 +46,8 @@ namespace Lander
 
 		private void OnBuySelected(object sender, PlayerIndexEventArgs args)
 		{
-			LicenseInfo license = GameSession.Instance.GetDelayedAction().GetLicense(GameSession.Instance.optionalPlayer.Value);
-			if (license.CanPurchase())
+			App.Input.GamerStorageManager license = GameSession.Instance.GetDelayedAction().GetSlot(GameSession.Instance.optionalPlayer.Value);
+			if (license.CanPurchaseContent)
 			{
 				try
 				{
@@ -67,7 +67,7 @@ namespace Lander
 
 		protected override void OnSelectEntry(int entryIndex, PlayerIndex index)
 		{
-			GameSession.Instance.GetAudioManager().PlaySelectSound();
+			GameSession.Instance.GetAudioManager().PlayFeedbackOne();
 			GameSession.Instance.activePlayer = index;
 			if (MenuEntries[entryIndex].IsExitItem)
 			{

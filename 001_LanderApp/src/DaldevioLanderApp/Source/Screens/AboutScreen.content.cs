@@ -1,4 +1,5 @@
 using FarseerPhysics.DemoBaseXNA.Screens;
+using PointerEventArgs = App.Input.ButtonBinding;
 
 namespace Lander
 {

@@ -14,6 +14,10 @@ using FarseerPhysics.DemoBaseXNA.Components;
 using FarseerPhysics.DemoBaseXNA;
 using Microsoft.Xna.Framework.GamerServices;
 using Daldevio.LanderApp;
+using App.Input;
+using RenderContext2 = App.Input.BatchContext;
+using Camera = Geometry.AABox2;
+using VectorSerializer = Geometry.StreamVectorExtensions;
 #endregion
 
 namespace Lander
@@ -40,7 +44,7 @@ namespace Lander
         private SpriteItemResource explosionSprite;
         private SpriteItemResource zoomBarSprite;
         private SpriteItemResource zoomKnobSprite;
-        private TextFactory overlay;
+        private MenuBase overlay;
         private Vector2 cameraPosition;
         private TerrainSettings terrainSettings;
         private Texture2D groundTexture;
@@ -193,12 +197,12 @@ namespace Lander
 
             GameSession session = GameSession.Instance;
 
-            sprite19 = backgroundRenderer.GetSpriteLibrary().GetSprite(19);
-            sprite16 = backgroundRenderer.GetSpriteLibrary().GetSprite(16);
-            sprite17 = backgroundRenderer.GetSpriteLibrary().GetSprite(17);
-            explosionSprite = backgroundRenderer.GetSpriteLibrary().GetSprite(15);
-            zoomBarSprite = backgroundRenderer.GetSpriteLibrary().GetSprite(24);
-            zoomKnobSprite = backgroundRenderer.GetSpriteLibrary().GetSprite(23);
+            sprite19 = backgroundRenderer.get_Drawer().GetSpriteItem(19);
+            sprite16 = backgroundRenderer.get_Drawer().GetSpriteItem(16);
+            sprite17 = backgroundRenderer.get_Drawer().GetSpriteItem(17);
+            explosionSprite = backgroundRenderer.get_Drawer().GetSpriteItem(15);
+            zoomBarSprite = backgroundRenderer.get_Drawer().GetSpriteItem(24);
+            zoomKnobSprite = backgroundRenderer.get_Drawer().GetSpriteItem(23);
 
             groundTexture = session.GetGroundTexture();
 
@@ -206,7 +210,7 @@ namespace Lander
 
             zoomTween.SetRange(left, left + 240f);
 
-            overlay = new Background(session.GetRenderContext(), 1, (IPhysicsWorld)backgroundRenderer);
+            overlay = new TransformMenu(session.GetRenderContext(), 1, (SpriteMapRenderer)backgroundRenderer);
 
             Gravity1 = GameSession.Instance.GetGravityController();
             ResetDifficulty();
@@ -220,8 +224,8 @@ namespace Lander
             EffectsManager.ResetParticles();
             Spaceship.Restart();
 
-            base.ScreenManager.Camera.TargetPosition = Spaceship.ShipPosition();
-            base.ScreenManager.Camera.Position = Spaceship.ShipPosition();
+            base.ScreenManager.Camera.TargetPosition = Spaceship.ShipPosition;
+            base.ScreenManager.Camera.Position = Spaceship.ShipPosition;
 
             bool restored = restartPending;
             restartPending = false;
@@ -293,12 +297,12 @@ namespace Lander
             base.ScreenManager.Camera.SmoothingSpeed = 0.5f;
 
             zoomTween.ResetDefaults();
-            base.ScreenManager.Camera.Position = Spaceship.ShipPosition();
+            base.ScreenManager.Camera.Position = Spaceship.ShipPosition;
         }
 
         public void RemoveFarChunks()
         {
-            cameraPosition = GameSession.Instance.Camera.Position;
+            cameraPosition = GameSession.Instance.Camera.Center;
 
             int removedKey = int.MaxValue;
             bool found = false;
@@ -380,8 +384,8 @@ namespace Lander
         {
             pauseMenu = new PauseMenuScreen2(this);
             GameSession.Instance.IsActive = true;
-            GameSession.Instance.GetAudioManager().Pause();
-            GameSession.Instance.Defaults.Phase = PhaseTracker.Phase.Running;
+            GameSession.Instance.GetAudioManager().StartPulse();
+            GameSession.Instance.Defaults.CurrentPhase = PhaseTracker.Phase.Running;
             base.ScreenManager.AddScreen(pauseMenu, GameSession.Instance.optionalPlayer);
         }
 
@@ -436,9 +440,9 @@ namespace Lander
                 return;
             }
 
-            if (wasCrashed || Spaceship.IsSlowTimeout())
+            if (wasCrashed || Spaceship.IsSlowTimeout)
             {
-                if (Spaceship.IsCrashTimeout())
+                if (Spaceship.IsCrashTimeout)
                 {
                     bool pressed = IsConfirmPressed(input);
                     if (!confirmHeld && pressed)
@@ -488,7 +492,7 @@ namespace Lander
 
                 if (input.IsNewButtonPress(Buttons.A))
                 {
-                    if (Spaceship.CanLand())
+                    if (Spaceship.CanLand)
                     {
                         Spaceship.EnableBrake();
                     }
@@ -510,9 +514,9 @@ namespace Lander
                 ScreenExpansionRatio / base.ScreenManager.Camera.Zoom);
         }
 
-        public bool GetIsActive
+        public bool GetIsActive()
         {
-            get { return hud.ShipCount > 0; }
+            return hud.ShipCount > 0;
         }
 
         public void LoadContent2()
@@ -563,18 +567,18 @@ namespace Lander
 
             if (visible)
             {
-                session.Defaults.Phase = PhaseTracker.Phase.Closing;
+                session.Defaults.CurrentPhase = PhaseTracker.Phase.Closing;
                 Thrusters.States[0].IsActive = Thrusters.States[1].IsActive = false;
                 explosionOffset = -1f;
 
-                if (Spaceship.IsStillLanded())
+                if (Spaceship.IsStillLanded)
                 {
                     if (tally == null)
                     {
                         MusicPlayer.StopMusic();
                         tally = new LandingTally(hud, 2);
-                        tally.Add("Air", (int)Spaceship.ReserveFuel(), 1f);
-                        tally.Add("Fuel", (int)Spaceship.MainFuel(), 1f);
+                        tally.Add("Air", (int)Spaceship.ReserveFuel, 1f);
+                        tally.Add("Fuel", (int)Spaceship.MainFuel, 1f);
                     }
                     tally.Update(gameTime);
                 }
@@ -595,7 +599,7 @@ namespace Lander
                     Spaceship.Step();
                 }
 
-                bool crashed = Spaceship.IsCrashed();
+                bool crashed = Spaceship.IsCrashed;
                 if (crashed != wasCrashed)
                 {
                     wasCrashed = crashed;
@@ -606,7 +610,7 @@ namespace Lander
                         MusicPlayer.Play("crashed_song1", true, 1f);
                 }
 
-                base.ScreenManager.Camera.TargetPosition = Spaceship.ShipPosition();
+                base.ScreenManager.Camera.TargetPosition = Spaceship.ShipPosition;
                 Spaceship.UpdateThrusterSounds();
                 hud.Update(gameTime);
             }
@@ -629,8 +633,8 @@ namespace Lander
 
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
-            base.ScreenManager.Camera.TargetPosition = Spaceship.ShipPosition();
-            base.ScreenManager.Camera.Position = Spaceship.ShipPosition();
+            base.ScreenManager.Camera.TargetPosition = Spaceship.ShipPosition;
+            base.ScreenManager.Camera.Position = Spaceship.ShipPosition;
 
             if (visible || !paused)
             {
@@ -639,18 +643,18 @@ namespace Lander
                     Thrusters.States[i].Position = Spaceship.GetThrusterWorldPoint(i);
                 }
 
-                session.Camera.Position = base.ScreenManager.Camera.Position;
-                session.Camera.ViewExtent = new Vector2(1f / (Camera2D.View.M11 * Camera2D.Projection.M11),
+                session.Camera.Center = base.ScreenManager.Camera.Position;
+                session.Camera.Extents = new Vector2(1f / (Camera2D.View.M11 * Camera2D.Projection.M11),
                     1f / (Camera2D.View.M22 * Camera2D.Projection.M22));
 
                 RemoveFarChunks();
-                starField.Push(Spaceship.ShipPosition());
+                starField.Push(Spaceship.ShipPosition);
             }
         }
 
         public override void Draw(GameTime gameTime)
         {
-            RenderContext effect = primaryTarget.GetEffect();
+            RenderContext effect = (RenderContext)primaryTarget.GetCamera();
             effect.Projection = Camera2D.Projection;
             effect.View = Camera2D.View;
             effect.Apply();
@@ -683,7 +687,7 @@ namespace Lander
             EffectsManager.DrawParticles(primaryTarget);
             GameSession.Instance.GetAssetLoader().Draw(gameTime);
 
-            RenderContext overlayEffect = GameSession.Instance.GetSecondaryTarget().GetEffect();
+            RenderContext overlayEffect = (RenderContext)GameSession.Instance.GetSecondaryTarget().GetCamera();
             overlayEffect.Projection = Matrix.CreateOrthographicOffCenter(0, base.ScreenManager.GraphicsDevice.Viewport.Width,
                 base.ScreenManager.GraphicsDevice.Viewport.Height, 0, 0, 1);
             overlayEffect.View = Matrix.Identity;
@@ -702,23 +706,23 @@ namespace Lander
             coloff.Translation = new Vector3(1152 - zoomBarOffset + zoomBarSprite.Rectangles[0].Width / 2, zoomBarTop, 0);
             color.A = (byte)(zoomTween.Decay * 200f + 55);
 
-            SpriteRenderer.Draw(backgroundRenderer.GetSpriteMaterialSheetResource().SpriteMap, zoomBarSprite, 0, 0, 0, ref coloff, color, 0,
+            SpriteRenderer.WriteQuad(backgroundRenderer.get_MapResource().SpriteMap, zoomBarSprite, 0, 0, 0, ref coloff, color, 0,
                 quadVertex0);
-            backgroundRenderer.RenderBatch(spriteRenderer, quadVertex0);
+            backgroundRenderer.DrawNormalMapped(spriteRenderer, quadVertex0);
 
             var knobX = zoomTween.Position;
             coloff = Matrix.CreateTranslation(new Vector3(knobX, zoomBarTop, 0));
-            SpriteRenderer.Draw(backgroundRenderer.GetSpriteMaterialSheetResource().SpriteMap, zoomKnobSprite, 0, 0, 0, ref coloff, color, 0,
+            SpriteRenderer.WriteQuad(backgroundRenderer.get_MapResource().SpriteMap, zoomKnobSprite, 0, 0, 0, ref coloff, color, 0,
                 quadVertex0);
-            backgroundRenderer.RenderBatch(spriteRenderer, quadVertex0);
+            backgroundRenderer.DrawNormalMapped(spriteRenderer, quadVertex0);
 
             if (explosionOffset >= 0)
             {
                 coloff = Matrix.CreateScale(zoomLevel * 0.5f + 0.5f);
                 coloff.Translation = new Vector3(explosionOffset, zoomBarTop, 0);
-                SpriteRenderer.Draw(backgroundRenderer.GetSpriteMaterialSheetResource().SpriteMap, explosionSprite,
+                SpriteRenderer.WriteQuad(backgroundRenderer.get_MapResource().SpriteMap, explosionSprite,
                     frameCounter % explosionSprite.FrameCount, 0, 0, ref coloff, color, 0, quadVertex0);
-                backgroundRenderer.RenderBatch(spriteRenderer, quadVertex0);
+                backgroundRenderer.DrawNormalMapped(spriteRenderer, quadVertex0);
             }
 
             hud.Draw(gameTime);
@@ -730,8 +734,8 @@ namespace Lander
             }
             else
             {
-                overlay.Draw(PlayerIndex.One, 0, base.ScreenManager.GraphicsDevice, gameTime);
-                overlay.Render(new Rectangle(0, 0, 800, 480));
+                overlay.DrawLayer(PlayerIndex.One, 0, base.ScreenManager.GraphicsDevice, gameTime);
+                overlay.Bounds = new Rectangle(0, 0, 800, 480);
             }
 
             spriteRenderer.End();
@@ -749,15 +753,15 @@ namespace Lander
             IntSerializer.Deserialize(fileStream, out SaveInitials.Difficulty);
             IntSerializer.Deserialize(fileStream, out SaveInitials.Level);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.Strength);
-            VectorSerializer.Deserialize(fileStream, ref SaveInitials.Position);
-            VectorSerializer.Deserialize(fileStream, ref SaveInitials.Velocity);
+            VectorSerializer.ReadVector2(fileStream, out SaveInitials.Position);
+            VectorSerializer.ReadVector2(fileStream, out SaveInitials.Velocity);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.Rotation);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.AngularVelocity);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.ReserveFuel);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.MainFuel);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.SideBurnRate);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.MainBurnRate);
-            VectorSerializer.Deserialize(fileStream, ref SaveInitials.CameraState);
+            VectorSerializer.ReadBounds(fileStream, out SaveInitials.CameraState);
             IntSerializer.Deserialize(fileStream, out SaveInitials.ShipsLeft);
             IntSerializer.Deserialize(fileStream, out SaveInitials.ShipsUsed);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.IsTrial);
@@ -769,15 +773,15 @@ namespace Lander
             IntSerializer.Serialize(fileStream, (int)GameSession.Instance.Mode);
             IntSerializer.Serialize(fileStream, Level);
             IntSerializer.Serialize(fileStream, Gravity1.Strength);
-            VectorSerializer.Serialize(fileStream, Spaceship.ShipPosition());
-            VectorSerializer.Serialize(fileStream, Spaceship.ShipLinearVelocity());
-            IntSerializer.Serialize(fileStream, Spaceship.ShipRotation());
-            IntSerializer.Serialize(fileStream, Spaceship.ShipAngularVelocity());
-            IntSerializer.Serialize(fileStream, Spaceship.ReserveFuel());
-            IntSerializer.Serialize(fileStream, Spaceship.MainFuel());
+            VectorSerializer.WriteVector2(fileStream, Spaceship.ShipPosition);
+            VectorSerializer.WriteVector2(fileStream, Spaceship.ShipLinearVelocity);
+            IntSerializer.Serialize(fileStream, Spaceship.ShipRotation);
+            IntSerializer.Serialize(fileStream, Spaceship.ShipAngularVelocity);
+            IntSerializer.Serialize(fileStream, Spaceship.ReserveFuel);
+            IntSerializer.Serialize(fileStream, Spaceship.MainFuel);
             IntSerializer.Serialize(fileStream, Spaceship.sideBurnRate);
             IntSerializer.Serialize(fileStream, Spaceship.mainBurnRate);
-            VectorSerializer.Serialize(fileStream, GameSession.Instance.Camera);
+            VectorSerializer.WriteBounds(fileStream, GameSession.Instance.Camera);
             IntSerializer.Serialize(fileStream, hud.ShipCount);
             IntSerializer.Serialize(fileStream, hud.GetPlayerIndex());
             IntSerializer.Serialize(fileStream, successRecorded);
@@ -802,17 +806,17 @@ namespace Lander
             if (SaveInitials.IsTrial)
                 return false;
 
-            Spaceship.ShipPosition(SaveInitials.Position);
-            Spaceship.ShipLinearVelocity(SaveInitials.Velocity);
-            Spaceship.ShipRotation(SaveInitials.Rotation);
-            Spaceship.ReserveFuel(SaveInitials.ReserveFuel);
-            Spaceship.MainFuel(SaveInitials.MainFuel);
+            Spaceship.ShipPosition = SaveInitials.Position;
+            Spaceship.ShipLinearVelocity = SaveInitials.Velocity;
+            Spaceship.ShipRotation = SaveInitials.Rotation;
+            Spaceship.ReserveFuel = SaveInitials.ReserveFuel;
+            Spaceship.MainFuel = SaveInitials.MainFuel;
             Spaceship.sideBurnRate = SaveInitials.SideBurnRate;
             Spaceship.mainBurnRate = SaveInitials.MainBurnRate;
             session.Camera = SaveInitials.CameraState;
 
-            base.ScreenManager.Camera.TargetPosition = Spaceship.ShipPosition();
-            base.ScreenManager.Camera.Position = Spaceship.ShipPosition();
+            base.ScreenManager.Camera.TargetPosition = Spaceship.ShipPosition;
+            base.ScreenManager.Camera.Position = Spaceship.ShipPosition;
             return true;
         }
 

@@ -16,6 +16,11 @@ using Daldevio.Engine.Hidef;
 
 using Daldevio.Engine.Resources;
 using Daldevio.Framework;
+using Camera = Geometry.AABox2;
+using LandingChecker = Geometry.Intersection;
+using LandingResult = Geometry.Quality;
+using ScalarMath = Geometry.ScalarMath;
+using VectorSerializer = Geometry.StreamVectorExtensions;
 #pragma warning disable 1591
 
 namespace Lander
@@ -38,10 +43,10 @@ namespace Lander
 			this.screen = screen;
 			padId = type;
 
-			spriteIndex = this.screen.GetSpriteLookup().FindBySpriteName( Textures.LandPad_W );
+			spriteIndex = this.screen.get_Drawer().GetSpriteIndex( (Int32)LanderHudScreen.SpriteTypes.LandingPad );
 
 			fixtures = FixtureFactory.CreateCompoundPolygon( world,
-				this.screen.GetResources().GetRigidBody( "LandingPad_C" ).VertexLists, 1 );
+				this.screen.get_MapResource().GetRigidBody( "LandingPad_C" ).VertexLists, 1 );
 
 			fixtures[ 0 ].Body.BodyType = BodyType.Static;
 			fixtures[ 0 ].Body.Position = position;
@@ -60,7 +65,7 @@ namespace Lander
 
 		public void AddChild( UpdateContext context )
 		{
-			SpriteItemResource item = screen.GetResources().SpriteItems[ spriteIndex ];
+			SpriteItemResource item = screen.get_MapResource().SpriteItems[ spriteIndex ];
 			Single scale = 10.5f / item.SourceWidth;
 
 			Matrix transform = Matrix.CreateScale( scale );
@@ -69,31 +74,31 @@ namespace Lander
 			transform.Translation = new Vector3( position.X, -position.Y, 0 );
 
 			++frameCounter;
-			screen.RenderSprite3D( spriteIndex, frameCounter % 10 == 0 ? 1 : 0, 0, 0, ref transform, Color.White, 0, vertices );
-			screen.AddTriangles( context.RenderState, vertices );
+			screen.DrawTransformed( spriteIndex, frameCounter % 10 == 0 ? 1 : 0, 0, 0, ref transform, Color.White, 0, vertices );
+			screen.DrawNormalMapped( context.RenderState, vertices );
 
 			Camera camera = GameSession.Instance.Camera;
-			Vector2 offset = position - camera.Position;
+			Vector2 offset = position - camera.Center;
 			Single distance = offset.Length();
 
 			if (distance > 250f)
 				return;
 
-			Single size = 0.015f * camera.Zoom.X * (0.2f + 0.8f * Easing.EaseInOut( Easing.Normalize( distance, 300f, 100f ) ));
+			Single size = 0.015f * camera.Extents.X * (0.2f + 0.8f * Easing.EaseInOut( ScalarMath.InverseLerp( distance, 300f, 100f ) ));
 
 			Single alpha = 1f;
-			Vector2 cameraPosition = camera.Position;
+			Vector2 cameraPosition = camera.Center;
 
 			Vector2 nearest = default( Vector2 );
 			Vector2 farthest = default( Vector2 );
 
-			camera.Zoom = camera.Zoom * 0.7f;
+			camera.Extents = camera.Extents * 0.7f;
 
-			switch ( LandingChecker.Check( ref cameraPosition, ref position, ref camera, ref nearest, ref farthest ) )
+			switch ( LandingChecker.ClassifySegment( ref cameraPosition, ref position, ref camera, ref nearest, ref farthest ) )
 			{
-				case LandingResult.Middle:
+				case LandingResult.High:
 					{
-						SpriteItemResource lineItem = screen.GetSpriteLookup().GetSpriteItem( Textures.LineBetweenCenters_W );
+						SpriteItemResource lineItem = screen.get_Drawer().GetSpriteItem( (Int32)LanderHudScreen.SpriteTypes.PadIndicator );
 
 						scale = 0.1f * size;
 						Matrix lineTransform = Matrix.Identity;
@@ -111,8 +116,8 @@ namespace Lander
 						Color color = Color.White;
 						color.A = ( Byte )( 255 * alpha );
 
-						SpriteRenderer.RenderSprite3D( screen.GetResources().SpriteMap, lineItem, 0, 0, 0, ref lineTransform, color, 0, vertices );
-						screen.AddTriangles( context.RenderState, vertices );
+						SpriteRenderer.WriteQuad( screen.get_MapResource().SpriteMap, lineItem, 0, 0, 0, ref lineTransform, color, 0, vertices );
+						screen.DrawNormalMapped( context.RenderState, vertices );
 						break;
 					}
 			}
@@ -139,8 +144,8 @@ namespace Lander
 
 		public void Serialize( Stream stream )
 		{
-			VectorSerializer.Write( stream, fixtures[ 0 ].Body.Position );
-			IntSerializer.Write( stream, padId );
+			VectorSerializer.WriteVector2( stream, fixtures[ 0 ].Body.Position );
+			IntSerializer.Serialize( stream, padId );
 		}
 
 		public void Register()

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 
 using Microsoft.Xna.Framework;
+using VectorSerializer = Geometry.StreamVectorExtensions;
 
 #pragma warning disable 1591
 
@@ -19,10 +20,10 @@ namespace Lander
 		public IGameObject Deserialize( Stream stream )
 		{
 			Vector2 position = default( Vector2 );
-			VectorSerializer.Read( stream, ref position );
+			VectorSerializer.ReadVector2( stream, out position );
 
 			Int32 padId;
-			IntSerializer.Read( stream, out padId );
+			IntSerializer.Deserialize( stream, out padId );
 
 			LandingPad pad = new LandingPad( GameSession.Instance.GetWorld(), GameSession.Instance.GetBackgroundRenderer(), position, padId );
 			return pad;

@@ -97,5 +97,15 @@ namespace Geometry
             for (int i = 0; i < targets.Length; i++)
                 targets[i].Raise(phase);
         }
+
+        /// <summary>
+        /// Applies the queued registrations, then raises every phase in order.
+        /// </summary>
+        public void Process()
+        {
+            ApplyPending();
+            for (int i = 0; i < nodes.Length; i++)
+                FlushPhase((Phase)i);
+        }
     }
 }

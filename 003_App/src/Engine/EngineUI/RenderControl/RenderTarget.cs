@@ -8,7 +8,7 @@ namespace App.Input
     /// left bottom, left top, right bottom, right top; a depth z moves it along the matrix's Forward.
     /// The normal map is carried for the sprite map's shader; the basic effect draws the colour texture.
     /// </summary>
-    public sealed class RenderTarget
+    public class RenderTarget
     {
         private readonly GraphicsDevice device;
         private readonly BasicEffect effect;
@@ -63,6 +63,18 @@ namespace App.Input
                 }
             }
 
+            foreach (EffectPass pass in PrepareEffect(texture).CurrentTechnique.Passes)
+            {
+                pass.Apply();
+                device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertices, start, quadCount * 4, indices, 0, quadCount * 2);
+            }
+        }
+
+        /// <summary>
+        /// Sets the device state for a draw and gives the effect it goes through; this one draws in screen pixels.
+        /// </summary>
+        protected virtual Effect PrepareEffect(Texture2D texture)
+        {
             Viewport viewport = device.Viewport;
             effect.World = Matrix.Identity;
             effect.View = Matrix.Identity;
@@ -72,11 +84,7 @@ namespace App.Input
             device.DepthStencilState = DepthStencilState.None;
             device.RasterizerState = RasterizerState.CullNone;
             device.SamplerStates[0] = SamplerState.PointClamp;
-            foreach (EffectPass pass in effect.CurrentTechnique.Passes)
-            {
-                pass.Apply();
-                device.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, vertices, start, quadCount * 4, indices, 0, quadCount * 2);
-            }
+            return effect;
         }
 
         /// <summary>

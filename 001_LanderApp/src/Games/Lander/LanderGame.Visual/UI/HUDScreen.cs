@@ -7,7 +7,9 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input.Touch;
 
 using Daldevio.Engine.Resources;
+using App.Input;
 using SpriteTypes = Lander.LanderHudScreen.SpriteTypes;
+using AudioEmitter = App.Input.Bounds;
 
 namespace Lander
 {
@@ -33,7 +35,7 @@ namespace Lander
         private static float WARNING_LERP_CENTER = 0.7f;
         private static float DOCK_TICK_INC = 0.05f;
 
-        private Background _camera;
+        private TransformMenu _camera;
         private SoundEmitterPool _soundPlayer;
         private AudioEmitter _emitter;
         private ShipController _manager;
@@ -55,9 +57,9 @@ namespace Lander
         private VertexPositionColorTexture[] _titleScreenHighlight;
         private VertexPositionColorTexture[] _titleNewHighLabel;
 
-        private ContentManager2 _scoreItem;
-        private ContentManager2 _shipStatusItem;
-        private ContentManager2 _comboItem;
+        private RevealingText _scoreItem;
+        private RevealingText _shipStatusItem;
+        private RevealingText _comboItem;
 
         private int _startingShips;
         private int _hudTimer;
@@ -78,11 +80,11 @@ namespace Lander
 
             GameSession session = GameSession.Instance;
 
-            _camera = new Background(
+            _camera = new TransformMenu(
                 session.GetRenderContext(),
                 1,
-                (IPhysicsWorld)session.GetBackgroundRenderer());
-            _emitter.Volume = 1f;
+                (SpriteMapRenderer)session.GetBackgroundRenderer());
+            _emitter.Radius = 1f;
             _soundPlayer = new SoundEmitterPool(SOUND_SLOTS);
 
             session.Defaults.PhaseChanged += OnPhaseChanged;
@@ -164,9 +166,9 @@ namespace Lander
                 _titleNewHighAlpha
             );
 
-            int spriteFont = session.GetBackgroundRenderer().GetResources().GetFontIndex("HUDSmall");
+            int spriteFont = session.GetBackgroundRenderer().get_MapResource().GetFontIndex("HUDSmall");
 
-            _scoreItem = ((TextFactory)_camera).AddHudScoreItem(
+            _scoreItem = ((MenuBase)_camera).AddOverlay(
                 0, 
                 spriteFont,
                 Color.White,
@@ -174,9 +176,9 @@ namespace Lander
                 0, 
                 0);
             _scoreItem.Position = new Vector2(640, 118);
-            _scoreItem.Alignment = TextAlignment.Center;
+            _scoreItem.Scale = SortOrder.Descending;
 
-            _shipStatusItem = ((TextFactory)_camera).AddHudScoreItem(
+            _shipStatusItem = ((MenuBase)_camera).AddOverlay(
                 0,
                 spriteFont,
                 Color.White,
@@ -186,9 +188,9 @@ namespace Lander
                 );
             int RIGHT_EDGE = 128;
             _shipStatusItem.Position = new Vector2(RIGHT_EDGE, 104);
-            _shipStatusItem.Scale = 8;
+            _shipStatusItem.SpaceWidth = 8;
 
-            _comboItem = ((TextFactory)_camera).AddHudScoreItem(
+            _comboItem = ((MenuBase)_camera).AddOverlay(
                 0, 
                 spriteFont,
                 Color.White, 
@@ -197,7 +199,7 @@ namespace Lander
                 0
                 );
             _comboItem.Position = new Vector2(RIGHT_EDGE, 120);
-            _comboItem.Scale = 8;
+            _comboItem.SpaceWidth = 8;
         }
 
         private VertexPositionColorTexture[] GenerateMirroredTicks(
@@ -210,15 +212,15 @@ namespace Lander
             VertexPositionColorTexture[] returnVertices =
                 new VertexPositionColorTexture[800];
             Matrix color = Matrix.Identity;
-            Texture2D spriteMap = GameSession.Instance.GetBackgroundRenderer().GetResources().SpriteMap;
+            Texture2D spriteMap = GameSession.Instance.GetBackgroundRenderer().get_MapResource().SpriteMap;
             SpriteItemResource spriteResource =
-                GameSession.Instance.GetBackgroundRenderer().GetSpriteItemResource().GetSprite((int)icon);
+                GameSession.Instance.GetBackgroundRenderer().get_Drawer().GetSpriteItem((int)icon);
             var tickColor = new Color(0xff, 0xff, 0xff, 128);
             for (int i = 0; i < tickCount; i++)
             {
                 int rightX = 640 + leftX + i * spacing;
                 int leftXLocation = 640 - (leftX + i * spacing);
-                SpriteRenderer.DrawSpriteSafe(
+                SpriteRenderer.WriteQuad(
                     spriteMap,
                     spriteResource,
                     0,
@@ -228,7 +230,7 @@ namespace Lander
                     tickColor,
                     i * 8,
                     returnVertices);
-                SpriteRenderer.DrawSpriteSafe(
+                SpriteRenderer.WriteQuad(
                     spriteMap,
                     spriteResource,
                     0,
@@ -253,15 +255,15 @@ namespace Lander
             VertexPositionColorTexture[] returnVertices =
                 new VertexPositionColorTexture[400];
             Matrix color = Matrix.Identity;
-            Texture2D spriteMap = GameSession.Instance.GetBackgroundRenderer().GetResources().SpriteMap;
+            Texture2D spriteMap = GameSession.Instance.GetBackgroundRenderer().get_MapResource().SpriteMap;
             SpriteItemResource spriteResource =
-                GameSession.Instance.GetBackgroundRenderer().GetSpriteItemResource().GetSprite((int)icon);
+                GameSession.Instance.GetBackgroundRenderer().get_Drawer().GetSpriteItem((int)icon);
             var tickColor = new Color(0xff, 0xff, 0xff, 128);
             int tickY = 4 + y;
             for (int i = 0; i < tickCount; i++)
             {
                 int x = leftX + i * spacing;
-                SpriteRenderer.DrawSpriteSafe(
+                SpriteRenderer.WriteQuad(
                     spriteMap,
                     spriteResource,
                     0,
@@ -294,13 +296,13 @@ namespace Lander
 
         private AudioEmitter GetMusicState(float volume)
         {
-            Vector2 position = _manager.ShipPosition();
-            Vector2 velocity = _manager.ShipLinearVelocity();
+            Vector2 position = _manager.ShipPosition;
+            Vector2 velocity = _manager.ShipLinearVelocity;
             return new AudioEmitter()
             { 
-                Volume = volume,
-                Position = new Vector3(position, 0),
-                Velocity = new Vector3(velocity, 0)
+                Radius = volume,
+                Min = new Vector3(position, 0),
+                Max = new Vector3(velocity, 0)
             };
         }
 
@@ -311,15 +313,15 @@ namespace Lander
         private void UpdateWarning()
         {
             float lowest = Math.Min(
-                _manager.MainFuel(),
-                _manager.ReserveFuel()
+                _manager.MainFuel,
+                _manager.ReserveFuel
                 );
-            if (_manager.IsStillLanded())
+            if (_manager.IsStillLanded)
                 lowest = 100f;
 
             if (lowest < 20)
             {
-                _soundPlayer.Play(
+                _soundPlayer.Activate(
                     6,
                     EffectsManager.FxAudio.Warning,
                     GetMusicState(1f)
@@ -331,7 +333,7 @@ namespace Lander
             }
             if (lowest < 10)
             {
-                _soundPlayer.Play(
+                _soundPlayer.Activate(
                     5,
                     EffectsManager.FxAudio.Klaxon,
                     GetMusicState(1f)
@@ -349,7 +351,7 @@ namespace Lander
             _comboItem.SetText("GRAVITY " + _gravity.ToString("F1") +
                 " ALTITUDE " +
                 _manager.groundDistance.ToString("F0"));
-            _comboItem.Visible = (!_manager.IsCrashed() && _manager.groundDistance < 1000f);
+            _comboItem.Visible = (!_manager.IsCrashed && _manager.groundDistance < 1000f);
         }
 
         internal void Update(GameTime gameTime)
@@ -359,20 +361,20 @@ namespace Lander
                 _hudTimer = 0;
                 UpdateComboItem();
             }
-            if (!_manager.IsCrashed())
+            if (!_manager.IsCrashed)
             {
                 UpdateWarning();
                 UpdateInterface();
             }
 
-            ((TextFactory)_camera).Update(gameTime);
+            ((MenuBase)_camera).Update(gameTime);
         }
 
         internal void Draw(GameTime gameTime)
         {
             GameSession session = GameSession.Instance;
-            RenderContext gm = session.GetSecondaryTarget().GetContext();
-            GraphicsDevice device = session.GetSecondaryTarget().Device;
+            RenderContext gm = (RenderContext)session.GetSecondaryTarget().GetCamera();
+            GraphicsDevice device = session.GetSecondaryTarget().GraphicsDevice;
             Matrix identity = Matrix.Identity;
             DepthStencilState depthStencilState =
                 session.GetRenderContext().DepthStencilState;
@@ -380,51 +382,51 @@ namespace Lander
                 DepthStencilState.None;
             session.GetRenderContext().Begin(gm, ref identity);
 
-            Texture2D texture = GameSession.Instance.GetBackgroundRenderer().GetResources().SpriteMap;
+            Texture2D texture = GameSession.Instance.GetBackgroundRenderer().get_MapResource().SpriteMap;
             SpriteRenderer batch = session.GetRenderContext();
             bool showGameOverText = false;
             float altitude;
-            if (!_manager.IsCrashed())
+            if (!_manager.IsCrashed)
             {
                 batch.Draw(
                     texture,
                     null,
                     _overdriveTicks,
                     0,
-                    (int)((_manager.LandingProgress() * 100)));
+                    (int)((_manager.LandingProgress * 100)));
                 batch.Draw(
                     texture,
                     null,
                     _airTicks,
                     0,
-                    (int)_manager.ReserveFuel());
+                    (int)_manager.ReserveFuel);
                 batch.Draw(
                     texture,
                     null,
                     _fuelTicks,
                     0,
-                    (int)_manager.MainFuel()
+                    (int)_manager.MainFuel
                     );
-                batch.Draw(
+                batch.DrawNormalMapped(
                     texture,
                     null,
                     _overdriveLabel
                 );
-                batch.Draw(
+                batch.DrawNormalMapped(
                     texture,
                     null,
                     _airLabel
                 );
-                batch.Draw(
+                batch.DrawNormalMapped(
                    texture,
                    null,
                    _fuelLabel);
                 showGameOverText =
-                    session.GetStatistics().IsScreenBypass() ||
+                    session.GetStatistics().IsSoundPlaying ||
                     (session.IsActive &&
-                    session.Defaults.Phase == PhaseTracker.Phase.Closing) ||
-                    _manager.IsSlowTimeout();
-                altitude = _manager.StillProgress();
+                    session.Defaults.CurrentPhase == PhaseTracker.Phase.Closing) ||
+                    _manager.IsSlowTimeout;
+                altitude = _manager.StillProgress;
                 if (altitude > 0 && altitude < 1)
                 {
                     batch.Draw(
@@ -434,7 +436,7 @@ namespace Lander
                         0,
                         (int)((1 - altitude) * 2 * DOCK_BAR_SCALE)
                        );
-                    batch.Draw(
+                    batch.DrawNormalMapped(
                         texture,
                         null,
                         _titleScreenAnnouncements
@@ -443,31 +445,31 @@ namespace Lander
             }
             else
             {
-                if (!_manager.IsCrashTimeout())
+                if (!_manager.IsCrashTimeout)
                     showGameOverText = session.IsActive;
                 else
                     showGameOverText = true;
             }
             if (showGameOverText)
             {
-                batch.Draw(
+                batch.DrawNormalMapped(
                     texture,
                     null,
                     _titleScreenControls);
                 if (ShipCount == 0)
                 {
-                    if (_manager.IsCrashed())
+                    if (_manager.IsCrashed)
                     {
-                        batch.Draw(
+                        batch.DrawNormalMapped(
                             texture,
                             null,
                             _titleScreenHighlight);
                     }
                 }
             }
-            else if (!_manager.IsStillLanded() && _manager.IsFlying())
+            else if (!_manager.IsStillLanded && _manager.IsFlying)
             {
-                if (_manager.LandingProgress() >= 1f)
+                if (_manager.LandingProgress >= 1f)
                 {
                     float lerp =
                         ((float)Math.Sin(_dockedTimer) * WARNING_LERP) +
@@ -479,7 +481,7 @@ namespace Lander
                         SpriteTypes.OverdriveReady,
                         lerp
                         );
-                    batch.Draw(
+                    batch.DrawNormalMapped(
                         texture,
                         null,
                         _overdriveCriticalLabel
@@ -495,7 +497,7 @@ namespace Lander
                     SpriteTypes.NewHigh,
                     _titleNewHighAlpha
                 );
-                batch.Draw(
+                batch.DrawNormalMapped(
                     texture,
                     null,
                     _titleNewHighLabel
@@ -513,9 +515,9 @@ namespace Lander
                     0,
                     ShipCount);
             }
-            for (int i = 0; i < ((TextFactory)_camera).GetTouchCommandCount(); i++)
+            for (int i = 0; i < ((MenuBase)_camera).LayerCount; i++)
             {
-                ((TextFactory)_camera).Draw(
+                ((MenuBase)_camera).DrawLayer(
                     PlayerIndex.One,
                     i,
                     device,
@@ -576,7 +578,7 @@ namespace Lander
         {
             _level = gameStateArgs.Level;
             
-            _gravity = Math.Abs(gameStateArgs.Gravity);
+            _gravity = Math.Abs(gameStateArgs.Strength);
             _shipStatusItem.SetText(GameSession.Instance.Mode.ToString().ToUpper() +
                 " LEVEL " +
                 gameStateArgs.Level.ToString());

@@ -1,8 +1,9 @@
 using Daldevio.Engine.Resources;
 using Microsoft.Xna.Framework.Graphics;
+using App.Input;
 namespace Lander {
 	public sealed class LanderHudScreen :
-		IPhysicsWorld {
+		SpriteMapRenderer {
 		public static string[] SpriteTypeNames;
 		public enum SpriteTypes {
 			AirLabel,
@@ -50,9 +51,9 @@ namespace Lander {
 			Microsoft.Xna.Framework.Content.ContentManager content) {
 			spriteMapResource =
 				content.Load<SpriteMapResource>("LanderAtlas");
-			spriteAtlas = new
-			MenuView(
-				GetSpriteMap(),
+			spriteSheet = new
+			SpriteSheet(
+				get_MapResource(),
 				SpriteTypeNames
 			);
 		}
@@ -66,10 +67,10 @@ namespace Lander {
 				VertexPositionColorTexture[4];
 			var transform = Microsoft.Xna.Framework.Matrix.Identity;
 			var texture = GameSession.Instance.GetBackgroundRenderer().
-				GetSpriteMap().SpriteMap;
+				get_MapResource().SpriteMap;
 			Daldevio.Engine.Resources.SpriteItemResource item =
 				GameSession.Instance.GetBackgroundRenderer().
-				GetAtlas().GetItem(
+				get_Drawer().GetSpriteItem(
 				(int) spriteType);
 			SpriteRenderer.WriteQuad(texture, item,
 				0, x, y, ref transform, Microsoft.Xna.Framework.Color.White, 0, vertices);
@@ -88,10 +89,10 @@ namespace Lander {
 			transform.M41 = x;
 			transform.M42 = y;
 			var texture = GameSession.Instance.GetBackgroundRenderer().
-				GetSpriteMap().SpriteMap;
+				get_MapResource().SpriteMap;
 			Daldevio.Engine.Resources.SpriteItemResource item =
 				GameSession.Instance.GetBackgroundRenderer().
-				GetAtlas().GetItem(
+				get_Drawer().GetSpriteItem(
 				(int) spriteType);
 			SpriteRenderer.WriteQuad(texture, item,
 				0, 0, 0, ref transform, Microsoft.Xna.Framework.Color.White, 0, vertices);
@@ -99,7 +100,7 @@ namespace Lander {
 		}
 	}//LanderHudScreen
 	public sealed class HelpScreen :
-		IPhysicsWorld {
+		SpriteMapRenderer {
 		public static string[] HelpSpriteNames;
 		public enum SpriteTypes {
 			MenuB,
@@ -123,9 +124,9 @@ namespace Lander {
 			Microsoft.Xna.Framework.Content.ContentManager content) {
 			spriteMapResource =
 				content.Load<SpriteMapResource>("Images/HelpAtlas");
-			spriteAtlas = new
-			MenuView(
-				GetSpriteMap(),
+			spriteSheet = new
+			SpriteSheet(
+				get_MapResource(),
 				HelpSpriteNames
 			);
 		}

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
+using ScalarMath = Geometry.ScalarMath;
 namespace Lander {
 	public struct ScreenTransitionState {
 		public bool IsActive;
@@ -36,9 +37,9 @@ namespace Lander {
 				Target = 1f;
 			}
 			wasActive = IsActive;
-			Speed = Easing.Smooth(Speed, Target, 0.3f);
-			Smoothing = Easing.Smooth(Smoothing, Alpha, 0.2f);
-			offset = Easing.Smooth(offset, offsetTarget, 0.2f);
+			Speed = ScalarMath.LerpClamped(Speed, Target, 0.3f);
+			Smoothing = ScalarMath.LerpClamped(Smoothing, Alpha, 0.2f);
+			offset = ScalarMath.LerpClamped(offset, offsetTarget, 0.2f);
 			float indentPixels = 80 - Progress * 80;
 			Indent = 10 * ((int) indentPixels / 10);
 		}

@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using FarseerPhysics.DemoBaseXNA;
 using FarseerPhysics.DemoBaseXNA.Screens;
+using App.Input;
 
 namespace Lander
 {
@@ -24,22 +25,22 @@ namespace Lander
         public AboutScreen()
             : base("About")
         {
-            Layer = new Background(GameSession.Instance.GetRenderContext(), 1, (IPhysicsWorld)GameSession.Instance.GetHudRenderer());
+            Layer = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, (SpriteMapRenderer)GameSession.Instance.GetHudRenderer());
 
             _Feedback = CreateSprite(UiSpriteAtlas.SpriteTypes.Feedback, ContentPositionX, ContentPositionY);
-            _Feedback.Operation = OnFeedbackSelected;
+            _Feedback.Clicked = OnFeedbackSelected;
             _Feedback.IsActive = true;
 
             _License = CreateSprite(UiSpriteAtlas.SpriteTypes.License, ContentPositionX, ContentPositionY);
-            _License.Operation = OnLicenseSelected;
+            _License.Clicked = OnLicenseSelected;
 
             _Credits = CreateSprite(UiSpriteAtlas.SpriteTypes.Credits, ContentPositionX, ContentPositionY);
 
             _BBGAbout = CreateSprite(UiSpriteAtlas.SpriteTypes.BBGAbout, ContentPositionX, ContentPositionY);
-            _BBGAbout.Operation = OnGameSelected;
+            _BBGAbout.Clicked = OnGameSelected;
 
             _Support = CreateSprite(UiSpriteAtlas.SpriteTypes.Support, ContentPositionX, ContentPositionY);
-            _Support.Operation = OnSupportSelected;
+            _Support.Clicked = OnSupportSelected;
 
             SetActiveEntry(_BBGAbout);
 

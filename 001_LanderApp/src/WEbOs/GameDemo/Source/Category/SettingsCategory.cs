@@ -9,7 +9,7 @@ namespace Daldevio.LanderApp
     /// <summary>
     /// Xml compatible Settings file
     /// </summary>
-    [ExcludeFromStorage(Exclude = true)]
+    [System.Reflection.Obfuscation(Exclude = true)]
     public class Settings
     {
         public bool Tombstoned;
@@ -28,7 +28,7 @@ namespace Daldevio.LanderApp
         /// <summary>
         /// FileStore containing Settings.
         /// </summary>
-        private static FileStore<Settings> _SettingsData;
+        private static Geometry.StorageRequest<Settings> _SettingsData;
 
         /// <summary>
         /// Are we allowed access to the web?
@@ -51,7 +51,7 @@ namespace Daldevio.LanderApp
         public void Save(bool tombstone)
         {
             Tombstoned = tombstone;
-            _SettingsData.Save(GameSession.Instance.GetInputHandler(), this, _SettingsFilename);
+            _SettingsData.BeginSave(GameSession.Instance.GetInputHandler(), this, _SettingsFilename);
         }
 
         /// <summary>
@@ -63,13 +63,13 @@ namespace Daldevio.LanderApp
         {
             if (_SettingsData == null)
             {
-                _SettingsData = new FileStore<Settings>(GameSession.Instance.GetProgressTracker(), GameSession.Instance.SaveDataFolder);
-                _SettingsData.Load(GameSession.Instance.GetInputHandler(), _SettingsFilename);
+                _SettingsData = new Geometry.StorageRequest<Settings>(GameSession.Instance.GetProgressTracker(), GameSession.Instance.SaveDataFolder);
+                _SettingsData.BeginLoad(GameSession.Instance.GetInputHandler(), _SettingsFilename);
             }
 
-            if (_SettingsData.ReadDone.WaitOne(0))
+            if (_SettingsData.LoadedEvent.WaitOne(0))
             {
-                settings = _SettingsData.Instance;
+                settings = _SettingsData.Data;
                 if (settings == null)
                     settings = new Settings();
                 return true;

@@ -1,6 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using AudioEmitter = App.Input.Bounds;
+using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
 {
@@ -28,7 +30,7 @@ namespace Lander
         /// <summary>
         /// The emitter the feedback sounds are played from.
         /// </summary>
-        private AudioEmitter _Emitter = new AudioEmitter() { Volume = 1f };
+        private AudioEmitter _Emitter = new AudioEmitter() { Radius = 1f };
 
         /// <summary>
         /// A vibration pulse of one motor.
@@ -61,7 +63,7 @@ namespace Lander
             public void Start(int channel, float intensity, int duration, float decay)
             {
                 Channel = channel;
-                Strength = Easing.Saturate(intensity);
+                Strength = ScalarMath.Saturate(intensity);
                 Duration = duration;
                 _Decay = decay;
             }
@@ -96,7 +98,7 @@ namespace Lander
         {
             StartPulse();
             _SoundPool.ResetSlot(0);
-            _SoundPool.TriggerEffect(0, EffectsManager.FxAudio.UIFeedback1, ref _Emitter);
+            _SoundPool.Activate(0, EffectsManager.FxAudio.UIFeedback1, ref _Emitter);
         }
 
         /// <summary>
@@ -106,7 +108,7 @@ namespace Lander
         {
             StartPulse();
             _SoundPool.ResetSlot(1);
-            _SoundPool.TriggerEffect(1, EffectsManager.FxAudio.UIFeedback2, ref _Emitter);
+            _SoundPool.Activate(1, EffectsManager.FxAudio.UIFeedback2, ref _Emitter);
         }
 
         public void StartPulse()

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 namespace Daldevio.LanderApp {
-	[Lander.ExcludeFromStorage(Exclude = true)]
+	[System.Reflection.Obfuscation(Exclude = true)]
 	public class HighScoreData {
 		internal void Initialize() {
 			HighScores =
@@ -68,14 +68,14 @@ namespace Lander {
 			CameraOffset =
 			new Microsoft.Xna.Framework.Vector2(0, 0.1f);
 		protected
-			TextFactory Layer;
+			App.Input.MenuBase Layer;
 		protected GameMenuScreen(string title) : base(title) {
 			TransitionOffTime = default(System.TimeSpan);
 			TransitionOnTime = default(System.TimeSpan);
 			IsMenuCentered = false;
 			LeftBorder = 20;
 			Layer = new
-			Background(
+			App.Input.TransformMenu(
 				GameSession.Instance.GetRenderContext(
 				),
 				1,
@@ -163,39 +163,39 @@ namespace Lander {
 			var sprite = new Lander.Sprite(Layer, 0, spriteId);
 			sprite.SetX(x);
 			sprite.SetY(y);
-			((DrawableSprite) sprite).IsVisible = false;
+			((App.Input.Element) sprite).IsVisible = false;
 			return sprite;
 		}
 		public override void Draw(Microsoft.Xna.Framework.GameTime gameTime) {
 			var session = GameSession.Instance;
-			var context = session.GetPrimaryTarget().GetContext(
+			var context = (RenderContext)session.GetPrimaryTarget().GetCamera(
 				);
 			context.Projection =
 				FarseerPhysics.DemoBaseXNA.ScreenSystem.Camera2D.Projection;
 			context.View =
 				FarseerPhysics.DemoBaseXNA.ScreenSystem.Camera2D.View;
-			context.UpdateViewProjection();
-			context.GameTime = gameTime;
-			session.GetUpdateContext().GameTime =
+			context.Apply();
+			context.Time = gameTime;
+			session.GetUpdateContext().Time =
 				gameTime;
 			session.GetStarField().Draw(
 				);
-			context = session.GetSecondaryTarget().GetContext(
+			context = (RenderContext)session.GetSecondaryTarget().GetCamera(
 				);
 			context.Projection =
 				Microsoft.Xna.Framework.Matrix.CreateOrthographicOffCenter(0,
 					ScreenManager.GraphicsDevice.Viewport.Width,
 					ScreenManager.GraphicsDevice.Viewport.Height, 0, 0, 1);
 			context.View = Microsoft.Xna.Framework.Matrix.Identity;
-			context.UpdateViewProjection();
+			context.Apply();
 			var scale = Microsoft.Xna.Framework.Matrix.CreateScale(1);
 			session.GetRenderContext().Begin(context,
 				ref scale);
-			Layer.Draw(
+			Layer.DrawLayer(
 				Microsoft.Xna.Framework.PlayerIndex.One, 0,
 				ScreenManager.GraphicsDevice, gameTime);
-			Layer.Render(new
-			Microsoft.Xna.Framework.Rectangle(0, 0, 800, 480));
+			Layer.Bounds = new
+			Microsoft.Xna.Framework.Rectangle(0, 0, 800, 480);
 			base.Draw(gameTime);
 			session.GetRenderContext().End(
 				);
@@ -207,17 +207,17 @@ namespace Lander {
 			if (IsActive) {
 				Layer.Update(
 					gameTime);
-				session.Defaults.Phase =
+				session.Defaults.CurrentPhase =
 					PhaseTracker.Phase.Idle;
 			}
-			if (session.Defaults.Phase != Lander.PhaseTracker.Phase.Closing) {
+			if (session.Defaults.CurrentPhase != Lander.PhaseTracker.Phase.Closing) {
 				ScreenManager.Camera.MinPosition =
 					new Microsoft.Xna.Framework.Vector2(-10000, -10000);
 				ScreenManager.Camera.MaxPosition =
 					new Microsoft.Xna.Framework.Vector2(10000, 10000);
 				ScreenManager.Camera.TargetPosition += CameraOffset;
 				CameraPosition = ScreenManager.Camera.Position;
-				session.GetStarField().Update(
+				session.GetStarField().Push(
 					CameraPosition);
 			}
 			base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
@@ -234,11 +234,11 @@ namespace Lander {
 				Microsoft.Xna.Framework.Input.ButtonState.Released &&
 			input.LastMouseState.LeftButton ==
 				Microsoft.Xna.Framework.Input.ButtonState.Pressed) {
-				Lander.PickResult result = null;
+				App.Input.InputElement result = null;
 				float x = input.LastMouseState.X;
 				float y = input.LastMouseState.Y;
 				bool
-					handled = Layer.HandleClick(
+					handled = Layer.TryMoveFocus(
 					Microsoft.Xna.Framework.PlayerIndex.One, x, y,
 					Microsoft.Xna.Framework.Input.Buttons.A, ref result);
 			}
@@ -248,14 +248,14 @@ namespace Lander {
 			Microsoft.Xna.Framework.PlayerIndex playerIndex) {
 			base.OnSelectEntry(entryIndex, playerIndex);
 			GameSession.Instance.
-				GetAudioManager().PlaySelect(
+				GetAudioManager().PlayFeedbackOne(
 				);
 		}
 		protected override void OnCancel(Microsoft.Xna.Framework.PlayerIndex
 			playerIndex) {
 			base.OnCancel(playerIndex);
 			GameSession.Instance.
-				GetAudioManager().PlayBack(
+				GetAudioManager().PlayFeedbackTwo(
 				);
 		}
 	}//GameMenuScreen
