@@ -83,8 +83,8 @@ namespace App.Input
             ChangedRings[0] = new List<int>();
             ChangedRings[1] = new List<int>();
             IndexBuffers = new DynamicIndexBuffer[2];
-            IndexBuffers[0] = new DynamicIndexBuffer(g, typeof(int), NumberOfIndices, BufferUsage.WriteOnly);
-            IndexBuffers[1] = new DynamicIndexBuffer(g, typeof(int), NumberOfIndices, BufferUsage.WriteOnly);
+            IndexBuffers[0] = new DynamicIndexBuffer(g, IndexElementSize.ThirtyTwoBits, NumberOfIndices, BufferUsage.WriteOnly);
+            IndexBuffers[1] = new DynamicIndexBuffer(g, IndexElementSize.ThirtyTwoBits, NumberOfIndices, BufferUsage.WriteOnly);
             trianglesIndices = new int[NumberOfIndices];
             VV = new float[NumberOfVerticesInRing];
             var inc = 1f / (maxNumberOfSegmentsInTube * (float)NumberOfVerticesInRing);

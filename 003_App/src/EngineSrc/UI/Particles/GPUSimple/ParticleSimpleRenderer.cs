@@ -57,7 +57,7 @@ namespace App.Input
             vertexBuffers.Add(item);
             vertexBuffers.Add(item2);
             int num = Settings.MaxParticles * 6;
-            indexBuffer = new IndexBuffer(e, typeof(short), num, BufferUsage.None);
+            indexBuffer = new IndexBuffer(e, IndexElementSize.SixteenBits, num, BufferUsage.None);
             short[] array = new short[num];
             for (int i = 0; i < Settings.MaxParticles; i++)
             {
