@@ -1,6 +1,7 @@
 namespace App.Input
 {
     using Geometry;
+    using EngineResources;
     using Scene = Geometry.ActorScene;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
