@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 using Daldevio.Engine.UI.Particles.GPUSimple;
+using Animator = Geometry.Node;
 
 namespace App.Input
 {
@@ -33,7 +34,7 @@ namespace App.Input
             ZOffset = 0.110f;
             content = f;
             settingsName = g;
-            h.AddCallback(new Animator.AnimatorCallback(OnTick));
+            h.AddMovedHandler(new Animator.Handler(OnTick));
             LoadContent(e.GraphicsDevice);
         }
 
@@ -56,7 +57,7 @@ namespace App.Input
             vertexBuffers.Add(item);
             vertexBuffers.Add(item2);
             int num = Settings.MaxParticles * 6;
-            indexBuffer = new IndexBuffer(e, typeof(short), num, BufferUsage.None);
+            indexBuffer = new IndexBuffer(e, IndexElementSize.SixteenBits, num, BufferUsage.None);
             short[] array = new short[num];
             for (int i = 0; i < Settings.MaxParticles; i++)
             {
