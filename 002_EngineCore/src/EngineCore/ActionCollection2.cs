@@ -256,11 +256,11 @@ namespace Geometry
             }
         }
 
-        public IEnumerable<KeyValuePair<TGroup, IEnumerable<KeyValuePair<TGroup, NamedAction<TId, TGroup, TArgs>>>>> Groups
+        public IEnumerable<KeyValuePair<TGroup, IEnumerable<KeyValuePair<TId, NamedAction<TId, TGroup, TArgs>>>>> Groups
         {
             get
             {
-                return (IEnumerable<KeyValuePair<TGroup, IEnumerable<KeyValuePair<TGroup, NamedAction<TId, TGroup, TArgs>>>>>)(object)__groups;
+                return __groups.Select(g => new KeyValuePair<TGroup, IEnumerable<KeyValuePair<TId, NamedAction<TId, TGroup, TArgs>>>>(g.Key, g.Value));
             }
         }
 

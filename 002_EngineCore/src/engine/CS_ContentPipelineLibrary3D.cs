@@ -166,7 +166,7 @@ namespace Geometry
 
         public bool GetIsRunning()
         {
-            return false;
+            return !stop.WaitOne(0);
         }
 
         public void Lock()

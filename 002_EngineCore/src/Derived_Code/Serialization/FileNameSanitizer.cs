@@ -31,7 +31,8 @@ namespace Geometry
             _invalidSystemNameCharacters.Add('|');
             _invalidSystemNameCharacters.Add('\'');
             _invalidSystemNameCharacters.Add('\"');
-            _invalidSystemNameCharacters.Add('\'');
+            _invalidSystemNameCharacters.Add('?');
+            _invalidSystemNameCharacters.Add('*');
         }
 
         /// <summary>

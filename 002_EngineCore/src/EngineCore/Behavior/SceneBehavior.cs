@@ -89,7 +89,7 @@ namespace Geometry {
         }
 
         public bool IsRunning {
-            get { return _isRunning && _stopRequested; }
+            get { return _isRunning && !_stopRequested; }
         }
 
         public bool IsPaused {

@@ -98,7 +98,7 @@ namespace Geometry
 
             BodyState _iv = pos;
             float l = dv.Length();
-            dv *= l / M;
+            dv *= 1 / M;
             _iv.v = _iv.v + dv;
             return _iv;
         }
@@ -124,12 +124,12 @@ namespace Geometry
                 Vector3 im = Vector3.Multiply(axis, 1f / I);
                 float l = im.Length();
 
-                Quaternion dq = new Quaternion(axis, AngleConverter.ToDegrees(l));
+                Quaternion dq = Quaternion.CreateFromAxisAngle(Vector3.Normalize(axis), l);
 
                 if (pos.qr != 0)
                 {
-                    Quaternion q = new Quaternion(pos.q, pos.qr);
-                    Quaternion Q = Quaternion.Add(q, dq);
+                    Quaternion q = Quaternion.CreateFromAxisAngle(pos.q, pos.qr);
+                    Quaternion Q = Quaternion.Concatenate(q, dq);
                     AxisAngleHelper.ToAxisAngle(ref Q, out _iv.q, out _iv.qr);
                 }
                 else

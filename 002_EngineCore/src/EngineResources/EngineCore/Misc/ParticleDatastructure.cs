@@ -31,8 +31,7 @@ namespace Geometry
         public void Integrate(float gameTime)
         {
             //new position = current position + diplacement
-            Velocity *= gameTime;
-            Position += Velocity;
+            Position += Velocity * gameTime;
         }
     }
 

@@ -125,11 +125,11 @@ namespace Geometry
             if (actions == null)
                 return null;
 
-            return (ScheduledAction2[][])actions.GetCombinations(new UniqueId2<Group>[] { group });
+            return GetCombinations(new UniqueId2<Group>[] { group });
         }
         public ScheduledAction2[][] GetCombinations(UniqueId2<Group>[] groups)
         {
-            return (actions == null ? null : (ScheduledAction2[][])actions.GetCombinations(groups));
+            return (actions == null ? null : Array.ConvertAll(actions.GetCombinations(groups), c => Array.ConvertAll(c, a => (ScheduledAction2)a)));
         }
 
 
