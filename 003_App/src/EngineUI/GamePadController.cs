@@ -320,8 +320,6 @@ public sealed class GamePadController
             // Read the capabilities of the gamepad
             IsValidGamepad(activeControllingPlayer);
 
-            if (CurrentCursor == Layer.Invalid) return;
-
             if (IsValidGamepad(activeControllingPlayer) == false)
             {
                 if (RequestedPlayer.HasValue == false)

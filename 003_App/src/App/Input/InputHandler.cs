@@ -80,7 +80,7 @@ namespace App.Input
                         case Buttons.LeftThumbstickUp:
                         if (current.IsButtonDown(Buttons.DPadLeft) || current.IsButtonDown(Buttons.DPadRight))
                         {
-                            return;
+                            continue;
                         }
 
                         break;
@@ -88,7 +88,7 @@ namespace App.Input
                         case Buttons.LeftThumbstickDown:
                         if (current.IsButtonDown(Buttons.DPadLeft) || current.IsButtonDown(Buttons.DPadRight))
                         {
-                            return;
+                            continue;
                         }
 
                         break;
@@ -96,7 +96,7 @@ namespace App.Input
                         case Buttons.LeftThumbstickLeft:
                         if (current.IsButtonDown(Buttons.DPadUp) || current.IsButtonDown(Buttons.DPadDown))
                         {
-                            return;
+                            continue;
                         }
 
                         break;
@@ -104,7 +104,7 @@ namespace App.Input
                         case Buttons.LeftThumbstickRight:
                         if (current.IsButtonDown(Buttons.DPadUp) || current.IsButtonDown(Buttons.DPadDown))
                         {
-                            return;
+                            continue;
                         }
 
                         break;

@@ -92,8 +92,7 @@ namespace App.Input
     public delegate void InputCallback(KeyEventArgs args);
 
     /// <summary>
-    /// Named channels of callbacks. A callback hears what is published on its channel, from its sender
-    /// (or from any sender when it subscribed with none), higher priority first, then in the order given.
+    /// Named channels of callbacks, each kept with its sender (none: any sender), higher priority first, then in the order given.
     /// </summary>
     public sealed class EventBus
     {
@@ -120,24 +119,6 @@ namespace App.Input
                 }
 
                 subscriptions.Insert(index, subscription);
-            }
-        }
-
-        public void Publish(string channel, object sender, KeyEventArgs args)
-        {
-            Subscription[] current;
-            lock (subscriptions)
-            {
-                current = subscriptions.ToArray();
-            }
-
-            for (int i = 0; i < current.Length; i++)
-            {
-                Subscription subscription = current[i];
-                if (subscription.Channel == channel && (subscription.Sender == null || subscription.Sender == sender))
-                {
-                    subscription.Callback(args);
-                }
             }
         }
 

@@ -22,7 +22,7 @@ namespace App.Input
 			{
 				_pending.Add(action);
 				if (_pending.Count == 1)
-					RunPending();
+					System.Threading.ThreadPool.QueueUserWorkItem(delegate { RunPending(); });
 			}
 		}
 

@@ -254,6 +254,11 @@ namespace App.Input
                     ShowDeviceSelectError = true;
                 }
 
+                if (uponFinishOrError != null)
+                {
+                    uponFinishOrError();
+                }
+
                 state.IsCompleted = true;
 
                 IsAccessingStorage = false;
@@ -271,6 +276,8 @@ namespace App.Input
                 {
                     if (!Guide.IsVisible)
                         StorageDevice.BeginShowSelector(playerIndex, OnCompleteStorageDeviceSelect, state);
+                    else
+                        ShowDeviceSelectError = true;
                 }
                 catch (Exception) 
                 {
@@ -323,6 +330,10 @@ namespace App.Input
                         try
                         {
                             state.Filter(CurrentStorageDevice);
+                            if (state.OnComplete != null)
+                            {
+                                state.OnComplete();
+                            }
                         }
                         catch (Exception)
                         {
@@ -411,13 +422,13 @@ namespace App.Input
             where Thing : class
         {
             AsyncResult<Thing> goOutside = new AsyncResult<Thing>();
-            goOutside.IsCompleted = true;
+            goOutside.IsCompleted = false;
 
             QueueFileRead(playerIndex, container, filename,
-                (Stream streamin) => { bool result = goOutside.Load(streamin); goOutside.IsCompleted = false; return result; }, delegate
+                (Stream streamin) => { bool result = goOutside.Load(streamin); goOutside.IsCompleted = true; return result; }, delegate
                 {
                     EventWaitHandle manualReset = goOutside.LoadedEvent;
-                    manualReset.Set(); goOutside.IsCompleted = false;
+                    manualReset.Set(); goOutside.IsCompleted = true;
                 });
 
 
@@ -450,13 +461,13 @@ namespace App.Input
         {
 
             AsyncResult<Thing> goOutside = new AsyncResult<Thing>();
-            goOutside.IsCompleted = true;
+            goOutside.IsCompleted = false;
 
-            QueueFileWrite(playerIndex, container, filename, (Stream streamin) => { bool result = loaded.Save(streamin); goOutside.IsCompleted = false; return result; },
+            QueueFileWrite(playerIndex, container, filename, (Stream streamin) => { bool result = loaded.Save(streamin); goOutside.IsCompleted = true; return result; },
                 delegate
                 {
                     goOutside.LoadedEvent.Set();
-                    goOutside.IsCompleted = false;
+                    goOutside.IsCompleted = true;
                 }
                 );
 

@@ -47,7 +47,8 @@ namespace App.Input
 		{
 			direction = Direction;
 			bool moved = direction.LengthSquared() > DeadZoneSquared;
-			direction.Normalize();
+			if (moved)
+				direction.Normalize();
 			return moved;
 		}
 

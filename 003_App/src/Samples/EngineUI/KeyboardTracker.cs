@@ -93,6 +93,24 @@ namespace App.Input
         public void OnKeyEvent(KeyEventArgs args)
         {
         }
+        /// <summary>
+        /// Takes the frame's keyboard and cursor: a key that went down raises Released, a key that came up raises Changed
+        /// (the command router reads them as press and release), each with the key and the cursor position.
+        /// </summary>
+        public void Update(Microsoft.Xna.Framework.Input.KeyboardState keyboard,Microsoft.Xna.Framework.Vector2 cursor)
+        {
+            cursorPosition = cursor;
+            for (int key = 0; key < keyStates.Length; key++)
+            {
+                bool down = keyboard.IsKeyDown((Microsoft.Xna.Framework.Input.Keys)key);
+                if (down == keyStates[key])
+                    continue;
+                keyStates[key] = down;
+                DataEventHandler handler = down ? releasedHandler : changedHandler;
+                if (handler != null)
+                    handler(this,new InputEventArgs(new CommandEventArgs((InputKey)(Microsoft.Xna.Framework.Input.Keys)key,cursor)));
+            }
+        }
         public Microsoft.Xna.Framework.Vector2 CursorPosition
         {
             get { return cursorPosition; }

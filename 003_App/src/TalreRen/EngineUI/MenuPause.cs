@@ -61,7 +61,7 @@ namespace App.Input
             GamePadState j = e.GamePad;
             if (!aktif[h])
             {
-                if ((j.IsButtonDown(f) && !e.IsPressed(g)) || (j.IsButtonDown(g) && e.IsPressed(f)))
+                if ((j.IsButtonDown(f) && e.IsPressed(g)) || (j.IsButtonDown(g) && e.IsPressed(f)))
                 {
                     aktif[h] = true;
                     NextFrame(ref e, h);

@@ -47,6 +47,7 @@ namespace App.Input
         public void PollGamePads(PlayerInputManager playerInputManager)
         {
             var needToReassignDevices = _reassigningPlayerDevices;
+            _reassigningPlayerDevices = false;
 
             for (var i = 0; i < _playerInputStates.Length; i++)
             {

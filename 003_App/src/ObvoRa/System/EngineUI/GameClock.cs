@@ -18,7 +18,7 @@ namespace App.Input
 				FrameTickValue = (float)FrameTicks;
 				FrameSeconds = FrameTickValue / 1000f;
 				LastTickCount = (long)num;
-				ScaledTicks = LastTickCount / 10000L;
+				ScaledTicks = LastTickCount;
 				IsOddPhase = (!(ScaledTicks / 100L % 4L == 0L));
 			}
 		}

@@ -162,11 +162,11 @@ namespace App.Input
 
 		public bool IsValid()
 		{
-			if (firstKey.IsSet()) { return false; }
-			if (secondKey.IsSet()) { return false; }
-			if (thirdKey.IsSet()) { return false; }
-			if (fourthKey.IsSet()) { return false; }
-			return true;
+			if (firstKey.IsSet()) { return true; }
+			if (secondKey.IsSet()) { return true; }
+			if (thirdKey.IsSet()) { return true; }
+			if (fourthKey.IsSet()) { return true; }
+			return false;
 		}
 		
 		public int CountFilled
