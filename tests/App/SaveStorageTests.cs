@@ -23,7 +23,7 @@ namespace AppTests
 
         public SaveStorageTests()
         {
-            StorageDevice.RootFolder = Path.Combine(Path.GetTempPath(), "MoonlanderTests");
+            Tests.TestStorage.Use();
             controllers = new ControllerManager(4, () => devicesChanged++);
             EngineContext.Initialize(null, new Geometry.JobScheduler(), controllers);
         }

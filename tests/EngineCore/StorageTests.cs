@@ -12,12 +12,11 @@ namespace Tests.EngineCore
     {
         public class SaveGame { public string Mode; public int Level; }
 
-        // StorageHelper keeps one container in a static field: the root is set once, before any storage call.
-        static readonly string Root = Directory.CreateTempSubdirectory("moonlander-storage").FullName;
+        static readonly string Root = TestStorage.Root;
 
-        static StorageTests()
+        public StorageTests()
         {
-            StorageDevice.RootFolder = Root;
+            TestStorage.Use();
         }
 
         static void WaitIdle(StorageRequest<SaveGame> request)
