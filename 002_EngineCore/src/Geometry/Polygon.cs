@@ -65,7 +65,7 @@ namespace Geometry
 
         public Vector2 GetEdgeCenter(int a)
         {
-            return VectorMath.SubtractSwapped(this.vertices[a], this.vertices[a + 1]);
+            return (this.vertices[a] + this.vertices[(a + 1) % this.vertices.Length]) * 0.5f;
         }
 
         public Vector2 GetEdgeNormal(int a)
@@ -82,35 +82,21 @@ namespace Geometry
             return (a + b + this.vertices.Length) / 2 % this.vertices.Length;
         }
 
+        // The vertex farthest along a. (A bisection over the vertices stood here: it lost the extreme vertex or
+        // looped forever on some polygons, as its range from i to num could leave the extreme vertex out.)
         int FindExtremeVertex(Vector2 a)
         {
-            int i = 0;
-            int num = 0;
-            int result;
-            while (true)
+            int result = 0;
+            float best = float.NegativeInfinity;
+            for (int i = 0; i < this.vertices.Length; i++)
             {
-                result = this.Midpoint(i, num);
-                int num2 = (result + 1) % this.vertices.Length;
-                Vector2 vector = this.Vertices()[num2] - this.vertices[result];
                 float num3;
-                Vector2.Dot(ref a, ref vector, out num3);
-                if (num3 > 0f)
+                Vector2.Dot(ref a, ref this.vertices[i], out num3);
+                if (num3 > best)
                 {
-                    if (result != i)
-                    {
-                        i = result;
-                        continue;
-                    }
-                    return num;
+                    best = num3;
+                    result = i;
                 }
-                int num4 = (result + this.vertices.Length - 1) % this.vertices.Length;
-                vector = this.vertices[result] - this.vertices[num4];
-                Vector2.Dot(ref a, ref vector, out num3);
-                if (!(num3 < 0f))
-                {
-                    break;
-                }
-                num = result;
             }
             return result;
         }

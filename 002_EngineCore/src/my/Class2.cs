@@ -40,7 +40,7 @@ namespace Geometry {public static class VectorMath{
 	
 	public static Microsoft.Xna.Framework.Vector2 SubtractSwappedReversed(Microsoft.Xna.Framework.Vector2 first, Microsoft.Xna.Framework.Vector2 second)
 	{
-			var fromFirstToSecond = new Microsoft.Xna.Framework.Vector2(second.Y - first.Y, second.X - first.X);
+			var fromFirstToSecond = new Microsoft.Xna.Framework.Vector2(first.Y - second.Y, second.X - first.X);
 			return fromFirstToSecond;
 		}
 	
@@ -129,7 +129,7 @@ namespace Geometry {public static class VectorMath{
 			float aa = speed * speed - velocity.LengthSquared();
 			float bb = (-2) * Dot(velocity, target - origin);
 			float cc = -(target - origin).LengthSquared();
-			float t = (bb + (float)System.Math.Sqrt(bb * bb - 4 * aa * cc)) / (2 * aa);
+			float t = (-bb + (float)System.Math.Sqrt(bb * bb - 4 * aa * cc)) / (2 * aa);
 			var r = target + t * velocity;
 			return r;
 		}

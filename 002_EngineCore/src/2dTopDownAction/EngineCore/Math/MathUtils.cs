@@ -168,9 +168,9 @@ namespace Geometry
 		public static bool IsCloserThan(float a, float b, float tolerance)
 		{
 			float vx = b - a, lx = vx * vx,
-				vt = tolerance - a, lt = vt * vt;
+				vt = tolerance, lt = vt * vt;
 
-			return lt < lx;
+			return lx < lt;
 		}
 
 		#endregion

@@ -118,7 +118,7 @@ namespace Geometry
 			Ray3D ray = new Ray3D()
 			{
 				Position = new Vector3(raySegmentStart, z),
-				Direction = new Vector3(raySegmentDirection, z)
+				Direction = new Vector3(raySegmentDirection, 0.0f)
 			}; return ray;
 		}
 
@@ -162,7 +162,7 @@ namespace Geometry
 
 		public bool IntersectPlane(ref Plane plane, out Vector3 point)
 		{
-			Vector3 planeTarget = plane.Normal * plane.D;
+			Vector3 planeTarget = plane.Normal * -plane.D;
 			Vector3 pos = planeTarget - Position;
 
 			float posDotN;

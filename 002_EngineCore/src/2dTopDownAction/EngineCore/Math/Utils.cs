@@ -83,10 +83,10 @@ namespace Geometry
 
 		public static bool SegmentIntersectsRect(ref Vector2 a, ref Vector2 b, ref FloatRect c)
 		{
-			Vector2 A = new Vector2(c.Width, c.Height + c.Y),
-					  B = new Vector2(c.Width + c.X, c.Height),
-					  C = new Vector2(c.Width, c.Height),
-					  D = new Vector2(c.Width + c.X, c.Height + c.Y);
+			Vector2 A = new Vector2(c.X, c.Y + c.Height),
+					  B = new Vector2(c.X + c.Width, c.Y),
+					  C = new Vector2(c.X, c.Y),
+					  D = new Vector2(c.X + c.Width, c.Y + c.Height);
 
 			if (a.X > A.X && a.X < B.X
 				&& a.Y < A.Y && a.Y > B.Y

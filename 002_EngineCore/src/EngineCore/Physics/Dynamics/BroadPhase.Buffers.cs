@@ -164,18 +164,14 @@ public sealed partial class BroadPhase {
 			pairs.RemoveIndex(pair);
 	}
 
-	// Whether the bounds of two inserted fixtures overlap (touching counts).
+	// Whether the new bounds of the moving fixture a overlap the endpoints of b (touching counts). Its own endpoints
+	// are not all in place yet: judged by them, a fixture sweeping past b would pair with it for a moment.
 	private bool Overlaps(ushort a,ushort b)
 	{
+		AABox2 box=fixtures.Get(a).Bounds;
 		BroadPhase.Endpoint[] items=endpoints.Items;
-		for(int axis=0;axis<4;axis+=2)
-		{
-			if(items[fixtureEnds[a*4+axis]].position>items[fixtureEnds[b*4+axis+1]].position)
-				return false;
-			if(items[fixtureEnds[b*4+axis]].position>items[fixtureEnds[a*4+axis+1]].position)
-				return false;
-		}
-		return true;
+		return box.Left<=items[fixtureEnds[b*4+1]].position&&items[fixtureEnds[b*4]].position<=box.Right
+			&&box.Bottom<=items[fixtureEnds[b*4+3]].position&&items[fixtureEnds[b*4+2]].position<=box.Top;
 	}
 
 	private partial struct Endpoint {

@@ -101,8 +101,8 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 	public unsafe BroadPhase()
 	{
 		movedHandler =new Physical2DAction(OnFixtureMoved);
-		pairs.SubscribeReleased(OnPairAdded);
-		pairs.SubscribeAllocated(OnPairRemoved);
+		pairs.SubscribeAllocated(OnPairAdded);
+		pairs.SubscribeReleased(OnPairRemoved);
 		fixed (BroadPhase.Endpoint* items=endpoints.Items)
 		{
 			items[lowerX].prev=upperX;
@@ -381,7 +381,7 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 		internal static void ReleaseChain(ushort  a){
 			ushort current=a;
 			do {
-				BroadPhase.Endpoint endpoint=BroadPhase.endpoints.Get(current);
+				ref BroadPhase.Endpoint endpoint=ref BroadPhase.endpoints.Items[current];
 				current=endpoint.prev;
 				endpoint.next=NullId;
 				endpoint.prev=NullId;

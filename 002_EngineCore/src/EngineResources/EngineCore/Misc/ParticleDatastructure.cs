@@ -82,7 +82,7 @@ namespace Geometry
             handle = Registry.Add(this);
         }
 
-        public static ClearingPool<Body> Registry = new ClearingPool<Body>(1);
+        public static ClearingPool<Body> Registry = new ClearingPool<Body>(ushort.MaxValue);
 
         internal static ushort GetHandle(Body body)
         {

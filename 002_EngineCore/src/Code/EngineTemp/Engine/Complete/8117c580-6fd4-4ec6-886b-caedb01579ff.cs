@@ -49,7 +49,8 @@ namespace Geometry {
       object System.Collections.IEnumerator.Current
         => current;
       public bool MoveNext() {
-        ++index;
+        if (++index < 0)
+          return current != null;
         while (current != null) {
           if (
             current.children == null
@@ -57,12 +58,14 @@ namespace Geometry {
           ) {
             index = current.depth;
             if (
-              current.parent != root
+              current != root
               && current.parent != null
             ) {
               current = current.parent;
-              return true;
+              ++index;
+              continue;
             }
+            current = null;
             break;
           }
           var child = current.children[index];
@@ -76,7 +79,7 @@ namespace Geometry {
         return false;
       }
       public void Reset() {
-        index = -1;
+        index = -2;
         current = root;
       }
     }

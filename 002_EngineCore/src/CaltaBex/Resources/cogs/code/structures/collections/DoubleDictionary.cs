@@ -99,10 +99,14 @@ namespace Geometry
 				{
 					TKey key = this.GetKey(current);
 					Range costs = this.CostEvaluator(value.Cost(), value.State(), current);
+					PathFinder<TKey, TState>.Node known;
+					if (this.Set.TryGetValue(key, out known) && known.Cost().Total <= costs.Total)
+						continue;
 					PathFinder<TKey, TState>.Node entry = new PathFinder<TKey, TState>.Node(current, value, costs);
 					this.Map.Add(entry, key);
 					if (!costs.Enabled)
 					{
+						this.Set[key] = entry;
 						this.Heap.Insert(entry, key);
 					}
 				}
@@ -123,7 +127,7 @@ namespace Geometry
 
 		public List<TState> GetPath()
 		{
-			if (this.ReachedGoalEntry == null)
+			if (!this.ReachedGoal)
 			{
 				return null;
 			}
