@@ -17,13 +17,13 @@ namespace App.Input
 		public float Height
 		{
 			get { return height; }
-			set { height = value; }
+			set { height = value; renderSize.Y = value; }
 		}
 
 		public float Width
 		{
 			get { return width; }
-			set { width = value; }
+			set { width = value; renderSize.X = value; }
 		}
 
 		public Vector2 RenderSize

@@ -287,7 +287,7 @@ namespace App.Input
                                 Vertices[last] = Vertices[lastTubeRingStart];
                                 ++lastTubeRingStart;
                             }
-                            if (info.TubeVertexIndex >= lastTube.Segments.Length - 1)
+                            if (info.TubeVertexIndex >= lastTube.Segments.Length)
                             {
                                 int indexStart = ringIndex * NumberOfIndicesInRing;
                                 int indexEnd = indexStart + NumberOfIndicesInRing;

@@ -91,25 +91,27 @@ namespace App.Input
 				{
 					sb.Append(mTextChars, start, i - start);
 					start = i;
+					sameLineCharNum++;
 				}
 				else
 				{
 					sameLineCharNum++;
-					if (sameLineCharNum >= WrapWidth)
+					if (sameLineCharNum > WrapWidth)
 					{
 						if (start > 0)
 						{
 							sb.Append('\n');
 							if (mTextChars[start] == ' ') start++;
 							sb.Append(mTextChars, start, i - start + 1);
+							sameLineCharNum = i - start + 1;
 							start = i + 1;
 						}
 						else
 						{
 							sb.Append(mTextChars, start, i - start + 1);
 							start = i + 1;
+							sameLineCharNum = 0;
 						}
-						sameLineCharNum = 0;
 					}
 				}
 			}
@@ -123,7 +125,7 @@ namespace App.Input
 			if (mText == null || WrapWidth == 0) return;
 			if (AutoWrap) return;
 			if (mText.Length <= WrapWidth) return;
-			ElapsedTicks++;
+			ElapsedTicks += System.TimeSpan.TicksPerSecond / 60;
 			long now = ElapsedTicks / NanoSecondsPerText;
 			if (now == lastDrawLine) return;
 			lastDrawLine = now;

@@ -189,7 +189,7 @@ namespace App.Input
 		}
 		public bool IsRunning()
         {
-			return started && shuttingDown;
+			return started && !shuttingDown;
 		}
 		public void Shutdown()
         {

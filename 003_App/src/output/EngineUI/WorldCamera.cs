@@ -424,6 +424,7 @@ namespace App.Input {
             GetLens().Position = position;
             GetLens().Target = pivot;
             GetLens().Up = up;
+            GetLens().Zoom = zoom;
             GetLens().Update(
                     this
                 );
@@ -515,7 +516,7 @@ namespace App.Input {
             Vector3
                 pivotDelta = targetPivot - pivot;
             pivotDelta *= panSpeed;
-            if (pivotDelta.X != 0 || pivotDelta.Y != 0) {
+            if (pivotDelta.X != 0 || pivotDelta.Y != 0 || pivotDelta.Z != 0) {
                 pivot += pivotDelta;
             }
             float distanceDelta = targetDistance - distance;

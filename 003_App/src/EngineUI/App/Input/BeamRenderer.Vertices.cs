@@ -72,7 +72,7 @@ namespace App.Input
 			Vector3 end = beam.Normal;
 			Vector3 along = end - start;
 			if (along.LengthSquared() > 0f) along.Normalize();
-			Vector3 side = Vector3.Cross(along, eye - start);
+			Vector3 side = Vector3.Cross(eye - start, along);
 			if (side.LengthSquared() > 0f) side.Normalize();
 			side *= halfWidth;
 			Vector3 cap = along * halfWidth;

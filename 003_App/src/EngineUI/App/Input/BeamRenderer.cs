@@ -103,8 +103,6 @@ namespace App.Input
 			{
 				return;
 			}
-			this.viewParameter.SetValue(camera.View);
-			this.projectionParameter.SetValue(camera.Projection);
 			this.effect.Projection = camera.Projection;
 			this.effect.View = camera.View;
 			this.effect.World = Matrix.Identity;
@@ -142,8 +140,8 @@ namespace App.Input
 
 		public void SetMatrices(ref Matrix view, ref Matrix projection)
 		{
-			this.viewParameter.SetValue(view);
-			this.projectionParameter.SetValue(projection);
+			this.effect.View = view;
+			this.effect.Projection = projection;
 		}
 
 		public unsafe UInt16 AddBeam(ref Vector3 start, ref Vector3 end)

@@ -8,7 +8,7 @@ namespace App.Input
         /// </summary>
         private void EndDraw()
         {
-            bufferIndex++;
+            bufferIndex = (bufferIndex + 1) % 2;
             while (FirstIndex != NextIndex && particles[FirstIndex].IsExpired(Elapsed))
             {
                 FirstIndex++;
