@@ -138,7 +138,7 @@ namespace Tests.EngineCore
         static Actor Place(ActorScene scene, float x, float z, bool alwaysVisible)
         {
             Matrix at = Matrix.CreateTranslation(x, 0, z);
-            var actor = new Actor(at, new FixedCollider(null, ref at, alwaysVisible));
+            var actor = new Actor(at, new FixedCollider(null, ref at, true) { IsVisible = alwaysVisible });
             scene.ActivateActor(actor);
             return actor;
         }

@@ -36,7 +36,7 @@ namespace Geometry
         {
             this.owner = owner;
             this.WorldMatrix = world;
-            this.IsVisible = this.visible = visible;
+            this.visible = visible;
         }
 
         public BoundingSphere GetBounds()
