@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Daldevio.Engine.Resources;
+using FarseerPhysics.DemoBaseXNA.ScreenSystem;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 // The engine keeps its scene index in statics (SpatialIndex<Actor>) that every new ActorScene makes afresh: tests that make scenes must not overlap.
@@ -53,16 +58,59 @@ namespace Tests
             });
         }
 
+        // The real game (MainGame of 004_LanderApp), saving into the tests' storage root.
         private static Microsoft.Xna.Framework.Game CreateGame()
         {
-            Microsoft.Xna.Framework.Game game = new Microsoft.Xna.Framework.Game(); new GraphicsDeviceManager(game); return game;
+            TestStorage.Use(); return new Lander.AppGame();
+        }
+
+        // MonoGame's own loop runs, after each tick, the graphics work other threads handed to the game's thread (internal Threading.Run).
+        private static readonly Action runHandedWork = (Action)Delegate.CreateDelegate(typeof(Action),
+            typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static));
+
+        /// <summary>
+        /// Runs frames as the game's own loop does (the game's loading thread waits for the work it hands over) until the
+        /// condition, checked on the game's thread, holds; false if a minute passes first.
+        /// </summary>
+        public bool RunFramesUntil(Func<bool> condition)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!Run(device => { Game.RunOneFrame(); runHandedWork(); return condition(); }))
+                if (clock.Elapsed.TotalMinutes > 1)
+                    return false;
+            return true;
         }
 
         /// <summary>
-        /// Runs the work on the game's thread with its GraphicsDevice and waits for it; its exception is rethrown here.
+        /// The game's screen stack, bottom first.
+        /// </summary>
+        public GameScreen[] Screens
+        {
+            get { return Run(device => ((Lander.AppGame)Game).ScreenManager.screens.ToArray()); }
+        }
+
+        /// <summary>
+        /// Hands a new press of the key (player one's pad where no pad is connected: README, "Keys") to the screen that
+        /// takes input, the top one that is on, as the screen manager does; a frame follows.
+        /// </summary>
+        public void Press(Keys key)
+        {
+            GamePadState[] pads = new GamePadState[4];
+            InputHelper input = new InputHelper();
+            input.Update(new KeyboardState(), new MouseState(), pads);
+            input.Update(new KeyboardState(key), new MouseState(), pads);
+            GameScreen top = Screens.Last(screen => screen.ScreenState == ScreenState.TransitionOn || screen.ScreenState == ScreenState.Active);
+            Run(device => top.HandleInput(input));
+            RunFramesUntil(() => true);
+        }
+
+        /// <summary>
+        /// Runs the work on the game's thread (at once when called there) with its GraphicsDevice and waits for it; its exception is rethrown here.
         /// </summary>
         public T Run<T>(Func<GraphicsDevice, T> function)
         {
+            if (Thread.CurrentThread == thread)
+                return function(Game.GraphicsDevice);
             T result = default(T);
             Exception error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())

@@ -13,7 +13,7 @@ namespace FarseerPhysics.DemoBaseXNA.ScreenSystem
 	/// </summary>
 	public class ScreenManager : DrawableGameComponent
 	{
-		private readonly List<GameScreen> screens = new List<GameScreen>();
+		internal readonly List<GameScreen> screens = new List<GameScreen>();
 		private readonly List<GameScreen> screensToUpdate = new List<GameScreen>();
 		private readonly InputHelper input = new InputHelper();
 		private Texture2D blankTexture;

@@ -48,7 +48,7 @@ namespace Lander
         {
             this.pressStartLabel.Visible = this.IsPaused;
             ((Element)this.titleSprite).IsVisible = !this.IsPaused;
-            if (this.IsPaused)
+            if (!this.IsPaused)
             {
                 Matrix transform = Matrix.CreateScale(this.pulseScale);
                 transform.M41 = 640f;

@@ -20,12 +20,13 @@ namespace Lander
 			graphics = new GraphicsDeviceManager(this);
 			graphics.SynchronizeWithVerticalRetrace = true;
 			graphics.PreferMultiSampling = true;
+			// MonoGame 3.8.3 asks OpenGL for 32 samples before the device exists (no GL context then); ask for its own GL maximum, 4.
+			graphics.PreparingDeviceSettings += (sender, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = Math.Min(e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount, 4);
 			IsFixedTimeStep = false;
 			graphics.PreferredBackBufferWidth = 1280;
 			graphics.PreferredBackBufferHeight = 720;
 			graphics.PreferredBackBufferWidth = 1280;
 			graphics.PreferredBackBufferHeight = 720;
-			graphics.IsFullScreen = true;
 			Content = new Daldevio.Engine.Resources.XmlContentManager(Services);
 			Content.RootDirectory = "Content";
 			IsMouseVisible = true;
@@ -52,6 +53,9 @@ namespace Lander
 		protected override void Initialize()
 		{
 			base.Initialize();
+			// Full screen once the device has sized the window: without a window manager (Xvfb) SDL's full screen keeps the first 800x480 window.
+			graphics.IsFullScreen = true;
+			graphics.ApplyChanges();
 			gamerServices = new GamerServicesComponent(this);
 			Components.Add(gamerServices);
 			gamerServices.Initialize();
