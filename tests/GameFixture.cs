@@ -58,10 +58,13 @@ namespace Tests
             });
         }
 
-        // The real game (MainGame of 004_LanderApp), saving into the tests' storage root.
+        // The real game (MainGame of 004_LanderApp), saving into the tests' storage root; without multisampling, with which
+        // the software renderer here (llvmpipe) now and then crashes drawing the particles of play.
         private static Microsoft.Xna.Framework.Game CreateGame()
         {
-            TestStorage.Use(); return new Lander.AppGame();
+            TestStorage.Use(); Lander.AppGame game = new Lander.AppGame();
+            ((GraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager))).PreferMultiSampling = false;
+            return game;
         }
 
         // MonoGame's own loop runs, after each tick, the graphics work other threads handed to the game's thread (internal Threading.Run).

@@ -17,7 +17,7 @@ namespace Tests.App
         public ParticleTests(GameFixture game)
         {
             this.game = game;
-            // The explosion settings: 200 particles of the fire texture, 100 wide, standing still for a second.
+            // The explosion settings: 200 particles of the fire texture, 8 wide growing to 24, standing still for a second.
             game.Run(device => particles = new GpuParticleRenderer(game.Game, game.Content, "ExplosionSettings", new Node(dispatcher)));
             dispatcher.ApplyPending();
         }
@@ -30,7 +30,7 @@ namespace Tests.App
 
         private void Emit(float x, int count)
         {
-            Bounds at = new Bounds { Min = new Vector3(x, 50, 0), Max = new Vector3(x, 50, 0) };
+            Bounds at = new Bounds { Min = new Vector3(x, 50, 0), Max = Vector3.Zero };
             particles.EmitMany(ref at, count);
         }
 
@@ -58,8 +58,8 @@ namespace Tests.App
 
             // Five fire particles add up to white.
             Assert.Equal(Color.White, born[50 * Width + 100]);
-            Assert.Equal(Color.White, born[99 * Width + 50]);
-            Assert.Equal(Color.Black, born[50 * Width + 150]);
+            Assert.Equal(Color.White, born[53 * Width + 96]);
+            Assert.Equal(Color.Black, born[50 * Width + 105]);
             Assert.Equal(Color.Black, after[50 * Width + 100]);
         }
 

@@ -313,8 +313,6 @@ namespace Lander
             body.Rotation = 0f;
             body.IgnoreGravity = false;
             this._audioQueue.ResetAll();
-            this._numLeftFootContacts = 0;
-            this._numRightFootContacts = 0;
             this._qualifiedLandingFrameCount = 0;
             this._goodLandingLandingConfirmed = false;
             this._freeFlyingFrameCounter = 0;
@@ -681,7 +679,7 @@ namespace Lander
             {
                 scale = 0.6f + impactLinearVelocity / goodLandingVelocity * 0.4f;
                 pitch = (int)(50 + impactLinearVelocity / goodLandingVelocity * 50f);
-                this.PlayImpactSound(clip, impactLinearVelocity, impactLinearVelocity);
+                this.PlayImpactSound(clip, impactLinearVelocity, goodLandingVelocity);
             }
             else
             {

@@ -242,7 +242,7 @@ namespace Lander
                 }
             }
 
-            heights[pointCount - 1] = this.settings.StartHeight;
+            heights[pointCount] = this.settings.StartHeight;
             float step = this.settings.Width / (float)pointCount;
             for (int index = 0; index < pointCount; index++)
             {

@@ -6,9 +6,10 @@ using Daldevio.Engine.UI.Particles.GPUSimple;
 namespace App.Input
 {
     /// <summary>
-    /// One particle of a <see cref="GpuParticleRenderer"/>. It is born at a random point of the emitter's bounds
-    /// with a random velocity (horizontal either way along x, vertical along y), colour and sizes drawn from the settings,
-    /// then moves under gravity, goes from its start to its end size and fades out over its duration.
+    /// One particle of a <see cref="GpuParticleRenderer"/>. It is born at the emitter's position (the bounds' Min, as the
+    /// game's emitters fill it) with the emitter's velocity (Max) plus a random one (horizontal either way along x, vertical
+    /// along y), colour and sizes drawn from the settings, then moves under gravity, goes from its start to its end size and
+    /// fades out over its duration.
     /// </summary>
     public struct Particle
     {
@@ -22,13 +23,10 @@ namespace App.Input
 
         public void Initialize(ParticleSettings settings, Random random, float time, ref Bounds bounds)
         {
-            Position = new Vector3(
-                MathHelper.Lerp(bounds.Min.X, bounds.Max.X, (float)random.NextDouble()),
-                MathHelper.Lerp(bounds.Min.Y, bounds.Max.Y, (float)random.NextDouble()),
-                MathHelper.Lerp(bounds.Min.Z, bounds.Max.Z, (float)random.NextDouble()));
+            Position = bounds.Min;
             float horizontal = MathHelper.Lerp(settings.MinHorizontalVelocity, settings.MaxHorizontalVelocity, (float)random.NextDouble());
             double angle = random.NextDouble() * MathHelper.TwoPi;
-            Velocity = new Vector3(horizontal * (float)Math.Cos(angle), MathHelper.Lerp(settings.MinVerticalVelocity, settings.MaxVerticalVelocity, (float)random.NextDouble()), 0f);
+            Velocity = bounds.Max + new Vector3(horizontal * (float)Math.Cos(angle), MathHelper.Lerp(settings.MinVerticalVelocity, settings.MaxVerticalVelocity, (float)random.NextDouble()), 0f);
             Color = Color.Lerp(settings.MinColor, settings.MaxColor, (float)random.NextDouble());
             StartSize = MathHelper.Lerp(settings.MinStartSize, settings.MaxStartSize, (float)random.NextDouble());
             EndSize = MathHelper.Lerp(settings.MinEndSize, settings.MaxEndSize, (float)random.NextDouble());
