@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 
 // The engine keeps its scene index in statics (SpatialIndex<Actor>) that every new ActorScene makes afresh: tests that make scenes must not overlap.
@@ -155,7 +156,8 @@ namespace Tests
 
         public void Dispose()
         {
-            Run(device => Game.Dispose());
+            // The songs repeat: one ending as the audio shuts down would restart on MonoGame's stopped streamer thread.
+            Run(device => { MediaPlayer.IsRepeating = false; MediaPlayer.Stop(); Game.Dispose(); });
             work.CompleteAdding();
             thread.Join();
         }

@@ -108,7 +108,7 @@ namespace Lander
             {
                 if (instant < volume)
                 {
-                    instant = ScalarMath.Saturate(instant += fadeAmount * gameTime.ElapsedGameTime.Milliseconds);
+                    instant = Math.Min(volume, instant += fadeAmount * gameTime.ElapsedGameTime.Milliseconds);
                     try
                     {
                         MediaPlayer.Volume = instant;

@@ -400,8 +400,8 @@ namespace Lander
                     else if (sample < short.MinValue)
                         sample = short.MinValue;
 
-                    singleBuffer[index++] = (byte)((sample & 0xff00) >> 8);
                     singleBuffer[index++] = (byte)(sample & 0x00ff);
+                    singleBuffer[index++] = (byte)((sample & 0xff00) >> 8);
                 }
             }
 
