@@ -58,10 +58,14 @@ namespace Tests
             });
         }
 
-        // The real game (MainGame of 004_LanderApp), saving into the tests' storage root.
+        // The real game (MainGame of 004_LanderApp), saving into the tests' storage root. Its back buffer is not
+        // multisampled: Mesa 22.3's llvmpipe crashes now and then (SIGSEGV in its rasterizer threads) drawing the play screen into one.
         private static Microsoft.Xna.Framework.Game CreateGame()
         {
-            TestStorage.Use(); return new Lander.AppGame();
+            TestStorage.Use(); Lander.AppGame game = new Lander.AppGame();
+            ((GraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager))).PreparingDeviceSettings +=
+                (sender, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 0;
+            return game;
         }
 
         // MonoGame's own loop runs, after each tick, the graphics work other threads handed to the game's thread (internal Threading.Run).

@@ -22,7 +22,7 @@ namespace Lander
             GameSession session = GameSession.Instance;
 
             _background = new TransformMenu(session.GetRenderContext(), 1, session.GetBackgroundRenderer());
-            _background.Bounds = new Rectangle(0, 0, 800, 480);
+            _background.Bounds = new Rectangle(0, 0, 1280, 720);
 
             _text = _background.AddOverlay(0, 0, Color.White, 24, 0, 0);
             _text.AutoWrap = true;
@@ -90,7 +90,7 @@ namespace Lander
             if (input.IsNewButtonPress(Buttons.B) || input.IsNewKeyPress(Keys.Escape))
                 Cancel(input.DefaultPlayerIndex);
 
-            if (input.IsNewButtonPress(Buttons.A) || input.IsNewKeyPress(Keys.Escape))
+            if (input.IsNewButtonPress(Buttons.A) || input.IsNewKeyPress(Keys.Enter))
                 Play(input.DefaultPlayerIndex);
 
             if (input.CurrentMouseState.LeftButton == ButtonState.Pressed &&

@@ -122,7 +122,7 @@ namespace Lander
 					bool scoresPresent = count > listIndex && i < highScoresList.Count;
 					if (scoresPresent)
 					{
-						HighScoreEntry score = highScoresList[i];
+						HighScoreEntry score = highScoresList[listIndex];
 						listEntries[i].SetValues(i, i + listOffset + 1, score.Score, score.PlayerName);
 					}
 					else if (i == 0)

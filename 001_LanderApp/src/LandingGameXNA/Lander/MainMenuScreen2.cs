@@ -128,6 +128,8 @@ namespace Lander
 				message.CreateStartButton();
 				ScreenManager.AddScreen(message, GameSession.Instance.optionalPlayer.Value);
 			}
+			modeIndex = (int)GameSession.Instance.Mode;
+			modeEntry.Text = "Mode: " + modeNames[modeIndex];
 			base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 		}
 

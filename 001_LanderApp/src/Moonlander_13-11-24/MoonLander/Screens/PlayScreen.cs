@@ -809,6 +809,7 @@ namespace Lander
             Spaceship.ShipPosition = SaveInitials.Position;
             Spaceship.ShipLinearVelocity = SaveInitials.Velocity;
             Spaceship.ShipRotation = SaveInitials.Rotation;
+            Spaceship.ShipAngularVelocity = SaveInitials.AngularVelocity;
             Spaceship.ReserveFuel = SaveInitials.ReserveFuel;
             Spaceship.MainFuel = SaveInitials.MainFuel;
             Spaceship.sideBurnRate = SaveInitials.SideBurnRate;
