@@ -10,7 +10,7 @@ namespace FarseerPhysics.Controllers
     {
         private readonly Vector2 direction;
 
-        /// <summary>The force along the axis (the game uses -6 to -16 along +Y, i.e. downwards).</summary>
+        /// <summary>The acceleration along the axis (the game uses -6 to -16 along +Y, i.e. downwards).</summary>
         public float Strength;
 
         public Gravity1DController(Vector2 direction)
@@ -18,15 +18,14 @@ namespace FarseerPhysics.Controllers
             this.direction = direction;
         }
 
-        /// <summary>Pulls each moving body that doesn't ignore gravity with the force Strength along the axis. Not in proportion
-        /// to the mass: the game's ship (mass about 38) must outweigh it with its two 60-strong thrusters at every mode's strength.</summary>
+        /// <summary>Pulls each moving body that doesn't ignore gravity, in proportion to its mass.</summary>
         internal void Update(List<Body> bodies)
         {
             foreach (Body body in bodies)
             {
                 if (body.IsMoving && !body.IgnoreGravity)
                 {
-                    body.ApplyForce(Strength * direction, body.WorldCenter);
+                    body.ApplyForce(Strength * body.Mass * direction, body.WorldCenter);
                 }
             }
         }

@@ -98,9 +98,9 @@ namespace Tests.Moonlander
             for (int tries = 0; tries < 5 && (pads == null || pads.Count == 0); tries++)
             {
                 game.Run(device => Hold(ship.ShipPosition.X + (tries == 0 ? 0 : 1000)));
-                // The ground is built on the game's job thread; its pads are laid a frame later.
+                // The ground is built on the game's job thread (the ship is held meanwhile, else it may fall to the ground); its pads are laid a frame later.
                 Step(() => false, 1);
-                Assert.True(Step(() => ground.Values.All(chunk => chunk.IsBuilt), 100000));
+                Assert.True(Step(() => { Hold(ship.ShipPosition.X); return ground.Values.All(chunk => chunk.IsBuilt); }, 100000));
                 Step(() => false, 1);
                 pads = GameSession.Instance.GetObjects().GetObjects().OfType<LandingPad>().ToList();
             }
@@ -241,6 +241,8 @@ namespace Tests.Moonlander
             Step(() => false, 1);
             Assert.False(ship.IsFlying);
             Assert.True(Step(() => ship.IsSlowTimeout, 160));
+            // Two and a half seconds of the mode's gravity (an acceleration of 6), less the drag.
+            Assert.InRange(ship.ShipLinearVelocity.Y, -15f, -12f);
             Assert.False(ship.IsCrashed);
             Step(() => false, 2);
             game.Press(Keys.Enter);
