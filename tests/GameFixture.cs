@@ -57,6 +57,9 @@ namespace Tests
                 Game.RunOneFrame();
                 Content = new XmlContentManager(Game.Services, "Content");
             });
+            // The tests' own drawing waits for the game's loading thread: MonoGame's effect cache is not for two threads at once.
+            if (!RunFramesUntil(() => ((Lander.AppGame)Game).ScreenManager.screens.OfType<Lander.TitleScreen>().Any(title => title.IsPaused)))
+                throw new TimeoutException("The game did not load.");
         }
 
         // The real game (MainGame of 004_LanderApp), saving into the tests' storage root; without multisampling, with which

@@ -123,11 +123,12 @@ namespace Tests.Moonlander
         }
 
         // Frames updated but not drawn (music and rumble run in Update): drawing, above all play, ends now and then in a
-        // native crash of the software GL driver here, which is not what these tests are about.
+        // native crash of the software GL driver here, which is not what these tests are about. Each frame lasts a few
+        // milliseconds, as the game's drawn frames do: the music's fades count whole milliseconds of the frame's time.
         private bool UpdateUntil(Func<bool> condition)
         {
             game.Run(device => game.Game.SuppressDraw());
-            return game.RunFramesUntil(() => { game.Game.SuppressDraw(); return condition(); });
+            return game.RunFramesUntil(() => { game.Game.SuppressDraw(); System.Threading.Thread.Sleep(2); return condition(); });
         }
 
         private void PressUndrawn(Keys key)

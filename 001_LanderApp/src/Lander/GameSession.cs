@@ -40,7 +40,8 @@ namespace Lander
         private readonly StorageHelper storage = new StorageHelper();
         private readonly ControllerManager controllers = new ControllerManager(4, delegate { });
         private readonly FeedbackPlayer audio = new FeedbackPlayer();
-        private readonly Stopwatch tickClock = new Stopwatch();
+        private readonly Stopwatch tickClock = Stopwatch.StartNew();
+        private long tickedMilliseconds;
         private bool isActive;
         private event Action<bool> pauseChanged;
         private event Action<IVisibilityListener> visibilityChanged;
@@ -139,8 +140,9 @@ namespace Lander
         /// </summary>
         public void Tick()
         {
-            int elapsed = (int)tickClock.ElapsedMilliseconds;
-            tickClock.Restart();
+            // Whole milliseconds only, the rest kept for the next tick: frames shorter than one would otherwise never count.
+            int elapsed = (int)(tickClock.ElapsedMilliseconds - tickedMilliseconds);
+            tickedMilliseconds += elapsed;
             if (settings != null)
                 audio.UpdateVibration(elapsed);
         }
