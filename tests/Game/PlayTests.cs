@@ -195,6 +195,10 @@ namespace Tests.Moonlander
             float zoom = Field<ZoomTween>(play, "zoomTween").Target;
             game.Press(Keys.Q);
             Assert.Equal(zoom - 0.1f, Field<ZoomTween>(play, "zoomTween").Target, 3);
+
+            // The star field's tiles wrap around the ship: each keeps within half the 600-wide grid of it.
+            foreach (object cell in Field<Array>(GameSession.Instance.GetStarField(), "m_CoordGrid"))
+                Assert.InRange(Field<TexturedSpriteBatch>(cell, "m_ParticleBatch").GetWorldMatrix().Translation.X - ship.ShipPosition.X, -300f, 300f);
             Quit();
         }
 

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 namespace Lander
 {
     /// <summary>
-    /// Shaping curves of the game's controls, sounds and tweens; each takes its input clamped to [0, 1].
+    /// Shaping curves of the game's controls, sounds and tweens (each takes its input clamped to [0, 1]), and the star field's range test.
     /// </summary>
     static class Easing
     {
@@ -42,6 +42,14 @@ namespace Lander
         {
             float t = MathHelper.Clamp((value - start) / (end - start), 0f, 1f);
             return 0.5f - 0.5f * (float)Math.Cos(t * MathHelper.Pi);
+        }
+
+        /// <summary>
+        /// Whether value lies nearer max than min (a star tile moves on by a grid once the camera is nearer where it would go).
+        /// </summary>
+        public static bool WithInRangeMax(float value, float min, float max)
+        {
+            return Math.Abs(max - value) < Math.Abs(min - value);
         }
     }
 }

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using ParticleBatch = App.Input.TexturedSpriteBatch;
 using RenderContext2 = App.Input.BatchContext;
 using ScaleRange = Geometry.FloatRange;
-using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
 {
@@ -120,20 +119,20 @@ namespace Lander
             Vector3 _tempVec = _currentVec;
 
 
-            if (ScalarMath.IsCloserThan(deviceVector.X, _currentVec.X, _currentVec.X + edgeDeltaX))
+            if (Easing.WithInRangeMax(deviceVector.X, _currentVec.X, _currentVec.X + edgeDeltaX))
             {
                 _tempVec.X = _currentVec.X + edgeDeltaX;
             }
-            if (ScalarMath.IsCloserThan(deviceVector.X, _currentVec.X, _currentVec.X - edgeDeltaX))
+            if (Easing.WithInRangeMax(deviceVector.X, _currentVec.X, _currentVec.X - edgeDeltaX))
             {
                 _tempVec.X = _currentVec.X - edgeDeltaX;
             }
 
-            if (ScalarMath.IsCloserThan(deviceVector.Y, _currentVec.Y, _currentVec.Y + edgeDeltaY))
+            if (Easing.WithInRangeMax(deviceVector.Y, _currentVec.Y, _currentVec.Y + edgeDeltaY))
             {
                 _tempVec.Y = _currentVec.Y + edgeDeltaY;
             }
-            if (ScalarMath.IsCloserThan(deviceVector.Y, _currentVec.Y, _currentVec.Y - edgeDeltaY))
+            if (Easing.WithInRangeMax(deviceVector.Y, _currentVec.Y, _currentVec.Y - edgeDeltaY))
             {
                 _tempVec.Y = _currentVec.Y - edgeDeltaY;
             }
