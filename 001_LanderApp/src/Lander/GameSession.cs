@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -303,23 +305,21 @@ namespace Lander
         /// </summary>
         public void Save(LanderScreen screen, bool final)
         {
-            using (StorageContainer container = OpenContainer())
-            using (Stream stream = container.OpenFile(SavedGameFile, FileMode.Create))
+            StorageHelper.WaitForGuide();
+            try
             {
-                screen.Save(stream);
-                int count = 0;
-                foreach (ISceneNode node in objects.GetObjects())
+                using (Stream stream = storage.GetContainer(SaveDataFolder).OpenFile(SavedGameFile, FileMode.Create))
                 {
-                    if (node is LandingPad)
-                        count++;
-                }
-                IntSerializer.Serialize(stream, count);
-                foreach (ISceneNode node in objects.GetObjects())
-                {
-                    LandingPad pad = node as LandingPad;
-                    if (pad != null)
+                    screen.Save(stream);
+                    List<LandingPad> pads = objects.GetObjects().OfType<LandingPad>().ToList();
+                    IntSerializer.Serialize(stream, pads.Count);
+                    foreach (LandingPad pad in pads)
                         pad.Serialize(stream);
                 }
+            }
+            finally
+            {
+                StorageHelper.ReleaseGate();
             }
         }
 
@@ -334,20 +334,16 @@ namespace Lander
             audio.Dispose();
         }
 
-        private StorageContainer OpenContainer()
-        {
-            StorageDevice device = StorageDevice.EndShowSelector(StorageDevice.BeginShowSelector(null, null));
-            return device.EndOpenContainer(device.BeginOpenContainer(SaveDataFolder, null, null));
-        }
-
         /// <summary>
         /// Reads a saved game into the play screen and the world and asks the play screen to restart from it;
         /// the saved game is emptied so that it is resumed once.
         /// </summary>
         private void ResumeSavedGame()
         {
-            using (StorageContainer container = OpenContainer())
+            StorageHelper.WaitForGuide();
+            try
             {
+                StorageContainer container = storage.GetContainer(SaveDataFolder);
                 if (!container.FileExists(SavedGameFile))
                     return;
                 using (Stream stream = container.OpenFile(SavedGameFile, FileMode.Open))
@@ -364,6 +360,10 @@ namespace Lander
                     screen.RequestRestart();
                 }
                 container.OpenFile(SavedGameFile, FileMode.Create).Dispose();
+            }
+            finally
+            {
+                StorageHelper.ReleaseGate();
             }
         }
     }

@@ -73,15 +73,6 @@ namespace Geometry
             return VectorMath.SubtractSwappedReversed(this.vertices[a], this.vertices[(a + 1) % this.vertices.Length]);
         }
 
-        int Midpoint(int a, int b)
-        {
-            if (a < b)
-            {
-                return (a + b) / 2;
-            }
-            return (a + b + this.vertices.Length) / 2 % this.vertices.Length;
-        }
-
         // The vertex farthest along a. (A bisection over the vertices stood here: it lost the extreme vertex or
         // looped forever on some polygons, as its range from i to num could leave the extreme vertex out.)
         int FindExtremeVertex(Vector2 a)
