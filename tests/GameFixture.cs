@@ -72,7 +72,7 @@ namespace Tests
         }
 
         // MonoGame's own loop runs, after each tick, the graphics work other threads handed to the game's thread (internal Threading.Run).
-        private static readonly Action runHandedWork = (Action)Delegate.CreateDelegate(typeof(Action),
+        internal static readonly Action runHandedWork = (Action)Delegate.CreateDelegate(typeof(Action),
             typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static));
 
         /// <summary>
@@ -94,6 +94,27 @@ namespace Tests
         public GameScreen[] Screens
         {
             get { return Run(device => ((Lander.AppGame)Game).ScreenManager.screens.ToArray()); }
+        }
+
+        /// <summary>
+        /// The main menu, reached from the loaded title if the game is still there.
+        /// </summary>
+        internal Lander.MainMenuScreen2 MainMenu()
+        {
+            Assert.True(RunFramesUntil(() => Screens.OfType<Lander.TitleScreen>().Any(title => title.IsPaused) || Screens.Last() is Lander.MainMenuScreen2));
+            if (!(Screens.Last() is Lander.MainMenuScreen2))
+                Press(Keys.Enter);
+            Assert.True(RunFramesUntil(() => Screens.Last() is Lander.MainMenuScreen2));
+            return (Lander.MainMenuScreen2)Screens.Last();
+        }
+
+        /// <summary>
+        /// A field, public or not, of the object (of the type, when a type is given: a static field).
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            Type type = owner as Type ?? owner.GetType();
+            return (T)type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(owner is Type ? null : owner);
         }
 
         /// <summary>

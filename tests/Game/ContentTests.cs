@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using App.Input;
 using Daldevio.Engine.Resources;
 using EngineResources;
@@ -45,7 +44,7 @@ namespace Tests.Moonlander
                 Assert.True(font.FirstSpriteIndex + font.CharacterWidths.Length <= lander.SpriteItems.Length);
 
                 // EffectsManager finds a clip for each FxAudio name after TestTone and mixes it as 16-bit mono at 44.1 kHz.
-                AudioResource[] clips = (AudioResource[])typeof(EffectsManager).GetField("samples", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                AudioResource[] clips = GameFixture.Field<AudioResource[]>(typeof(EffectsManager), "samples");
                 foreach (AudioResource clip in clips.Skip(1))
                 {
                     Assert.Equal(new object[] { 44100, AudioChannels.Mono }, new object[] { clip.SampleRate, clip.AudioChannels });

@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static Tests.GameFixture;
 
 namespace Tests.Moonlander
 {
@@ -29,7 +30,7 @@ namespace Tests.Moonlander
         [Fact]
         public void EachMainMenuEntryOpensItsScreenAndBackReturns()
         {
-            MainMenuScreen2 menu = MainMenu();
+            MainMenuScreen2 menu = game.MainMenu();
             Assert.Equal(new[] { "Play!", "Buy!", "Mode: Easy", "High Scores", "Options", "Help", "About", "Exit" }, Texts(menu));
 
             Choose("Help");
@@ -55,7 +56,7 @@ namespace Tests.Moonlander
         [Fact]
         public void AsATrialModeStaysEasyAndBuyBuysNothingWhileAFullLicenceCyclesTheModes()
         {
-            MainMenuScreen2 menu = MainMenu();
+            MainMenuScreen2 menu = game.MainMenu();
             Choose("Mode: Easy");
             Assert.IsType<MainMenuScreen>(Top);
             game.Press(Keys.Enter);
@@ -92,7 +93,7 @@ namespace Tests.Moonlander
         [Fact]
         public void OptionsToggleAndAreWrittenOnLeavingAndReadAtTheNextStart()
         {
-            MainMenu();
+            game.MainMenu();
             Settings settings = GameSession.Instance.GetSettings();
             Func<bool[]> values = () => new[] { settings.SoundFX, settings.Music, settings.Vibration, settings.AutoZoom };
             bool[] before = values();
@@ -110,7 +111,7 @@ namespace Tests.Moonlander
         [Fact]
         public void ResetScoresEmptiesTheListsOnlyOnYesAsTheMessageBoxIsAnswered()
         {
-            MainMenu();
+            game.MainMenu();
             HighScoreScreen scores = GameSession.Instance.GetAchievements();
             Choose("Options");
             // (button, whether it answers Yes): B by Escape, a click on No, a click on Yes, A by Enter.
@@ -132,7 +133,7 @@ namespace Tests.Moonlander
         [Fact]
         public void HighScoreListsShowTheirRowsAndOnlyAFullLicenceSavesThem()
         {
-            MainMenu();
+            game.MainMenu();
             HighScoreScreen scores = GameSession.Instance.GetAchievements();
             string file = Path.Combine(Folder, "Highscores.xml");
             File.Delete(file);
@@ -173,7 +174,7 @@ namespace Tests.Moonlander
         [Fact]
         public void AGameLeftInPlayIsSavedAndResumedAtTheNextStart()
         {
-            MainMenuScreen2 menu = MainMenu();
+            MainMenuScreen2 menu = game.MainMenu();
             GameSession session = GameSession.Instance;
             session.Mode = GameModes.Hard;
             Choose("Play!");
@@ -221,16 +222,6 @@ namespace Tests.Moonlander
         private GameScreen Top
         {
             get { return game.Screens.LastOrDefault(); }
-        }
-
-        // The main menu, reached from the title if the game is still there.
-        private MainMenuScreen2 MainMenu()
-        {
-            Assert.True(game.RunFramesUntil(() => game.Screens.OfType<TitleScreen>().Any(title => title.IsPaused) || Top is MainMenuScreen2));
-            if (!(Top is MainMenuScreen2))
-                game.Press(Keys.Enter);
-            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen2));
-            return (MainMenuScreen2)Top;
         }
 
         private static IList<string> Texts(GameScreen menu)
@@ -310,11 +301,6 @@ namespace Tests.Moonlander
             object entry = Field<Array>(screen, "listEntries").GetValue(row);
             global::App.Input.RevealingText shown = Field<global::App.Input.RevealingText>(entry, text);
             return shown.Visible ? shown.GetText() : null;
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
     }
 }

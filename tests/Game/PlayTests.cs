@@ -11,6 +11,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static Tests.GameFixture;
 
 namespace Tests.Moonlander
 {
@@ -22,7 +23,6 @@ namespace Tests.Moonlander
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         private static readonly MethodInfo update = typeof(Microsoft.Xna.Framework.Game).GetMethod("Update", Private);
-        private static readonly MethodInfo runHandedWork = typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Static);
         private static readonly object[] frame = { new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)) };
 
         private readonly GameFixture game;
@@ -35,11 +35,6 @@ namespace Tests.Moonlander
             this.game = game;
         }
 
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, Private).GetValue(owner);
-        }
-
         /// <summary>
         /// Runs the game's update, without its drawing (slow on the software renderer), until the condition holds; false if it does not within the frames.
         /// </summary>
@@ -50,23 +45,15 @@ namespace Tests.Moonlander
                 for (int i = 0; i < frames && !condition(); i++)
                 {
                     update.Invoke(game.Game, frame);
-                    runHandedWork.Invoke(null, null);
+                    runHandedWork();
                 }
                 return condition();
             });
         }
 
-        private void ToMainMenu()
-        {
-            Assert.True(game.RunFramesUntil(() => game.Screens.OfType<TitleScreen>().Any(title => title.IsPaused) || game.Screens.LastOrDefault() is MainMenuScreen2));
-            if (game.Screens.Last() is TitleScreen)
-                game.Press(Keys.Enter);
-            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
-        }
-
         private void Play()
         {
-            ToMainMenu();
+            game.MainMenu();
             while (((MainMenuScreen2)game.Screens.Last()).SelectedEntry != 0)
                 game.Press(Keys.Up);
             game.Press(Keys.Enter);
@@ -158,7 +145,7 @@ namespace Tests.Moonlander
         // The particle last born in one of the effects' particle systems.
         private static Particle LastBorn(EffectsManager.FxParticleSystem system)
         {
-            object particles = ((Array)typeof(EffectsManager).GetField("fxParticleSystems", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).GetValue((int)system);
+            object particles = Field<Array>(typeof(EffectsManager), "fxParticleSystems").GetValue((int)system);
             Particle[] all = Field<Particle[]>(particles, "particles");
             return all[(Field<int>(particles, "NextIndex") + all.Length - 1) % all.Length];
         }
@@ -285,7 +272,7 @@ namespace Tests.Moonlander
         [Fact]
         public void WithAFullLicenceAGameHasSixShipsAndLevelTwentyEndsInTheMissionAccomplishedScreen()
         {
-            ToMainMenu();
+            game.MainMenu();
             Guide.SimulateTrialMode = false;
             try
             {

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
+using static Tests.GameFixture;
 
 namespace Tests.Moonlander
 {
@@ -26,13 +27,13 @@ namespace Tests.Moonlander
         [Fact]
         public void AMenuSoundReachesTheMixersOutputUnlessSoundEffectsAreOff()
         {
-            ReachMainMenu();
+            game.MainMenu();
             // The shipped clips are silence: the menu sound gets four mix buffers of known samples here (a frame mixes up to three).
-            AudioResource clip = ((AudioResource[])Field(typeof(EffectsManager), "samples"))[(int)EffectsManager.FxAudio.UIFeedback1];
+            AudioResource clip = Field<AudioResource[]>(typeof(EffectsManager), "samples")[(int)EffectsManager.FxAudio.UIFeedback1];
             short[] silence = clip.Buffer;
-            byte[] output = (byte[])Field(Field(typeof(EffectsManager), "backgroundSound"), "singleBuffer");
+            byte[] output = Field<byte[]>(Field<object>(typeof(EffectsManager), "backgroundSound"), "singleBuffer");
             FeedbackPlayer menuSounds = GameSession.Instance.GetAudioManager();
-            SoundEmitterPool slots = (SoundEmitterPool)Field(menuSounds, "_SoundPool");
+            SoundEmitterPool slots = Field<SoundEmitterPool>(menuSounds, "_SoundPool");
             try
             {
                 clip.Buffer = Enumerable.Repeat((short)1000, 8192).ToArray();
@@ -55,7 +56,7 @@ namespace Tests.Moonlander
         [Fact]
         public void EachScreenPlaysItsSongAndTheMusicOptionPausesIt()
         {
-            MainMenuScreen2 menu = ReachMainMenu();
+            MainMenuScreen2 menu = game.MainMenu();
             Assert.True(UpdateUntil(() => IsPlaying("mainmenu_song1")));
             game.Run(device => GameSession.Instance.GetSettings().Music = false);
             Assert.True(UpdateUntil(() => MediaPlayer.State == MediaState.Paused));
@@ -80,7 +81,7 @@ namespace Tests.Moonlander
         [Fact]
         public void ACrashRumblesThePadForASecondAndPlaysTheCrashSong()
         {
-            ShipController ship = StartPlay(ReachMainMenu());
+            ShipController ship = StartPlay(game.MainMenu());
             game.Run(device => ship.ShipLinearVelocity = new Vector2(0f, -100f));
             Assert.True(UpdateUntil(() => ship.IsCrashed));
 
@@ -94,22 +95,13 @@ namespace Tests.Moonlander
             QuitToMainMenu();
         }
 
-        private MainMenuScreen2 ReachMainMenu()
-        {
-            Assert.True(game.RunFramesUntil(() => game.Screens.Any(screen => screen is MainMenuScreen2 || (screen is TitleScreen && ((TitleScreen)screen).IsPaused))));
-            if (!game.Screens.OfType<MainMenuScreen2>().Any())
-                game.Press(Keys.Enter);
-            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
-            return (MainMenuScreen2)game.Screens.Last();
-        }
-
         private ShipController StartPlay(MainMenuScreen2 menu)
         {
             while (menu.SelectedEntry != 0)
                 PressUndrawn(Keys.Up);
             PressUndrawn(Keys.Enter);
             Assert.True(UpdateUntil(() => game.Screens.Last() is LanderScreen));
-            return (ShipController)Field(game.Screens.Last(), "Spaceship");
+            return Field<ShipController>(game.Screens.Last(), "Spaceship");
         }
 
         // Back, then the pause menu's last entry, Quit.
@@ -145,12 +137,6 @@ namespace Tests.Moonlander
         private static short[] Samples(byte[] pcm)
         {
             return Enumerable.Range(0, pcm.Length / 2).Select(i => BitConverter.ToInt16(pcm, 2 * i)).ToArray();
-        }
-
-        private static object Field(object owner, string name)
-        {
-            Type type = owner as Type ?? owner.GetType();
-            return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(owner is Type ? null : owner);
         }
     }
 }
