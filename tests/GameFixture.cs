@@ -20,7 +20,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The tests that need the one MonoGame Game of the test process (platform.md §2: a second Game crashes or draws wrong).
+    /// The tests that need the one MonoGame Game of the test process (a second Game in one process crashes or draws wrong).
     /// </summary>
     [CollectionDefinition("Game")]
     public sealed class GameCollection : ICollectionFixture<GameFixture>

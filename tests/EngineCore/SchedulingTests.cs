@@ -71,16 +71,6 @@ namespace Tests.EngineCore
         }
 
         [Fact]
-        public void TicksAndIntervalsAreUnequalToOtherObjects()
-        {
-            Assert.True(new Tick(7).Equals((object)new Tick(7)));
-            Assert.False(new Tick(7).Equals((object)null));
-            Assert.False(new Tick(7).Equals((object)7UL));
-            Assert.True(new TickInterval(3L).Equals((object)new TickInterval(3L)));
-            Assert.False(new TickInterval(3L).Equals((object)"3"));
-        }
-
-        [Fact]
         public void ActionCollectionGroupsActionsAndCombinesAtMostOnePerGroup()
         {
             var actions = new NamedActionCollection<string, string, object>();

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.Moonlander
 {
     /// <summary>
-    /// The shipped content, as the game's own loaders read it (issue 9): what each asset's callers look up is there.
+    /// The shipped content, as the game's own loaders read it: what each asset's callers look up is there.
     /// </summary>
     [Collection("Game")]
     public sealed class ContentTests

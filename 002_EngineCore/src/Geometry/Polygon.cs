@@ -73,8 +73,7 @@ namespace Geometry
             return VectorMath.SubtractSwappedReversed(this.vertices[a], this.vertices[(a + 1) % this.vertices.Length]);
         }
 
-        // The vertex farthest along a. (A bisection over the vertices stood here: it lost the extreme vertex or
-        // looped forever on some polygons, as its range from i to num could leave the extreme vertex out.)
+        // The vertex farthest along a, found by walking every vertex.
         int FindExtremeVertex(Vector2 a)
         {
             int result = 0;

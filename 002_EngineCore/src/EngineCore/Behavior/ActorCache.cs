@@ -20,8 +20,6 @@ namespace Geometry
 
         public UniqueId2<SpawnResult> Id() { return id; }
 
-        public object State() { return state; }
-
         public bool IsLocked() { return locked; }
 
         public void SetLocked(bool value) { locked = value; }

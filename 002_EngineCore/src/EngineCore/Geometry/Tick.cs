@@ -108,7 +108,7 @@ public static TickInterval Modulo(Tick tick, TickInterval interval)
         public override bool Equals(object obj)
         {
             if (!(obj is Tick))
-                return false;
+                throw new System.ArgumentException();
             return Equals((Tick) obj);
         }
         

@@ -21,11 +21,6 @@ namespace Geometry
 			this.Comparer = comparer;
 		}
 
-		public int Count
-		{
-			get { return this.Items.Count; }
-		}
-
 		public void Insert(TKey key, TValue value)
 		{
 			int low = 0;
