@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.EngineCore
 {
     // E8 and E10: the sweep-and-prune broad phase, and the 2D nodes, steering and collision links of Body.
-    // The broad phase keeps its buffers and endpoints in static fields: every test that uses it stays in this class.
+    // The broad phases share one static pool of endpoints: every test that uses them stays in this class.
     public class BroadPhaseTests
     {
         readonly Dictionary<SceneNode, string> names = new Dictionary<SceneNode, string>();
@@ -63,6 +63,15 @@ namespace Tests.EngineCore
             phase.ProcessBuffers();
             Assert.Empty(Pairs(phase));
             Assert.Equal(new[] { "ab", "bc" }, removed.OrderBy(n => n));
+
+            // A second phase filled while the first takes a fixture keeps its own pending fixtures.
+            FixedAgent d = Agent("d", 20, 0), e = Agent("e", 21, 0), f = Agent("f", 40, 0);
+            var other = new BroadPhase();
+            other.AddFixture(d);
+            other.AddFixture(e);
+            phase.AddFixture(f);
+            other.ProcessBuffers();
+            Assert.Equal(new[] { "de" }, Pairs(other));
         }
 
         [Fact]

@@ -51,6 +51,7 @@ namespace Tests.EngineCore
             AABox2 box = AABox2.FromMinMax(new Vector2(0, 0), new Vector2(4, 2));
             Assert.True(Intersection.Intersects(box, new BoundingCircle(new Vector2(5, 1), 1.5f)));
             Assert.False(Intersection.Intersects(box, new BoundingCircle(new Vector2(5, 4), 1.5f)));
+            Assert.False(Intersection.Intersects(AABox2.FromMinMax(new Vector2(-0.1f, -0.1f), new Vector2(0.1f, 0.1f)), new BoundingCircle(new Vector2(1.5f, 1.5f), 1.6f)));
 
             Segment segment = Segment.FromPoints(new Vector2(0, 0), new Vector2(2, 0));
             Assert.Equal(new Vector2(1, 0), segment.ClosestPoint(new Vector2(1, 3)));
@@ -120,6 +121,9 @@ namespace Tests.EngineCore
             Matrix xna;
             MatrixHelper2.FromMatrix3x2(ref m, out xna);
             Near(Vector2.Transform(new Vector2(2, 1), xna), m.Transform(new Vector2(2, 1)));
+            AffineMatrix back;
+            MatrixHelper2.ToMatrix3x2(ref xna, out back);
+            Near(new Vector2(3, 4), back.GetTranslation());
 
             var transform = new Transform2D(new Vector2(0, 0), new Vector2(1, 0), new Vector2(2, 0), MathHelper.PiOver2);
             transform.Advance(1f, 1f);

@@ -26,6 +26,15 @@ namespace Tests.EngineCore
             AssertNear(expected.Translation, body.Transform.Translation);
             AssertNear(expected.Right, body.Transform.Right);
             AssertNear(expected.Backward, body.Transform.Backward);
+
+            // The inertia weighs each point by its mass, about the centre of mass: a cross of mass-2 points turns
+            // half as far, one moved off the origin as far.
+            var heavy = new ChainSolver(new[] { Vector3.UnitX, -Vector3.UnitX, Vector3.UnitZ, -Vector3.UnitZ }, 2f);
+            var moved = new ChainSolver(new[] { new Vector3(3, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 1), new Vector3(2, 0, -1) }, 1f);
+            heavy.Rotate(new Vector3(0, 0, 4), Vector3.UnitX);
+            moved.Rotate(new Vector3(0, 0, 4), new Vector3(3, 0, 0));
+            Assert.Equal(0.5f, heavy.Pose.qr, 4);
+            Assert.Equal(1f, moved.Pose.qr, 4);
         }
 
         [Fact]

@@ -79,8 +79,7 @@ namespace Geometry
             I = 0;
             for (int i = 0; i < pInput.Length; i++)
             {
-                Vector3 weighted = centerOfMass * pInput[i].Size;
-                I += Vector3Math.DistanceSquared(ref pInput[i].Velocity, ref weighted);
+                I += pInput[i].Size * pInput[i].Velocity.LengthSquared();
             }
         }
         #endregion

@@ -167,7 +167,7 @@ namespace Geometry
 
         public static void ToMatrix3x2(ref Matrix source, out AffineMatrix result)
         {
-            result = new AffineMatrix(source.M11, source.M12, source.M21, source.M22, source.M31, source.M32);
+            result = new AffineMatrix(source.M11, source.M12, source.M21, source.M22, source.M41, source.M42);
         }
 
         public static void CreateOrthographic(out Matrix result, float width, float zNear, float zFar, float aspectRatio)

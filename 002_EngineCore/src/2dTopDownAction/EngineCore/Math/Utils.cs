@@ -36,8 +36,7 @@ namespace Geometry
 			{
 				return true;
 			}
-			if (distanceAbsX < b.Radius
-				&& distanceAbsY < b.Radius)
+			if (distance.LengthSquared() < b.Radius * b.Radius)
 			{
 				return true;
 			}

@@ -24,7 +24,7 @@ private readonly ushort upperX = BroadPhase.Endpoint.Allocate(65535,float.Positi
 private readonly ushort lowerY = BroadPhase.Endpoint.Allocate(65535,float.NegativeInfinity,true  );
 private readonly ushort upperY = BroadPhase.Endpoint.Allocate(65535,float.PositiveInfinity,false  );
 private ManagedHandleTable<SceneNode> fixtures = new ManagedHandleTable<SceneNode>(500);
-private static FixedBuffers buffers = default(FixedBuffers);
+private FixedBuffers buffers = default(FixedBuffers);
 private struct FixedBuffers {
 [StructLayout( LayoutKind.Sequential, Size =MaxFixtures*sizeof(ushort))]
 [System.Runtime.CompilerServices.UnsafeValueType]
