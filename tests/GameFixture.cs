@@ -181,6 +181,19 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// Draws the menu as the game does and tells, entry by entry, whether its text is drawn in the selected look (yellow).
+        /// </summary>
+        public bool[] Highlighted(FarseerPhysics.DemoBaseXNA.Screens.MenuScreen menu)
+        {
+            var entries = (System.Collections.Generic.IList<FarseerPhysics.DemoBaseXNA.Screens.MenuEntry>)typeof(FarseerPhysics.DemoBaseXNA.Screens.MenuScreen)
+                .GetProperty("MenuEntries", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            Color[] pixels = Draw(1280, 720, device => menu.Draw(new GameTime()));
+            int height = Run(device => menu.ScreenManager.SpriteFonts.MenuSpriteFont.LineSpacing);
+            return entries.Select(entry => Enumerable.Range((int)entry.Position.Y * 1280, height * 1280)
+                .Any(i => pixels[i].R > 200 && pixels[i].G > 200 && pixels[i].B < 100)).ToArray();
+        }
+
         public void Dispose()
         {
             // The songs repeat: one ending as the audio shuts down would restart on MonoGame's stopped streamer thread.

@@ -101,7 +101,7 @@ namespace Lander
 			bool j;
 			while (h < this.MenuEntries.Count) {
 				i = this.MenuEntries[h];
-				j = false;
+				j = this.IsActive && h == this.SelectedEntry;
 				i.Draw(this, j, gameTime);
 				h++;
 			}

@@ -32,6 +32,10 @@ namespace Tests.Moonlander
         {
             MainMenuScreen2 menu = game.MainMenu();
             Assert.Equal(new[] { "Play!", "Buy!", "Mode: Easy", "High Scores", "Options", "Help", "About", "Exit" }, Texts(menu));
+            Select(0);
+            Assert.Equal(new[] { true, false, false }, game.Highlighted(menu).Take(3));
+            game.Press(Keys.Down);
+            Assert.Equal(new[] { false, true, false }, game.Highlighted(menu).Take(3));
 
             Choose("Help");
             Assert.Equal(new[] { "Objective", "How to Fly", "Landing", "HUD" }, Texts(Assert.IsType<HelpScreen2>(Top)));

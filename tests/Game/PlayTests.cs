@@ -247,7 +247,7 @@ namespace Tests.Moonlander
             Play();
             game.Run(device => Hold(ship.ShipPosition.X));
             game.Press(Keys.Escape);
-            Assert.IsType<PauseMenuScreen2>(game.Screens.Last());
+            Assert.Equal(new[] { true, false, false }, game.Highlighted(Assert.IsType<PauseMenuScreen2>(game.Screens.Last())));
             Vector2 at = ship.ShipPosition;
             Step(() => false, 30);
             Assert.Equal(at, ship.ShipPosition);

@@ -47,7 +47,7 @@ namespace Lander {
 			spriteBatch.Begin();
 			for (int index = 0; index < MenuEntries.Count; index++) {
 				var entry = MenuEntries[index];
-				bool isSelected = false;
+				bool isSelected = IsActive && (index == SelectedEntry);
 				entry.Draw(this, isSelected, gameTime);
 			}
 			float titleTransition = (float) Math.Pow(TransitionPosition, 2);
