@@ -182,12 +182,20 @@ namespace Tests
         }
 
         /// <summary>
+        /// The menu's entries (its protected MenuEntries).
+        /// </summary>
+        public static System.Collections.Generic.IList<FarseerPhysics.DemoBaseXNA.Screens.MenuEntry> Entries(GameScreen menu)
+        {
+            return (System.Collections.Generic.IList<FarseerPhysics.DemoBaseXNA.Screens.MenuEntry>)typeof(FarseerPhysics.DemoBaseXNA.Screens.MenuScreen)
+                .GetProperty("MenuEntries", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+        }
+
+        /// <summary>
         /// Draws the menu as the game does and tells, entry by entry, whether its text is drawn in the selected look (yellow).
         /// </summary>
         public bool[] Highlighted(FarseerPhysics.DemoBaseXNA.Screens.MenuScreen menu)
         {
-            var entries = (System.Collections.Generic.IList<FarseerPhysics.DemoBaseXNA.Screens.MenuEntry>)typeof(FarseerPhysics.DemoBaseXNA.Screens.MenuScreen)
-                .GetProperty("MenuEntries", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            var entries = Entries(menu);
             Color[] pixels = Draw(1280, 720, device => menu.Draw(new GameTime()));
             int height = Run(device => menu.ScreenManager.SpriteFonts.MenuSpriteFont.LineSpacing);
             return entries.Select(entry => Enumerable.Range((int)entry.Position.Y * 1280, height * 1280)

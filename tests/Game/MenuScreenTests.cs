@@ -230,8 +230,7 @@ namespace Tests.Moonlander
 
         private static IList<string> Texts(GameScreen menu)
         {
-            IList<MenuEntry> entries = (IList<MenuEntry>)typeof(MenuScreen).GetProperty("MenuEntries", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
-            return entries.Select(entry => entry.Text).ToList();
+            return Entries(menu).Select(entry => entry.Text).ToList();
         }
 
         private void Select(int index)
