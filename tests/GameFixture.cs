@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Daldevio.Engine.Resources;
+using FarseerPhysics.DemoBaseXNA.Screens;
 using FarseerPhysics.DemoBaseXNA.ScreenSystem;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -184,16 +186,15 @@ namespace Tests
         /// <summary>
         /// The menu's entries (its protected MenuEntries).
         /// </summary>
-        public static System.Collections.Generic.IList<FarseerPhysics.DemoBaseXNA.Screens.MenuEntry> Entries(GameScreen menu)
+        public static IList<MenuEntry> Entries(GameScreen menu)
         {
-            return (System.Collections.Generic.IList<FarseerPhysics.DemoBaseXNA.Screens.MenuEntry>)typeof(FarseerPhysics.DemoBaseXNA.Screens.MenuScreen)
-                .GetProperty("MenuEntries", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
+            return (IList<MenuEntry>)typeof(MenuScreen).GetProperty("MenuEntries", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(menu);
         }
 
         /// <summary>
         /// Draws the menu as the game does and tells, entry by entry, whether its text is drawn in the selected look (yellow).
         /// </summary>
-        public bool[] Highlighted(FarseerPhysics.DemoBaseXNA.Screens.MenuScreen menu)
+        public bool[] Highlighted(MenuScreen menu)
         {
             var entries = Entries(menu);
             Color[] pixels = Draw(1280, 720, device => menu.Draw(new GameTime()));

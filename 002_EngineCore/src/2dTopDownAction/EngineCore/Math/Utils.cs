@@ -36,7 +36,7 @@ namespace Geometry
 			{
 				return true;
 			}
-			if (distance.LengthSquared() < b.Radius * b.Radius)
+			if (distance.LengthSquared() < b.RadiusSquared())
 			{
 				return true;
 			}
