@@ -198,7 +198,7 @@ namespace Tests
         {
             var entries = Entries(menu);
             Color[] pixels = Draw(1280, 720, device => menu.Draw(new GameTime()));
-            int height = Run(device => menu.ScreenManager.SpriteFonts.MenuSpriteFont.LineSpacing);
+            int height = menu.ScreenManager.SpriteFonts.MenuSpriteFont.LineSpacing;
             return entries.Select(entry => Enumerable.Range((int)entry.Position.Y * 1280, height * 1280)
                 .Any(i => pixels[i].R > 200 && pixels[i].G > 200 && pixels[i].B < 100)).ToArray();
         }
