@@ -196,10 +196,11 @@ namespace Tests
         /// </summary>
         public bool[] Highlighted(MenuScreen menu)
         {
+            const int width = 1280;
             var entries = Entries(menu);
-            Color[] pixels = Draw(1280, 720, device => menu.Draw(new GameTime()));
+            Color[] pixels = Draw(width, 720, device => menu.Draw(new GameTime()));
             int height = menu.ScreenManager.SpriteFonts.MenuSpriteFont.LineSpacing;
-            return entries.Select(entry => Enumerable.Range((int)entry.Position.Y * 1280, height * 1280)
+            return entries.Select(entry => Enumerable.Range((int)entry.Position.Y * width, height * width)
                 .Any(i => pixels[i].R > 200 && pixels[i].G > 200 && pixels[i].B < 100)).ToArray();
         }
 
