@@ -352,6 +352,7 @@ namespace Geometry
                     {
                         SpatialIndex<Actor>.Stats.
                             Unsubscribe(this.scheduledDepth, this.updateCallback);
+                        this.updateScheduled = false;
                     }
 
                     SpatialIndex<Actor>.Remove(this.Slot2);
@@ -667,7 +668,10 @@ namespace Geometry
                             callbacks[j](actor);
                         }
 
-                        actor.ApplyShapeTransform();
+                        if (actor.shape != null)
+                        {
+                            actor.ApplyShapeTransform();
+                        }
                     }
                 }
             }

@@ -136,6 +136,12 @@ namespace Tests.EngineCore
             ship.Integrate();
             Assert.True(ship.SpaceOffset.Y < 0);
             Assert.Equal(-ship.MaxTurn, ship.Motion.Angle);
+
+            var pushed = new SteeredAgent(Square()) { Position = new Vector2(3, 4) };
+            pushed.AddOffset(new Vector2(1, 0));
+            Assert.Equal(new Vector2(4, 4), pushed.Position);
+            pushed.AddScaledStep(new Vector2(2, 0));
+            Assert.Equal(new Vector2(2 / pushed.Radius, 0), pushed.Motion.Offset);
         }
 
         sealed class Part : SceneNode

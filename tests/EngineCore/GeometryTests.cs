@@ -37,6 +37,7 @@ namespace Tests.EngineCore
         [Fact]
         public void E1_PointAddedAfterwardsRebuildsTheHull()
         {
+            Assert.Empty(new HullBuilder().Hull());
             var builder = new HullBuilder(new[] { new Vector2(0, 0), new Vector2(2, 0), new Vector2(0, 2) });
             Assert.Equal(3, builder.Hull().Count);
 
@@ -161,6 +162,20 @@ namespace Tests.EngineCore
             Vector3 x = Vector3.UnitX, y = Vector3.UnitY;
             Near(Vector3.UnitZ, Vector3Math.Cross(ref x, ref y));
             Near(MathHelper.Pi, AngleConverter.ToRadians(180f));
+            Assert.Equal(0f, VectorHelper.AngleBetween(new Vector2(1, 4), new Vector2(2, 8)));
+
+            Matrix projection;
+            MatrixHelper2.CreatePerspectiveFieldOfView(out projection, MathHelper.PiOver2, 1f, 100f, 1f);
+            Near(10f, Vector4.Transform(new Vector3(0, 0, -10), projection).W);
+        }
+
+        [Fact]
+        public void E5_RandomPointsCoverTheWholeSphere()
+        {
+            var random = new Random(1);
+            Vector3[] points = Enumerable.Range(0, 1000).Select(i => Vector3Math.RandomOnSphere(random)).ToArray();
+            Assert.All(points, p => Near(1f, p.Length()));
+            Assert.InRange(points.Count(p => p.Z > 0.9f), 30, 70);
         }
 
         [Fact]
@@ -168,7 +183,12 @@ namespace Tests.EngineCore
         {
             Ray3D ray = Ray3D.FromRay2D(Segment.FromPoints(new Vector2(1, 1), new Vector2(3, 1)), 3f);
             Assert.Equal(new Vector3(1, 1, 3), ray.Position);
-            Assert.Equal(new Vector3(2, 0, 0), ray.Direction);
+            Assert.Equal(new Vector3(1, 0, 0), ray.Direction);
+            Vector3 point = new Vector3(2, 4, 3), closest;
+            ray.ClosestPoint(ref point, out closest);
+            Assert.Equal(new Vector3(2, 1, 3), closest);
+            float along = 0;
+            Assert.Equal(9f, ray.DistanceSquaredTo(ref point, ref along));
         }
     }
 }

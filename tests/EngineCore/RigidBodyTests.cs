@@ -38,7 +38,7 @@ namespace Tests.EngineCore
         }
 
         [Fact]
-        public void SpinsAboutOneAxisAddUpAndAPushAlongTheArmOnlyMoves()
+        public void SpinsAboutOneAxisAddUpAndAPushAlongTheArmOrAtTheCentreOnlyMoves()
         {
             ChainSolver body = Cross();
             body.Rotate(new Vector3(0, 0, 4), Vector3.UnitX);
@@ -47,6 +47,8 @@ namespace Tests.EngineCore
             Assert.Equal(6f, body.AngularMomentum, 3);
             body.Rotate(new Vector3(4, 0, 0), Vector3.UnitX);
             AssertNear(Vector3.UnitX, body.Pose.v);
+            body.Rotate(new Vector3(4, 0, 0), Vector3.Zero);
+            AssertNear(2 * Vector3.UnitX, body.Pose.v);
             Assert.Equal(1.5f, body.Pose.qr, 4);
         }
 

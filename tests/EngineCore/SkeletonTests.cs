@@ -53,6 +53,15 @@ namespace Tests.EngineCore
         }
 
         [Fact]
+        public void BoundsGrowWithTheScaleOfTheBones()
+        {
+            Matrix world = Matrix.CreateScale(2) * Matrix.CreateTranslation(10, 0, 0);
+            var collider = (TransformedCollider)Body().CreateCollider(ref world);
+            Assert.Equal(new Vector3(10, 4, 0), collider.GetBounds().Center);
+            Assert.Equal(2f, collider.GetBounds().Radius);
+        }
+
+        [Fact]
         public void UnknownLocatorIsRefused()
         {
             Assert.Throws<ArgumentException>(() => Body().TryGetLocator("foot", out Locator foot));

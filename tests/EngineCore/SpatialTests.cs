@@ -69,6 +69,31 @@ namespace Tests.EngineCore
             Assert.Empty(Query(LookDownAt(40, -40)));
         }
 
+        static List<ushort> CellsBelow(ushort node)
+        {
+            var cells = new List<ushort>();
+            var walk = new SpatialIndex<Probe>.ItemEnumerator(node);
+            while (walk.MoveNext())
+                cells.Add(walk.Current);
+            return cells;
+        }
+
+        [Fact]
+        public void E6_CellWalkVisitsEachCellBelowItsStartOnce()
+        {
+            // Two opposite corner items, each three cells deep: six cells below the root.
+            InitializeIndex(20);
+            var corner = new BoundingSphere(new Vector3(-40, 0, 40), 1f);
+            var opposite = new BoundingSphere(new Vector3(40, 0, -40), 1f);
+            SpatialIndex<Probe>.Add(new Probe(), ref corner);
+            SpatialIndex<Probe>.Add(new Probe(), ref opposite);
+
+            List<ushort> cells = CellsBelow(SpatialIndex<Probe>.FirstNode);
+            Assert.Equal(6, cells.Count);
+            Assert.Equal(6, cells.Distinct().Count());
+            Assert.Equal(cells.Skip(1).Take(2), CellsBelow(cells[0]));
+        }
+
         static QuadrantSplitter<string, KeyValuePair<string, AABox2>> Tree()
         {
             return new QuadrantSplitter<string, KeyValuePair<string, AABox2>>(AABox2.FromCenterAndExtents(Vector2.Zero, 8f), 1f,
@@ -171,6 +196,36 @@ namespace Tests.EngineCore
 
             scene.CullActors(emitter, ref frustum);
             Assert.Equal(new[] { sky }, emitter.Shown);
+        }
+
+        [Fact]
+        public void E9_ActorActivatedAgainBeforeItsUpdateStillMoves()
+        {
+            var scene = new ActorScene();
+            var actor = new Actor(Matrix.CreateTranslation(5, 0, 0));
+            scene.ActivateActor(actor);
+            scene.DeactivateActor(actor);
+            scene.ActivateActor(actor);
+            scene.SignalWaitHandles();
+            Assert.Equal(new Vector3(5, 0, 0), actor.WorldTransform.Translation);
+        }
+
+        [Fact]
+        public void E9_CompletionCallbacksRunForAnActorWithoutAShape()
+        {
+            var actor = new Actor(Matrix.Identity);
+            int runs = 0;
+            Action<Actor> count = a => runs++;
+            actor.AddCompletionCallback(count);
+            try
+            {
+                Actor.InvokeCompletionCallbacks();
+            }
+            finally
+            {
+                actor.RemoveCompletionCallback(count);
+            }
+            Assert.Equal(1, runs);
         }
     }
 }

@@ -75,6 +75,10 @@ namespace Geometry
             SortPoints();
             RemoveDuplicates();
             hull = new List<Vector2>();
+            if (inputPoints.Count == 0)
+            {
+                return;
+            }
             hull.Add(inputPoints[0]);
             phase = HullBuilder.HullPhase.Seeding;
             for (int i = 1; i < inputPoints.Count; i++)

@@ -44,15 +44,16 @@ namespace Geometry
                     Vector3 scale = new Vector3(r, r, r);
                     Vector3 s;
                     Vector3.TransformNormal(ref scale, ref invBindPoses[i], out s);
+                    float radius = Math.Max(Math.Abs(s.X), Math.Max(Math.Abs(s.Y), Math.Abs(s.Z)));
 
                     if (!first)
                     {
-                        Bounds = new BoundingSphere(c, scale.X);
+                        Bounds = new BoundingSphere(c, radius);
                         first = true;
                     }
                     else
                         Bounds = BoundingSphere.CreateMerged(Bounds,
-                            new BoundingSphere(c, scale.X));
+                            new BoundingSphere(c, radius));
                 }
             }
         }

@@ -5,7 +5,7 @@ namespace Geometry {public static class VectorMath{
 //PUBLIC STATIC METHODS
 	public static bool IsFinite(ref Microsoft.Xna.Framework.Vector2 vector)
 	{
-			return !float.IsNaN(vector.X) && !float.IsNaN(vector.Y);
+			return float.IsFinite(vector.X) && float.IsFinite(vector.Y);
 		}
 	
 	///<param name="places">Specifies how many decimal places in the result.</param>

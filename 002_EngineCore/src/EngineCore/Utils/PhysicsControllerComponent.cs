@@ -138,6 +138,8 @@ namespace Geometry
             float l3 = dv.Length();
             if (l3 > 0)
             {
+                if (Vector3Math.IsZero(ref h))
+                    h = dv;
                 h.Normalize();
                 dv.Normalize();
                 float w;
@@ -146,7 +148,7 @@ namespace Geometry
                 l3 *= w;
                 h *= l3 / M;
                 Vector3 tdv;
-                Vector3.TransformNormal(ref h, ref iv.tf, out tdv);
+                Vector3.TransformNormal(ref h, ref _iv.tf, out tdv);
                 _iv.v = _iv.v + tdv;
             }
             return _iv;

@@ -187,7 +187,7 @@ namespace Geometry
             Guard.AssertFinite(xScale);
             Guard.AssertFinite(yScale);
             Guard.AssertFinite(depthScale);
-            result = new Matrix(xScale, 0f, 0f, 0f, 0f, yScale, 0f, 0f, 0f, 0f, depthScale, -1f, 0f, 0f, depthOffset, 1f);
+            result = new Matrix(xScale, 0f, 0f, 0f, 0f, yScale, 0f, 0f, 0f, 0f, depthScale, -1f, 0f, 0f, depthOffset, 0f);
         }
 
         public static void TranslationMinusVector(ref Vector3 vector, ref Matrix matrix, out Vector3 result)

@@ -12,7 +12,7 @@ namespace Geometry
             second.Normalize();
             float dot;
             Vector2.Dot(ref first, ref second, out dot);
-            float radians = (float)Math.Acos((double)dot);
+            float radians = (float)Math.Acos((double)MathHelper.Clamp(dot, -1f, 1f));
             return ((radians * 180f) / 3.1415927f);
         }
 

@@ -186,7 +186,7 @@ namespace Geometry
 			}
 			Transform2D result = motion;
 			Vector2 transformed;
-			Body.GetMatrix().TransformPoint(ref offset, out transformed);
+			Body.GetMatrix().TransformNormal(ref offset, out transformed);
 			result.Translate(transformed);
 			return result;
 		}
@@ -224,6 +224,7 @@ namespace Geometry
 			}
 			Transform2D result = motion;
 			float length = step.Length();
+			step.Normalize();
 			step *= length / path.BoundingRadius;
 			result.Offset = result.Offset + step;
 			return result;

@@ -42,7 +42,7 @@ namespace Geometry
 
 		public override bool Equals(object obj)
 		{
-			if (obj.GetType() != typeof(Ray3D))
+			if (!(obj is Ray3D))
 			{
 				return false;
 			}
@@ -102,6 +102,8 @@ namespace Geometry
 		{
 			Vector2 raySegmentStart = raySegment.Start;
 			Vector2 raySegmentDirection = raySegment.Delta;
+			if (raySegmentDirection != Vector2.Zero)
+				raySegmentDirection.Normalize();
 
 			Ray3D ray = new Ray3D()
 			{
@@ -114,6 +116,8 @@ namespace Geometry
 		{
 			Vector2 raySegmentStart = raySegment.Start;
 			Vector2 raySegmentDirection = raySegment.Delta;
+			if (raySegmentDirection != Vector2.Zero)
+				raySegmentDirection.Normalize();
 
 			Ray3D ray = new Ray3D()
 			{

@@ -187,19 +187,21 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 
 	private void OnPairAdded(ushort  a,ushort  b)
 	{
-		if(pairAdded!=null){
+		System.Action<SceneNode, SceneNode> handler=pairAdded;
+		if(handler!=null){
 			SceneNode nodeA=fixtures.Get(a);
 			SceneNode nodeB=fixtures.Get(b);
-			pairAdded(nodeA,nodeB);
+			handler(nodeA,nodeB);
 		}
 	}
 
 	private void OnPairRemoved(ushort  a,ushort  b)
 	{
-		if(pairRemoved!=null){
+		System.Action<SceneNode, SceneNode> handler=pairRemoved;
+		if(handler!=null){
 			SceneNode nodeA=fixtures.Get(a);
 			SceneNode nodeB=fixtures.Get(b);
-			pairRemoved(nodeA,nodeB);
+			handler(nodeA,nodeB);
 		}
 	}
 
@@ -236,6 +238,10 @@ private static EndpointPool<BroadPhase.Endpoint> endpoints = new EndpointPool<Br
 	public unsafe void QueueMove(SceneNode a)
 	{
 		lock(syncRoot){
+			if(a.Pivot.QueueIndex!=0)
+			{
+				return;
+			}
 			fixed (ushort* pendingSlots = &buffers.pendingBuffer.Element){
 				ushort slot;pendingSlots[slot=queuedCount]=a.Index;queuedCount=(ushort)(slot+1);}
 			a.Pivot.QueueIndex=queuedCount;

@@ -35,7 +35,7 @@ namespace Geometry
         public static void RandomOnSphere(Random r, out Vector3 result)
         {
             float theta = (float)(r.NextDouble() * 2.0d * Math.PI);
-            float phi = (float)((r.NextDouble() * 2.0d) - 1.0d);
+            float phi = (float)Math.Asin((r.NextDouble() * 2.0d) - 1.0d);
             float radius = (float)Math.Cos(phi);
             float x = radius * (float)Math.Cos(theta);
             float y = radius * (float)Math.Sin(theta);
@@ -46,7 +46,7 @@ namespace Geometry
         public static Vector3 RandomOnSphere(Random r)
         {
             float theta = (float)(r.NextDouble() * 2.0d * Math.PI);
-            float phi = (float)((r.NextDouble() * 2.0d) - 1.0d);
+            float phi = (float)Math.Asin((r.NextDouble() * 2.0d) - 1.0d);
             float radius = (float)Math.Cos(phi);
             float x = radius * (float)Math.Cos(theta);
             float y = radius * (float)Math.Sin(theta);
@@ -57,7 +57,7 @@ namespace Geometry
         public static void RandomOnSphereOfRadius(Random r, float radius, out Vector3 result)
         {
             float theta = (float)(r.NextDouble() * 2.0d * Math.PI);
-            float phi = (float)((r.NextDouble() * 2.0d) - 1.0d);
+            float phi = (float)Math.Asin((r.NextDouble() * 2.0d) - 1.0d);
             float unitX = radius * (float)Math.Cos(phi);
             float x = unitX * (float)Math.Cos(theta);
             float y = unitX * (float)Math.Sin(theta);
@@ -68,7 +68,7 @@ namespace Geometry
         public static Vector3 RandomOnSphereOfRadius(Random r, float radius)
         {
             float theta = (float)(r.NextDouble() * 2.0d * Math.PI);
-            float phi = (float)((r.NextDouble() * 2.0d) - 1.0d);
+            float phi = (float)Math.Asin((r.NextDouble() * 2.0d) - 1.0d);
             float unitX = radius * (float)Math.Cos(phi);
             float x = unitX * (float)Math.Cos(theta);
             float y = unitX * (float)Math.Sin(theta);

@@ -130,6 +130,8 @@ namespace Geometry
     {
       lock (SyncRoot)
       {
+        if (nodes.Items[0].ItemCount >= CellNode.MaxNodeItems)
+          throw new IndexOutOfRangeException();
         var id = ids.Take();
         Items[id] = item;
         Guard.Assert(itemNodes[id] == NoNode);
@@ -433,7 +435,7 @@ namespace Geometry
       unsafe IEnumerator<ushort> IEnumerable<ushort>.GetEnumerator()
       {
         if (Next == NoNode)
-          return new ItemEnumerator(Next);
+          return new ItemEnumerator(FirstNode);
 
         fixed (ushort* data = &nodes.Items[Next].Children.Data)
           return new ItemEnumerator(data[Slot]);
@@ -442,7 +444,7 @@ namespace Geometry
       unsafe IEnumerator IEnumerable.GetEnumerator()
       {
         if (Next == NoNode)
-          return new ItemEnumerator(Next);
+          return new ItemEnumerator(FirstNode);
 
         fixed (ushort* data = &nodes.Items[Next].Children.Data)
           return new ItemEnumerator(data[Slot]);
@@ -500,7 +502,7 @@ namespace Geometry
         {
           if (index >= 4)
           {
-            if (nodes.Items[current].Next ==
+            if (current == start || nodes.Items[current].Next ==
                 NoNode)
               return false;
 
@@ -510,7 +512,7 @@ namespace Geometry
             current =
               nodes.Items[current]
                 .Next;
-            return true;
+            continue;
           }
 
           fixed (ushort* data = &nodes.Items[current].Children.Data)
