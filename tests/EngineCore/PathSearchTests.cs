@@ -46,6 +46,17 @@ namespace Tests.EngineCore
         }
 
         [Fact]
+        public void E2_ASecondSearchOnTheSameFinderStartsAfresh()
+        {
+            blocked.UnionWith(new[] { 1, 4 });
+            var finder = Finder(2);
+            finder.SearchFrom(0, 100, 0f);
+
+            Assert.True(finder.SearchFrom(0, 100, 0f));
+            Assert.Equal(new[] { 0, 3, 6, 7, 8, 5, 2 }, finder.GetPath());
+        }
+
+        [Fact]
         public void E2_UnreachableGoalGivesNoPathAndNoCellIsExpandedTwice()
         {
             blocked.UnionWith(new[] { 5, 7 });

@@ -35,6 +35,19 @@ namespace Tests.EngineCore
         }
 
         [Fact]
+        public void ActionDueBeforeARepeatsNextTimeRunsAtItsOwnTime()
+        {
+            Scheduler scheduler = InTable(1, null, out var table, out var log);
+            ulong now = 0;
+            scheduler.Schedule(new Step("g", "repeat", (target, ctx) => target.Add("r" + now)), new Tick(1), new TickInterval(10L));
+            scheduler.IsEnabled = true;
+            for (now = 0; now <= 2; now++) table.RunDue(new Tick(now));
+            scheduler.Schedule(new Step("g", "once", (target, ctx) => target.Add("o" + now)), new Tick(5), TickInterval.Zero);
+            for (; now <= 11; now++) table.RunDue(new Tick(now));
+            Assert.Equal(new[] { "r1", "o5", "r11" }, log);
+        }
+
+        [Fact]
         public void OneShotActionsWaitForTheirBucketsPeriodThenEmptyTheScheduler()
         {
             Scheduler scheduler = InTable(2, null, out var table, out var log);

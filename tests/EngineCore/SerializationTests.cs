@@ -42,6 +42,20 @@ namespace Tests.EngineCore
         }
 
         [Fact]
+        public void CompressedPacketHoldsJustTheBytesTheObjectWrote()
+        {
+            var stream = new MemoryStream();
+            new ObjectWriter(stream).WriteObject(new Blob { Bytes = new byte[] { 5, 6, 7 } }, true);
+            stream.Position = 17; // past the marker byte and the id
+            int length = 0;
+            VarInt.Read(stream, ref length);
+            stream.ReadByte(); // the packet's kind
+            var unpacked = new MemoryStream();
+            new CompressionStream(stream, CompressionMode.kDecompress).CopyTo(unpacked);
+            Assert.Equal(new byte[] { 3, 5, 6, 7 }, unpacked.ToArray());
+        }
+
+        [Fact]
         public void ReaderKeepsNothingOnAnUnknownKindOrATruncatedPacket()
         {
             var stream = new MemoryStream();
@@ -65,6 +79,14 @@ namespace Tests.EngineCore
             Assert.Equal("Ann", score.Name);
             Assert.Equal(120, score.Points);
             Assert.Equal(42, reader.Deserialize<int>());
+        }
+
+        [Fact]
+        public void DataSlotSaveTellsWhetherTheStreamTookTheData()
+        {
+            var slot = new XmlDataSlot<Score> { Data = new Score { Name = "Ann", Points = 120 } };
+            Assert.True(slot.Save(new MemoryStream()));
+            Assert.False(slot.Save(new MemoryStream(new byte[0], false)));
         }
 
         [Fact]

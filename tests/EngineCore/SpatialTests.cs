@@ -120,6 +120,16 @@ namespace Tests.EngineCore
             Assert.Same(tree.Root, Assert.Single(Nodes(tree)));
         }
 
+        [Fact]
+        public void E7_ChildNodesAreTheCellsThatExist()
+        {
+            var tree = Tree();
+            tree.Add(Entry("ship", -5, 5));
+
+            Assert.Single(tree.Root.ChildNodes);
+            Assert.Empty(Nodes(tree).Single(n => n.EntryValues.Any()).ChildNodes);
+        }
+
         sealed class FrustumEmitter : Emitter
         {
             public BoundingFrustum Frustum;

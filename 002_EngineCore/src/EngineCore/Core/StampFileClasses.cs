@@ -37,6 +37,7 @@ namespace Geometry
 
         public bool Load(Stream str)
         {
+            bool loaded = true;
             try
             {
                 if (str != null)
@@ -55,27 +56,29 @@ namespace Geometry
                     Data = null;
                 }
             }
-            catch (Exception exc) { }
+            catch (Exception exc) { loaded = false; }
             completed = true;
             doneEvent.Set();
-            return true;
+            return loaded;
         }
 
         public bool Save(Stream str)
         {
+            bool saved = false;
             if (str != null)
             {
                 try
                 {
                     XmlSerializer xmlw = new XmlSerializer(typeof(T));
                     xmlw.Serialize(str, Data);
+                    saved = true;
                 }
                 catch (Exception exc) { }
             }
             completed = true;
 
             doneEvent.Set();
-            return true;
+            return saved;
         }
     }
     
@@ -108,6 +111,7 @@ namespace Geometry
                 if (containerPath.CompareTo(c) == 0)
                     return container;
                 container.Dispose();
+                container = null;
             }
             containerPath = c;
             IAsyncResult result = device.BeginOpenContainer(c, null, null);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 
 namespace Geometry
@@ -182,6 +183,7 @@ namespace Geometry
 
 			lastTime = time;
 			pendingActions.Enqueue(new PendingAction(action, time, interval));
+			pendingActions = new Queue<PendingAction>(pendingActions.OrderBy(pending => pending.Time));
 
 			if (isEnabled) Activate();
 		}
@@ -230,6 +232,7 @@ namespace Geometry
 
 					current.Time = Tick.Add(current.Time, current.Interval);
 					pendingActions.Enqueue(current);
+					pendingActions = new Queue<PendingAction>(pendingActions.OrderBy(pending => pending.Time));
 				}
 
 				next = (pendingActions.Count <= 0 ? null : pendingActions.Peek());

@@ -464,7 +464,7 @@ namespace Geometry
                             CompressionMode.kCompress_1,
                             true))
                         {
-                            compressor.Write(uncompressed_packet_data, 0, uncompressed_packet_data.Length);
+                            compressor.Write(uncompressed_packet_data, 0, (int)packet_stream.Position);
                             compressor.Flush();
                         }
                         byte[] buffer = compressed.GetBuffer();

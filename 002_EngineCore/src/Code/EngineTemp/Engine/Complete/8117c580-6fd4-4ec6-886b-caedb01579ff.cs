@@ -100,7 +100,7 @@ namespace Geometry {
       public System.Collections.Generic.IEnumerable<TEntry> EntryValues
         => entries.Values;
       public System.Collections.Generic.IEnumerable<Node> ChildNodes
-        => children;
+        => System.Linq.Enumerable.Where(children ?? new Node[0], child => child != null);
       private void DetachChild(Node child) {
         children[child.depth] = null;
         --childCount;
@@ -164,6 +164,7 @@ namespace Geometry {
         }
         if (previousNode != null) {
           if (previousNode == node) {
+            node.entries[currentKey] = currentEntry;
             resultNode = node;
             return true;
           }

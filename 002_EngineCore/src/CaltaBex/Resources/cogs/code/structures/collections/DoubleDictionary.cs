@@ -61,6 +61,9 @@ namespace Geometry
 		{
 			this.ReachedGoal = false;
 			this.ReachedGoalEntry = null;
+			this.Heap = new PriorityQueue<PathFinder<TKey, TState>.Node, TKey>(new PathFinder<TKey, TState>.NodeCostComparer());
+			this.Map.Clear();
+			this.Set.Clear();
 			Range costs = default(Range);
 			costs.SetCosts(StartingCosts);
 			PathFinder<TKey, TState>.Node entry = new PathFinder<TKey, TState>.Node(EntryPoint, costs);
