@@ -232,9 +232,10 @@ namespace Geometry
         (TArgs args,
             object data)
         {
-            if (__Handler != null)
+            DataAction<TArgs> handler = __Handler;
+            if (handler != null)
             {
-                __Handler(args, data);
+                handler(args, data);
             }
         }
     }

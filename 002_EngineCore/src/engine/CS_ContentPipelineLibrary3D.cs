@@ -63,17 +63,23 @@ namespace Geometry
 
         protected void ProcessCycle(object state)
         {
-            int oldPriority = priority;
-            priority = 0;
-            UpdatePriority(oldPriority);
+            lock (lockObject)
+            {
+                int oldPriority = priority;
+                priority = 0;
+                UpdatePriority(oldPriority);
+            }
 
             int n = Interlocked.Increment(ref num);
             Execute(state);
 
-            if (timer != null)
+            lock (lockObject)
             {
-                timer.Dispose();
-                timer = null;
+                if (timer != null)
+                {
+                    timer.Dispose();
+                    timer = null;
+                }
             }
             int c = Interlocked.Decrement(ref num);
 
@@ -88,7 +94,8 @@ namespace Geometry
 
         public void SetInterval(int value)
         {
-            UpdatePriority(value);
+            lock (lockObject)
+                UpdatePriority(value);
         }
 
         private void UpdatePriority(int oldValue)

@@ -108,7 +108,7 @@ public static TickInterval Modulo(Tick tick, TickInterval interval)
         public override bool Equals(object obj)
         {
             if (!(obj is Tick))
-                throw new System.ArgumentException();
+                return false;
             return Equals((Tick) obj);
         }
         

@@ -102,7 +102,7 @@ public TickInterval (long value)
         public override bool Equals(object obj)
         {
             if (!(obj is TickInterval))
-                throw new System.ArgumentException();
+                return false;
             return Equals((TickInterval) obj);
         }
         

@@ -17,6 +17,7 @@ namespace Geometry
         }
         public void RemoveHandler(Action cb)
         {
+            if (handlers == null) return;
             bool removed = handlers.Remove(cb);
             if (handlers.Count == 0) handlers = null;
         }
@@ -44,6 +45,7 @@ namespace Geometry
         }
         public void RemoveHandler(Action<T> cb)
         {
+            if (handlers == null) return;
             bool removed = handlers.Remove(cb);
             if (handlers.Count == 0) handlers = null;
         }
@@ -71,6 +73,7 @@ namespace Geometry
         }
         public void RemoveHandler(Action<TSender, T1> cb)
         {
+            if (handlers == null) return;
             bool removed = handlers.Remove(cb);
             if (handlers.Count == 0) handlers = null;
         }
@@ -98,6 +101,7 @@ namespace Geometry
         }
         public void RemoveHandler(Action<TSender, T1, T2> cb)
         {
+            if (handlers == null) return;
             handlers.Remove(cb);
             if (handlers.Count == 0) handlers = null;
         }
@@ -132,7 +136,7 @@ namespace Geometry
         public static void ReadVector2(this System.IO.Stream s, out Microsoft.Xna.Framework.Vector2 v)
         {
             byte[] b = new byte[8];
-            int by = s.Read(b, 0, 8);
+            s.ReadExactly(b, 0, 8);
             v = new Microsoft.Xna.Framework.Vector2(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4));
         }
 
@@ -145,7 +149,7 @@ namespace Geometry
         public static void ReadBounds(this System.IO.Stream s, out AABox2 q)
         {
             byte[] b = new byte[16];
-            s.Read(b, 0, 16);
+            s.ReadExactly(b, 0, 16);
             q = new AABox2();
             q.Center = new Microsoft.Xna.Framework.Vector2(BitConverter.ToSingle(b, 0), BitConverter.ToSingle(b, 4));
             q.Extents = new Microsoft.Xna.Framework.Vector2(BitConverter.ToSingle(b, 8), BitConverter.ToSingle(b, 12));

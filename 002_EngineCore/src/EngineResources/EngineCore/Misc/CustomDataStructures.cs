@@ -96,6 +96,7 @@ namespace Geometry
         public ushort Add(T item)
         {
             ushort handle = Allocate();
+            if (handle == NoHandle) return handle;
 
             items[handle] = item;
             return handle;
@@ -129,6 +130,7 @@ namespace Geometry
         public ushort Add(ref T item)
         {
             ushort handle = Allocate();
+            if (handle == NoHandle) return handle;
             items[handle] = item;
             return handle;
         }
@@ -143,6 +145,7 @@ namespace Geometry
         public ushort Attach(T item)
         {
             ushort handle = Allocate();
+            if (handle == NoHandle) return handle;
 
             items[handle] = item;
             item.SetIndex(handle);

@@ -77,8 +77,9 @@ namespace Geometry
 
         public void Remove(TKey key)
         {
-            if (this.Removing != null)
-                this.Removing(key, this.data[key]);
+            TValue b;
+            if (this.Removing != null && this.TryGetValue(key, out b))
+                this.Removing(key, b);
             this.data.Remove(key);
         }
 
