@@ -114,10 +114,12 @@ namespace AppTests
         }
 
         [Fact]
-        public void StrumPlaysTheHeldFret()
+        public void StrumPlaysTheHeldFrets()
         {
             Notes notes = Play(Pad(Buttons.A, Buttons.DPadDown), Pad(Buttons.A, Buttons.DPadUp));
             Assert.Equal(new[] { "Push 1", "Pop 1" }, notes.Calls);
+            notes = Play(Pad(Buttons.A, Buttons.B, Buttons.DPadDown), Pad(Buttons.A, Buttons.B, Buttons.DPadUp));
+            Assert.Equal(new[] { "Push 2", "Push 1", "Pop 2", "Pop 1" }, notes.Calls);
         }
 
         [Fact]

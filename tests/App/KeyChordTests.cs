@@ -51,6 +51,22 @@ namespace AppTests
         }
 
         [Fact]
+        public void AChordStartedByOneOfItsCommandsIsStoppedWhenItsKeyComesUp()
+        {
+            var keyboard = new KeyboardTracker();
+            var tracer = new Tracer(keyboard);
+            var log = new List<string>();
+            var chord = new KeyCombo((InputKey)Keys.LeftControl, (InputKey)Keys.S);
+            tracer.Create("Hold", chord, args => log.Add("hold on"), args => log.Add("hold off"));
+            tracer.Create("Save", chord, args => log.Add("Save"));
+
+            keyboard.Update(new KeyboardState(Keys.LeftControl), Vector2.Zero);
+            keyboard.Update(new KeyboardState(Keys.LeftControl, Keys.S), Vector2.Zero);
+            keyboard.Update(new KeyboardState(Keys.LeftControl), Vector2.Zero);
+            Assert.Equal(new[] { "hold on", "Save", "hold off" }, log);
+        }
+
+        [Fact]
         public void ComboRules()
         {
             var combo = new KeyCombo();
@@ -67,6 +83,8 @@ namespace AppTests
             Assert.True(combo.TryAdd((InputKey)Keys.C));
             Assert.True(combo.TryAdd((InputKey)Keys.D));
             Assert.Throws<InvalidOperationException>(() => combo.TryAdd((InputKey)Keys.E));
+            Assert.True(new KeyCombo((InputKey)Keys.B, (InputKey)Keys.A).IsSubsetOf(combo));
+            Assert.False(new KeyCombo((InputKey)Keys.A, (InputKey)Keys.E).IsSubsetOf(combo));
             Assert.Throws<ArgumentException>(() => combo.Initialize((InputKey)Keys.A, (InputKey)Keys.A));
         }
     }

@@ -45,6 +45,16 @@ namespace AppTests
         }
 
         [Fact]
+        public void AnActionQueuedByAnotherWhileTheGuardRunsThemRunsToo()
+        {
+            var queue = new DeferredActionQueue();
+            ActionQueue guard = queue.GetGuard();
+            var ran = new List<string>();
+            guard.Enqueue(() => { lock (ran) ran.Add("first"); guard.Enqueue(() => { lock (ran) ran.Add("second"); }); });
+            Assert.True(SpinWait.SpinUntil(() => { lock (ran) return ran.Count == 2; }, 5000));
+        }
+
+        [Fact]
         public void ClockMeasuresTheFrameAndBlinksItsPhase()
         {
             GameClock.Update(new GameTime());

@@ -130,7 +130,7 @@ namespace App.Input
                     {
                         --i;
                         if (aktif[i])
-                            mainButtons.Pop(i + 1);
+                            mainButtons.Push(i + 1);
                     }
             }
             if (f.IsPressed(Buttons.DPadUp))

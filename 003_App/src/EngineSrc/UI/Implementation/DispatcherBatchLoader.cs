@@ -48,11 +48,13 @@ namespace App.Input
 
                 DebugAssert.Assert(actions.Count > 0);
 
-                actions.ForEach((invokeAction ?? (invokeAction = Invoke)));
+                Action[] pending = actions.ToArray();
 
                 actions.Clear();
 
                 queue.RemoveHandler(Drain);
+
+                Array.ForEach(pending, (invokeAction ?? (invokeAction = Invoke)));
             }
         }
 

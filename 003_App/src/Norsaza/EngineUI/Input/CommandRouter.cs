@@ -181,12 +181,12 @@ namespace App.Input
                 return false;
             }
 
-            bool handled = true;
+            bool handled = false;
             foreach (var binding in comboBindings)
             {
                 _invocationId = Combiner.Increment(_invocationId);
                 var invocation = new CommandInvocation(change, args.GetContext(), _invocationId);
-                handled = _commandResolver.DispatchInput(binding, invocation);
+                handled |= _commandResolver.DispatchInput(binding, invocation);
             }
 
             return handled;

@@ -225,10 +225,10 @@ namespace App.Input
 
 		public bool IsSubsetOf( KeyCombo compareToThis )
 		{
-			if (!firstKey.Matches(compareToThis.firstKey)) { return false;  }
-			if (!Overlaps(compareToThis.secondKey)) { return false;  }
-			if (!Overlaps(compareToThis.thirdKey)) { return false;  }
-			if (!Overlaps(compareToThis.fourthKey)) { return false; }
+			if (firstKey.IsSet() && !compareToThis.Overlaps(firstKey)) { return false;  }
+			if (secondKey.IsSet() && !compareToThis.Overlaps(secondKey)) { return false;  }
+			if (thirdKey.IsSet() && !compareToThis.Overlaps(thirdKey)) { return false;  }
+			if (fourthKey.IsSet() && !compareToThis.Overlaps(fourthKey)) { return false; }
 			
 			return true;
 		}
