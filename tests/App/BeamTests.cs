@@ -72,6 +72,22 @@ namespace Tests.App
         }
 
         [Fact]
+        public void ABeamBehindAnotherDrawnAfterItStillAddsItsLight()
+        {
+            Vector3 frontStart = new Vector3(50, 50, 1), frontEnd = new Vector3(350, 50, 1);
+            Vector3 backStart = new Vector3(200, 0, -1), backEnd = new Vector3(200, 100, -1);
+            beams.AddBeam(ref frontStart, ref frontEnd);
+            beams.AddBeam(ref backStart, ref backEnd);
+            Advance(1 / 60.0);
+            Color[] pixels = Draw();
+
+            Color front = pixels[50 * Width + 100], back = pixels[20 * Width + 200], both = pixels[50 * Width + 200];
+            Assert.InRange(both.R, Math.Min(255, front.R + back.R) - 2, Math.Min(255, front.R + back.R) + 2);
+            Assert.InRange(both.G, Math.Min(255, front.G + back.G) - 2, Math.Min(255, front.G + back.G) + 2);
+            Assert.InRange(both.B, Math.Min(255, front.B + back.B) - 2, Math.Min(255, front.B + back.B) + 2);
+        }
+
+        [Fact]
         public void AFullRendererRefusesBeamsUntilFadedOrClearedOnesAreReleased()
         {
             ushort first = Add(20);

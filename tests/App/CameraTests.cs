@@ -52,10 +52,12 @@ namespace Tests.App
         }
 
         [Fact]
-        public void TheCameraMovesToItsTargetPivotOnEveryAxisAndEasesToItsTargetDistance()
+        public void TheCameraMovesToItsTargetPivotOnEveryAxisAndEasesToItsTargetDistanceAndZoom()
         {
             camera.SetDistanceSmoothing(0.5f);
             camera.SetTargetDistance(200);
+            camera.SetZoomSmoothing(0.5f);
+            camera.SetTargetZoom(0.5f);
             camera.SetTargetPivot(new Vector3(0, 0, 50));
             scene.SignalWaitHandles();
 
@@ -63,6 +65,7 @@ namespace Tests.App
             Assert.Equal(100, camera.GetDistance());
             scene.SignalWaitHandles();
             Assert.Equal(150, camera.GetDistance());
+            Assert.Equal(0.45f, camera.GetZoom(), 4);
         }
 
         [Fact]

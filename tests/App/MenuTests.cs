@@ -1,4 +1,6 @@
+using System;
 using App.Input;
+using Daldevio.Engine.Resources;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -60,6 +62,38 @@ namespace Tests.App
             Assert.Equal(1, clicks);
             Assert.Equal(PlayerIndex.Two, clicked.Player);
             Assert.Equal(Buttons.A, clicked.Button);
+        }
+
+        [Fact]
+        public void AButtonPlacedByALocatorPointsTheCursorAtItsDrawnHoverSprite()
+        {
+            BeamControl button = null;
+            Color[] pixels = game.Draw(Width, 100, device =>
+            {
+                TransformMenu menu = NewMenu(device);
+                SpriteLocatorResource locator = new SpriteLocatorResource { Location = new[] { new Vector2(100, 50) } };
+                button = new BeamControl(menu, 0, 1, locator, "", 0, Color.White, 0, 0, 0, 0, 0, true);
+                button.GetHoverIndex = () => 0;
+                menu.DrawLayer(PlayerIndex.One, 0, device, new GameTime());
+            });
+            Point point = Point.Zero;
+
+            // A located button is drawn from the menu's origin: MenuB covers (-200, -24) to (200, 24).
+            Assert.True(button.HitTest(ref point));
+            Assert.True(Lit(pixels, point.X, point.Y));
+        }
+
+        [Fact]
+        public void FocusMovingLeftRanksTheCandidateWhoseRightEdgeIsNearest()
+        {
+            TransformMenu menu = new TransformMenu(null, 1, null);
+            Vector2 left = new Vector2(-1, 0);
+            Rectangle area = new Rectangle(100, 0, 10, 10);
+            Func<Rectangle, Rectangle, float> distance;
+            menu.GetNavigationCandidates(PlayerIndex.One, ref left, 0, out distance, ref area);
+
+            Rectangle from = new Rectangle(100, 0, 10, 10);
+            Assert.True(distance(from, new Rectangle(0, 0, 90, 10)) < distance(from, new Rectangle(60, 0, 10, 10)));
         }
 
         [Fact]

@@ -86,5 +86,16 @@ namespace Tests.App
                 Assert.False(view.IsRunning());
             }
         }
+
+        [Fact]
+        public void AViewStartedBeforeItHasASceneTakesCameraUpdates()
+        {
+            OrbitCamera camera = new OrbitCamera(new ActorScene(), new FloatRange(1, 1000));
+            SceneViewControl view = new SceneViewControl(camera, new ViewportKey { Width = 1280, Height = 720 });
+            view.Start();
+
+            camera.UpdateViewport(new FrameSize(camera.GetLens()));
+            Assert.True(view.IsRunning());
+        }
     }
 }

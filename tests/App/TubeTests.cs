@@ -61,6 +61,20 @@ namespace Tests.App
         }
 
         [Fact]
+        public void ATubeThatTakesEveryRingIsDrawnWhole()
+        {
+            // The renderer holds 31999 rings; a tube has a ring for each point after its first.
+            Vector3[] points = new Vector3[32000];
+            for (int i = 0; i < points.Length; i++)
+                points[i] = new Vector3(50 + 300f * i / (points.Length - 1), 50, 0);
+            tubes.CreateTube(points, 1f, 0);
+            Color[] pixels = Draw();
+
+            Assert.NotEqual(Color.Black, pixels[50 * Width + 60]);
+            Assert.NotEqual(Color.Black, pixels[50 * Width + 340]);
+        }
+
+        [Fact]
         public void RemovingATubeLeavesTheOthersWhole()
         {
             ushort removed = Create(80);

@@ -209,13 +209,13 @@ namespace App.Input
                     vertexBuffer.SetData(NumberOfVerticesInRing * ringIndex * vertexBuffer.VertexDeclaration.VertexStride,
                                          Vertices,
                                          NumberOfVerticesInRing * ringIndex,
-                                         NumberOfVerticesInRing * (last - ringIndex + 1),
+                                         NumberOfVerticesInRing * (last - ringIndex),
                                          vertexBuffer.VertexDeclaration.VertexStride,
                                          SetDataOptions.NoOverwrite);
                     indices.SetData(NumberOfIndicesInRing * ringIndex * 4,
                                              trianglesIndices,
                                              NumberOfIndicesInRing * ringIndex,
-                                             NumberOfIndicesInRing * (last - ringIndex + 1),
+                                             NumberOfIndicesInRing * (last - ringIndex),
                                              SetDataOptions.NoOverwrite);
                 }
             }

@@ -21,7 +21,7 @@ namespace App.Input
 		public byte WrapWidth;
 		public bool IsComplete;
 		public bool AutoWrap;
-		public byte VisibleCount;
+		public int VisibleCount;
 		public long StepTicks;
 		public long StartDelay;
 		public bool CountUp;

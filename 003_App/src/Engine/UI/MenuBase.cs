@@ -354,7 +354,7 @@ namespace App.Input
                 if (vnormal.X<0)
                 {
                     orgrect.X = orgrect.X - HorizontalSearchRange;
-                    ret = (a, b) => (new Vector2((a.Left - b.Left), (a.Center.Y - b.Center.Y))).LengthSquared();
+                    ret = (a, b) => (new Vector2((a.Left - b.Right), (a.Center.Y - b.Center.Y))).LengthSquared();
                 }
                 else
                 {

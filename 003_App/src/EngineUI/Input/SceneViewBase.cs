@@ -154,19 +154,21 @@ namespace App.Input
 
 		private void OnNodeChanged(IIdentified item)
 		{
-			if (this.nodeChanged == null)
+			ItemAddedHandler handler = this.nodeChanged;
+			if (handler == null)
 			{
 				return;
 			}
-			this.nodeChanged(item);
+			handler(item);
 		}
 		private void OnFrameUpdated(IIdentified item)
 		{
-			if (this.frameUpdated == null)
+			ItemAddedHandler handler = this.frameUpdated;
+			if (handler == null)
 			{
 				return;
 			}
-			this.frameUpdated(item);
+			handler(item);
 		}
 
 		public void Start()
@@ -220,6 +222,10 @@ namespace App.Input
 		}
 		private void OnCameraUpdated(OrbitCamera camera)
 		{
+			if (renderContext == null)
+			{
+				return;
+			}
 			ActiveScene.SetCullGroup(Scene.SharedTick);
 			Microsoft.Xna.Framework.BoundingFrustum frustum;
 			engine.World().GetLens().GetFrustum(out frustum);

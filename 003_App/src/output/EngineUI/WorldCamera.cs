@@ -521,6 +521,7 @@ namespace App.Input {
             }
             float distanceDelta = targetDistance - distance;
             Approach(ref distance, targetDistance, distanceDelta * distanceSmoothing);
+            Approach(ref zoom, targetZoom, (targetZoom - zoom) * zoomSmoothing);
             if (!FiniteChecks.IsFinite(rotation)) {
                 rotation = Quaternion.Identity;
             }

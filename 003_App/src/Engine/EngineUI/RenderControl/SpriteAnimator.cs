@@ -104,7 +104,7 @@ namespace App.Input
                 previousPosition = currentPosition;
                 currentPosition = e;
                 stepCount = (uint) Host.ToInt64(Combiner.Subtract(currentPosition, previousPosition));
-                stepRate = 1f / stepCount;
+                stepRate = 1f / Math.Max(stepCount, 1u);
             }
         }
     }

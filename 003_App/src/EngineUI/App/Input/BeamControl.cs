@@ -193,7 +193,7 @@ namespace App.Input
 			if (this.hoverIndex >= 0)
 			{
 				Rectangle hoverBounds;
-				this.get_Layout().GetBounds(this.spriteId, this.hoverIndex, this.X, this.Y, out hoverBounds);
+				this.get_Layout().GetBounds(this.spriteId, this.hoverIndex, this.X + this.offsetX, this.Y + this.offsetY, out hoverBounds);
 				point = hoverBounds.Center;
 				return true;
 			}

@@ -135,7 +135,7 @@ namespace App.Input
 		private void SetRenderStates()
 		{
 			base.GraphicsDevice.BlendState = BlendState.Additive;
-			base.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+			base.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 		}
 
 		public void SetMatrices(ref Matrix view, ref Matrix projection)
