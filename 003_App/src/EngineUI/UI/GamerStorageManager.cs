@@ -86,12 +86,18 @@ namespace App.Input
             var gamer = asyncResult.AsyncState as SignedInGamer;
 
             var cachedPlayerIndex = gamer.PlayerIndex;
-            var myProfile = gamer.EndGetProfile(asyncResult);
+            try
+            {
+                var myProfile = gamer.EndGetProfile(asyncResult);
 
-            this.Profile = myProfile;
+                this.Profile = myProfile;
 
-            var myPicture = myProfile.GetGamerPicture();
-            this.GamerPicture = Texture2D.FromStream(EngineContext.GraphicsDevice, myPicture);
+                var myPicture = myProfile.GetGamerPicture();
+                this.GamerPicture = Texture2D.FromStream(EngineContext.GraphicsDevice, myPicture);
+            }
+            catch (Exception)
+            {
+            }
 
         }
 
@@ -119,11 +125,12 @@ namespace App.Input
         public void ShowStorageSelector(PlayerIndex playerIndex, Action<StorageDevice> UponCompletionOfDeviceSelect)
         {
             CurrentStorageDevice = null;
+            IAsyncResult selecting = null;
 
             try
             {
                 if (!Guide.IsVisible)
-                    StorageDevice.BeginShowSelector(
+                    selecting = StorageDevice.BeginShowSelector(
                         playerIndex,
                         result =>
                         {
@@ -147,6 +154,11 @@ namespace App.Input
             }
             catch (Exception)
             {
+            }
+
+            if (selecting == null && UponCompletionOfDeviceSelect != null)
+            {
+                UponCompletionOfDeviceSelect(null);
             }
         }
 
@@ -329,7 +341,7 @@ namespace App.Input
                     {
                         try
                         {
-                            state.Filter(CurrentStorageDevice);
+                            ShowDeviceSelectError = !state.Filter(CurrentStorageDevice);
                             if (state.OnComplete != null)
                             {
                                 state.OnComplete();
