@@ -41,6 +41,9 @@ namespace Tests.Moonlander
                 // 16-bit little-endian PCM, at the mixer's overall volume 0.8.
                 Assert.True(game.RunFramesUntil(() => Samples(output).Contains((short)800)));
                 Assert.True(game.RunFramesUntil(() => !slots.IsPlaying(0) && Samples(output).All(sample => sample == 0)));
+                // The other menu sound takes a voice of its own, not the finished one the first slot still names.
+                game.Run(device => menuSounds.PlayFeedbackTwo());
+                Assert.Equal(new[] { false, true }, new[] { slots.IsPlaying(0), slots.IsPlaying(1) });
 
                 game.Run(device => { GameSession.Instance.GetSettings().SoundFX = false; menuSounds.PlayFeedbackOne(); });
                 bool silent = true;
@@ -60,10 +63,11 @@ namespace Tests.Moonlander
             Assert.True(UpdateUntil(() => IsPlaying("mainmenu_song1")));
             game.Run(device => GameSession.Instance.GetSettings().Music = false);
             Assert.True(UpdateUntil(() => MediaPlayer.State == MediaState.Paused));
-            game.Run(device => GameSession.Instance.GetSettings().Music = true);
-            Assert.True(UpdateUntil(() => IsPlaying("mainmenu_song1")));
 
+            // Play's song comes paused while the music is off, and plays once it is on.
             ShipController ship = StartPlay(menu);
+            Assert.True(UpdateUntil(() => MediaPlayer.State == MediaState.Paused && MediaPlayer.Queue.ActiveSong.Name == "Music/gameplay_song1"));
+            game.Run(device => GameSession.Instance.GetSettings().Music = true);
             Assert.True(UpdateUntil(() => IsPlaying("gameplay_song1")));
             // Landed (the flag the ship sets once it stands still on both feet), hovering: the tally runs, then the success song.
             game.Run(device =>
@@ -75,6 +79,12 @@ namespace Tests.Moonlander
             Assert.True(UpdateUntil(() => IsPlaying("success_song1")));
 
             QuitToMainMenu();
+            Assert.True(UpdateUntil(() => IsPlaying("mainmenu_song1")));
+
+            // A song asked for once after a repeating one does not repeat.
+            game.Run(device => MusicPlayer.Play("crashed_song1", false));
+            Assert.True(UpdateUntil(() => MediaPlayer.Queue.ActiveSong.Name == "Music/crashed_song1" && !MediaPlayer.IsRepeating));
+            game.Run(device => MusicPlayer.Play("mainmenu_song1", true));
             Assert.True(UpdateUntil(() => IsPlaying("mainmenu_song1")));
         }
 

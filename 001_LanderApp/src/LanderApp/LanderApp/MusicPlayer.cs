@@ -76,7 +76,7 @@ namespace Lander
             var enabledNow = mySettings.Music;
             if (!enabledNow)
             {
-                if (enabledNow != enabled)
+                if (enabledNow != enabled || MediaPlayer.State == MediaState.Playing)
                 {
                     enabled = enabledNow;
                     if (MediaPlayer.State == MediaState.Playing)
@@ -203,7 +203,7 @@ namespace Lander
                 if (repeat) MediaPlayer.Volume = 0;
                 else MediaPlayer.Volume = volume;
                 MediaPlayer.Play(song);
-                if (repeat) MediaPlayer.IsRepeating = true;
+                MediaPlayer.IsRepeating = repeat;
             }
             catch (Exception e)
             {

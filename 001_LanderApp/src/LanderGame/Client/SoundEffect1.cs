@@ -145,7 +145,7 @@ namespace Lander
             zippedSamples[sampleNo] = ns;
             int sampleIndex = 0;
             int zippedIndex = 0;
-            while (zippedIndex < count / 2)
+            while (zippedIndex < count)
             {
                 float steff = zippedIndex * step;
                 if (steff > 1)
@@ -207,8 +207,7 @@ namespace Lander
                     return;
                 }
 
-                current.RequestStop();
-                slot.Value = NoSlot;
+                StopAudio(ref slot);
             }
 
             AudioResource resource = samples[(int)audio];
@@ -242,6 +241,8 @@ namespace Lander
             {
                 SoundVoice voice = fxSounds.items[slot.Value];
                 voice.RequestStop();
+                if (voice.Finished)
+                    fxSounds.Release(slot.Value);
                 slot.Value = NoSlot;
             }
         }
@@ -380,7 +381,8 @@ namespace Lander
                     {
                         ushort handle = killedSoundList[i];
                         soundList.Remove(handle);
-                        fxSounds.Release(handle);
+                        if (fxSounds.Get(handle).stopRequested)
+                            fxSounds.Release(handle);
                     }
 
                     Zip(soundBuffer, singleBuffer);
@@ -481,7 +483,7 @@ namespace Lander
                     short s = buffer[v1];
                     ++i2;
 
-                    targetBuffer[index++] += s;
+                    targetBuffer[pos + index++] += s;
                 }
             }
 
@@ -506,7 +508,7 @@ namespace Lander
         {
             public FxAudio Effect;
             int position;
-            bool stopRequested;
+            internal bool stopRequested;
             internal float volume;
             internal float previousVolume;
             ushort handle;
