@@ -9,6 +9,7 @@ using FarseerPhysics.Dynamics;
 using Lander;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using static Tests.GameFixture;
@@ -311,6 +312,21 @@ namespace Tests.Moonlander
         {
             List<Vertices> chunk = new TerrainGenerator(new TerrainSettings(), 3).Polygons;
             Assert.Equal(chunk[0][0].Y, chunk[chunk.Count - 1][3].Y);
+        }
+
+        [Fact]
+        public void TheGroundsEdgeStripJoinsEachSegmentToTheNext()
+        {
+            Play();
+            Pads();
+            foreach (TerrainDecal chunk in Field<Dictionary<int, TerrainDecal>>(play, "GroundChunks").Values)
+            {
+                // Six vertices a segment's quad: its top left first, its top right third.
+                VertexPositionColorTexture[] strip = Field<VertexPositionColorTexture[]>(Field<TexturedSpriteBatch>(chunk, "edgeBatch"), "Vertices");
+                for (int segment = 0; segment + 1 < Field<TerrainBody>(chunk, "terrainBody").GetGenerator().Polygons.Count; segment++)
+                    Assert.InRange(Vector3.Distance(strip[6 * segment + 2].Position, strip[6 * segment + 6].Position), 0f, 0.001f);
+            }
+            Quit();
         }
     }
 }

@@ -206,6 +206,7 @@ namespace Lander
                     heights[start] = this.settings.StartHeight;
                 }
             }
+            heights[pointCount] = this.settings.StartHeight;
 
             while (top > 0)
             {
@@ -242,7 +243,6 @@ namespace Lander
                 }
             }
 
-            heights[pointCount] = this.settings.StartHeight;
             float step = this.settings.Width / (float)pointCount;
             for (int index = 0; index < pointCount; index++)
             {

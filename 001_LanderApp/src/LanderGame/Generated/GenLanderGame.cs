@@ -17,7 +17,7 @@ namespace Lander
     internal sealed class TintedLayer : global::App.Input.RevealingText
     {
         public TintedLayer(global::App.Input.ISpriteBatch host, global::System.Int32 x, global::System.Int32 y, global::Microsoft.Xna.Framework.Color color, global::System.Byte alpha, global::System.Int64 start, global::System.Int64 end)
-            : base(host, x, y, color, alpha, end, end)
+            : base(host, x, y, color, alpha, start, end)
         {
         }
     }
@@ -197,7 +197,7 @@ namespace Lander
                 global::Microsoft.Xna.Framework.Vector2 direction;
                 if (segmentIndex == 0)
                 {
-                    direction = new global::Microsoft.Xna.Framework.Vector2(0f, 1f);
+                    direction = global::Microsoft.Xna.Framework.Vector2.Normalize(segment[3] - segment[0]);
                     topLeft = new global::Microsoft.Xna.Framework.Vector2(segment[0].X, segment[0].Y + global::Lander.TerrainDecal.EdgeOffset);
                     bottomLeft = new global::Microsoft.Xna.Framework.Vector2(topLeft.X, topLeft.Y - global::Lander.TerrainDecal.EdgeWidth);
                 }
