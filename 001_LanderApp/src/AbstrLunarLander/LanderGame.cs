@@ -528,7 +528,10 @@ namespace Lander
                 Vector2 down = -Vector2.UnitY;
                 Vector2 thrustDir = shipBody.GetWorldVector(ref down);
                 Vector2 nv = vertVelo;
-                nv.Normalize();
+                if (nv != Vector2.Zero)
+                {
+                    nv.Normalize();
+                }
                 float dot;
                 Vector2.Dot(ref thrustDir, ref nv, out dot);
                 float horizVelo = vertVelo.Length();
@@ -578,6 +581,7 @@ namespace Lander
         {
             if (this._reserveDepleted)
             {
+                this._thrustLevel[thrusterIndex] = this._thrusterTorque[thrusterIndex] = 0f;
                 return;
             }
 

@@ -17,7 +17,7 @@ namespace Lander {
 		public Microsoft.Xna.Framework.Vector2 Position;
 		internal void Update(Microsoft.Xna.Framework.GameTime gameTime) {
 			IsActive = Progress != 0;
-			if (Progress < 0) {
+			if (Progress < -1) {
 				Progress = -1;
 			} else if (Progress > 1) {
 				Progress = 1;
