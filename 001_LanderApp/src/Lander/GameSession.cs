@@ -292,6 +292,11 @@ namespace Lander
             visibilityChanged += handler;
         }
 
+        public void RemoveVisibilityChangedHandler(Action<IVisibilityListener> handler)
+        {
+            visibilityChanged -= handler;
+        }
+
         /// <summary>
         /// Sets the play screen whose game is saved when the session ends in play.
         /// </summary>

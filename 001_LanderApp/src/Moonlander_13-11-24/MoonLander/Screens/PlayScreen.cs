@@ -179,6 +179,8 @@ namespace Lander
             Spaceship = null;
 
             GameSession.Instance.RemovePauseChangedHandler(new Action<bool>(readyFirst));
+            GameSession.Instance.Defaults.PhaseChanged -= new Action<PhaseTracker.Phase, PhaseTracker.Phase>(OnPhaseChanged);
+            GameSession.Instance.RemoveVisibilityChangedHandler(new Action<IVisibilityListener>(OnVisibilityChanged));
         }
 
         public string GetTitle()
