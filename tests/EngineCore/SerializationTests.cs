@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Daldevio.Engine.Core.IO;
 using Geometry;
@@ -51,7 +52,7 @@ namespace Tests.EngineCore
             VarInt.Read(stream, ref length);
             stream.ReadByte(); // the packet's kind
             var unpacked = new MemoryStream();
-            new CompressionStream(stream, CompressionMode.kDecompress).CopyTo(unpacked);
+            new DeflateStream(stream, CompressionMode.Decompress).CopyTo(unpacked);
             Assert.Equal(new byte[] { 3, 5, 6, 7 }, unpacked.ToArray());
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.IO.Compression;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -459,9 +460,9 @@ namespace Geometry
                 {
                     using (MemoryStream compressed = new MemoryStream())
                     {
-                        using (CompressionStream compressor = new CompressionStream(
+                        using (DeflateStream compressor = new DeflateStream(
                             compressed,
-                            CompressionMode.kCompress_1,
+                            CompressionMode.Compress,
                             true))
                         {
                             compressor.Write(uncompressed_packet_data, 0, (int)packet_stream.Position);
@@ -632,9 +633,9 @@ namespace Geometry
 
                                     long zr = compressed.Seek(0, SeekOrigin.Begin);
 
-                                    using (CompressionStream decompressor = new CompressionStream(
+                                    using (DeflateStream decompressor = new DeflateStream(
                                         compressed,
-                                        CompressionMode.kDecompress))
+                                        CompressionMode.Decompress))
                                     using (MemoryStream memory = new MemoryStream())
                                     {
                                         int read = decompressor.Read(intermediary_buffer, 0, 0x2000);

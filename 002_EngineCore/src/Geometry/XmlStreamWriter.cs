@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using System.Xml.Serialization;
 using Geometry;
@@ -19,7 +20,7 @@ namespace Geometry {public sealed class XmlStreamWriter:XmlStringStore,System.ID
                 serializer.Serialize(ma, items);
                 byte[] b = ma.GetBuffer();
 
-                using (CompressionStream fs = new CompressionStream(stream, CompressionMode.Create))
+                using (DeflateStream fs = new DeflateStream(stream, CompressionMode.Compress))
                 {
                     fs.Write(b, 0, (int)ma.Length);
                 }

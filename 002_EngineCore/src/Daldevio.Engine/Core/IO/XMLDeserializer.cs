@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using System.Xml.Serialization;
 
@@ -12,7 +13,7 @@ namespace Daldevio.Engine.Core.IO
                 : base(stream)
             {
                 try {
-                using (var fsf=new Geometry.CompressionStream(stream,Geometry.CompressionMode.Open,true))
+                using (var fsf=new DeflateStream(stream,CompressionMode.Decompress,true))
                 {
                     items = (List<string>)serializer.Deserialize(fsf);
                 }
