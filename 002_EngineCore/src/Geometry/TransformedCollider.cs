@@ -8,16 +8,16 @@ namespace Geometry
 {
     public sealed class TransformedCollider : SpatialElement
     {
-        private SkeletonInstance Implement_source;
+        private SkeletonInstance skeleton;
 
-        private Action<SkeletonInstance> Implement_FEventOperator;
+        private Action<SkeletonInstance> changed;
 
         internal TransformedCollider(SkeletonInstance Source, ref Matrix Transform, bool WorldScale) : base(Source, ref Transform, WorldScale)
         {
-            Implement_source = Source;
-            Implement_source.RecomputeBounds(ref Transform);
+            skeleton = Source;
+            skeleton.RecomputeBounds(ref Transform);
 
-            Bounds = Implement_source.Bounds;
+            Bounds = skeleton.Bounds;
         }
 
         public event Action<SkeletonInstance> Changed
@@ -29,10 +29,10 @@ namespace Geometry
 
                 do
                 {
-                    Prev = Implement_FEventOperator;
+                    Prev = changed;
                     Next = (Action<SkeletonInstance>)Delegate.Combine(Prev, value);
                 }
-                while (Prev != System.Threading.Interlocked.CompareExchange(ref Implement_FEventOperator, Next, Prev));
+                while (Prev != System.Threading.Interlocked.CompareExchange(ref changed, Next, Prev));
             }
             remove
             {
@@ -41,10 +41,10 @@ namespace Geometry
 
                 do
                 {
-                    Prev = Implement_FEventOperator;
+                    Prev = changed;
                     Next = (Action<SkeletonInstance>)Delegate.Remove(Prev, value);
                 }
-                while (Prev != System.Threading.Interlocked.CompareExchange(ref Implement_FEventOperator, Next, Prev));
+                while (Prev != System.Threading.Interlocked.CompareExchange(ref changed, Next, Prev));
             }
         }
 
@@ -52,32 +52,32 @@ namespace Geometry
         {
             get
             {
-                return Implement_source;
+                return skeleton;
             }
         }
 
         public override void ApplyWorldTransform(ref Matrix Transform)
         {
-            if (Implement_FEventOperator != null)
+            if (changed != null)
             {
-                Implement_FEventOperator(Implement_source);
+                changed(skeleton);
             }
 
-            Implement_source.RecomputeBounds(ref Transform);
+            skeleton.RecomputeBounds(ref Transform);
 
-            Bounds = Implement_source.Bounds;
+            Bounds = skeleton.Bounds;
         }
 
         public override float GetDepthBias()
         {
             {
-                return Implement_source.Bounds.Radius;
+                return skeleton.Bounds.Radius;
             }
         }
 
         public override void Render(Renderer renderer)
         {
-            Implement_source.ApplyToInstances(renderer);
+            skeleton.ApplyToInstances(renderer);
         }
     }
 }
