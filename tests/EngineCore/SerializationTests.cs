@@ -72,8 +72,8 @@ namespace Tests.EngineCore
             var stream = new MemoryStream();
             using (var writer = new XmlStreamWriter(stream))
             {
-                writer.Write2(new Score { Name = "Ann", Points = 120 });
-                writer.Write2(42);
+                writer.Write(new Score { Name = "Ann", Points = 120 });
+                writer.Write(42);
             }
             var reader = new XMLDeserializer(new MemoryStream(stream.ToArray()));
             Score score = reader.Deserialize<Score>();

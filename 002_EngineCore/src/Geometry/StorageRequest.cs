@@ -17,9 +17,9 @@ namespace Geometry
     /// <summary>
     /// An async save/load request for a file in a storage container
     /// </summary>
-    public sealed class StorageRequest<C_Device> :
-        XmlDataSlot<C_Device>
-        where C_Device : class
+    public sealed class StorageRequest<T> :
+        XmlDataSlot<T>
+        where T : class
     {
         #region Data
 
@@ -52,10 +52,10 @@ namespace Geometry
             }
         }
 
-        public new void Reset2()
+        public new void Reset()
         {
             c_SaveLoadPending = false;
-            base.Reset2();
+            base.Reset();
         }
 
         #region Save / load
@@ -63,7 +63,7 @@ namespace Geometry
         /// <summary>
         /// Request an async save of a device file
         /// </summary>
-        public void BeginSave(JobScheduler storage, C_Device device, string file)
+        public void BeginSave(JobScheduler storage, T data, string file)
         {
             if (c_Game.isBusy)
             {
@@ -74,7 +74,7 @@ namespace Geometry
             c_SaveLoadPending = true;
             c_File = file;
 
-            Data = device;
+            Data = data;
             storage.Enqueue(
                 JobScheduler.EmptyHandle,
                 new JobCompletedHandler(DoSave),
@@ -510,7 +510,7 @@ namespace Geometry
         byte[] intermediary_buffer = new byte[0x2000]; // 8k intermediary
 
         // Completed object loads
-        List<IResource> c_DeferredErrorFreeLoadedVVs =
+        List<IResource> c_LoadedObjects =
             new List<IResource>();
 
         public ObjectReader(
@@ -527,7 +527,7 @@ namespace Geometry
         {
             get
             {
-                return c_DeferredErrorFreeLoadedVVs;
+                return c_LoadedObjects;
             }
         }
 
@@ -558,31 +558,31 @@ namespace Geometry
         public void DrainPending()
         {
             int count;
-            lock (c_DeferredErrorFreeLoadedVVs)
+            lock (c_LoadedObjects)
             {
-                count = c_DeferredErrorFreeLoadedVVs.Count;
+                count = c_LoadedObjects.Count;
             }
             while (count > 0)
             {
                 IResource next;
-                lock (c_DeferredErrorFreeLoadedVVs)
+                lock (c_LoadedObjects)
                 {
-                    next = c_DeferredErrorFreeLoadedVVs[0];
-                    c_DeferredErrorFreeLoadedVVs.RemoveAt(0);
+                    next = c_LoadedObjects[0];
+                    c_LoadedObjects.RemoveAt(0);
                 }
                 next.Unload();
-                lock (c_DeferredErrorFreeLoadedVVs)
+                lock (c_LoadedObjects)
                 {
-                    count = c_DeferredErrorFreeLoadedVVs.Count;
+                    count = c_LoadedObjects.Count;
                 }
             }
         }
 
         private void DoBootstrap()
         {
-            if (!BootstrapVVs())
+            if (!ReadObjects())
             {
-                c_DeferredErrorFreeLoadedVVs.Clear();
+                c_LoadedObjects.Clear();
             }
 
             // Tell the bootstrap initialization that we're done.
@@ -590,7 +590,7 @@ namespace Geometry
             c_IsInitialized = true;
         }
 
-        private bool BootstrapVVs()
+        private bool ReadObjects()
         {
             int packet_length = 0;
             while (stream.Position < stream.Length)
@@ -682,7 +682,7 @@ namespace Geometry
                     return false;
                 }
 
-                c_DeferredErrorFreeLoadedVVs.Add(new_object);
+                c_LoadedObjects.Add(new_object);
             }
 
             return true;

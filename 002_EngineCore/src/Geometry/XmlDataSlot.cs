@@ -19,7 +19,7 @@ namespace Geometry
             
         }
 
-        public void Reset2()
+        public void Reset()
         {
             completed = false;
             doneEvent.Reset();

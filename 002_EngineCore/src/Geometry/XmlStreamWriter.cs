@@ -46,7 +46,7 @@ namespace Geometry {public sealed class XmlStreamWriter:XmlStringStore,System.ID
         return swor.ToString();
     }
 
-    public void Write2<T>(T value)
+    public void Write<T>(T value)
     {
         var xml = SerializeToXml<T>(value);
         items.Add(xml);

@@ -174,7 +174,7 @@ namespace Lander
 			{
 				highScoreData = newHighScoreData;
 			}
-			highScoreStore.Reset2();
+			highScoreStore.Reset();
 
 			if (highScoreData == null)
 			{
