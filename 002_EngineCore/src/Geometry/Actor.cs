@@ -30,7 +30,7 @@ namespace Geometry
         private ProducerAction produced;
         private readonly ConsumerAction detachAction;
         private ColliderFactory colliderFactory;
-        public ushort Slot2 = 65535;
+        public ushort Slot = 65535;
         private bool updateScheduled;
         private int scheduledDepth;
         private PriorityActionQueue.Callback updateCallback;
@@ -336,8 +336,8 @@ namespace Geometry
         public void AllocateSlot()
         {
             Guard.Assert(
-                this.Slot2 == 65535);
-            this.Slot2 = SpatialIndex<Actor>.
+                this.Slot == 65535);
+            this.Slot = SpatialIndex<Actor>.
                 Add(this, ref this.localBounds);
             this.ScheduleUpdate();
         }
@@ -346,7 +346,7 @@ namespace Geometry
         {
             lock (SpatialIndex<Actor>.SyncRoot)
             {
-                if (this.Slot2 != 65535)
+                if (this.Slot != 65535)
                 {
                     if (this.updateScheduled)
                     {
@@ -355,8 +355,8 @@ namespace Geometry
                         this.updateScheduled = false;
                     }
 
-                    SpatialIndex<Actor>.Remove(this.Slot2);
-                    this.Slot2 = 65535;
+                    SpatialIndex<Actor>.Remove(this.Slot);
+                    this.Slot = 65535;
                 }
             }
         }
@@ -364,7 +364,7 @@ namespace Geometry
         public void CheckSpatialIndex()
         {
             SpatialIndex<Actor>.
-                Update(this.Slot2, ref this.localBounds);
+                Update(this.Slot, ref this.localBounds);
         }
 
         private void ScheduleUpdate()
@@ -374,7 +374,7 @@ namespace Geometry
                 return;
             }
 
-            if (this.Slot2 != 65535)
+            if (this.Slot != 65535)
             {
                 if (this.updateCallback == null)
                 {
@@ -463,10 +463,10 @@ namespace Geometry
                 }
             }
 
-            if (this.Slot2 != 65535)
+            if (this.Slot != 65535)
             {
                 SpatialIndex<Actor>.
-                    Update(this.Slot2, ref this.localBounds);
+                    Update(this.Slot, ref this.localBounds);
             }
 
             if (this.produced != null)
@@ -576,7 +576,7 @@ namespace Geometry
         {
             get
             {
-                return this.Slot2;
+                return this.Slot;
             }
         }
 
@@ -584,7 +584,7 @@ namespace Geometry
         {
             get
             {
-                return this.Slot2 != 65535;
+                return this.Slot != 65535;
             }
         }
 

@@ -369,7 +369,7 @@ namespace Geometry {
                 Actor actor = SpatialIndex<Actor>.Get(slot);
                 actor.Detach(emitter);
                 if (!actor.IsSuspended && actor.AttachDepth2 == 0u)
-                    _freeSlots[_freeCount++] = actor.Slot2;
+                    _freeSlots[_freeCount++] = actor.Slot;
             }
 
             for (int i = 0; i < _queryCount; i++) {
