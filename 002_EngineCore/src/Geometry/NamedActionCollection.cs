@@ -344,7 +344,7 @@ namespace Geometry
                 foreach (var entry in __groups)
                 {
                     selected[index++] = entry.Value;
-                    b_multiply(ref combinationCount, entry.Value.Count);
+                    MultiplyCombinations(ref combinationCount, entry.Value.Count);
                     //NOTE: this could cause extremely dangerous loop lengths... o_o
                 }
             }
@@ -368,7 +368,7 @@ namespace Geometry
                     {
                         NamedActionCollection<TId, TGroup, TArgs>.ActionGroup group = __groups[key];
                         selected[found++] = group;
-                        b_multiply(ref combinationCount, group.Count);
+                        MultiplyCombinations(ref combinationCount, group.Count);
                     }
                 }
             }
@@ -427,7 +427,7 @@ namespace Geometry
             return combinations;
         }
 
-        private static void b_multiply(ref int combinationCount, int groupSize)
+        private static void MultiplyCombinations(ref int combinationCount, int groupSize)
         {
             combinationCount *= 1 + groupSize;
         }

@@ -55,8 +55,8 @@ namespace Geometry {
 				return result;
 			}
 			float omega = (float)Math.Acos(cosOmega);
-			float Ssin = (float)Math.Sqrt(1.0f - cosOmega * cosOmega);
-			if (Math.Abs(Ssin) < 0.001f) {
+			float sinOmega = (float)Math.Sqrt(1.0f - cosOmega * cosOmega);
+			if (Math.Abs(sinOmega) < 0.001f) {
 				result.W = a.W * 0.5f + b.W * 0.5f;
 				result.X = a.X * 0.5f + b.X * 0.5f;
 				result.Y = a.Y * 0.5f + b.Y * 0.5f;
@@ -64,8 +64,8 @@ namespace Geometry {
 
 				return result;
 			}
-			float A = (float)Math.Sin((1.0f - amount) * omega) / Ssin;
-			float B = (float)Math.Sin((amount * omega)) / Ssin;
+			float A = (float)Math.Sin((1.0f - amount) * omega) / sinOmega;
+			float B = (float)Math.Sin((amount * omega)) / sinOmega;
 			result.W = a.W * A + b.W * B;
 			result.X = a.X * A + b.X * B;
 			result.Y = a.Y * A + b.Y * B;

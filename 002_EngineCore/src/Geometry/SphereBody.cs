@@ -11,7 +11,7 @@ namespace Geometry
         private Tick activationTick;
 
         public SphereBody(int Resource, float LocalScale, AABox2 Physical) : base(Physical, LocalScale,
-            new PrefixTree<AABox2, AABox2, UniqueId2<Actor>, Actor>.ContainerResolver(Get_Vector2),
+            new PrefixTree<AABox2, AABox2, UniqueId2<Actor>, Actor>.ContainerResolver(TryGetBox),
             new PrefixTree<AABox2, AABox2, UniqueId2<Actor>, Actor>.KeyResolver(GetId))
         {
             handle = new PriorityActionQueue(Resource);
@@ -25,7 +25,7 @@ namespace Geometry
             }
         }
 
-        static bool Get_Vector2(Actor PhysicalObject, out AABox2 Physical2D)
+        static bool TryGetBox(Actor PhysicalObject, out AABox2 Physical2D)
         {
             if (float.IsPositiveInfinity(PhysicalObject.WorldBounds.Radius))
             {
