@@ -31,10 +31,10 @@ namespace Geometry
             Recalculate();
         }
 
-        public ChainSolver(Vector3[] pts, float _M)
+        public ChainSolver(Vector3[] pts, float mass)
         {
             iv.tf = Matrix.Identity;
-            pInput = Particle.CreateParticles(pts, _M);
+            pInput = Particle.CreateParticles(pts, mass);
             Recalculate();
         }
         #endregion
@@ -64,8 +64,8 @@ namespace Geometry
             M = 0;
             for (int i = 0; i < pInput.Length; i++)
             {
-                M += pInput[i].Size;
-                centerOfMass += pInput[i].Position * pInput[i].Size;
+                M += pInput[i].Mass;
+                centerOfMass += pInput[i].Position * pInput[i].Mass;
             }
             if (M != 0)
                 centerOfMass /= M;
@@ -79,7 +79,7 @@ namespace Geometry
             I = 0;
             for (int i = 0; i < pInput.Length; i++)
             {
-                I += pInput[i].Size * pInput[i].Velocity.LengthSquared();
+                I += pInput[i].Mass * pInput[i].Velocity.LengthSquared();
             }
         }
         #endregion

@@ -6,17 +6,17 @@ namespace Geometry
 {
     public struct Particle
     {
-        public float Size;
+        public float Mass;
         public Vector3 Position;
         public Vector3 Velocity;
 
-        static public Particle[] CreateParticles(Vector3[] positions, float deathIn)
+        static public Particle[] CreateParticles(Vector3[] positions, float mass)
         {
             Particle[] particles = new Particle[positions.Length];
 
             for (int i = 0; i < positions.Length; i++)
             {
-                particles[i].Size = deathIn;
+                particles[i].Mass = mass;
                 particles[i].Position = positions[i];
             }
 
