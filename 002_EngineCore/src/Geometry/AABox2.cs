@@ -1,19 +1,18 @@
 using System;
 
-using Vector2d = Microsoft.Xna.Framework.Vector2;
-using Vector2f = Microsoft.Xna.Framework.Vector2;
+using Microsoft.Xna.Framework;
 
 namespace Geometry
 {
     public struct AABox2
     {
-        public Vector2d Center, Extents;
+        public Vector2 Center, Extents;
 
-        public AABox2(float x, float y) { this.Center = new Vector2d(x, y); this.Extents = Vector2d.Zero; }
-        public AABox2(float cx, float cy, float ex) { this.Center = new Vector2d(cx, cy); this.Extents = new Vector2d(ex, ex); }
-        public AABox2(float cx, float cy, float ex, float ey) { this.Center = new Vector2d(cx, cy); this.Extents = new Vector2d(ex, ey); }
-        public AABox2(Vector2d c) { this.Center = c; this.Extents = Vector2d.Zero; }
-        public AABox2(BoundingCircle b) { this.Center = b.Center; this.Extents = new Vector2d(b.Radius, b.Radius); }
+        public AABox2(float x, float y) { this.Center = new Vector2(x, y); this.Extents = Vector2.Zero; }
+        public AABox2(float cx, float cy, float ex) { this.Center = new Vector2(cx, cy); this.Extents = new Vector2(ex, ex); }
+        public AABox2(float cx, float cy, float ex, float ey) { this.Center = new Vector2(cx, cy); this.Extents = new Vector2(ex, ey); }
+        public AABox2(Vector2 c) { this.Center = c; this.Extents = Vector2.Zero; }
+        public AABox2(BoundingCircle b) { this.Center = b.Center; this.Extents = new Vector2(b.Radius, b.Radius); }
         public override string ToString()
         {
             return "AABox2 { Center=" + this.Center.X + "," + this.Center.Y + " Extents=" + this.Extents.X + "," + this.Extents.Y + "}";
@@ -52,24 +51,24 @@ namespace Geometry
         }
 
 
-        public static AABox2 FromCenterAndExtents(Vector2d vPoint, float dSize)
+        public static AABox2 FromCenterAndExtents(Vector2 vPoint, float dSize)
         {
-            return new AABox2() { Center = vPoint, Extents = new Vector2d(dSize, dSize) };
+            return new AABox2() { Center = vPoint, Extents = new Vector2(dSize, dSize) };
         }
 
-        public static AABox2 FromCenterAndExtents(Vector2d vPoint, Vector2d vSize)
+        public static AABox2 FromCenterAndExtents(Vector2 vPoint, Vector2 vSize)
         {
             return new AABox2() { Center = vPoint, Extents = vSize };
         }
 
-        public static AABox2 FromMinMax(Vector2d p0, Vector2d p1)
+        public static AABox2 FromMinMax(Vector2 p0, Vector2 p1)
         {
-            Vector2d vDelta = p1 - p0;
-            Vector2d vExtents = vDelta * 0.5f;
+            Vector2 vDelta = p1 - p0;
+            Vector2 vExtents = vDelta * 0.5f;
             return new AABox2()
             {
-                Extents = new Vector2d(Math.Abs(vExtents.X), Math.Abs(vExtents.Y)),
-                Center = new Vector2d((p0.X + p1.X) * 0.5f, (p0.Y + p1.Y) * 0.5f),
+                Extents = new Vector2(Math.Abs(vExtents.X), Math.Abs(vExtents.Y)),
+                Center = new Vector2((p0.X + p1.X) * 0.5f, (p0.Y + p1.Y) * 0.5f),
             };
 
         }
@@ -79,7 +78,7 @@ namespace Geometry
         {
             return (this.Left <= b.Left && this.Right >= b.Right && this.Top >= b.Top && this.Bottom <= b.Bottom);
         }
-        public bool Contains(Vector2d vPoint)
+        public bool Contains(Vector2 vPoint)
         {
             return (this.Left <= vPoint.X && this.Right >= vPoint.X && this.Top >= vPoint.Y && this.Bottom <= vPoint.Y);
         }
@@ -133,14 +132,14 @@ namespace Geometry
         }
 
 
-        public AABox2[] SplitIntoQuadrants(Vector2d p)
+        public AABox2[] SplitIntoQuadrants(Vector2 p)
         {
             float l = Left, r = Right, t = Top, b = Bottom;
             AABox2[] result = new AABox2[] {
-                FromMinMax(new Vector2d(l, p.Y), new Vector2d(p.X, b)),
-                FromMinMax(new Vector2d(p.X, p.Y), new Vector2d(r, b)),
-                FromMinMax(new Vector2d(l, t), p),
-                FromMinMax(new Vector2d(p.X, t), new Vector2d(r, p.Y))
+                FromMinMax(new Vector2(l, p.Y), new Vector2(p.X, b)),
+                FromMinMax(new Vector2(p.X, p.Y), new Vector2(r, b)),
+                FromMinMax(new Vector2(l, t), p),
+                FromMinMax(new Vector2(p.X, t), new Vector2(r, p.Y))
             };
             return result;
         }
@@ -150,8 +149,8 @@ namespace Geometry
         {
             float l = Left, r = Right, t = Top, b = Bottom;
             AABox2[] result = new AABox2[2] {
-                FromMinMax(new Vector2d(l, sy), new Vector2d(r, b)),
-                FromMinMax(new Vector2d(l, t), new Vector2d(r, sy)) };
+                FromMinMax(new Vector2(l, sy), new Vector2(r, b)),
+                FromMinMax(new Vector2(l, t), new Vector2(r, sy)) };
             return result;
         }
 
@@ -159,61 +158,61 @@ namespace Geometry
         {
             float l = Left, r = Right, t = Top, b = Bottom;
             AABox2[] result = new AABox2[2] {
-                FromMinMax(new Vector2d(l, t), new Vector2d(sx, b)),
-                FromMinMax(new Vector2d(sx, t), new Vector2d(r, b)) };
+                FromMinMax(new Vector2(l, t), new Vector2(sx, b)),
+                FromMinMax(new Vector2(sx, t), new Vector2(r, b)) };
             return result;
         }
 
 
-        public Vector2d TopLeft
+        public Vector2 TopLeft
         {
-            get { return new Vector2d(Left, Top); }
+            get { return new Vector2(Left, Top); }
         }
-        public Vector2d BottomLeft
+        public Vector2 BottomLeft
         {
-            get { return new Vector2d(Left, Bottom); }
+            get { return new Vector2(Left, Bottom); }
         }
-        public Vector2d TopRight
+        public Vector2 TopRight
         {
-            get { return new Vector2d(Right, Top); }
+            get { return new Vector2(Right, Top); }
         }
-        public Vector2d BottomRight
+        public Vector2 BottomRight
         {
-            get { return new Vector2d(Right, Bottom); }
+            get { return new Vector2(Right, Bottom); }
         }
 
 
         public Segment TopEdge
         {
-            get { return Segment.FromStartAndDelta(TopLeft, new Vector2f(Extents.X * 2, 0)); }
+            get { return Segment.FromStartAndDelta(TopLeft, new Vector2(Extents.X * 2, 0)); }
         }
         public Segment RightEdge
         {
-            get { return Segment.FromStartAndDelta(TopRight, new Vector2f(0, -Extents.Y * 2)); }
+            get { return Segment.FromStartAndDelta(TopRight, new Vector2(0, -Extents.Y * 2)); }
         }
         public Segment BottomEdgeReversed
         {
-            get { return Segment.FromStartAndDelta(BottomRight, new Vector2f(-Extents.X * 2, 0)); }
+            get { return Segment.FromStartAndDelta(BottomRight, new Vector2(-Extents.X * 2, 0)); }
         }
         public Segment LeftEdgeReversed
         {
-            get { return Segment.FromStartAndDelta(BottomLeft, new Vector2f(0, Extents.Y * 2)); }
+            get { return Segment.FromStartAndDelta(BottomLeft, new Vector2(0, Extents.Y * 2)); }
         }
         public Segment TopEdgeReversed
         {
-            get { return Segment.FromStartAndDelta(TopRight, new Vector2f(-Extents.X * 2, 0)); }
+            get { return Segment.FromStartAndDelta(TopRight, new Vector2(-Extents.X * 2, 0)); }
         }
         public Segment RightEdgeReversed
         {
-            get { return Segment.FromStartAndDelta(BottomRight, new Vector2f(0, Extents.Y * 2)); }
+            get { return Segment.FromStartAndDelta(BottomRight, new Vector2(0, Extents.Y * 2)); }
         }
         public Segment BottomEdge
         {
-            get { return Segment.FromStartAndDelta(BottomLeft, new Vector2f(Extents.X * 2, 0)); }
+            get { return Segment.FromStartAndDelta(BottomLeft, new Vector2(Extents.X * 2, 0)); }
         }
         public Segment LeftEdge
         {
-            get { return Segment.FromStartAndDelta(TopLeft, new Vector2f(0, -Extents.Y * 2)); }
+            get { return Segment.FromStartAndDelta(TopLeft, new Vector2(0, -Extents.Y * 2)); }
         }
 
 
