@@ -30,7 +30,7 @@ namespace Geometry
         private ProducerAction produced;
         private readonly ConsumerAction detachAction;
         private ColliderFactory colliderFactory;
-        public ushort Slot = 65535;
+        public ushort Slot = IdPool.NoId;
         private bool updateScheduled;
         private int scheduledDepth;
         private PriorityActionQueue.Callback updateCallback;
@@ -336,7 +336,7 @@ namespace Geometry
         public void AllocateSlot()
         {
             Guard.Assert(
-                this.Slot == 65535);
+                this.Slot == IdPool.NoId);
             this.Slot = SpatialIndex<Actor>.
                 Add(this, ref this.localBounds);
             this.ScheduleUpdate();
@@ -346,7 +346,7 @@ namespace Geometry
         {
             lock (SpatialIndex<Actor>.SyncRoot)
             {
-                if (this.Slot != 65535)
+                if (this.Slot != IdPool.NoId)
                 {
                     if (this.updateScheduled)
                     {
@@ -356,7 +356,7 @@ namespace Geometry
                     }
 
                     SpatialIndex<Actor>.Remove(this.Slot);
-                    this.Slot = 65535;
+                    this.Slot = IdPool.NoId;
                 }
             }
         }
@@ -374,7 +374,7 @@ namespace Geometry
                 return;
             }
 
-            if (this.Slot != 65535)
+            if (this.Slot != IdPool.NoId)
             {
                 if (this.updateCallback == null)
                 {
@@ -463,7 +463,7 @@ namespace Geometry
                 }
             }
 
-            if (this.Slot != 65535)
+            if (this.Slot != IdPool.NoId)
             {
                 SpatialIndex<Actor>.
                     Update(this.Slot, ref this.localBounds);
@@ -584,7 +584,7 @@ namespace Geometry
         {
             get
             {
-                return this.Slot != 65535;
+                return this.Slot != IdPool.NoId;
             }
         }
 

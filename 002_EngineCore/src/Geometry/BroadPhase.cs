@@ -19,10 +19,10 @@ private bool flag;
 public delegate void PairCallback(SceneNode physicalA, SceneNode physicalB);
 private object syncRoot =new object();
 private readonly SlotAllocator<BroadPhase> pairs=new SlotAllocator<BroadPhase>();
-private readonly ushort lowerX = BroadPhase.Endpoint.Allocate(65535,float.NegativeInfinity,true );
-private readonly ushort upperX = BroadPhase.Endpoint.Allocate(65535,float.PositiveInfinity,false  );
-private readonly ushort lowerY = BroadPhase.Endpoint.Allocate(65535,float.NegativeInfinity,true  );
-private readonly ushort upperY = BroadPhase.Endpoint.Allocate(65535,float.PositiveInfinity,false  );
+private readonly ushort lowerX = BroadPhase.Endpoint.Allocate(NullId,float.NegativeInfinity,true );
+private readonly ushort upperX = BroadPhase.Endpoint.Allocate(NullId,float.PositiveInfinity,false  );
+private readonly ushort lowerY = BroadPhase.Endpoint.Allocate(NullId,float.NegativeInfinity,true  );
+private readonly ushort upperY = BroadPhase.Endpoint.Allocate(NullId,float.PositiveInfinity,false  );
 private ManagedHandleTable<SceneNode> fixtures = new ManagedHandleTable<SceneNode>(500);
 private FixedBuffers buffers = default(FixedBuffers);
 private struct FixedBuffers {

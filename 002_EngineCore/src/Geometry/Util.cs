@@ -126,12 +126,12 @@ namespace Geometry
         private EndpointPool<IndexTriple> sets = new EndpointPool<IndexTriple>(40000);
         private EndpointPool<PackedBounds> elements = new EndpointPool<PackedBounds>(20000);
         public readonly ushort[] lookup = new ushort[500];
-        private ushort numIndices = (ushort)65535;
+        private ushort numIndices = emptyIndex;
 
         public SlotAllocator()
         {
             for (int i = 0; i < this.lookup.Length; ++i)
-                this.lookup[i] = (ushort)65535;
+                this.lookup[i] = emptyIndex;
             for (int index = 0; index < this.sets.Data.Length; ++index)
                 this.sets.Data[index].Reset();
         }
