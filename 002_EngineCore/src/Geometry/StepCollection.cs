@@ -7,13 +7,13 @@ namespace Geometry
 {
     public class StepCollection<ActionType, T1, T2> : ICollection<ActionEntry<ActionType, T1, T2>>
     {
-        private T2 _T;
+        private T2 _defaultTag;
         private object _object;
         private List<ActionEntry<ActionType, T1, T2>> _StepList = new List<ActionEntry<ActionType, T1, T2>>();
 
-        public StepCollection(T2 T, object obj)
+        public StepCollection(T2 defaultTag, object obj)
         {
-            this._T = T;
+            this._defaultTag = defaultTag;
             this._object = obj;
         }
 
@@ -29,7 +29,7 @@ namespace Geometry
 
         protected T2 GetDefaultTag()
         {
-            return this._T;
+            return this._defaultTag;
         }
 
         protected virtual ActionEntry<ActionType, T1, T2> CreateStep(NamedAction<ActionType, T1, T2> a, T2 b, object e, TickInterval i)
@@ -42,19 +42,19 @@ namespace Geometry
             this._StepList.Add(actionStep);
         }
 
-        public void AddStep(NamedAction<ActionType, T1, T2> action, TickInterval interval, object obj, T2 T)
+        public void AddStep(NamedAction<ActionType, T1, T2> action, TickInterval interval, object obj, T2 tag)
         {
-            this.Add(this.CreateStep(action, T, obj, interval));
+            this.Add(this.CreateStep(action, tag, obj, interval));
         }
 
         public void AddStep(NamedAction<ActionType, T1, T2> action, TickInterval interval)
         {
-            this.AddStep(action, interval, this._object, this._T);
+            this.AddStep(action, interval, this._object, this._defaultTag);
         }
 
         public void AddStep(NamedAction<ActionType, T1, T2> action, TickInterval interval, object obj)
         {
-            this.AddStep(action, interval, obj, this._T);
+            this.AddStep(action, interval, obj, this._defaultTag);
         }
 
 
