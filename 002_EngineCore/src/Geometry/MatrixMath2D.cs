@@ -102,11 +102,11 @@ namespace Geometry
             RoundLinear(ref value, 10);
         }
 
-        public static void RoundAll(ref AffineMatrix value, int decimalPlaces, int decimalPlaces2)
+        public static void RoundAll(ref AffineMatrix value, int decimalPlaces, int offsetDecimalPlaces)
         {
             RoundLinear(ref value, decimalPlaces);
-            value.OffsetX = (float)Math.Round((double)value.OffsetX, decimalPlaces2);
-            value.OffsetY = (float)Math.Round((double)value.OffsetY, decimalPlaces2);
+            value.OffsetX = (float)Math.Round((double)value.OffsetX, offsetDecimalPlaces);
+            value.OffsetY = (float)Math.Round((double)value.OffsetY, offsetDecimalPlaces);
         }
 
         /// <summary>
