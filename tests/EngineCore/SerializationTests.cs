@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Daldevio.Engine.Core.IO;
 using Geometry;
@@ -51,7 +52,7 @@ namespace Tests.EngineCore
             VarInt.Read(stream, ref length);
             stream.ReadByte(); // the packet's kind
             var unpacked = new MemoryStream();
-            new CompressionStream(stream, CompressionMode.kDecompress).CopyTo(unpacked);
+            new DeflateStream(stream, CompressionMode.Decompress).CopyTo(unpacked);
             Assert.Equal(new byte[] { 3, 5, 6, 7 }, unpacked.ToArray());
         }
 
@@ -71,8 +72,8 @@ namespace Tests.EngineCore
             var stream = new MemoryStream();
             using (var writer = new XmlStreamWriter(stream))
             {
-                writer.Write2(new Score { Name = "Ann", Points = 120 });
-                writer.Write2(42);
+                writer.Write(new Score { Name = "Ann", Points = 120 });
+                writer.Write(42);
             }
             var reader = new XMLDeserializer(new MemoryStream(stream.ToArray()));
             Score score = reader.Deserialize<Score>();
