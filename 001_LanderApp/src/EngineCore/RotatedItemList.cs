@@ -15,7 +15,7 @@ namespace EngineCore
     }
 }
 
-// Namespaces the game's files import (Landing_Pad.cs, Options_Screen.cs) with nothing of them in use.
+// Namespaces the game's files import (LandingPad.cs, OptionsScreen.cs) with nothing of them in use.
 namespace Daldevio.Framework
 {
 }
