@@ -101,13 +101,13 @@ namespace Tests
         /// <summary>
         /// The main menu, reached from the loaded title if the game is still there.
         /// </summary>
-        internal Lander.MainMenuScreen2 MainMenu()
+        internal Lander.MainMenuScreen MainMenu()
         {
-            Assert.True(RunFramesUntil(() => Screens.OfType<Lander.TitleScreen>().Any(title => title.IsPaused) || Screens.Last() is Lander.MainMenuScreen2));
-            if (!(Screens.Last() is Lander.MainMenuScreen2))
+            Assert.True(RunFramesUntil(() => Screens.OfType<Lander.TitleScreen>().Any(title => title.IsPaused) || Screens.Last() is Lander.MainMenuScreen));
+            if (!(Screens.Last() is Lander.MainMenuScreen))
                 Press(Keys.Enter);
-            Assert.True(RunFramesUntil(() => Screens.Last() is Lander.MainMenuScreen2));
-            return (Lander.MainMenuScreen2)Screens.Last();
+            Assert.True(RunFramesUntil(() => Screens.Last() is Lander.MainMenuScreen));
+            return (Lander.MainMenuScreen)Screens.Last();
         }
 
         /// <summary>

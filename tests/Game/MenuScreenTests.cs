@@ -30,7 +30,7 @@ namespace Tests.Moonlander
         [Fact]
         public void EachMainMenuEntryOpensItsScreenAndBackReturns()
         {
-            MainMenuScreen2 menu = game.MainMenu();
+            MainMenuScreen menu = game.MainMenu();
             Assert.Equal(new[] { "Play!", "Buy!", "Mode: Easy", "High Scores", "Options", "Help", "About", "Exit" }, Texts(menu));
             Select(0);
             Assert.Equal(new[] { true, false, false }, game.Highlighted(menu).Take(3));
@@ -54,24 +54,24 @@ namespace Tests.Moonlander
             Assert.IsType<LanderScreen>(Top);
             game.Press(Keys.Escape);
             Choose("Quit");
-            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen));
         }
 
         [Fact]
         public void AsATrialModeStaysEasyAndBuyBuysNothingWhileAFullLicenceCyclesTheModes()
         {
-            MainMenuScreen2 menu = game.MainMenu();
+            MainMenuScreen menu = game.MainMenu();
             Choose("Mode: Easy");
-            Assert.IsType<MainMenuScreen>(Top);
+            Assert.IsType<MessageBoxScreen>(Top);
             game.Press(Keys.Enter);
-            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen));
             Assert.Equal(GameModes.Easy, GameSession.Instance.Mode);
 
             // Nobody here may buy: Buy! asks to sign in, the OK button closes it and the trial stays.
             Choose("Buy!");
-            Assert.IsType<MainMenuScreen>(Top);
+            Assert.IsType<MessageBoxScreen>(Top);
             Click(640, 548);
-            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen));
             Assert.True(Guide.IsTrialMode);
             Assert.Contains("Buy!", Texts(menu));
 
@@ -125,7 +125,7 @@ namespace Tests.Moonlander
             {
                 game.Run(device => scores.Submit(500, true));
                 Choose("Reset Scores");
-                Assert.IsType<MainMenuScreen>(Top);
+                Assert.IsType<MessageBoxScreen>(Top);
                 answer.Item1();
                 Assert.True(game.RunFramesUntil(() => Top is OptionsScreen));
                 // An empty list makes any score a new high score.
@@ -178,7 +178,7 @@ namespace Tests.Moonlander
         [Fact]
         public void AGameLeftInPlayIsSavedAndResumedAtTheNextStart()
         {
-            MainMenuScreen2 menu = game.MainMenu();
+            MainMenuScreen menu = game.MainMenu();
             GameSession session = GameSession.Instance;
             session.Mode = GameModes.Hard;
             Choose("Play!");
@@ -198,7 +198,7 @@ namespace Tests.Moonlander
                 session.Save(play, false);
             });
             Choose("Quit");
-            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen));
 
             // The next start (Easy and a still ship, as a fresh one has them): the session reads the saved game once
             // and the game adds the play screen, held, over the menu (AppGame.Update).
@@ -219,7 +219,7 @@ namespace Tests.Moonlander
 
             game.Press(Keys.Escape);
             Choose("Quit");
-            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen));
             session.Mode = GameModes.Easy;
         }
 
@@ -256,7 +256,7 @@ namespace Tests.Moonlander
         private void Back()
         {
             game.Press(Keys.Escape);
-            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => Top is MainMenuScreen));
         }
 
         // Hands these keys and mouse, after a frame of neither, to the screen that takes input, with no frame after.

@@ -55,7 +55,7 @@ namespace Tests.Moonlander
         private void Play()
         {
             game.MainMenu();
-            while (((MainMenuScreen2)game.Screens.Last()).SelectedEntry != 0)
+            while (((MainMenuScreen)game.Screens.Last()).SelectedEntry != 0)
                 game.Press(Keys.Up);
             game.Press(Keys.Enter);
             play = GameSession.Instance.GetStatistics();
@@ -158,7 +158,7 @@ namespace Tests.Moonlander
                 game.Press(Keys.Down);
             game.Press(Keys.Enter);
             Assert.DoesNotContain(play, game.Screens);
-            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
         }
 
         [Fact]
@@ -203,9 +203,9 @@ namespace Tests.Moonlander
             Assert.Equal(score, hud.GetPlayerIndex());
             game.Press(Keys.Enter);
             Assert.DoesNotContain(play, game.Screens);
-            Assert.IsType<MainMenuScreen>(game.Screens.Last());
+            Assert.IsType<MessageBoxScreen>(game.Screens.Last());
             game.Press(Keys.Enter);
-            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
             game.Run(device => GameSession.Instance.GetAchievements().ResetScores());
         }
 
@@ -222,7 +222,7 @@ namespace Tests.Moonlander
             Crash();
             game.Press(Keys.Enter);
             Assert.DoesNotContain(play, game.Screens);
-            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
         }
 
         [Fact]
@@ -278,7 +278,7 @@ namespace Tests.Moonlander
             try
             {
                 // The main menu thanks for the purchase.
-                Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
+                Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MessageBoxScreen));
                 game.Press(Keys.Enter);
                 Play();
                 Assert.Equal(5, hud.ShipCount);
@@ -291,7 +291,7 @@ namespace Tests.Moonlander
                 Assert.DoesNotContain(play, game.Screens);
                 Assert.IsType<ScoreScreen>(game.Screens.Last());
                 game.Press(Keys.Escape);
-                Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
+                Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
             }
             finally
             {
@@ -301,8 +301,8 @@ namespace Tests.Moonlander
                 game.Run(device =>
                 {
                     ScreenManager screens = ((AppGame)game.Game).ScreenManager;
-                    screens.RemoveScreen(screens.screens.OfType<MainMenuScreen2>().Single());
-                    screens.AddScreen(new MainMenuScreen2(), PlayerIndex.One);
+                    screens.RemoveScreen(screens.screens.OfType<MainMenuScreen>().Single());
+                    screens.AddScreen(new MainMenuScreen(), PlayerIndex.One);
                 });
             }
         }

@@ -59,7 +59,7 @@ namespace Tests.Moonlander
         [Fact]
         public void EachScreenPlaysItsSongAndTheMusicOptionPausesIt()
         {
-            MainMenuScreen2 menu = game.MainMenu();
+            MainMenuScreen menu = game.MainMenu();
             Assert.True(UpdateUntil(() => IsPlaying("mainmenu_song1")));
             game.Run(device => GameSession.Instance.GetSettings().Music = false);
             Assert.True(UpdateUntil(() => MediaPlayer.State == MediaState.Paused));
@@ -105,7 +105,7 @@ namespace Tests.Moonlander
             QuitToMainMenu();
         }
 
-        private ShipController StartPlay(MainMenuScreen2 menu)
+        private ShipController StartPlay(MainMenuScreen menu)
         {
             while (menu.SelectedEntry != 0)
                 PressUndrawn(Keys.Up);
@@ -121,7 +121,7 @@ namespace Tests.Moonlander
             Assert.True(UpdateUntil(() => game.Screens.Last() is PauseMenuScreen2));
             PressUndrawn(Keys.Up);
             PressUndrawn(Keys.Enter);
-            Assert.True(UpdateUntil(() => game.Screens.Last() is MainMenuScreen2));
+            Assert.True(UpdateUntil(() => game.Screens.Last() is MainMenuScreen));
         }
 
         // Frames updated but not drawn (music and rumble run in Update): drawing, above all play, ends now and then in a

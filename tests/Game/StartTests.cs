@@ -23,9 +23,9 @@ namespace Tests.Moonlander
             Assert.True(game.RunFramesUntil(() => game.Screens.OfType<TitleScreen>().Any(title => title.IsPaused)));
 
             game.Press(Keys.Enter);
-            Assert.True(game.RunFramesUntil(() => game.Screens.OfType<MainMenuScreen2>().Any()));
+            Assert.True(game.RunFramesUntil(() => game.Screens.OfType<MainMenuScreen>().Any()));
 
-            Assert.Equal(new[] { typeof(PhysicsTestScreen), typeof(MainMenuScreen2) }, game.Screens.Select(screen => screen.GetType()));
+            Assert.Equal(new[] { typeof(PhysicsTestScreen), typeof(MainMenuScreen) }, game.Screens.Select(screen => screen.GetType()));
             Assert.Equal(PlayerIndex.One, GameSession.Instance.optionalPlayer);
         }
     }

@@ -102,7 +102,7 @@ namespace Lander
 				if (GameSession.Instance.EnsureSettingsLoaded() && titleScreen != null && titleScreen.ScreenManager != null)
 				{
 					GameSession.Instance.EnsureSettingsLoaded();
-					mainMenu = new MainMenuScreen2();
+					mainMenu = new MainMenuScreen();
 					physicsTestScreen = new PhysicsTestScreen();
 					ScreenManager.RemoveScreen(titleScreen);
 					titleScreen = null;
@@ -152,7 +152,7 @@ namespace Lander
 
 		private bool isLoaded;
 
-		private MainMenuScreen2 mainMenu;
+		private MainMenuScreen mainMenu;
 
 		private PhysicsTestScreen physicsTestScreen;
 

@@ -145,7 +145,7 @@ namespace Lander {
 			public void OpenHelpScreen(object sender,
 				FarseerPhysics.DemoBaseXNA.Screens.PlayerIndexEventArgs args) {
 				var screen = new
-				MainMenuScreen(Title
+				MessageBoxScreen(Title
 					);
 				screen.CreateMenuButtons();
 				Owner.ScreenManager.AddScreen(screen,

@@ -423,7 +423,7 @@ namespace Lander
                     {
                         if (Guide.IsTrialMode && Level == 2)
                         {
-                            MainMenuScreen menu = new MainMenuScreen("Thank you for trying out MoonLander!\nWe hope you like it.\n\nThe full version includes all difficulty modes, persistent high scores and 6 ships per game.");
+                            MessageBoxScreen menu = new MessageBoxScreen("Thank you for trying out MoonLander!\nWe hope you like it.\n\nThe full version includes all difficulty modes, persistent high scores and 6 ships per game.");
                             menu.CreateStartButton();
                             base.ScreenManager.AddScreen(menu, session.optionalPlayer);
                             EndGame();

@@ -1,135 +1,155 @@
 using System;
-using FarseerPhysics.DemoBaseXNA.Screens;
-using FarseerPhysics.DemoBaseXNA.ScreenSystem;
+using System.Collections.Generic;
+
+using FarseerPhysics;
+using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using App.Input;
-using PointerEventArgs = App.Input.ButtonBinding;
-
+using FarseerPhysics.Common;
+using FarseerPhysics.DemoBaseXNA;
+using FarseerPhysics.DemoBaseXNA.ScreenSystem;
+using FarseerPhysics.DemoBaseXNA.Screens;
+using Daldevio.LanderApp;
+using Microsoft.Xna.Framework.GamerServices;
 namespace Lander
 {
-    public sealed class MainMenuScreen : GameMenuScreen
-    {
-        private TransformMenu _background;
-        private RevealingText _text;
-        private Sprite _playButton;
-        private Sprite _cancelButton;
+	internal sealed class MainMenuScreen : TitledMenuScreen
+	{
+		public MainMenuScreen() : base(string.Empty)
+		{
+			isTrial = Guide.IsTrialMode;
+			LeftBorder = 128f;
+			IsPopup = true;
+			TransitionOffTime = new TimeSpan(0L);
+			TransitionOnTime = new TimeSpan(0L);
+			IsMenuCentered = false;
+			LanderScreen landerScreen = GameSession.Instance.GetStatistics();
+			HighScoreScreen highScoreScreen = GameSession.Instance.GetAchievements();
+			OptionsScreen optionsScreen = new OptionsScreen();
+			AddEntry(landerScreen.GetTitle(), landerScreen);
+			if (isTrial)
+			{
+				buyEntry = new MenuEntry("Buy!");
+				buyEntry.Selected += new EventHandler<PlayerIndexEventArgs>(OnBuySelected);
+				AddEntry(buyEntry);
+			}
+			modeEntry = new MenuEntry("Mode: Easy");
+			modeEntry.Selected += new EventHandler<PlayerIndexEventArgs>(OnModeSelected);
+			AddEntry(modeEntry);
+			AddEntry("High Scores", highScoreScreen);
+			AddEntry("Options", optionsScreen);
+			AddEntry("Help", new HelpScreen2());
+			AddEntry("About", new AboutScreen());
+			AddEntry("Exit", null, true);
+		}
 
-        public MainMenuScreen(string text)
-            : base(string.Empty)
-        {
-            GameSession session = GameSession.Instance;
+		private void OnBuySelected(object sender, PlayerIndexEventArgs args)
+		{
+			App.Input.GamerStorageManager license = GameSession.Instance.GetDelayedAction().GetSlot(GameSession.Instance.optionalPlayer.Value);
+			if (license.CanPurchaseContent)
+			{
+				try
+				{
+					Guide.ShowMarketplace(GameSession.Instance.optionalPlayer.Value);
+				}
+				catch (Exception)
+				{
+				}
+			}
+			else
+			{
+				MessageBoxScreen message = new MessageBoxScreen("Please sign in with an account that is able to buy marketplace content\nand try again. Thanks!");
+				message.CreateStartButton();
+				ScreenManager.AddScreen(message, GameSession.Instance.optionalPlayer.Value);
+			}
+		}
 
-            _background = new TransformMenu(session.GetRenderContext(), 1, session.GetBackgroundRenderer());
-            _background.Bounds = new Rectangle(0, 0, 1280, 720);
+		protected override void OnSelectEntry(int entryIndex, PlayerIndex index)
+		{
+			GameSession.Instance.GetAudioManager().PlayFeedbackOne();
+			GameSession.Instance.activePlayer = index;
+			if (MenuEntries[entryIndex].IsExitItem)
+			{
+				((GameComponent)ScreenManager).Game.Exit();
+				return;
+			}
+			ScreenManager.Camera.SmoothResetCamera();
+			MenuEntry menuEntry = MenuEntries[entryIndex];
+			GameScreen screen = menuEntry.Screen;
+			if (screen != null)
+			{
+				ScreenManager.AddScreen(screen, GameSession.Instance.optionalPlayer);
+				return;
+			}
+			base.OnSelectEntry(entryIndex, index);
+		}
 
-            _text = _background.AddOverlay(0, 0, Color.White, 24, 0, 0);
-            _text.AutoWrap = true;
-            _text.SetText(text);
-            _text.Scale = SortOrder.Descending;
+		public void AddEntry(string text, GameScreen screen)
+		{
+			AddEntry(text, screen, false);
+		}
 
-            _text.Position = new Vector2(640, 270);
-            _text.LineSpacing = 20;
+		public void AddEntry(string text, GameScreen screen, bool isExitItem)
+		{
+			MenuEntries.Add(new MenuEntry(text, screen, isExitItem));
+		}
 
-            this.TransitionOnTime = TimeSpan.FromSeconds(0.2);
-            this.TransitionOffTime = TimeSpan.FromSeconds(0.2);
-        }
+		public void AddEntry(MenuEntry entry)
+		{
+			MenuEntries.Add(entry);
+		}
 
-        public void CreateMenuButtons()
-        {
-            _playButton = new Sprite(_background, 0, 20);
-            _playButton.Clicked += PlayClicked;
-            _playButton.SetX(440);
-            _playButton.SetY(548);
+		private void OnModeSelected(object sender, PlayerIndexEventArgs args)
+		{
+			if (Guide.IsTrialMode)
+			{
+				MessageBoxScreen message = new MessageBoxScreen("Thank you for trying out MoonLander!\nThe trial version only supports Easy mode.");
+				message.CreateStartButton();
+				ScreenManager.AddScreen(message, GameSession.Instance.optionalPlayer);
+				return;
+			}
+			modeIndex++;
+			if (modeIndex >= modeNames.Length)
+			{
+				modeIndex = 0;
+			}
+			GameSession.Instance.Mode = (GameModes)modeIndex;
+			modeEntry.Text = "Mode: " + modeNames[modeIndex];
+		}
 
-            _cancelButton = new Sprite(_background, 0, 21);
-            _cancelButton.Clicked += CancelClicked;
-            _cancelButton.SetX(840);
-            _cancelButton.SetY(548);
-        }
+		public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+		{
+			if (isTrial && !Guide.IsTrialMode)
+			{
+				isTrial = false;
+				MenuEntries.Remove(buyEntry);
+				MessageBoxScreen message = new MessageBoxScreen("Thanks very much!\nWe hope you have fun!");
+				message.CreateStartButton();
+				ScreenManager.AddScreen(message, GameSession.Instance.optionalPlayer.Value);
+			}
+			modeIndex = (int)GameSession.Instance.Mode;
+			modeEntry.Text = "Mode: " + modeNames[modeIndex];
+			base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+		}
 
-        public void CreateStartButton()
-        {
-            _playButton = new Sprite(_background, 0, 22);
-            _playButton.Clicked += StartClicked;
-            _playButton.SetX(640);
-            _playButton.SetY(548);
-        }
+		public override void Draw(GameTime gameTime)
+		{
+			base.Draw(gameTime);
+		}
 
-        void Play(PlayerIndex playerIndex)
-        {
-            GameSession.Instance.GetAudioManager().PlayFeedbackOne();
+		private MenuEntry modeEntry;
 
-            if (Played != null)
-                Played(this, new PlayerIndexEventArgs(playerIndex));
+		private int modeIndex;
 
-            ExitScreen();
-        }
-
-        void Cancel(PlayerIndex playerIndex)
-        {
-            GameSession.Instance.GetAudioManager().PlayFeedbackTwo();
-
-            if (Cancelled != null)
-                Cancelled(this, new PlayerIndexEventArgs(playerIndex));
-
-            ExitScreen();
-        }
-
-        public event EventHandler<PlayerIndexEventArgs> Played;
-
-        public event EventHandler<PlayerIndexEventArgs> Cancelled;
-
-        public override void LoadContent()
-        {
-        }
-
-        public override void HandleInput(InputHelper input)
-        {
-            if (input.IsNewButtonPress(Buttons.B) || input.IsNewKeyPress(Keys.Escape))
-                Cancel(input.DefaultPlayerIndex);
-
-            if (input.IsNewButtonPress(Buttons.A) || input.IsNewKeyPress(Keys.Enter))
-                Play(input.DefaultPlayerIndex);
-
-            if (input.CurrentMouseState.LeftButton == ButtonState.Pressed &&
-                 input.LastMouseState.LeftButton == ButtonState.Released)
-            {
-                InputElement result = null;
-                float x = input.CurrentMouseState.X;
-                float y = input.CurrentMouseState.Y;
-                _background.TryMoveFocus(PlayerIndex.One, x, y, Buttons.A, ref result);
-            }
-        }
-
-        public override void Draw(GameTime gameTime)
-        {
-            GameSession session = GameSession.Instance;
-            SpriteRenderer renderer = session.GetRenderContext();
-
-            Matrix projection = Matrix.Identity;
-            renderer.Begin((RenderContext)session.GetSecondaryTarget().GetCamera(), ref projection);
-
-            _background.DrawLayer(PlayerIndex.One, 0, ScreenManager.GraphicsDevice, gameTime);
-            session.GetRenderContext().End();
-
-            base.Draw(gameTime);
-        }
-
-        void PlayClicked(Sprite sender, PointerEventArgs e)
-        {
-            Play(e.Player);
-        }
-
-        void CancelClicked(Sprite sender, PointerEventArgs e)
-        {
-            Cancel(e.Player);
-        }
-
-        void StartClicked(Sprite sender, PointerEventArgs e)
-        {
-            Play(e.Player);
-        }
-    }
+		private static string[] modeNames = new string[]
+		{
+			"Easy",
+			"Hard",
+			"Expert",
+			"Practice"
+		};
+		private MenuEntry buyEntry;
+		private bool isTrial;
+	}
 }
