@@ -31,8 +31,8 @@ namespace Tests.Moonlander
                 GameSession session = GameSession.Instance;
                 // The sprites are used by the index of their name (GetSpriteItem(15), SpriteTypes.Ship...).
                 AssertSprites(session.GetHudRenderer(), UiSpriteAtlas.SpriteNames);
-                AssertSprites(session.GetBackgroundRenderer(), LanderHudScreen.SpriteTypeNames);
-                AssertSprites(session.GetTerrainRenderer(), HelpScreen.HelpSpriteNames);
+                AssertSprites(session.GetBackgroundRenderer(), LanderSpriteAtlas.SpriteTypeNames);
+                AssertSprites(session.GetTerrainRenderer(), HelpSpriteAtlas.HelpSpriteNames);
 
                 SpriteMapResource lander = session.GetBackgroundRenderer().get_MapResource();
                 foreach (string body in new[] { "ShipBody", "ShipFootLeft_C", "ShipFootRight_C", "LandingPad_C" })

@@ -38,7 +38,7 @@ namespace Tests.Moonlander
             Assert.Equal(new[] { false, true, false }, game.Highlighted(menu).Take(3));
 
             Choose("Help");
-            Assert.Equal(new[] { "Objective", "How to Fly", "Landing", "HUD" }, Texts(Assert.IsType<HelpScreen2>(Top)));
+            Assert.Equal(new[] { "Objective", "How to Fly", "Landing", "HUD" }, Texts(Assert.IsType<HelpScreen>(Top)));
             Back();
             Choose("About");
             Assert.Equal(new[] { "The Game", "Credits", "Support", "License", "Feedback" }, Texts(Assert.IsType<AboutScreen>(Top)));

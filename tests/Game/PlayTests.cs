@@ -154,7 +154,7 @@ namespace Tests.Moonlander
         private void Quit()
         {
             game.Press(Keys.Escape);
-            while (((PauseMenuScreen2)game.Screens.Last()).SelectedEntry != 2 - (hud.ShipCount > 0 ? 0 : 1))
+            while (((PauseMenuScreen)game.Screens.Last()).SelectedEntry != 2 - (hud.ShipCount > 0 ? 0 : 1))
                 game.Press(Keys.Down);
             game.Press(Keys.Enter);
             Assert.DoesNotContain(play, game.Screens);
@@ -248,7 +248,7 @@ namespace Tests.Moonlander
             Play();
             game.Run(device => Hold(ship.ShipPosition.X));
             game.Press(Keys.Escape);
-            Assert.Equal(new[] { true, false, false }, game.Highlighted(Assert.IsType<PauseMenuScreen2>(game.Screens.Last())));
+            Assert.Equal(new[] { true, false, false }, game.Highlighted(Assert.IsType<PauseMenuScreen>(game.Screens.Last())));
             Vector2 at = ship.ShipPosition;
             Step(() => false, 30);
             Assert.Equal(at, ship.ShipPosition);

@@ -118,7 +118,7 @@ namespace Tests.Moonlander
         private void QuitToMainMenu()
         {
             PressUndrawn(Keys.Escape);
-            Assert.True(UpdateUntil(() => game.Screens.Last() is PauseMenuScreen2));
+            Assert.True(UpdateUntil(() => game.Screens.Last() is PauseMenuScreen));
             PressUndrawn(Keys.Up);
             PressUndrawn(Keys.Enter);
             Assert.True(UpdateUntil(() => game.Screens.Last() is MainMenuScreen));

@@ -53,8 +53,8 @@ namespace Lander
         private RenderContext2 secondaryTarget;
         private UpdateContext updateContext;
         private UiSpriteAtlas hudRenderer;
-        private LanderHudScreen backgroundRenderer;
-        private HelpScreen terrainRenderer;
+        private LanderSpriteAtlas backgroundRenderer;
+        private HelpSpriteAtlas terrainRenderer;
         private BeamPass beamPass;
         private World world;
         private Gravity1DController gravity;
@@ -119,9 +119,9 @@ namespace Lander
         {
             GraphicsDevice device = screenManager.GraphicsDevice;
             ContentManager content = screenManager.Game.Content;
-            backgroundRenderer = new LanderHudScreen();
+            backgroundRenderer = new LanderSpriteAtlas();
             backgroundRenderer.LoadContent(device, content);
-            terrainRenderer = new HelpScreen();
+            terrainRenderer = new HelpSpriteAtlas();
             terrainRenderer.LoadContent(device, content);
             world = new World(Vector2.Zero);
             gravity = new Gravity1DController(Vector2.UnitY);
@@ -232,12 +232,12 @@ namespace Lander
             return hudRenderer;
         }
 
-        public LanderHudScreen GetBackgroundRenderer()
+        public LanderSpriteAtlas GetBackgroundRenderer()
         {
             return backgroundRenderer;
         }
 
-        public HelpScreen GetTerrainRenderer()
+        public HelpSpriteAtlas GetTerrainRenderer()
         {
             return terrainRenderer;
         }

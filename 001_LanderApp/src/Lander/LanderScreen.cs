@@ -32,7 +32,7 @@ namespace Lander
         private UpdateContext updateContext;
         private SpriteRenderer spriteRenderer;
         private RenderContext2 primaryTarget;
-        private LanderHudScreen backgroundRenderer;
+        private LanderSpriteAtlas backgroundRenderer;
         private float explosionOffset;
         private float zoomLevel;
         private ShipController Spaceship;
@@ -55,7 +55,7 @@ namespace Lander
         private bool restartPending;
         private bool successRecorded;
         private int zoomStepIndex;
-        private PauseMenuScreen2 pauseMenu;
+        private PauseMenuScreen pauseMenu;
         private LandingTally tally;
         private int frameCounter;
         private static int Counter;
@@ -384,7 +384,7 @@ namespace Lander
 
         public void ShowPauseMenu()
         {
-            pauseMenu = new PauseMenuScreen2(this);
+            pauseMenu = new PauseMenuScreen(this);
             GameSession.Instance.IsActive = true;
             GameSession.Instance.GetAudioManager().StartPulse();
             GameSession.Instance.Defaults.CurrentPhase = PhaseTracker.Phase.Running;

@@ -27,7 +27,7 @@ namespace Lander
 {
 	sealed class LandingPad : IGameObject, ISceneNode, IDisposable
 	{
-        private LanderHudScreen screen;
+        private LanderSpriteAtlas screen;
         private Int32 spriteIndex;
 		private List<Fixture> fixtures;
 
@@ -37,13 +37,13 @@ namespace Lander
 		private NodeLink<ISceneNode> nodeLink = NodeLink<ISceneNode>.Create();
 		private VertexPositionColorTexture[] vertices = new VertexPositionColorTexture[ 6 ];
 
-		public LandingPad( World world, LanderHudScreen screen,
+		public LandingPad( World world, LanderSpriteAtlas screen,
 			Vector2 position, Int32 type )
 		{
 			this.screen = screen;
 			padId = type;
 
-			spriteIndex = this.screen.get_Drawer().GetSpriteIndex( (Int32)LanderHudScreen.SpriteTypes.LandingPad );
+			spriteIndex = this.screen.get_Drawer().GetSpriteIndex( (Int32)LanderSpriteAtlas.SpriteTypes.LandingPad );
 
 			fixtures = FixtureFactory.CreateCompoundPolygon( world,
 				this.screen.get_MapResource().GetRigidBody( "LandingPad_C" ).VertexLists, 1 );
@@ -98,7 +98,7 @@ namespace Lander
 			{
 				case LandingResult.High:
 					{
-						SpriteItemResource lineItem = screen.get_Drawer().GetSpriteItem( (Int32)LanderHudScreen.SpriteTypes.PadIndicator );
+						SpriteItemResource lineItem = screen.get_Drawer().GetSpriteItem( (Int32)LanderSpriteAtlas.SpriteTypes.PadIndicator );
 
 						scale = 0.1f * size;
 						Matrix lineTransform = Matrix.Identity;

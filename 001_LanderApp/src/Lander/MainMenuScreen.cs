@@ -39,7 +39,7 @@ namespace Lander
 			AddEntry(modeEntry);
 			AddEntry("High Scores", highScoreScreen);
 			AddEntry("Options", optionsScreen);
-			AddEntry("Help", new HelpScreen2());
+			AddEntry("Help", new HelpScreen());
 			AddEntry("About", new AboutScreen());
 			AddEntry("Exit", null, true);
 		}

@@ -38,7 +38,7 @@ namespace Lander
         List<Fixture> _shipFootRightFixtureList;
 
         int _shipSpriteItemResourceIdx;
-        LanderHudScreen _screen;
+        LanderSpriteAtlas _screen;
         public float thrustBalance;
 
         bool _rayHit;
@@ -88,7 +88,7 @@ namespace Lander
             new Vector2(100,0),
         };
 
-        public ShipController(World w, LanderHudScreen s)
+        public ShipController(World w, LanderSpriteAtlas s)
         {
             _screen = s;
 

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 using Daldevio.Engine.Resources;
 using App.Input;
-using SpriteTypes = Lander.LanderHudScreen.SpriteTypes;
+using SpriteTypes = Lander.LanderSpriteAtlas.SpriteTypes;
 using AudioEmitter = App.Input.Bounds;
 
 namespace Lander
@@ -117,7 +117,7 @@ namespace Lander
                 SpriteTypes.ShipIcon, 
                 MAX_SHIPS
                 );
-            _titleScreenAnnouncements = LanderHudScreen.BuildSpriteVertices(
+            _titleScreenAnnouncements = LanderSpriteAtlas.BuildSpriteVertices(
                 640,
                 200, 
                 SpriteTypes.DockLabel
@@ -129,37 +129,37 @@ namespace Lander
                 SpriteTypes.DockTick,
                 CRITICAL_VERTEX_COMPARTMENT
                );
-            _overdriveCriticalLabel = LanderHudScreen.BuildSpriteVertices(
+            _overdriveCriticalLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640, 
                 648, 
                 SpriteTypes.OverdriveReady
                 );
-            _overdriveLabel = LanderHudScreen.BuildSpriteVertices(
+            _overdriveLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640 - 3, 
                 76, 
                 SpriteTypes.OverdriveLabel
                 );
-            _airLabel = LanderHudScreen.BuildSpriteVertices(
+            _airLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640 - 32,
                 92, 
                 SpriteTypes.AirLabel
                );
-            _fuelLabel = LanderHudScreen.BuildSpriteVertices(
+            _fuelLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640 + 24,
                 92,
                 SpriteTypes.FuelLabel
                 );
-            _titleScreenControls = LanderHudScreen.BuildSpriteVertices(
+            _titleScreenControls = LanderSpriteAtlas.BuildSpriteVertices(
                 640, 
                 556,
                 SpriteTypes.Tap
                 );
-            _titleScreenHighlight = LanderHudScreen.BuildSpriteVertices(
+            _titleScreenHighlight = LanderSpriteAtlas.BuildSpriteVertices(
                 640,
                 256,
             SpriteTypes.GameOver
                 );
-            _titleNewHighLabel = LanderHudScreen.BuildSpriteVertices(
+            _titleNewHighLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640 + 170,
                 264,
                 SpriteTypes.NewHigh,
@@ -475,7 +475,7 @@ namespace Lander
                         ((float)Math.Sin(_dockedTimer) * WARNING_LERP) +
                         WARNING_LERP_CENTER;
                     _dockedTimer += DOCK_TICK_INC;
-                    _overdriveCriticalLabel = LanderHudScreen.BuildSpriteVertices(
+                    _overdriveCriticalLabel = LanderSpriteAtlas.BuildSpriteVertices(
                         640,
                         157,
                         SpriteTypes.OverdriveReady,
@@ -491,7 +491,7 @@ namespace Lander
             if (_showNewHigh)
             {
                 _titleNewHighAlpha += TITLE_NEW_HIGH_STEP;
-                _titleNewHighLabel = LanderHudScreen.BuildSpriteVertices(
+                _titleNewHighLabel = LanderSpriteAtlas.BuildSpriteVertices(
                     640 + 170,
                     448,
                     SpriteTypes.NewHigh,

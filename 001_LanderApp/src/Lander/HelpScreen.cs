@@ -11,7 +11,7 @@ using App.Input;
 
 namespace Lander
 {
-    sealed class HelpScreen2 : GameMenuScreen
+    sealed class HelpScreen : GameMenuScreen
     {
         const int iw = 856;
         const int ih = 360;
@@ -22,7 +22,7 @@ namespace Lander
         Sprite last_sprite;
         Sprite menub_sprite;
 
-        public HelpScreen2()
+        public HelpScreen()
             : base("Help")
         {
             // Create our menu entries.
@@ -47,17 +47,17 @@ namespace Lander
 
             Layer = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, (SpriteMapRenderer)GameSession.Instance.GetTerrainRenderer());
 
-            landing_sprite = CreateSprite(HelpScreen.SpriteTypes.Landing, iw, ih);
-            how_to_fly_sprite = CreateSprite(HelpScreen.SpriteTypes.HowToFly, iw, ih);
-            objective_sprite = CreateSprite(HelpScreen.SpriteTypes.Objective, iw, ih);
-            fuelair_sprite = CreateSprite(HelpScreen.SpriteTypes.FuelAir, iw, ih);
+            landing_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.Landing, iw, ih);
+            how_to_fly_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.HowToFly, iw, ih);
+            objective_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.Objective, iw, ih);
+            fuelair_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.FuelAir, iw, ih);
             ShowSprite(objective_sprite);
 
-            menub_sprite = CreateSprite(HelpScreen.SpriteTypes.MenuB, 640, 648);
+            menub_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.MenuB, 640, 648);
             ((Element)menub_sprite).IsVisible = true;
         }
 
-        protected Sprite CreateSprite(HelpScreen.SpriteTypes spritename, int w, int h)
+        protected Sprite CreateSprite(HelpSpriteAtlas.SpriteTypes spritename, int w, int h)
         {
             return base.CreateSprite((int)spritename, w, h);
         }

@@ -2,7 +2,7 @@ using Daldevio.Engine.Resources;
 using Microsoft.Xna.Framework.Graphics;
 using App.Input;
 namespace Lander {
-	public sealed class LanderHudScreen :
+	public sealed class LanderSpriteAtlas :
 		SpriteMapRenderer {
 		public static string[] SpriteTypeNames;
 		public enum SpriteTypes {
@@ -33,7 +33,7 @@ namespace Lander {
 			zoomrange,
 		}//SpriteTypes
 		const int SpriteCount = 25;
-		static LanderHudScreen() {
+		static LanderSpriteAtlas() {
 			SpriteTypeNames =
 				new string[SpriteCount];
 			for (int index = 0; index < SpriteCount; index++) {
@@ -45,7 +45,7 @@ namespace Lander {
 			Off,
 			On,
 		}//ToggleState
-		public LanderHudScreen() {
+		public LanderSpriteAtlas() {
 		}
 		public override void LoadContent(GraphicsDevice device,
 			Microsoft.Xna.Framework.Content.ContentManager content) {
@@ -98,8 +98,8 @@ namespace Lander {
 				0, 0, 0, ref transform, Microsoft.Xna.Framework.Color.White, 0, vertices);
 			return vertices;
 		}
-	}//LanderHudScreen
-	public sealed class HelpScreen :
+	}//LanderSpriteAtlas
+	public sealed class HelpSpriteAtlas :
 		SpriteMapRenderer {
 		public static string[] HelpSpriteNames;
 		public enum SpriteTypes {
@@ -110,7 +110,7 @@ namespace Lander {
 			FuelAir,
 		}//SpriteTypes
 		const int SpriteCount = 5;
-		static HelpScreen() {
+		static HelpSpriteAtlas() {
 			HelpSpriteNames =
 				new string[SpriteCount];
 			for (int index = 0; index < SpriteCount; index++) {
@@ -118,7 +118,7 @@ namespace Lander {
 					((SpriteTypes) index).ToString();
 			}
 		}
-		public HelpScreen() {
+		public HelpSpriteAtlas() {
 		}
 		public override void LoadContent(GraphicsDevice device,
 			Microsoft.Xna.Framework.Content.ContentManager content) {
@@ -130,5 +130,5 @@ namespace Lander {
 				HelpSpriteNames
 			);
 		}
-	}//HelpScreen
+	}//HelpSpriteAtlas
 }//Lander
