@@ -30,11 +30,11 @@ namespace Tests.Moonlander
             {
                 GameSession session = GameSession.Instance;
                 // The sprites are used by the index of their name (GetSpriteItem(15), SpriteTypes.Ship...).
-                AssertSprites(session.GetHudRenderer(), UiSpriteAtlas.SpriteNames);
-                AssertSprites(session.GetBackgroundRenderer(), LanderSpriteAtlas.SpriteTypeNames);
-                AssertSprites(session.GetTerrainRenderer(), HelpSpriteAtlas.HelpSpriteNames);
+                AssertSprites(session.GetUiAtlas(), UiSpriteAtlas.SpriteNames);
+                AssertSprites(session.GetLanderAtlas(), LanderSpriteAtlas.SpriteTypeNames);
+                AssertSprites(session.GetHelpAtlas(), HelpSpriteAtlas.HelpSpriteNames);
 
-                SpriteMapResource lander = session.GetBackgroundRenderer().get_MapResource();
+                SpriteMapResource lander = session.GetLanderAtlas().get_MapResource();
                 foreach (string body in new[] { "ShipBody", "ShipFootLeft_C", "ShipFootRight_C", "LandingPad_C" })
                     Assert.All(lander.GetRigidBody(body).VertexLists, polygon => Assert.True(polygon.Count >= 3, body));
                 Assert.NotEmpty(lander.GetLocator("thrust_l").Location);

@@ -116,7 +116,7 @@ namespace Tests.Moonlander
         public void ResetScoresEmptiesTheListsOnlyOnYesAsTheMessageBoxIsAnswered()
         {
             game.MainMenu();
-            HighScoreScreen scores = GameSession.Instance.GetAchievements();
+            HighScoreScreen scores = GameSession.Instance.GetHighScoreScreen();
             Choose("Options");
             // (button, whether it answers Yes): B by Escape, a click on No, a click on Yes, A by Enter.
             var answers = new[] { Tuple.Create<Action, bool>(() => game.Press(Keys.Escape), false), Tuple.Create<Action, bool>(() => Click(840, 548), false),
@@ -138,7 +138,7 @@ namespace Tests.Moonlander
         public void HighScoreListsShowTheirRowsAndOnlyAFullLicenceSavesThem()
         {
             game.MainMenu();
-            HighScoreScreen scores = GameSession.Instance.GetAchievements();
+            HighScoreScreen scores = GameSession.Instance.GetHighScoreScreen();
             string file = Path.Combine(Folder, "Highscores.xml");
             File.Delete(file);
             game.Run(device => scores.ResetScores());

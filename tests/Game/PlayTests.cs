@@ -58,7 +58,7 @@ namespace Tests.Moonlander
             while (((MainMenuScreen)game.Screens.Last()).SelectedEntry != 0)
                 game.Press(Keys.Up);
             game.Press(Keys.Enter);
-            play = GameSession.Instance.GetStatistics();
+            play = GameSession.Instance.GetPlayScreen();
             Assert.Same(play, game.Screens.Last());
             ship = Field<ShipController>(play, "Spaceship");
             hud = Field<ShipHud>(play, "hud");
@@ -206,7 +206,7 @@ namespace Tests.Moonlander
             Assert.IsType<MessageBoxScreen>(game.Screens.Last());
             game.Press(Keys.Enter);
             Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
-            game.Run(device => GameSession.Instance.GetAchievements().ResetScores());
+            game.Run(device => GameSession.Instance.GetHighScoreScreen().ResetScores());
         }
 
         [Fact]
@@ -296,7 +296,7 @@ namespace Tests.Moonlander
             finally
             {
                 Guide.SimulateTrialMode = true;
-                game.Run(device => GameSession.Instance.GetAchievements().ResetScores());
+                game.Run(device => GameSession.Instance.GetHighScoreScreen().ResetScores());
                 // A new main menu, made as a trial (the old one dropped its Buy! entry when the licence came).
                 game.Run(device =>
                 {

@@ -51,7 +51,7 @@ namespace Daldevio.LanderApp
         public void Save(bool tombstone)
         {
             Tombstoned = tombstone;
-            _SettingsData.BeginSave(GameSession.Instance.GetInputHandler(), this, _SettingsFilename);
+            _SettingsData.BeginSave(GameSession.Instance.GetScheduler(), this, _SettingsFilename);
         }
 
         /// <summary>
@@ -63,8 +63,8 @@ namespace Daldevio.LanderApp
         {
             if (_SettingsData == null)
             {
-                _SettingsData = new Geometry.StorageRequest<Settings>(GameSession.Instance.GetProgressTracker(), GameSession.Instance.SaveDataFolder);
-                _SettingsData.BeginLoad(GameSession.Instance.GetInputHandler(), _SettingsFilename);
+                _SettingsData = new Geometry.StorageRequest<Settings>(GameSession.Instance.GetStorage(), GameSession.Instance.SaveDataFolder);
+                _SettingsData.BeginLoad(GameSession.Instance.GetScheduler(), _SettingsFilename);
             }
 
             if (_SettingsData.LoadedEvent.WaitOne(0))

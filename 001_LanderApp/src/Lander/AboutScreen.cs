@@ -25,7 +25,7 @@ namespace Lander
         public AboutScreen()
             : base("About")
         {
-            Layer = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, (SpriteMapRenderer)GameSession.Instance.GetHudRenderer());
+            Layer = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, (SpriteMapRenderer)GameSession.Instance.GetUiAtlas());
 
             _Feedback = CreateSprite(UiSpriteAtlas.SpriteTypes.Feedback, ContentPositionX, ContentPositionY);
             _Feedback.Clicked = OnFeedbackSelected;

@@ -108,9 +108,9 @@ namespace Lander
 					titleScreen = null;
 					ScreenManager.AddScreen(physicsTestScreen, GameSession.Instance.optionalPlayer);
 					ScreenManager.AddScreen(mainMenu, GameSession.Instance.optionalPlayer);
-					if (GameSession.Instance.GetStatistics().IsRestartPending)
+					if (GameSession.Instance.GetPlayScreen().IsRestartPending)
 					{
-						ScreenManager.AddScreen(GameSession.Instance.GetStatistics(), GameSession.Instance.optionalPlayer);
+						ScreenManager.AddScreen(GameSession.Instance.GetPlayScreen(), GameSession.Instance.optionalPlayer);
 						GameSession.Instance.IsActive = true;
 					}
 				}

@@ -79,7 +79,7 @@ namespace Lander {
 				GameSession.Instance.GetRenderContext(
 				),
 				1,
-				GameSession.Instance.GetHudRenderer(
+				GameSession.Instance.GetUiAtlas(
 				)
 			);
 		}
@@ -207,10 +207,10 @@ namespace Lander {
 			if (IsActive) {
 				Layer.Update(
 					gameTime);
-				session.Defaults.CurrentPhase =
+				session.Phases.CurrentPhase =
 					PhaseTracker.Phase.Idle;
 			}
-			if (session.Defaults.CurrentPhase != Lander.PhaseTracker.Phase.Closing) {
+			if (session.Phases.CurrentPhase != Lander.PhaseTracker.Phase.Closing) {
 				ScreenManager.Camera.MinPosition =
 					new Microsoft.Xna.Framework.Vector2(-10000, -10000);
 				ScreenManager.Camera.MaxPosition =

@@ -52,9 +52,9 @@ namespace Lander
         private RenderContext2 primaryTarget;
         private RenderContext2 secondaryTarget;
         private UpdateContext updateContext;
-        private UiSpriteAtlas hudRenderer;
-        private LanderSpriteAtlas backgroundRenderer;
-        private HelpSpriteAtlas terrainRenderer;
+        private UiSpriteAtlas uiAtlas;
+        private LanderSpriteAtlas landerAtlas;
+        private HelpSpriteAtlas helpAtlas;
         private BeamPass beamPass;
         private World world;
         private Gravity1DController gravity;
@@ -64,8 +64,8 @@ namespace Lander
         private Texture2D surfaceTexture;
 
         private Settings settings;
-        private LanderScreen statistics;
-        private HighScoreScreen achievements;
+        private LanderScreen playScreen;
+        private HighScoreScreen highScoreScreen;
         private LanderScreen saveRecord;
 
         public GameSession()
@@ -74,7 +74,7 @@ namespace Lander
             controllers.SubscribeSignInEvents();
         }
 
-        public PhaseTracker Defaults
+        public PhaseTracker Phases
         {
             get { return phases; }
         }
@@ -111,18 +111,18 @@ namespace Lander
             secondaryTarget = new RenderContext2(device, new RenderContext(device));
             updateContext = new UpdateContext(spriteRenderer);
             beamPass = new BeamPass(primaryTarget);
-            hudRenderer = new UiSpriteAtlas();
-            hudRenderer.LoadContent(device, screenManager.Game.Content);
+            uiAtlas = new UiSpriteAtlas();
+            uiAtlas.LoadContent(device, screenManager.Game.Content);
         }
 
         public void LoadContent(ScreenManager screenManager)
         {
             GraphicsDevice device = screenManager.GraphicsDevice;
             ContentManager content = screenManager.Game.Content;
-            backgroundRenderer = new LanderSpriteAtlas();
-            backgroundRenderer.LoadContent(device, content);
-            terrainRenderer = new HelpSpriteAtlas();
-            terrainRenderer.LoadContent(device, content);
+            landerAtlas = new LanderSpriteAtlas();
+            landerAtlas.LoadContent(device, content);
+            helpAtlas = new HelpSpriteAtlas();
+            helpAtlas.LoadContent(device, content);
             world = new World(Vector2.Zero);
             gravity = new Gravity1DController(Vector2.UnitY);
             world.AddController(gravity);
@@ -173,17 +173,17 @@ namespace Lander
             return messageBus;
         }
 
-        public JobScheduler GetInputHandler()
+        public JobScheduler GetScheduler()
         {
             return scheduler;
         }
 
-        public StorageHelper GetProgressTracker()
+        public StorageHelper GetStorage()
         {
             return storage;
         }
 
-        public ControllerManager GetDelayedAction()
+        public ControllerManager GetControllers()
         {
             return controllers;
         }
@@ -193,18 +193,18 @@ namespace Lander
             return audio;
         }
 
-        public LanderScreen GetStatistics()
+        public LanderScreen GetPlayScreen()
         {
-            if (statistics == null)
-                statistics = new LanderScreen();
-            return statistics;
+            if (playScreen == null)
+                playScreen = new LanderScreen();
+            return playScreen;
         }
 
-        public HighScoreScreen GetAchievements()
+        public HighScoreScreen GetHighScoreScreen()
         {
-            if (achievements == null)
-                achievements = new HighScoreScreen();
-            return achievements;
+            if (highScoreScreen == null)
+                highScoreScreen = new HighScoreScreen();
+            return highScoreScreen;
         }
 
         public SpriteRenderer GetRenderContext()
@@ -227,22 +227,22 @@ namespace Lander
             return updateContext;
         }
 
-        public UiSpriteAtlas GetHudRenderer()
+        public UiSpriteAtlas GetUiAtlas()
         {
-            return hudRenderer;
+            return uiAtlas;
         }
 
-        public LanderSpriteAtlas GetBackgroundRenderer()
+        public LanderSpriteAtlas GetLanderAtlas()
         {
-            return backgroundRenderer;
+            return landerAtlas;
         }
 
-        public HelpSpriteAtlas GetTerrainRenderer()
+        public HelpSpriteAtlas GetHelpAtlas()
         {
-            return terrainRenderer;
+            return helpAtlas;
         }
 
-        public BeamPass GetAssetLoader()
+        public BeamPass GetBeamPass()
         {
             return beamPass;
         }
@@ -334,8 +334,8 @@ namespace Lander
             bool inPlay = phase == PhaseTracker.Phase.Closing || phase == PhaseTracker.Phase.Running;
             if (saveRecord != null && inPlay && visibilityChanged != null)
                 visibilityChanged(this);
-            if (statistics != null)
-                statistics.Dispose();
+            if (playScreen != null)
+                playScreen.Dispose();
             audio.Dispose();
         }
 
@@ -355,7 +355,7 @@ namespace Lander
                 {
                     if (stream.Length == 0)
                         return;
-                    LanderScreen screen = GetStatistics();
+                    LanderScreen screen = GetPlayScreen();
                     screen.Load(stream);
                     int count;
                     IntSerializer.Deserialize(stream, out count);

@@ -45,7 +45,7 @@ namespace Lander
             MenuEntries.Add(landing);
             MenuEntries.Add(hud);
 
-            Layer = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, (SpriteMapRenderer)GameSession.Instance.GetTerrainRenderer());
+            Layer = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, (SpriteMapRenderer)GameSession.Instance.GetHelpAtlas());
 
             landing_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.Landing, iw, ih);
             how_to_fly_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.HowToFly, iw, ih);

@@ -219,7 +219,7 @@ namespace Lander
 
 			if (saveScore)
 			{
-				App.Input.GamerStorageManager gamer = GameSession.Instance.GetDelayedAction().GetSlot(GameSession.Instance.optionalPlayer.Value);
+				App.Input.GamerStorageManager gamer = GameSession.Instance.GetControllers().GetSlot(GameSession.Instance.optionalPlayer.Value);
 				string playerName;
 				if (gamer != null && gamer.Gamer != null)
 				{
@@ -262,7 +262,7 @@ namespace Lander
 			{
 				return;
 			}
-			highScoreStore.BeginSave(GameSession.Instance.GetInputHandler(), highScoreData, filename);
+			highScoreStore.BeginSave(GameSession.Instance.GetScheduler(), highScoreData, filename);
 		}
 		#endregion
 
@@ -295,8 +295,8 @@ namespace Lander
 
 		internal void BeginLoad()
 		{
-			highScoreStore = new Geometry.StorageRequest<HighScoreData>(GameSession.Instance.GetProgressTracker(), GameSession.Instance.SaveDataFolder);
-			highScoreStore.BeginLoad(GameSession.Instance.GetInputHandler(), filename);
+			highScoreStore = new Geometry.StorageRequest<HighScoreData>(GameSession.Instance.GetStorage(), GameSession.Instance.SaveDataFolder);
+			highScoreStore.BeginLoad(GameSession.Instance.GetScheduler(), filename);
 		}
 
 		#region Local type

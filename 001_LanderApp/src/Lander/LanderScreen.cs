@@ -101,7 +101,7 @@ namespace Lander
         public LanderScreen()
         {
             GameSession session = GameSession.Instance;
-            session.Defaults.PhaseChanged += new Action<PhaseTracker.Phase, PhaseTracker.Phase>(OnPhaseChanged);
+            session.Phases.PhaseChanged += new Action<PhaseTracker.Phase, PhaseTracker.Phase>(OnPhaseChanged);
 
             TransitionOffTime = TimeSpan.Zero;
             TransitionOnTime = TimeSpan.Zero;
@@ -114,7 +114,7 @@ namespace Lander
             spriteRenderer = session.GetRenderContext();
             updateContext = session.GetUpdateContext();
             starField = session.GetStarField();
-            backgroundRenderer = session.GetBackgroundRenderer();
+            backgroundRenderer = session.GetLanderAtlas();
 
             World = GameSession.Instance.GetWorld();
 
@@ -179,7 +179,7 @@ namespace Lander
             Spaceship = null;
 
             GameSession.Instance.RemovePauseChangedHandler(new Action<bool>(readyFirst));
-            GameSession.Instance.Defaults.PhaseChanged -= new Action<PhaseTracker.Phase, PhaseTracker.Phase>(OnPhaseChanged);
+            GameSession.Instance.Phases.PhaseChanged -= new Action<PhaseTracker.Phase, PhaseTracker.Phase>(OnPhaseChanged);
             GameSession.Instance.RemoveVisibilityChangedHandler(new Action<IVisibilityListener>(OnVisibilityChanged));
         }
 
@@ -387,7 +387,7 @@ namespace Lander
             pauseMenu = new PauseMenuScreen(this);
             GameSession.Instance.IsActive = true;
             GameSession.Instance.GetAudioManager().StartPulse();
-            GameSession.Instance.Defaults.CurrentPhase = PhaseTracker.Phase.Running;
+            GameSession.Instance.Phases.CurrentPhase = PhaseTracker.Phase.Running;
             base.ScreenManager.AddScreen(pauseMenu, GameSession.Instance.optionalPlayer);
         }
 
@@ -415,7 +415,7 @@ namespace Lander
                 {
                     if (!successRecorded)
                     {
-                        session.GetAchievements().Submit(hud.GetPlayerIndex(), false);
+                        session.GetHighScoreScreen().Submit(hud.GetPlayerIndex(), false);
                         successRecorded = true;
                         MusicPlayer.Play("success_song1", true);
                     }
@@ -541,7 +541,7 @@ namespace Lander
 
         private void EndGame()
         {
-            GameSession.Instance.GetAchievements().Submit(hud.GetPlayerIndex(), true);
+            GameSession.Instance.GetHighScoreScreen().Submit(hud.GetPlayerIndex(), true);
             hud.StopAudio();
             base.ExitScreen();
         }
@@ -569,7 +569,7 @@ namespace Lander
 
             if (visible)
             {
-                session.Defaults.CurrentPhase = PhaseTracker.Phase.Closing;
+                session.Phases.CurrentPhase = PhaseTracker.Phase.Closing;
                 Thrusters.States[0].IsActive = Thrusters.States[1].IsActive = false;
                 explosionOffset = -1f;
 
@@ -670,7 +670,7 @@ namespace Lander
             transformedMatrix.M33 = 1; //This is the magic! This will transform from Cartesian space to Screen space.
 
             spriteRenderer.Begin(effect, ref transformedMatrix);
-            GameSession.Instance.GetAssetLoader().Prepare();
+            GameSession.Instance.GetBeamPass().Prepare();
             primaryTarget.GraphicsDevice.Clear(Color.Black);
 
             foreach (TerrainDecal gc in GroundChunks.Values)
@@ -687,7 +687,7 @@ namespace Lander
 
             frameCounter++;
             EffectsManager.DrawParticles(primaryTarget);
-            GameSession.Instance.GetAssetLoader().Draw(gameTime);
+            GameSession.Instance.GetBeamPass().Draw(gameTime);
 
             RenderContext overlayEffect = (RenderContext)GameSession.Instance.GetSecondaryTarget().GetCamera();
             overlayEffect.Projection = Matrix.CreateOrthographicOffCenter(0, base.ScreenManager.GraphicsDevice.Viewport.Width,
@@ -803,7 +803,7 @@ namespace Lander
             Level = SaveInitials.Level;
             session.Mode = (GameModes)SaveInitials.Difficulty;
             Gravity1.Strength = SaveInitials.Strength;
-            session.Defaults.SetPhaseSilently(PhaseTracker.Phase.Closing);
+            session.Phases.SetPhaseSilently(PhaseTracker.Phase.Closing);
 
             if (SaveInitials.IsTrial)
                 return false;

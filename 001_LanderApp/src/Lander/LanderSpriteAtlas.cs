@@ -66,10 +66,10 @@ namespace Lander {
 				new Microsoft.Xna.Framework.Graphics.
 				VertexPositionColorTexture[4];
 			var transform = Microsoft.Xna.Framework.Matrix.Identity;
-			var texture = GameSession.Instance.GetBackgroundRenderer().
+			var texture = GameSession.Instance.GetLanderAtlas().
 				get_MapResource().SpriteMap;
 			Daldevio.Engine.Resources.SpriteItemResource item =
-				GameSession.Instance.GetBackgroundRenderer().
+				GameSession.Instance.GetLanderAtlas().
 				get_Drawer().GetSpriteItem(
 				(int) spriteType);
 			SpriteRenderer.WriteQuad(texture, item,
@@ -88,10 +88,10 @@ namespace Lander {
 			var transform = Microsoft.Xna.Framework.Matrix.CreateScale(scale);
 			transform.M41 = x;
 			transform.M42 = y;
-			var texture = GameSession.Instance.GetBackgroundRenderer().
+			var texture = GameSession.Instance.GetLanderAtlas().
 				get_MapResource().SpriteMap;
 			Daldevio.Engine.Resources.SpriteItemResource item =
-				GameSession.Instance.GetBackgroundRenderer().
+				GameSession.Instance.GetLanderAtlas().
 				get_Drawer().GetSpriteItem(
 				(int) spriteType);
 			SpriteRenderer.WriteQuad(texture, item,

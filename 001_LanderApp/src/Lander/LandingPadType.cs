@@ -25,7 +25,7 @@ namespace Lander
 			Int32 padId;
 			IntSerializer.Deserialize( stream, out padId );
 
-			LandingPad pad = new LandingPad( GameSession.Instance.GetWorld(), GameSession.Instance.GetBackgroundRenderer(), position, padId );
+			LandingPad pad = new LandingPad( GameSession.Instance.GetWorld(), GameSession.Instance.GetLanderAtlas(), position, padId );
 			return pad;
 		}
 	}

@@ -38,8 +38,8 @@ namespace Lander
             GameSession session = GameSession.Instance;
             this.hud = hud;
             items = new List<Item>(capacity);
-            layer = new TransformMenu(session.GetRenderContext(), 1, session.GetBackgroundRenderer());
-            font = session.GetBackgroundRenderer().get_MapResource().GetFontIndex("HUDSmall");
+            layer = new TransformMenu(session.GetRenderContext(), 1, session.GetLanderAtlas());
+            font = session.GetLanderAtlas().get_MapResource().GetFontIndex("HUDSmall");
         }
 
         public void Add(string name, int amount, float rate)

@@ -24,8 +24,8 @@ namespace Lander
 			TransitionOffTime = new TimeSpan(0L);
 			TransitionOnTime = new TimeSpan(0L);
 			IsMenuCentered = false;
-			LanderScreen landerScreen = GameSession.Instance.GetStatistics();
-			HighScoreScreen highScoreScreen = GameSession.Instance.GetAchievements();
+			LanderScreen landerScreen = GameSession.Instance.GetPlayScreen();
+			HighScoreScreen highScoreScreen = GameSession.Instance.GetHighScoreScreen();
 			OptionsScreen optionsScreen = new OptionsScreen();
 			AddEntry(landerScreen.GetTitle(), landerScreen);
 			if (isTrial)
@@ -46,7 +46,7 @@ namespace Lander
 
 		private void OnBuySelected(object sender, PlayerIndexEventArgs args)
 		{
-			App.Input.GamerStorageManager license = GameSession.Instance.GetDelayedAction().GetSlot(GameSession.Instance.optionalPlayer.Value);
+			App.Input.GamerStorageManager license = GameSession.Instance.GetControllers().GetSlot(GameSession.Instance.optionalPlayer.Value);
 			if (license.CanPurchaseContent)
 			{
 				try

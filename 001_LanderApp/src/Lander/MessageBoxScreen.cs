@@ -21,7 +21,7 @@ namespace Lander
         {
             GameSession session = GameSession.Instance;
 
-            _background = new TransformMenu(session.GetRenderContext(), 1, session.GetBackgroundRenderer());
+            _background = new TransformMenu(session.GetRenderContext(), 1, session.GetLanderAtlas());
             _background.Bounds = new Rectangle(0, 0, 1280, 720);
 
             _text = _background.AddOverlay(0, 0, Color.White, 24, 0, 0);

@@ -187,7 +187,7 @@ namespace Lander
                 return;
             }
             var inf = new PendingTrack() { Track = trackName, Repeat = trackRepeat };
-            GameSession.Instance.GetInputHandler().Enqueue(task, StartSong, 0u, inf);
+            GameSession.Instance.GetScheduler().Enqueue(task, StartSong, 0u, inf);
         }
 
         static void StartSong(uint instance, PlaybackState data)

@@ -52,7 +52,7 @@ namespace Lander
 
         private void ResetScores()
         {
-            GameSession.Instance.GetAchievements().ResetScores();
+            GameSession.Instance.GetHighScoreScreen().ResetScores();
         }
 
         protected override void OnCancel(PlayerIndex playerIndex)

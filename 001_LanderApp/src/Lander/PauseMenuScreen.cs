@@ -151,7 +151,7 @@ namespace Lander
 			this.cameraTolerance = 1f;
 			this.hudVertices = new VertexPositionColorTexture[6];
 			this.world = new World(default(Vector2));
-			GameSession.Instance.Defaults.PhaseChanged += this.OnPhaseChanged;
+			GameSession.Instance.Phases.PhaseChanged += this.OnPhaseChanged;
 			base.TransitionOffTime = default(TimeSpan);
 			base.TransitionOnTime = default(TimeSpan);
 		}
@@ -176,7 +176,7 @@ namespace Lander
 			this.spriteRenderer = e.GetRenderContext();
 			this.updateContext = e.GetUpdateContext();
 			this.particleGrid = e.GetStarField();
-			this.hudScreen = e.GetBackgroundRenderer();
+			this.hudScreen = e.GetLanderAtlas();
 			this.ship = new ShipController(this.world, this.hudScreen);
 			this.ship.ShipIgnoreGravity = true;
 			this.objects = new ObjectCollection();
@@ -200,7 +200,7 @@ namespace Lander
 		public override void Update (GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
 		{
 			if (!coveredByOtherScreen) {
-				GameSession.Instance.Defaults.CurrentPhase = PhaseTracker.Phase.Loading;
+				GameSession.Instance.Phases.CurrentPhase = PhaseTracker.Phase.Loading;
 				base.ScreenManager.Camera.MinPosition = new Vector2(-10000f, -10000f);
 				base.ScreenManager.Camera.MaxPosition = new Vector2(10000f, 10000f);
 				this.particleGrid.Push(base.ScreenManager.Camera.Position);
@@ -237,13 +237,13 @@ namespace Lander
 			g.View = Matrix.Identity;
 			g.Apply();
 			Matrix h = Matrix.Identity;
-			Daldevio.Engine.Resources.SpriteMapResource i = f.GetHudRenderer().get_MapResource();
-			Daldevio.Engine.Resources.SpriteItemResource j = f.GetHudRenderer().get_Drawer().GetSpriteItem(5);
+			Daldevio.Engine.Resources.SpriteMapResource i = f.GetUiAtlas().get_MapResource();
+			Daldevio.Engine.Resources.SpriteItemResource j = f.GetUiAtlas().get_Drawer().GetSpriteItem(5);
 			Matrix k = Matrix.CreateTranslation(640f, 112f, 0f);
 			Color l = Color.White;
 			SpriteRenderer.WriteQuad(i.SpriteMap, j, 0, 0, 0, ref k, l, 0, this.hudVertices);
 			f.GetRenderContext().Begin(g, ref h);
-			f.GetHudRenderer().DrawNormalMapped(f.GetRenderContext(), this.hudVertices);
+			f.GetUiAtlas().DrawNormalMapped(f.GetRenderContext(), this.hudVertices);
 			f.GetRenderContext().End();
 		}
 		public override void Draw (GameTime gameTime)

@@ -241,7 +241,7 @@ namespace Lander
 
         void ConfigureBurnRates()
         {
-            float avgVelocity = GameSession.Instance.GetStatistics().LevelNumber;
+            float avgVelocity = GameSession.Instance.GetPlayScreen().LevelNumber;
             if (avgVelocity > 20f)
             {
                 avgVelocity = 20f;
@@ -394,7 +394,7 @@ namespace Lander
                 this.MainFuel = 100f;
             }
 
-            if (GameSession.Instance.Defaults.CurrentPhase == PhaseTracker.Phase.Closing && !this.IsStillLanded)
+            if (GameSession.Instance.Phases.CurrentPhase == PhaseTracker.Phase.Closing && !this.IsStillLanded)
             {
                 this.ReserveFuel -= this.sideBurnRate;
 

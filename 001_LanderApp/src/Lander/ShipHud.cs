@@ -83,11 +83,11 @@ namespace Lander
             _camera = new TransformMenu(
                 session.GetRenderContext(),
                 1,
-                (SpriteMapRenderer)session.GetBackgroundRenderer());
+                (SpriteMapRenderer)session.GetLanderAtlas());
             _emitter.Radius = 1f;
             _soundPlayer = new SoundEmitterPool(SOUND_SLOTS);
 
-            session.Defaults.PhaseChanged += OnPhaseChanged;
+            session.Phases.PhaseChanged += OnPhaseChanged;
 
             _overdriveTicks = GenerateTicks(
                 690, 
@@ -166,7 +166,7 @@ namespace Lander
                 _titleNewHighAlpha
             );
 
-            int spriteFont = session.GetBackgroundRenderer().get_MapResource().GetFontIndex("HUDSmall");
+            int spriteFont = session.GetLanderAtlas().get_MapResource().GetFontIndex("HUDSmall");
 
             _scoreItem = ((MenuBase)_camera).AddOverlay(
                 0, 
@@ -212,9 +212,9 @@ namespace Lander
             VertexPositionColorTexture[] returnVertices =
                 new VertexPositionColorTexture[800];
             Matrix color = Matrix.Identity;
-            Texture2D spriteMap = GameSession.Instance.GetBackgroundRenderer().get_MapResource().SpriteMap;
+            Texture2D spriteMap = GameSession.Instance.GetLanderAtlas().get_MapResource().SpriteMap;
             SpriteItemResource spriteResource =
-                GameSession.Instance.GetBackgroundRenderer().get_Drawer().GetSpriteItem((int)icon);
+                GameSession.Instance.GetLanderAtlas().get_Drawer().GetSpriteItem((int)icon);
             var tickColor = new Color(0xff, 0xff, 0xff, 128);
             for (int i = 0; i < tickCount; i++)
             {
@@ -255,9 +255,9 @@ namespace Lander
             VertexPositionColorTexture[] returnVertices =
                 new VertexPositionColorTexture[400];
             Matrix color = Matrix.Identity;
-            Texture2D spriteMap = GameSession.Instance.GetBackgroundRenderer().get_MapResource().SpriteMap;
+            Texture2D spriteMap = GameSession.Instance.GetLanderAtlas().get_MapResource().SpriteMap;
             SpriteItemResource spriteResource =
-                GameSession.Instance.GetBackgroundRenderer().get_Drawer().GetSpriteItem((int)icon);
+                GameSession.Instance.GetLanderAtlas().get_Drawer().GetSpriteItem((int)icon);
             var tickColor = new Color(0xff, 0xff, 0xff, 128);
             int tickY = 4 + y;
             for (int i = 0; i < tickCount; i++)
@@ -286,7 +286,7 @@ namespace Lander
         public void Dispose()
         {
             StopAudio();
-            GameSession.Instance.Defaults.PhaseChanged -= OnPhaseChanged;
+            GameSession.Instance.Phases.PhaseChanged -= OnPhaseChanged;
         }
 
         public void StopAudio()
@@ -382,7 +382,7 @@ namespace Lander
                 DepthStencilState.None;
             session.GetRenderContext().Begin(gm, ref identity);
 
-            Texture2D texture = GameSession.Instance.GetBackgroundRenderer().get_MapResource().SpriteMap;
+            Texture2D texture = GameSession.Instance.GetLanderAtlas().get_MapResource().SpriteMap;
             SpriteRenderer batch = session.GetRenderContext();
             bool showGameOverText = false;
             float altitude;
@@ -422,9 +422,9 @@ namespace Lander
                    null,
                    _fuelLabel);
                 showGameOverText =
-                    session.GetStatistics().IsSoundPlaying ||
+                    session.GetPlayScreen().IsSoundPlaying ||
                     (session.IsActive &&
-                    session.Defaults.CurrentPhase == PhaseTracker.Phase.Closing) ||
+                    session.Phases.CurrentPhase == PhaseTracker.Phase.Closing) ||
                     _manager.IsSlowTimeout;
                 altitude = _manager.StillProgress;
                 if (altitude > 0 && altitude < 1)
@@ -553,7 +553,7 @@ namespace Lander
             _score = score;
             _scoreItem.SetText(score.ToString("F0"));
             _scoreItem.Visible = score > 0;
-            _showNewHigh = GameSession.Instance.GetAchievements().IsNewHighScore(score);
+            _showNewHigh = GameSession.Instance.GetHighScoreScreen().IsNewHighScore(score);
         }
 
         public void ApplyScoreQuiet(int score)

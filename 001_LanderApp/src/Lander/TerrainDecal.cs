@@ -29,7 +29,7 @@ namespace Lander
             global::Lander.TerrainDecal.DecalRequest request = new global::Lander.TerrainDecal.DecalRequest();
             request.Body = context;
             request.Texture = texture;
-            GameSession.Instance.GetInputHandler().Enqueue(global::Geometry.JobScheduler.EmptyHandle, new global::Geometry.JobCompletedHandler(this.OnBuildRequested), 0u, request);
+            GameSession.Instance.GetScheduler().Enqueue(global::Geometry.JobScheduler.EmptyHandle, new global::Geometry.JobCompletedHandler(this.OnBuildRequested), 0u, request);
         }
         private void OnBuildRequested(global::System.UInt32 id, global::Geometry.CallbackArgs state)
         {

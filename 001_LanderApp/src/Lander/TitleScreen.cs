@@ -29,7 +29,7 @@ namespace Lander
 
         private float pulseMin = 0.5f;
 
-        public TitleScreen() : base((SpriteMapRenderer)GameSession.Instance.GetHudRenderer(), 2)
+        public TitleScreen() : base((SpriteMapRenderer)GameSession.Instance.GetUiAtlas(), 2)
         {
             this.upperButton = this.CreateBody(5);
             this.upperButton.SetX(640);
