@@ -22,7 +22,7 @@ using VectorSerializer = Geometry.StreamVectorExtensions;
 
 namespace Lander
 {
-    internal sealed class LanderScreen : GameScreen, IGameObject, GameObjectType, IScreenComponent, IDemoScreen, IDisposable
+    internal sealed class LanderScreen : GameScreen, IGameObject, GameObjectType, IPausableScreen, IDemoScreen, IDisposable
     {
         private const int topMargin = 40;
 
@@ -516,23 +516,23 @@ namespace Lander
                 ScreenExpansionRatio / base.ScreenManager.Camera.Zoom);
         }
 
-        public bool GetIsActive()
+        public bool CanTryAgain()
         {
             return hud.ShipCount > 0;
         }
 
-        public void LoadContent2()
+        public void Resume()
         {
             GameSession.Instance.IsActive = false;
             pauseMenu = null;
         }
 
-        public void Initialize()
+        public void CancelPause()
         {
-            LoadContent2();
+            Resume();
         }
 
-        public void Update2()
+        public void Quit()
         {
             GameSession.Instance.IsActive = false;
             pauseMenu = null;
@@ -546,7 +546,7 @@ namespace Lander
             base.ExitScreen();
         }
 
-        public void UnloadContent()
+        public void TryAgain()
         {
             GameSession.Instance.IsActive = false;
             pauseMenu = null;

@@ -14,13 +14,13 @@ namespace Lander
 	sealed class PauseMenuScreen : MenuScreen
 	{
 		private const float MenuTop = 250f;
-		private IScreenComponent gameScreen;
-		public PauseMenuScreen (IScreenComponent e) : base("Game Paused")
+		private IPausableScreen gameScreen;
+		public PauseMenuScreen (IPausableScreen screen) : base("Game Paused")
 		{
-			this.gameScreen = e;
+			this.gameScreen = screen;
 			this.IsMenuCentered = true;
 			this.AddMenuEntry("Resume", this.OnResumeSelected);
-			if (e.GetIsActive()) {
+			if (screen.CanTryAgain()) {
 				this.AddMenuEntry("Try Again", this.OnTryAgainSelected);
 			}
 			this.AddMenuEntry("Quit", this.OnQuitSelected);
@@ -38,19 +38,19 @@ namespace Lander
 		{
 			GameSession.Instance.GetAudioManager().PlayFeedbackOne();
 			base.ExitScreen();
-			this.gameScreen.UnloadContent();
+			this.gameScreen.TryAgain();
 		}
 		private void OnResumeSelected (object e, PlayerIndexEventArgs f)
 		{
 			GameSession.Instance.GetAudioManager().PlayFeedbackOne();
 			base.ExitScreen();
-			this.gameScreen.LoadContent2();
+			this.gameScreen.Resume();
 		}
 		private void OnQuitSelected (object e, PlayerIndexEventArgs f)
 		{
 			GameSession.Instance.GetAudioManager().PlayFeedbackTwo();
 			base.ExitScreen();
-			this.gameScreen.Update2();
+			this.gameScreen.Quit();
 		}
 		public override void Update (GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
 		{
@@ -61,7 +61,7 @@ namespace Lander
 			GameSession.Instance.GetAudioManager().PlayFeedbackTwo();
 			base.OnCancel(playerIndex);
 			base.ExitScreen();
-			this.gameScreen.Initialize();
+			this.gameScreen.CancelPause();
 		}
 		protected override void UpdateMenuEntryLocations ()
 		{
