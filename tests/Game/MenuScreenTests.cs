@@ -214,7 +214,7 @@ namespace Tests.Moonlander
             });
             game.RunFramesUntil(() => true);
             Assert.Equal(new object[] { GameModes.Hard, 4, 3, 1234, 55f, 44f, 0.5f },
-                new object[] { session.Mode, play.LevelNumber, hud.ShipCount, hud.GetPlayerIndex(), ship.MainFuel, ship.ReserveFuel, ship.ShipAngularVelocity });
+                new object[] { session.Mode, play.LevelNumber, hud.ShipCount, hud.GetScore(), ship.MainFuel, ship.ReserveFuel, ship.ShipAngularVelocity });
             Assert.Equal("Mode: Hard", Texts(menu)[2]);
 
             game.Press(Keys.Escape);

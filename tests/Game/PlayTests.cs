@@ -165,7 +165,7 @@ namespace Tests.Moonlander
         public void TheThrustersPushAndTurnTheShipBlowingExhaustFromTheirNozzlesAndTheAttitudeAndZoomAnswer()
         {
             Play();
-            Assert.Equal(new object[] { 1, -6f, 1, 0 }, new object[] { play.LevelNumber, Gravity, hud.ShipCount, hud.GetPlayerIndex() });
+            Assert.Equal(new object[] { 1, -6f, 1, 0 }, new object[] { play.LevelNumber, Gravity, hud.ShipCount, hud.GetScore() });
             game.Run(device => Hold(ship.ShipPosition.X));
 
             game.Press(Keys.Z);
@@ -195,12 +195,12 @@ namespace Tests.Moonlander
         {
             Play();
             int score = Land();
-            Assert.Equal(score, hud.GetPlayerIndex());
+            Assert.Equal(score, hud.GetScore());
             game.Press(Keys.Enter);
             Assert.Equal(new object[] { 2, -7f, false }, new object[] { play.LevelNumber, Gravity, ship.IsStillLanded });
 
             score += Land();
-            Assert.Equal(score, hud.GetPlayerIndex());
+            Assert.Equal(score, hud.GetScore());
             game.Press(Keys.Enter);
             Assert.DoesNotContain(play, game.Screens);
             Assert.IsType<MessageBoxScreen>(game.Screens.Last());

@@ -274,13 +274,13 @@ namespace Lander
                     Gravity1.Strength = -16;
                 Level++;
             }
-            PointerEvent levelInfo = new PointerEvent();
+            LevelInfo levelInfo = new LevelInfo();
             levelInfo.SideBurnRate = Spaceship.sideBurnRate * 100f;
             levelInfo.MainBurnRate = Spaceship.mainBurnRate * 100f;
-            levelInfo.Strength = Gravity1.Strength;
+            levelInfo.Gravity = Gravity1.Strength;
             levelInfo.Level = Level;
 
-            hud.OnPointerMoved(levelInfo);
+            hud.OnLevelStarted(levelInfo);
         }
 
         private void ScaleScreen()
@@ -415,7 +415,7 @@ namespace Lander
                 {
                     if (!successRecorded)
                     {
-                        session.GetHighScoreScreen().Submit(hud.GetPlayerIndex(), false);
+                        session.GetHighScoreScreen().Submit(hud.GetScore(), false);
                         successRecorded = true;
                         MusicPlayer.Play("success_song1", true);
                     }
@@ -431,7 +431,7 @@ namespace Lander
                         }
                         if (Level == 20)
                         {
-                            ScoreScreen scoreScreen = new ScoreScreen(hud.GetPlayerIndex());
+                            ScoreScreen scoreScreen = new ScoreScreen(hud.GetScore());
                             base.ScreenManager.AddScreen(scoreScreen, session.optionalPlayer);
                             EndGame();
                             return;
@@ -541,7 +541,7 @@ namespace Lander
 
         private void EndGame()
         {
-            GameSession.Instance.GetHighScoreScreen().Submit(hud.GetPlayerIndex(), true);
+            GameSession.Instance.GetHighScoreScreen().Submit(hud.GetScore(), true);
             hud.StopAudio();
             base.ExitScreen();
         }
@@ -785,7 +785,7 @@ namespace Lander
             IntSerializer.Serialize(fileStream, Spaceship.mainBurnRate);
             VectorSerializer.WriteBounds(fileStream, GameSession.Instance.Camera);
             IntSerializer.Serialize(fileStream, hud.ShipCount);
-            IntSerializer.Serialize(fileStream, hud.GetPlayerIndex());
+            IntSerializer.Serialize(fileStream, hud.GetScore());
             IntSerializer.Serialize(fileStream, successRecorded);
         }
 

@@ -71,7 +71,7 @@ namespace Lander
                 item.Points += item.Rate;
                 int whole = (int)item.Points;
                 item.Points -= whole;
-                hud.SetScore(hud.GetPlayerIndex() + whole);
+                hud.SetScore(hud.GetScore() + whole);
                 item.Label.SetText(item.Name + " " + item.Remaining);
                 sounds.Activate(0, EffectsManager.FxAudio.ScoreTick, ref emitter);
             }

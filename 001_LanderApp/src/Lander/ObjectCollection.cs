@@ -102,34 +102,34 @@ namespace Lander
     }
 
     /// <summary>
-    /// The player input a ship reports to when no HUD has taken it: it keeps the score and ignores the ship's events.
+    /// The listener a ship reports to when no HUD has taken it: it keeps the score and ignores the ship's events.
     /// </summary>
-    public static class GameServices
+    public static class DetachedShipListener
     {
-        public static IPlayerInput Instance = new DetachedPlayerInput();
+        public static IShipListener Instance = new ScoreKeeper();
 
-        private sealed class DetachedPlayerInput : IPlayerInput
+        private sealed class ScoreKeeper : IShipListener
         {
             private int score;
 
-            public void OnButtonPressed(ShipController controller) { }
-            public void OnPointerMoved(PointerEvent pointerEvent) { }
-            public void OnButtonReleased(ShipController controller) { }
+            public void OnAirDepleted(ShipController controller) { }
+            public void OnLevelStarted(LevelInfo levelInfo) { }
+            public void OnCrashed(ShipController controller) { }
             public void Reset() { }
-            public void OnButtonHeld(ShipController controller) { }
-            public void SetPlayerIndex(int index) { score = index; }
-            public int GetPlayerIndex() { return score; }
+            public void OnShipDisposed(ShipController controller) { }
+            public void UpdateScore(int score) { this.score = score; }
+            public int GetScore() { return score; }
         }
     }
 
     /// <summary>
     /// The figures of a level the HUD shows.
     /// </summary>
-    public sealed class PointerEvent
+    public sealed class LevelInfo
     {
         public int Level;
         public float MainBurnRate;
         public float SideBurnRate;
-        public float Strength;
+        public float Gravity;
     }
 }

@@ -75,7 +75,7 @@ namespace Lander
         float _attitudeControllerFullVelocity = 1f;
         float _cutoutDrag = 0.1f;
         float _stableAngularVelocityDrag = 0.4f;
-        public IPlayerInput shipRegistry = GameServices.Instance;
+        public IShipListener listener = DetachedShipListener.Instance;
         public float mainBurnRate = 0.05f;
         public float sideBurnRate = 0.04f;
 
@@ -318,7 +318,7 @@ namespace Lander
             this._freeFlyingFrameCounter = 0;
             this._fuelEmpty = false;
             this.ConfigureBurnRates();
-            this.shipRegistry.Reset();
+            this.listener.Reset();
         }
 
         internal void Step()
@@ -404,7 +404,7 @@ namespace Lander
                     if (!this._reserveDepleted)
                     {
                         this._reserveDepleted = true;
-                        this.shipRegistry.OnButtonPressed(this);
+                        this.listener.OnAirDepleted(this);
                     }
                 }
 
@@ -761,14 +761,14 @@ namespace Lander
             this._audioQueue.Activate(7, GamePhase.Finished, ref a);
 
             GameSession.Instance.GetAudioManager().StartPulse(2, 1.0f, 1000, 1.0f);
-            this.shipRegistry.OnButtonReleased(this);
+            this.listener.OnCrashed(this);
         }
 
         public void Dispose()
         {
             this._audioQueue.ResetAll();
             GameSession.Instance.RemovePauseChangedHandler(this.OnPauseChanged);
-            this.shipRegistry.OnButtonHeld(this);
+            this.listener.OnShipDisposed(this);
         }
 
         public void Clear()

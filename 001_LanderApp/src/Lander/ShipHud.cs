@@ -13,7 +13,7 @@ using AudioEmitter = App.Input.Bounds;
 
 namespace Lander
 {
-    internal sealed class ShipHud : IPlayerInput, IDisposable
+    internal sealed class ShipHud : IShipListener, IDisposable
     {
         private const int MAX_SHIPS = 5;
         private const int WARNING_SLOT = 6;
@@ -76,7 +76,7 @@ namespace Lander
             _manager = controller;
             ShipCount = _startingShips;
 
-            _manager.shipRegistry = this;
+            _manager.listener = this;
 
             GameSession session = GameSession.Instance;
 
@@ -528,11 +528,11 @@ namespace Lander
             session.GetRenderContext().DepthStencilState = depthStencilState;
         }
 
-        public void OnButtonPressed(ShipController controller)
+        public void OnAirDepleted(ShipController controller)
         {
         }
 
-        public void OnButtonReleased(ShipController controller)
+        public void OnCrashed(ShipController controller)
         {
             _soundPlayer.ResetAll();
         }
@@ -543,12 +543,12 @@ namespace Lander
             _warningAlpha = 1f;
         }
 
-        public void OnButtonHeld(ShipController controller)
+        public void OnShipDisposed(ShipController controller)
         {
             StopAudio();
         }
 
-        public void SetPlayerIndex(int score)
+        public void UpdateScore(int score)
         {
             _score = score;
             _scoreItem.SetText(score.ToString("F0"));
@@ -564,24 +564,24 @@ namespace Lander
             _showNewHigh = false;
         }
 
-        public int GetPlayerIndex()
+        public int GetScore()
         {
             return _score;
         }
 
         public void SetScore(int score)
         {
-            SetPlayerIndex(score);
+            UpdateScore(score);
         }
 
-        public void OnPointerMoved(PointerEvent gameStateArgs)
+        public void OnLevelStarted(LevelInfo levelInfo)
         {
-            _level = gameStateArgs.Level;
+            _level = levelInfo.Level;
             
-            _gravity = Math.Abs(gameStateArgs.Strength);
+            _gravity = Math.Abs(levelInfo.Gravity);
             _shipStatusItem.SetText(GameSession.Instance.Mode.ToString().ToUpper() +
                 " LEVEL " +
-                gameStateArgs.Level.ToString());
+                levelInfo.Level.ToString());
         }
 
         internal void ApplyTrialLives()
