@@ -64,7 +64,7 @@ namespace Lander
         int _shipImpactFrameCount;
         bool _bodiesNeedUpdate;
 
-        SoundEmitterPool _audioQueue = new SoundEmitterPool(9);
+        SoundEmitterPool _audioQueue = new SoundEmitterPool(SoundSlotCount);
         Vector2[] _thrusterLoc = new Vector2[2];
         Vector2[] _thrustVector = new Vector2[2];
         float[] _thrusterTorque = new float[2];
@@ -96,8 +96,8 @@ namespace Lander
             Body shipBody = _shipBodyFixtureList[0].Body;
             shipBody.BodyType = BodyType.Dynamic;
 
-            LoadFixtureHelper(out _shipFootLeftFixtureList, "ShipFootLeft_C", 0x0002);
-            LoadFixtureHelper(out _shipFootRightFixtureList, "ShipFootRight_C", 0x0004);
+            LoadFixtureHelper(out _shipFootLeftFixtureList, "ShipFootLeft_C", LeftFootBit);
+            LoadFixtureHelper(out _shipFootRightFixtureList, "ShipFootRight_C", RightFootBit);
 
             _shipSpriteItemResourceIdx = _screen.get_Drawer().GetSpriteIndex(14);
 
@@ -115,7 +115,7 @@ namespace Lander
             {
                 f.OnCollision = this.OnCollisionHandler;
                 f.UserData = this;
-                f.UserBits = 0x0001;
+                f.UserBits = BodyBit;
             }
             GameSession.Instance.AddPauseChangedHandler(this.OnPauseChanged);
         }
@@ -510,11 +510,11 @@ namespace Lander
                         Min = l0,
                         Max = touchV,
                     };
-                    this._audioQueue.Activate(5 + i, GamePhase.Running, ref d);
+                    this._audioQueue.Activate(SoundSlotThrusterBase + i, GamePhase.Running, ref d);
                 }
                 else
                 {
-                    this._audioQueue.ResetSlot(5 + i);
+                    this._audioQueue.ResetSlot(SoundSlotThrusterBase + i);
                 }
                 if (depth > hitscore)
                 {
@@ -541,13 +541,13 @@ namespace Lander
 
                 float sustainedThrust = 0.5f * Easing.Ease(ScalarMath.InverseLerp(hitscore * horizVelo, 0, DefaultShipMaxLandingSpeed));
 
-                this._audioQueue.Activate(3, EffectsManager.FxAudio.Thrust1, this.MkAudioData(thrusterRequest));
-                this._audioQueue.Activate(4, EffectsManager.FxAudio.Thrust2, this.MkAudioData(sustainedThrust));
+                this._audioQueue.Activate(SoundSlotMainThrust, EffectsManager.FxAudio.Thrust1, this.MkAudioData(thrusterRequest));
+                this._audioQueue.Activate(SoundSlotSustainedThrust, EffectsManager.FxAudio.Thrust2, this.MkAudioData(sustainedThrust));
             }
             else
             {
-                this._audioQueue.ResetSlot(3);
-                this._audioQueue.ResetSlot(4);
+                this._audioQueue.ResetSlot(SoundSlotMainThrust);
+                this._audioQueue.ResetSlot(SoundSlotSustainedThrust);
             }
 
             if (this.thrustBalance != 0f || this._thrusterTorque[0] > 0f || this._thrusterTorque[1] < 0f)
@@ -558,11 +558,11 @@ namespace Lander
                     Min = new Vector3(shipBody.Position, 0),
                     Max = new Vector3(shipBody.LinearVelocity, 0)
                 };
-                this._audioQueue.Activate(0, EffectsManager.FxAudio.Attitude, ref a);
+                this._audioQueue.Activate(SoundSlotAttitude, EffectsManager.FxAudio.Attitude, ref a);
                 return;
             }
 
-            this._audioQueue.ResetSlot(0);
+            this._audioQueue.ResetSlot(SoundSlotAttitude);
         }
 
         AudioEmitter MkAudioData(float makeVolume)
@@ -626,7 +626,7 @@ namespace Lander
 
             this._impactSoundCooldown = 3;
             float vol = Easing.Ease(ScalarMath.InverseLerp(force, 0f, maxRequest));
-            this._audioQueue.Activate(8, clip, vol);
+            this._audioQueue.Activate(SoundSlotImpact, clip, vol);
         }
 
         bool OnCollisionHandler(Fixture f1, Fixture f2, FarseerPhysics.Dynamics.Contacts.Contact contact)
@@ -634,8 +634,8 @@ namespace Lander
             FixedArray2<Vector2> points;
             Vector2 normal;
 
-            bool isLeftFoot = (f1.UserBits & 0x0002) != 0;
-            bool isRightFoot = (f1.UserBits & 0x0004) != 0;
+            bool isLeftFoot = (f1.UserBits & LeftFootBit) != 0;
+            bool isRightFoot = (f1.UserBits & RightFootBit) != 0;
             EffectsManager.FxAudio clip;
             bool onPad = f2.Body.UserData is LandingPad;
 
@@ -726,8 +726,8 @@ namespace Lander
             {
                 return;
             }
-            bool isLeftFoot = (f1.UserBits & 0x0002) != 0;
-            bool isRightFoot = (f1.UserBits & 0x0004) != 0;
+            bool isLeftFoot = (f1.UserBits & LeftFootBit) != 0;
+            bool isRightFoot = (f1.UserBits & RightFootBit) != 0;
 
             if (isLeftFoot)
             {
@@ -758,7 +758,7 @@ namespace Lander
                 Radius = 1.0f,
                 Min = new Vector3(shipBody.Position, 0),
             };
-            this._audioQueue.Activate(7, GamePhase.Finished, ref a);
+            this._audioQueue.Activate(SoundSlotCrash, GamePhase.Finished, ref a);
 
             GameSession.Instance.GetAudioManager().StartPulse(2, 1.0f, 1000, 1.0f);
             this.listener.OnCrashed(this);

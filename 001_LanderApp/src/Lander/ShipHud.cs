@@ -322,14 +322,14 @@ namespace Lander
             if (lowest < 20)
             {
                 _soundPlayer.Activate(
-                    6,
+                    WARNING_SLOT,
                     EffectsManager.FxAudio.Warning,
                     GetMusicState(1f)
                     );
             }
             else
             {
-                _soundPlayer.ResetSlot(6);
+                _soundPlayer.ResetSlot(WARNING_SLOT);
             }
             if (lowest < 10)
             {
