@@ -60,7 +60,7 @@ namespace Tests
                 Content = new XmlContentManager(Game.Services, "Content");
             });
             // The tests' own drawing waits for the game's loading thread: MonoGame's effect cache is not for two threads at once.
-            if (!RunFramesUntil(() => ((Lander.AppGame)Game).ScreenManager.screens.OfType<Lander.TitleScreen>().Any(title => title.IsPaused)))
+            if (!RunFramesUntil(() => ((Lander.AppGame)Game).ScreenManager.screens.OfType<Lander.TitleScreen>().Any(title => title.IsLoaded)))
                 throw new TimeoutException("The game did not load.");
         }
 
@@ -103,7 +103,7 @@ namespace Tests
         /// </summary>
         internal Lander.MainMenuScreen MainMenu()
         {
-            Assert.True(RunFramesUntil(() => Screens.OfType<Lander.TitleScreen>().Any(title => title.IsPaused) || Screens.Last() is Lander.MainMenuScreen));
+            Assert.True(RunFramesUntil(() => Screens.OfType<Lander.TitleScreen>().Any(title => title.IsLoaded) || Screens.Last() is Lander.MainMenuScreen));
             if (!(Screens.Last() is Lander.MainMenuScreen))
                 Press(Keys.Enter);
             Assert.True(RunFramesUntil(() => Screens.Last() is Lander.MainMenuScreen));

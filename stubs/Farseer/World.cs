@@ -1,7 +1,7 @@
 // Stands in for Farseer Physics' World (namespace FarseerPhysics.Dynamics): steps the bodies (forces, gravity,
 // damping), finds touching polygon fixtures, tells their OnCollision/OnSeparation handlers, keeps touching bodies
 // apart with friction so that they come to rest, and casts segments (RayCast) against the fixtures.
-// Own code written from the game's calls (ShipController, TerrainBody, LandingPad, PhysicsTestScreen, LanderScreen).
+// Own code written from the game's calls (ShipController, TerrainBody, LandingPad, MenuBackgroundScreen, LanderScreen).
 using System.Collections.Generic;
 using System.Linq;
 using FarseerPhysics.Controllers;

@@ -25,7 +25,7 @@ namespace Tests.Moonlander
         public void EveryAssetHoldsWhatTheGameReadsFromIt()
         {
             // The game's loading thread has loaded the atlases, the effects and the music player once the title waits for Start.
-            Assert.True(game.RunFramesUntil(() => game.Screens.Any(screen => screen is MainMenuScreen || (screen is TitleScreen && ((TitleScreen)screen).IsPaused))));
+            Assert.True(game.RunFramesUntil(() => game.Screens.Any(screen => screen is MainMenuScreen || (screen is TitleScreen && ((TitleScreen)screen).IsLoaded))));
             game.Run(device =>
             {
                 GameSession session = GameSession.Instance;

@@ -20,12 +20,12 @@ namespace Tests.Moonlander
         public void StartOnTheLoadedTitleOpensTheMainMenuOverTheAttractScreen()
         {
             // The title comes first and shows "Press Start" once the loading thread is done.
-            Assert.True(game.RunFramesUntil(() => game.Screens.OfType<TitleScreen>().Any(title => title.IsPaused)));
+            Assert.True(game.RunFramesUntil(() => game.Screens.OfType<TitleScreen>().Any(title => title.IsLoaded)));
 
             game.Press(Keys.Enter);
             Assert.True(game.RunFramesUntil(() => game.Screens.OfType<MainMenuScreen>().Any()));
 
-            Assert.Equal(new[] { typeof(PhysicsTestScreen), typeof(MainMenuScreen) }, game.Screens.Select(screen => screen.GetType()));
+            Assert.Equal(new[] { typeof(MenuBackgroundScreen), typeof(MainMenuScreen) }, game.Screens.Select(screen => screen.GetType()));
             Assert.Equal(PlayerIndex.One, GameSession.Instance.optionalPlayer);
         }
     }

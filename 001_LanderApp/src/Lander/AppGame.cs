@@ -86,7 +86,7 @@ namespace Lander
 			{
 				if (titleScreen != null)
 				{
-					titleScreen.IsPaused = isLoaded;
+					titleScreen.IsLoaded = isLoaded;
 				}
 				if (titleScreen != null && titleScreen.ScreenManager == null)
 				{
@@ -103,10 +103,10 @@ namespace Lander
 				{
 					GameSession.Instance.EnsureSettingsLoaded();
 					mainMenu = new MainMenuScreen();
-					physicsTestScreen = new PhysicsTestScreen();
+					menuBackground = new MenuBackgroundScreen();
 					ScreenManager.RemoveScreen(titleScreen);
 					titleScreen = null;
-					ScreenManager.AddScreen(physicsTestScreen, GameSession.Instance.optionalPlayer);
+					ScreenManager.AddScreen(menuBackground, GameSession.Instance.optionalPlayer);
 					ScreenManager.AddScreen(mainMenu, GameSession.Instance.optionalPlayer);
 					if (GameSession.Instance.GetPlayScreen().IsRestartPending)
 					{
@@ -154,7 +154,7 @@ namespace Lander
 
 		private MainMenuScreen mainMenu;
 
-		private PhysicsTestScreen physicsTestScreen;
+		private MenuBackgroundScreen menuBackground;
 
 		private ScreenManager screenManager;
 	}

@@ -113,7 +113,7 @@ namespace Lander
 			f.End();
 		}
 	}
-	sealed class PhysicsTestScreen : GameScreen
+	sealed class MenuBackgroundScreen : GameScreen
 	{
 		private const int FrameRate = 60;
 		private World world;
@@ -132,7 +132,7 @@ namespace Lander
 		private float cameraTolerance;
 		private VertexPositionColorTexture[] hudVertices;
 		private int frameCount;
-		public PhysicsTestScreen ()
+		public MenuBackgroundScreen ()
 		{
 			this.gravity = new Vector2(0.5f, -1f);
 			this.random = new Random();

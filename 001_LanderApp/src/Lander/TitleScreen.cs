@@ -11,15 +11,15 @@ namespace Lander
 {
     internal sealed class TitleScreen : GameplayScreen
     {
-        private Sprite upperButton;
+        private Sprite logo;
 
-        private Sprite lowerButton;
+        private Sprite bbgLogo;
 
-        private Sprite titleSprite;
+        private Sprite loadingLabel;
 
         private RevealingText pressStartLabel;
 
-        public bool IsPaused;
+        public bool IsLoaded;
 
         private float pulseScale = 0.5f;
 
@@ -31,13 +31,13 @@ namespace Lander
 
         public TitleScreen() : base((SpriteMapRenderer)GameSession.Instance.GetUiAtlas(), 2)
         {
-            this.upperButton = this.CreateBody(5);
-            this.upperButton.SetX(640);
-            this.upperButton.SetY(310);
-            this.lowerButton = this.CreateBody(1);
-            this.lowerButton.SetX(640);
-            this.lowerButton.SetY(520);
-            this.titleSprite = this.CreateBody(6, 1);
+            this.logo = this.CreateBody(5);
+            this.logo.SetX(640);
+            this.logo.SetY(310);
+            this.bbgLogo = this.CreateBody(1);
+            this.bbgLogo.SetX(640);
+            this.bbgLogo.SetY(520);
+            this.loadingLabel = this.CreateBody(6, 1);
             this.pressStartLabel = ((MenuBase)this.world).AddOverlay(0, 1, Color.White, 30, 0, 0);
             this.pressStartLabel.SetText("Press Start");
             this.pressStartLabel.Position = new Vector2(640f, 410f);
@@ -46,9 +46,9 @@ namespace Lander
 
         public override void Draw(Microsoft.Xna.Framework.GameTime gameTime)
         {
-            this.pressStartLabel.Visible = this.IsPaused;
-            ((Element)this.titleSprite).IsVisible = !this.IsPaused;
-            if (!this.IsPaused)
+            this.pressStartLabel.Visible = this.IsLoaded;
+            ((Element)this.loadingLabel).IsVisible = !this.IsLoaded;
+            if (!this.IsLoaded)
             {
                 Matrix transform = Matrix.CreateScale(this.pulseScale);
                 transform.M41 = 640f;
