@@ -129,7 +129,7 @@ namespace Tests.Moonlander
                     game.Run(device => Hold(ship.ShipPosition.X + 700));
             }
             int left = (int)ship.ReserveFuel + (int)ship.MainFuel;
-            Assert.True(Step(() => play.IsSoundPlaying));
+            Assert.True(Step(() => play.IsTallyFinished));
             Assert.False(ship.IsCrashed);
             return left;
         }

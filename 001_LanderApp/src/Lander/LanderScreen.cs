@@ -38,9 +38,9 @@ namespace Lander
         private ShipController Spaceship;
         private bool wasCrashed;
         private bool confirmHeld;
-        private SpriteItemResource sprite19;
-        private SpriteItemResource sprite16;
-        private SpriteItemResource sprite17;
+        private SpriteItemResource thrustControlSprite;
+        private SpriteItemResource rotateLeftSprite;
+        private SpriteItemResource rotateRightSprite;
         private SpriteItemResource explosionSprite;
         private SpriteItemResource zoomBarSprite;
         private SpriteItemResource zoomKnobSprite;
@@ -69,25 +69,25 @@ namespace Lander
         private ZoomTween zoomTween = default(ZoomTween);
         private Dictionary<int, TerrainDecal> GroundChunks = new Dictionary<int, TerrainDecal>();
 
-        private float ScreenExpansionRatio = 1;
+        private float CameraTolerance = 1;
 
-        private struct ThrustStep
+        private struct ZoomStep
         {
             public float Threshold;
             public float Amount;
 
-            public ThrustStep(float threshold, float amount)
+            public ZoomStep(float threshold, float amount)
             {
                 Threshold = threshold;
                 Amount = amount;
             }
         }
 
-        private ThrustStep[] ScreenResolutions = new ThrustStep[]
+        private ZoomStep[] ZoomSteps = new ZoomStep[]
         {
-            new ThrustStep(10, 1.5f),
-            new ThrustStep(20, 0.45f),
-            new ThrustStep(50, 0.3f),
+            new ZoomStep(10, 1.5f),
+            new ZoomStep(20, 0.45f),
+            new ZoomStep(50, 0.3f),
         };
 
         private VertexPositionColorTexture[] quadVertex0 = new VertexPositionColorTexture[6];
@@ -106,7 +106,7 @@ namespace Lander
             TransitionOffTime = TimeSpan.Zero;
             TransitionOnTime = TimeSpan.Zero;
 
-            session.AddPauseChangedHandler(new Action<bool>(readyFirst));
+            session.AddPauseChangedHandler(new Action<bool>(OnPauseChanged));
             session.RegisterSaveRecord(this);
             session.AddVisibilityChangedHandler(new Action<IVisibilityListener>(OnVisibilityChanged));
 
@@ -129,7 +129,7 @@ namespace Lander
 
         public Guid ScreenGuid { get { return screenGuid; } }
         public bool IsRestartPending { get { return restartPending; } }
-        private void readyFirst(bool e) { }
+        private void OnPauseChanged(bool e) { }
 
         private void OnPhaseChanged(PhaseTracker.Phase previous, PhaseTracker.Phase current)
         {
@@ -178,7 +178,7 @@ namespace Lander
 
             Spaceship = null;
 
-            GameSession.Instance.RemovePauseChangedHandler(new Action<bool>(readyFirst));
+            GameSession.Instance.RemovePauseChangedHandler(new Action<bool>(OnPauseChanged));
             GameSession.Instance.Phases.PhaseChanged -= new Action<PhaseTracker.Phase, PhaseTracker.Phase>(OnPhaseChanged);
             GameSession.Instance.RemoveVisibilityChangedHandler(new Action<IVisibilityListener>(OnVisibilityChanged));
         }
@@ -199,9 +199,9 @@ namespace Lander
 
             GameSession session = GameSession.Instance;
 
-            sprite19 = backgroundRenderer.get_Drawer().GetSpriteItem(19);
-            sprite16 = backgroundRenderer.get_Drawer().GetSpriteItem(16);
-            sprite17 = backgroundRenderer.get_Drawer().GetSpriteItem(17);
+            thrustControlSprite = backgroundRenderer.get_Drawer().GetSpriteItem(19);
+            rotateLeftSprite = backgroundRenderer.get_Drawer().GetSpriteItem(16);
+            rotateRightSprite = backgroundRenderer.get_Drawer().GetSpriteItem(17);
             explosionSprite = backgroundRenderer.get_Drawer().GetSpriteItem(15);
             zoomBarSprite = backgroundRenderer.get_Drawer().GetSpriteItem(24);
             zoomKnobSprite = backgroundRenderer.get_Drawer().GetSpriteItem(23);
@@ -398,10 +398,10 @@ namespace Lander
             input.DefaultPlayerIndex = session.optionalPlayer.Value;
             input.ExclusivePlayerIndex = new PlayerIndex?(session.optionalPlayer.Value);
 
-            bool backward = !input.GamePadWasConnected[(int)session.optionalPlayer.Value];
+            bool noGamePad = !input.GamePadWasConnected[(int)session.optionalPlayer.Value];
 
             PlayerIndex playerIndex;
-            if (backward ||
+            if (noGamePad ||
                 input.IsNewButtonPress(Buttons.Back, session.optionalPlayer, out playerIndex))
             {
                 ShowPauseMenu();
@@ -465,9 +465,9 @@ namespace Lander
 
             if (zoomTween.IsExpired)
             {
-                for (int i = 0; i < ScreenResolutions.Length; i++)
+                for (int i = 0; i < ZoomSteps.Length; i++)
                 {
-                    ThrustStep step = ScreenResolutions[i];
+                    ZoomStep step = ZoomSteps[i];
                     if (Spaceship.nearestGroundDistance < step.Threshold)
                     {
                         zoomStepIndex = i;
@@ -512,8 +512,8 @@ namespace Lander
                 base.ScreenManager.Camera.MinPosition = new Vector2(-10000, -10000);
                 base.ScreenManager.Camera.MaxPosition = new Vector2(10000, 10000);
             }
-            base.ScreenManager.Camera.TargetPositionTolerance = new Vector2(ScreenExpansionRatio / base.ScreenManager.Camera.Zoom,
-                ScreenExpansionRatio / base.ScreenManager.Camera.Zoom);
+            base.ScreenManager.Camera.TargetPositionTolerance = new Vector2(CameraTolerance / base.ScreenManager.Camera.Zoom,
+                CameraTolerance / base.ScreenManager.Camera.Zoom);
         }
 
         public bool CanTryAgain()
@@ -828,7 +828,7 @@ namespace Lander
             listener.Save(this, false);
         }
 
-        public bool IsSoundPlaying
+        public bool IsTallyFinished
         {
             get
             {

@@ -422,7 +422,7 @@ namespace Lander
                    null,
                    _fuelLabel);
                 showGameOverText =
-                    session.GetPlayScreen().IsSoundPlaying ||
+                    session.GetPlayScreen().IsTallyFinished ||
                     (session.IsActive &&
                     session.Phases.CurrentPhase == PhaseTracker.Phase.Closing) ||
                     _manager.IsSlowTimeout;
