@@ -494,9 +494,9 @@ namespace Lander
 
                 if (input.IsNewButtonPress(Buttons.A))
                 {
-                    if (Spaceship.CanLand)
+                    if (Spaceship.CanOverdrive)
                     {
-                        Spaceship.EnableBrake();
+                        Spaceship.StartOverdrive();
                     }
                 }
                 if ((input.IsNewButtonPress(Buttons.LeftShoulder)) && (zoomTween.Target > 0))

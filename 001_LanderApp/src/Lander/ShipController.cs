@@ -58,8 +58,8 @@ namespace Lander
         int _numLeftFootContacts;
         int _numRightFootContacts;
         int _qualifiedLandingFrameCount;
-        int _landMeterPosition;
-        bool _kickStart;
+        int _overdriveMeter;
+        bool _overdriveActive;
         bool _destructed;
         int _shipImpactFrameCount;
         bool _bodiesNeedUpdate;
@@ -121,8 +121,8 @@ namespace Lander
         }
 
         private static float DefaultShipMaxLandingSpeed = 50f;
-        private static int DefaultShipMaxLandedFrameCount = 600;
-        private static float PerfectAccdistance = 2f;
+        private static int OverdriveMeterFrames = 600;
+        private static float OverdriveThrust = 2f;
 
         public Vector2 ShipPosition
         {
@@ -210,22 +210,22 @@ namespace Lander
             get { return this._qualifiedLandingFrameCount / 50f; }
         }
 
-        public float LandingProgress
+        public float OverdriveProgress
         {
-            get { return (float)this._landMeterPosition / (float)DefaultShipMaxLandedFrameCount; }
+            get { return (float)this._overdriveMeter / (float)OverdriveMeterFrames; }
         }
 
-        public void EnableBrake()
+        public void StartOverdrive()
         {
-            if (this.CanLand)
+            if (this.CanOverdrive)
             {
-                _kickStart = true;
+                _overdriveActive = true;
             }
         }
 
-        public bool CanLand
+        public bool CanOverdrive
         {
-            get { return this.IsFlying && !(this._landMeterPosition < DefaultShipMaxLandedFrameCount); }
+            get { return this.IsFlying && !(this._overdriveMeter < OverdriveMeterFrames); }
         }
 
         void OnPauseChanged(bool paused)
@@ -241,29 +241,29 @@ namespace Lander
 
         void ConfigureBurnRates()
         {
-            float avgVelocity = GameSession.Instance.GetPlayScreen().LevelNumber;
-            if (avgVelocity > 20f)
+            float level = GameSession.Instance.GetPlayScreen().LevelNumber;
+            if (level > 20f)
             {
-                avgVelocity = 20f;
+                level = 20f;
             }
 
             switch (GameSession.Instance.Mode)
             {
                 case Daldevio.LanderApp.GameModes.Easy:
-                    this.mainBurnRate = 0.025f + 0.0015f * avgVelocity;
-                    this.sideBurnRate = 0.07f + 0.0015f * avgVelocity;
+                    this.mainBurnRate = 0.025f + 0.0015f * level;
+                    this.sideBurnRate = 0.07f + 0.0015f * level;
                     break;
                 case Daldevio.LanderApp.GameModes.Hard:
-                    this.mainBurnRate = 0.035f + 0.003f * avgVelocity;
-                    this.sideBurnRate = 0.07f + 0.003f * avgVelocity;
+                    this.mainBurnRate = 0.035f + 0.003f * level;
+                    this.sideBurnRate = 0.07f + 0.003f * level;
                     break;
                 case Daldevio.LanderApp.GameModes.Expert:
-                    this.mainBurnRate = 0.045f + 0.005f * avgVelocity;
-                    this.sideBurnRate = 0.07f + 0.005f * avgVelocity;
+                    this.mainBurnRate = 0.045f + 0.005f * level;
+                    this.sideBurnRate = 0.07f + 0.005f * level;
                     break;
                 case Daldevio.LanderApp.GameModes.Practice:
-                    this.mainBurnRate = 0.02f + 0.001f * avgVelocity;
-                    this.sideBurnRate = 0.07f + 0.001f * avgVelocity;
+                    this.mainBurnRate = 0.02f + 0.001f * level;
+                    this.sideBurnRate = 0.07f + 0.001f * level;
                     break;
             }
 
@@ -299,7 +299,7 @@ namespace Lander
             Body body = _shipBodyFixtureList[0].Body;
 
             SetEngines(true);
-            this._landMeterPosition = 0;
+            this._overdriveMeter = 0;
             this._destructed = false;
             this._reserveDepleted = false;
             this._recentlyCutout = false;
@@ -323,21 +323,21 @@ namespace Lander
 
         internal void Step()
         {
-            if (!this._kickStart)
+            if (!this._overdriveActive)
             {
-                this._landMeterPosition++;
-                if (this._landMeterPosition > DefaultShipMaxLandedFrameCount)
+                this._overdriveMeter++;
+                if (this._overdriveMeter > OverdriveMeterFrames)
                 {
-                    this._landMeterPosition = DefaultShipMaxLandedFrameCount;
+                    this._overdriveMeter = OverdriveMeterFrames;
                 }
             }
             else
             {
-                this._landMeterPosition -= 10;
-                if (this._landMeterPosition <= 0)
+                this._overdriveMeter -= 10;
+                if (this._overdriveMeter <= 0)
                 {
-                    this._landMeterPosition = 0;
-                    this._kickStart = false;
+                    this._overdriveMeter = 0;
+                    this._overdriveActive = false;
                 }
             }
 
@@ -366,8 +366,8 @@ namespace Lander
                     Vector2 thrustDir = shipBody.GetWorldVector(_thrustVector[i]);
                     float thrustDegree;
 
-                    if (this._kickStart) {
-                        thrustDegree = PerfectAccdistance;
+                    if (this._overdriveActive) {
+                        thrustDegree = OverdriveThrust;
                     }
                     else {
                         thrustDegree = Easing.Ease(this._thrustLevel[i]);
@@ -486,14 +486,14 @@ namespace Lander
             }
 
             Body shipBody = this._shipBodyFixtureList[0].Body;
-            float hitscore = 0;
+            float maxThrust = 0;
 
             for (int i = 0; i < _thrusterLoc.Length; ++i)
             {
                 Vector2 thrustLocation = GetThrusterWorldPoint(i);
                 float depth;
-                if (this._kickStart) {
-                    depth = PerfectAccdistance;
+                if (this._overdriveActive) {
+                    depth = OverdriveThrust;
                 } else {
                     depth = this._thrustLevel[i];
                 }
@@ -516,13 +516,13 @@ namespace Lander
                 {
                     this._audioQueue.ResetSlot(SoundSlotThrusterBase + i);
                 }
-                if (depth > hitscore)
+                if (depth > maxThrust)
                 {
-                    hitscore = depth;
+                    maxThrust = depth;
                 }
             }
 
-            if (hitscore > 0 && this.MainFuel > 0)
+            if (maxThrust > 0 && this.MainFuel > 0)
             {
                 Vector2 vertVelo = shipBody.LinearVelocity;
                 Vector2 down = -Vector2.UnitY;
@@ -535,11 +535,11 @@ namespace Lander
                 float dot;
                 Vector2.Dot(ref thrustDir, ref nv, out dot);
                 float horizVelo = vertVelo.Length();
-                float retroThrust = this._kickStart ? 1 : (dot + 0.3f) * hitscore;
-                float retroRequest = hitscore * ScalarMath.InverseLerp(horizVelo, DefaultShipMaxLandingSpeed / 2, 0);
+                float retroThrust = this._overdriveActive ? 1 : (dot + 0.3f) * maxThrust;
+                float retroRequest = maxThrust * ScalarMath.InverseLerp(horizVelo, DefaultShipMaxLandingSpeed / 2, 0);
                 float thrusterRequest = Easing.Ease(System.Math.Max(retroThrust, retroRequest));
 
-                float sustainedThrust = 0.5f * Easing.Ease(ScalarMath.InverseLerp(hitscore * horizVelo, 0, DefaultShipMaxLandingSpeed));
+                float sustainedThrust = 0.5f * Easing.Ease(ScalarMath.InverseLerp(maxThrust * horizVelo, 0, DefaultShipMaxLandingSpeed));
 
                 this._audioQueue.Activate(SoundSlotMainThrust, EffectsManager.FxAudio.Thrust1, this.MkAudioData(thrusterRequest));
                 this._audioQueue.Activate(SoundSlotSustainedThrust, EffectsManager.FxAudio.Thrust2, this.MkAudioData(sustainedThrust));

@@ -393,7 +393,7 @@ namespace Lander
                     null,
                     _overdriveTicks,
                     0,
-                    (int)((_manager.LandingProgress * 100)));
+                    (int)((_manager.OverdriveProgress * 100)));
                 batch.Draw(
                     texture,
                     null,
@@ -469,7 +469,7 @@ namespace Lander
             }
             else if (!_manager.IsStillLanded && _manager.IsFlying)
             {
-                if (_manager.LandingProgress >= 1f)
+                if (_manager.OverdriveProgress >= 1f)
                 {
                     float lerp =
                         ((float)Math.Sin(_dockedTimer) * WARNING_LERP) +
