@@ -45,16 +45,16 @@ namespace Lander
 
         private VertexPositionColorTexture[] _airLabel;
         private VertexPositionColorTexture[] _airTicks;
-        private VertexPositionColorTexture[] _overdriveCriticalLabel;
+        private VertexPositionColorTexture[] _overdriveReadyLabel;
         private VertexPositionColorTexture[] _overdriveLabel;
         private VertexPositionColorTexture[] _overdriveTicks;
-        private VertexPositionColorTexture[] _titleScreenAnnouncements;
-        private VertexPositionColorTexture[] _controls;
+        private VertexPositionColorTexture[] _dockLabel;
+        private VertexPositionColorTexture[] _dockTicks;
         private VertexPositionColorTexture[] _fuelLabel;
         private VertexPositionColorTexture[] _fuelTicks;
         private VertexPositionColorTexture[] _shipIcons;
-        private VertexPositionColorTexture[] _titleScreenControls;
-        private VertexPositionColorTexture[] _titleScreenHighlight;
+        private VertexPositionColorTexture[] _tapLabel;
+        private VertexPositionColorTexture[] _gameOverLabel;
         private VertexPositionColorTexture[] _titleNewHighLabel;
 
         private RevealingText _scoreItem;
@@ -117,19 +117,19 @@ namespace Lander
                 SpriteTypes.ShipIcon, 
                 MAX_SHIPS
                 );
-            _titleScreenAnnouncements = LanderSpriteAtlas.BuildSpriteVertices(
+            _dockLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640,
                 200, 
                 SpriteTypes.DockLabel
                 );
-            _controls = GenerateMirroredTicks(
+            _dockTicks = GenerateMirroredTicks(
                 90, 
                 200, 
                 3,
                 SpriteTypes.DockTick,
                 CRITICAL_VERTEX_COMPARTMENT
                );
-            _overdriveCriticalLabel = LanderSpriteAtlas.BuildSpriteVertices(
+            _overdriveReadyLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640, 
                 648, 
                 SpriteTypes.OverdriveReady
@@ -149,12 +149,12 @@ namespace Lander
                 92,
                 SpriteTypes.FuelLabel
                 );
-            _titleScreenControls = LanderSpriteAtlas.BuildSpriteVertices(
+            _tapLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640, 
                 556,
                 SpriteTypes.Tap
                 );
-            _titleScreenHighlight = LanderSpriteAtlas.BuildSpriteVertices(
+            _gameOverLabel = LanderSpriteAtlas.BuildSpriteVertices(
                 640,
                 256,
             SpriteTypes.GameOver
@@ -294,7 +294,7 @@ namespace Lander
             _soundPlayer.ResetAll();
         }
 
-        private AudioEmitter GetMusicState(float volume)
+        private AudioEmitter CreateEmitter(float volume)
         {
             Vector2 position = _manager.ShipPosition;
             Vector2 velocity = _manager.ShipLinearVelocity;
@@ -324,7 +324,7 @@ namespace Lander
                 _soundPlayer.Activate(
                     WARNING_SLOT,
                     EffectsManager.FxAudio.Warning,
-                    GetMusicState(1f)
+                    CreateEmitter(1f)
                     );
             }
             else
@@ -336,7 +336,7 @@ namespace Lander
                 _soundPlayer.Activate(
                     5,
                     EffectsManager.FxAudio.Klaxon,
-                    GetMusicState(1f)
+                    CreateEmitter(1f)
                     );
             }
             else
@@ -385,7 +385,7 @@ namespace Lander
             Texture2D texture = GameSession.Instance.GetLanderAtlas().get_MapResource().SpriteMap;
             SpriteRenderer batch = session.GetRenderContext();
             bool showGameOverText = false;
-            float altitude;
+            float dockProgress;
             if (!_manager.IsCrashed)
             {
                 batch.Draw(
@@ -426,20 +426,20 @@ namespace Lander
                     (session.IsActive &&
                     session.Phases.CurrentPhase == PhaseTracker.Phase.Closing) ||
                     _manager.IsSlowTimeout;
-                altitude = _manager.StillProgress;
-                if (altitude > 0 && altitude < 1)
+                dockProgress = _manager.StillProgress;
+                if (dockProgress > 0 && dockProgress < 1)
                 {
                     batch.Draw(
                         texture,
                         null,
-                        _controls,
+                        _dockTicks,
                         0,
-                        (int)((1 - altitude) * 2 * DOCK_BAR_SCALE)
+                        (int)((1 - dockProgress) * 2 * DOCK_BAR_SCALE)
                        );
                     batch.DrawNormalMapped(
                         texture,
                         null,
-                        _titleScreenAnnouncements
+                        _dockLabel
                         );
                 }
             }
@@ -455,7 +455,7 @@ namespace Lander
                 batch.DrawNormalMapped(
                     texture,
                     null,
-                    _titleScreenControls);
+                    _tapLabel);
                 if (ShipCount == 0)
                 {
                     if (_manager.IsCrashed)
@@ -463,7 +463,7 @@ namespace Lander
                         batch.DrawNormalMapped(
                             texture,
                             null,
-                            _titleScreenHighlight);
+                            _gameOverLabel);
                     }
                 }
             }
@@ -475,7 +475,7 @@ namespace Lander
                         ((float)Math.Sin(_dockedTimer) * WARNING_LERP) +
                         WARNING_LERP_CENTER;
                     _dockedTimer += DOCK_TICK_INC;
-                    _overdriveCriticalLabel = LanderSpriteAtlas.BuildSpriteVertices(
+                    _overdriveReadyLabel = LanderSpriteAtlas.BuildSpriteVertices(
                         640,
                         157,
                         SpriteTypes.OverdriveReady,
@@ -484,7 +484,7 @@ namespace Lander
                     batch.DrawNormalMapped(
                         texture,
                         null,
-                        _overdriveCriticalLabel
+                        _overdriveReadyLabel
                         );
                 }
             }
