@@ -13,9 +13,9 @@ namespace Lander
             MenuEntries.Add(entry);
         }
 
-        protected Sprite CreateSprite(UiSpriteAtlas.SpriteTypes type, int top, int bottom)
+        protected Sprite CreateSprite(UiSpriteAtlas.SpriteTypes type, int x, int y)
         {
-            return base.CreateSprite((int)type, top, bottom);
+            return base.CreateSprite((int)type, x, y);
         }
 
         protected void SetActiveEntry(Sprite entry)

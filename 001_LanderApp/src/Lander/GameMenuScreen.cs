@@ -134,7 +134,7 @@ namespace Lander {
 			handler.OnConfirm = onConfirm;
 			handler.Owner = this;
 			entry = new FarseerPhysics.DemoBaseXNA.Screens.MenuEntry(text);
-			entry.Selected += handler.OpenHelpScreen;
+			entry.Selected += handler.OpenConfirmation;
 			MenuEntries.Add(entry);
 		}
 		sealed class ScreenLaunchHandler
@@ -142,7 +142,7 @@ namespace Lander {
 			public GameMenuScreen Owner;
 			public string Title;
 			public Action OnConfirm;
-			public void OpenHelpScreen(object sender,
+			public void OpenConfirmation(object sender,
 				FarseerPhysics.DemoBaseXNA.Screens.PlayerIndexEventArgs args) {
 				var screen = new
 				MessageBoxScreen(Title

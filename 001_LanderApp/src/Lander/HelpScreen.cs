@@ -13,8 +13,8 @@ namespace Lander
 {
     sealed class HelpScreen : GameMenuScreen
     {
-        const int iw = 856;
-        const int ih = 360;
+        const int PictureX = 856;
+        const int PictureY = 360;
         Sprite objective_sprite;
         Sprite how_to_fly_sprite;
         Sprite landing_sprite;
@@ -47,19 +47,19 @@ namespace Lander
 
             Layer = new TransformMenu(GameSession.Instance.GetRenderContext(), 1, (SpriteMapRenderer)GameSession.Instance.GetHelpAtlas());
 
-            landing_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.Landing, iw, ih);
-            how_to_fly_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.HowToFly, iw, ih);
-            objective_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.Objective, iw, ih);
-            fuelair_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.FuelAir, iw, ih);
+            landing_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.Landing, PictureX, PictureY);
+            how_to_fly_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.HowToFly, PictureX, PictureY);
+            objective_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.Objective, PictureX, PictureY);
+            fuelair_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.FuelAir, PictureX, PictureY);
             ShowSprite(objective_sprite);
 
             menub_sprite = CreateSprite(HelpSpriteAtlas.SpriteTypes.MenuB, 640, 648);
             ((Element)menub_sprite).IsVisible = true;
         }
 
-        protected Sprite CreateSprite(HelpSpriteAtlas.SpriteTypes spritename, int w, int h)
+        protected Sprite CreateSprite(HelpSpriteAtlas.SpriteTypes spritename, int x, int y)
         {
-            return base.CreateSprite((int)spritename, w, h);
+            return base.CreateSprite((int)spritename, x, y);
         }
 
         protected void ShowSprite(Sprite sprite)

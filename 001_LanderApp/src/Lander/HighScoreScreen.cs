@@ -50,7 +50,7 @@ namespace Lander
 			{
 				listEntries[i] = new HighScoreRow(Layer);
 			}
-			BlankList();
+			ShowScores();
 			BeginLoad();
 
 			background = CreateSprite(UiSpriteAtlas.SpriteTypes.MenuB, 640, 648);
@@ -80,7 +80,7 @@ namespace Lander
 			highScoreData = new HighScoreData();
 			highScoreData.Initialize();
 			SaveHighScoreData();
-			BlankList();
+			ShowScores();
 		}
 
 
@@ -103,13 +103,13 @@ namespace Lander
 		private void OnModeMenu(GameModes mode)
 		{
 			highScoresMode = (int)mode;
-			BlankList();
+			ShowScores();
 		}
 
 		/// <summary>
 		/// Loads the highscores on each of the list entries
 		/// </summary>
-		private void BlankList()
+		private void ShowScores()
 		{
 			lock (loadingMutex)
 			{
@@ -152,7 +152,7 @@ namespace Lander
 
 			if (needsUpdate)
 			{
-				BlankList();
+				ShowScores();
 			}
 
 			base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
@@ -196,7 +196,7 @@ namespace Lander
 			}
 
 			// Wait until the list is loaded before adding new scores.
-			bool hsr = UpdateHighScores(true);
+			UpdateHighScores(true);
 
 			int m = (int)GameSession.Instance.Mode;
 
@@ -246,7 +246,7 @@ namespace Lander
 				// Save the updated high scores to storage...
 				SaveHighScoreData();
 
-				BlankList();
+				ShowScores();
 
 			}
 

@@ -38,10 +38,10 @@ namespace Lander
 		private VertexPositionColorTexture[] vertices = new VertexPositionColorTexture[ 6 ];
 
 		public LandingPad( World world, LanderSpriteAtlas screen,
-			Vector2 position, Int32 type )
+			Vector2 position, Int32 padId )
 		{
 			this.screen = screen;
-			padId = type;
+			this.padId = padId;
 
 			spriteIndex = this.screen.get_Drawer().GetSpriteIndex( (Int32)LanderSpriteAtlas.SpriteTypes.LandingPad );
 
