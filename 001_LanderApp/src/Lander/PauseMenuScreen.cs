@@ -28,25 +28,25 @@ namespace Lander
 			this.TransitionOffTime = TimeSpan.Zero;
 			this.TransitionOnTime = TimeSpan.Zero;
 		}
-		private void AddMenuEntry (string e, Action<object, PlayerIndexEventArgs> f)
+		private void AddMenuEntry (string text, Action<object, PlayerIndexEventArgs> handler)
 		{
-			var g = new MenuEntry(e);
-			g.Selected += new EventHandler<PlayerIndexEventArgs>(f.Invoke);
-			this.MenuEntries.Add(g);
+			var entry = new MenuEntry(text);
+			entry.Selected += new EventHandler<PlayerIndexEventArgs>(handler.Invoke);
+			this.MenuEntries.Add(entry);
 		}
-		private void OnTryAgainSelected (object e, PlayerIndexEventArgs f)
+		private void OnTryAgainSelected (object sender, PlayerIndexEventArgs args)
 		{
 			GameSession.Instance.GetAudioManager().PlayFeedbackOne();
 			base.ExitScreen();
 			this.gameScreen.TryAgain();
 		}
-		private void OnResumeSelected (object e, PlayerIndexEventArgs f)
+		private void OnResumeSelected (object sender, PlayerIndexEventArgs args)
 		{
 			GameSession.Instance.GetAudioManager().PlayFeedbackOne();
 			base.ExitScreen();
 			this.gameScreen.Resume();
 		}
-		private void OnQuitSelected (object e, PlayerIndexEventArgs f)
+		private void OnQuitSelected (object sender, PlayerIndexEventArgs args)
 		{
 			GameSession.Instance.GetAudioManager().PlayFeedbackTwo();
 			base.ExitScreen();
@@ -65,52 +65,52 @@ namespace Lander
 		}
 		protected override void UpdateMenuEntryLocations ()
 		{
-			float e = (float)Math.Pow((double)this.TransitionPosition, 2d);
-			var f = new Vector2(0f, MenuTop);
-			float g;
+			float transition = (float)Math.Pow((double)this.TransitionPosition, 2d);
+			var position = new Vector2(0f, MenuTop);
+			float left;
 			if (this.IsMenuCentered) {
-				g = this.ScreenManager.GraphicsDevice.Viewport.Width / 2f;
+				left = this.ScreenManager.GraphicsDevice.Viewport.Width / 2f;
 			} else {
-				g = this.LeftBorder;
+				left = this.LeftBorder;
 			}
-			int h = 0;
-			MenuEntry i;
-			while (h < this.MenuEntries.Count) {
-				i = this.MenuEntries[h];
-				f.X = g;
+			int index = 0;
+			MenuEntry entry;
+			while (index < this.MenuEntries.Count) {
+				entry = this.MenuEntries[index];
+				position.X = left;
 				if (this.ScreenState == ScreenState.TransitionOn) {
-					f.X = f.X - e * 256f;
+					position.X = position.X - transition * 256f;
 				} else {
-					f.X = f.X + e * 512f;
+					position.X = position.X + transition * 512f;
 				}
-				i.Position = f;
-				f.Y = f.Y + i.GetHeight(this);
-				h++;
+				entry.Position = position;
+				position.Y = position.Y + entry.GetHeight(this);
+				index++;
 			}
 		}
 		public override void Draw (GameTime gameTime)
 		{
 			base.ScreenManager.FadeBackBufferToBlack(this.TransitionAlpha * 2f / 3f);
 			this.UpdateMenuEntryLocations();
-			var e = this.ScreenManager.GraphicsDevice;
-			SpriteBatch f = this.ScreenManager.SpriteBatch;
-			SpriteFont g = this.ScreenManager.SpriteFonts.MenuSpriteFont;
-			f.Begin();
-			int h = 0;
-			MenuEntry i;
-			bool j;
-			while (h < this.MenuEntries.Count) {
-				i = this.MenuEntries[h];
-				j = this.IsActive && h == this.SelectedEntry;
-				i.Draw(this, j, gameTime);
-				h++;
+			var device = this.ScreenManager.GraphicsDevice;
+			SpriteBatch spriteBatch = this.ScreenManager.SpriteBatch;
+			SpriteFont font = this.ScreenManager.SpriteFonts.MenuSpriteFont;
+			spriteBatch.Begin();
+			int index = 0;
+			MenuEntry entry;
+			bool isSelected;
+			while (index < this.MenuEntries.Count) {
+				entry = this.MenuEntries[index];
+				isSelected = this.IsActive && index == this.SelectedEntry;
+				entry.Draw(this, isSelected, gameTime);
+				index++;
 			}
-			float k = (float)Math.Pow((double)this.TransitionPosition, 2d);
-			var l = new Vector2((float)e.Viewport.Width / 2f, 150f);
-			Vector2 m = g.MeasureString(this.MenuTitle) / 2f;
-			l.Y = l.Y - k * 100f;
-			f.DrawString(g, this.MenuTitle, l, Color.White, 0f, m, 0.9f, SpriteEffects.None, 0f);
-			f.End();
+			float titleTransition = (float)Math.Pow((double)this.TransitionPosition, 2d);
+			var titlePosition = new Vector2((float)device.Viewport.Width / 2f, 150f);
+			Vector2 titleOrigin = font.MeasureString(this.MenuTitle) / 2f;
+			titlePosition.Y = titlePosition.Y - titleTransition * 100f;
+			spriteBatch.DrawString(font, this.MenuTitle, titlePosition, Color.White, 0f, titleOrigin, 0.9f, SpriteEffects.None, 0f);
+			spriteBatch.End();
 		}
 	}
 	sealed class MenuBackgroundScreen : GameScreen
