@@ -155,9 +155,9 @@ namespace Lander
 			base.TransitionOffTime = default(TimeSpan);
 			base.TransitionOnTime = default(TimeSpan);
 		}
-		private void OnPhaseChanged (PhaseTracker.Phase e, PhaseTracker.Phase f)
+		private void OnPhaseChanged (PhaseTracker.Phase previous, PhaseTracker.Phase current)
 		{
-			if (e != PhaseTracker.Phase.Loading && f == PhaseTracker.Phase.Loading) {
+			if (previous != PhaseTracker.Phase.Loading && current == PhaseTracker.Phase.Loading) {
 				this.ship.Restart();
 				this.ship.mainBurnRate = 0f;
 				this.ResetCamera();
@@ -165,18 +165,18 @@ namespace Lander
 				MusicPlayer.Play("mainmenu_song1", true);
 				return ;
 			}
-			if (e == PhaseTracker.Phase.Loading) {
+			if (previous == PhaseTracker.Phase.Loading) {
 				this.ship.Dispose();
 			}
 		}
 		public override void LoadContent ()
 		{
 			base.LoadContent();
-			GameSession e = GameSession.Instance;
-			this.spriteRenderer = e.GetRenderContext();
-			this.updateContext = e.GetUpdateContext();
-			this.particleGrid = e.GetStarField();
-			this.hudScreen = e.GetLanderAtlas();
+			GameSession session = GameSession.Instance;
+			this.spriteRenderer = session.GetRenderContext();
+			this.updateContext = session.GetUpdateContext();
+			this.particleGrid = session.GetStarField();
+			this.hudScreen = session.GetLanderAtlas();
 			this.ship = new ShipController(this.world, this.hudScreen);
 			this.ship.ShipIgnoreGravity = true;
 			this.objects = new ObjectCollection();
@@ -186,10 +186,10 @@ namespace Lander
 		}
 		private void ResetCamera ()
 		{
-			float e = 0.25f;
-			float f = 3f;
-			base.ScreenManager.Camera.MinZoom = e;
-			base.ScreenManager.Camera.MaxZoom = f;
+			float minZoom = 0.25f;
+			float maxZoom = 3f;
+			base.ScreenManager.Camera.MinZoom = minZoom;
+			base.ScreenManager.Camera.MaxZoom = maxZoom;
 			base.ScreenManager.Camera.Zoom = 1f;
 			base.ScreenManager.Camera.MoveRate = new Vector2(5f, 5f);
 			base.ScreenManager.Camera.MinPosition = new Vector2(-10000f, -10000f);
@@ -207,10 +207,7 @@ namespace Lander
 				base.ScreenManager.Camera.Zoom = 1.5f;
 				base.ScreenManager.Camera.TargetPosition = this.ship.ShipPosition + new Vector2(-8f, 0f);
 				base.ScreenManager.Camera.TargetPositionTolerance = new Vector2(this.cameraTolerance / base.ScreenManager.Camera.Zoom, this.cameraTolerance / base.ScreenManager.Camera.Zoom);
-				Vector3 e;
-				int f;
-				this.patternTimer = (f = this.patternTimer) - 1;
-				if (f < 0) {
+				if (this.patternTimer-- < 0) {
 					if (this.currentPattern == 0) {
 						this.patternTimer = (int)(this.random.NextDouble() * 50d + 50d);
 						this.currentPattern = this.random.Next(this.thrustPatterns.Count);
@@ -219,54 +216,54 @@ namespace Lander
 						this.currentPattern = 0;
 					}
 				}
-				e = this.thrustPatterns[this.currentPattern];
-				this.ship.SetThrusterInput(0, e.X);
-				this.ship.SetThrusterInput(1, e.Y);
-				this.ship.thrustBalance = e.Z;
+				Vector3 pattern = this.thrustPatterns[this.currentPattern];
+				this.ship.SetThrusterInput(0, pattern.X);
+				this.ship.SetThrusterInput(1, pattern.Y);
+				this.ship.thrustBalance = pattern.Z;
 				this.ship.Step();
 				this.ship.UpdateThrusterSounds();
 				this.world.Step(1f / FrameRate);
 			}
 			base.Update(gameTime, false, coveredByOtherScreen || GameSession.Instance.IsActive);
 		}
-		private void DrawHud (GameTime e)
+		private void DrawHud (GameTime gameTime)
 		{
-			GameSession f = GameSession.Instance;
-			RenderContext g = (RenderContext)f.GetSecondaryTarget().GetCamera();
-			g.Projection = Matrix.CreateOrthographicOffCenter(0f, (float)base.ScreenManager.GraphicsDevice.Viewport.Width, (float)base.ScreenManager.GraphicsDevice.Viewport.Height, 0f, 0f, 1f);
-			g.View = Matrix.Identity;
-			g.Apply();
-			Matrix h = Matrix.Identity;
-			Daldevio.Engine.Resources.SpriteMapResource i = f.GetUiAtlas().get_MapResource();
-			Daldevio.Engine.Resources.SpriteItemResource j = f.GetUiAtlas().get_Drawer().GetSpriteItem(5);
-			Matrix k = Matrix.CreateTranslation(640f, 112f, 0f);
-			Color l = Color.White;
-			SpriteRenderer.WriteQuad(i.SpriteMap, j, 0, 0, 0, ref k, l, 0, this.hudVertices);
-			f.GetRenderContext().Begin(g, ref h);
-			f.GetUiAtlas().DrawNormalMapped(f.GetRenderContext(), this.hudVertices);
-			f.GetRenderContext().End();
+			GameSession session = GameSession.Instance;
+			RenderContext camera = (RenderContext)session.GetSecondaryTarget().GetCamera();
+			camera.Projection = Matrix.CreateOrthographicOffCenter(0f, (float)base.ScreenManager.GraphicsDevice.Viewport.Width, (float)base.ScreenManager.GraphicsDevice.Viewport.Height, 0f, 0f, 1f);
+			camera.View = Matrix.Identity;
+			camera.Apply();
+			Matrix transform = Matrix.Identity;
+			Daldevio.Engine.Resources.SpriteMapResource map = session.GetUiAtlas().get_MapResource();
+			Daldevio.Engine.Resources.SpriteItemResource item = session.GetUiAtlas().get_Drawer().GetSpriteItem(5);
+			Matrix placement = Matrix.CreateTranslation(640f, 112f, 0f);
+			Color color = Color.White;
+			SpriteRenderer.WriteQuad(map.SpriteMap, item, 0, 0, 0, ref placement, color, 0, this.hudVertices);
+			session.GetRenderContext().Begin(camera, ref transform);
+			session.GetUiAtlas().DrawNormalMapped(session.GetRenderContext(), this.hudVertices);
+			session.GetRenderContext().End();
 		}
 		public override void Draw (GameTime gameTime)
 		{
-			GameSession e = GameSession.Instance;
-			RenderContext f = (RenderContext)e.GetPrimaryTarget().GetCamera();
-			f.Projection = Camera2D.Projection;
-			f.View = Camera2D.View;
-			f.Apply();
-			f.Time = gameTime;
+			GameSession session = GameSession.Instance;
+			RenderContext camera = (RenderContext)session.GetPrimaryTarget().GetCamera();
+			camera.Projection = Camera2D.Projection;
+			camera.View = Camera2D.View;
+			camera.Apply();
+			camera.Time = gameTime;
 			this.updateContext.Time = gameTime;
 			this.objects.AddChild(this.updateContext);
 			this.particleGrid.Draw();
-			e.GetRenderContext().End();
+			session.GetRenderContext().End();
 			base.Draw(gameTime);
 			this.frameCount++;
-			Matrix g = Matrix.Identity;
-			g.M11 = 1f;
-			g.M22 = -1f;
-			g.M33 = 1f;
-			this.spriteRenderer.Begin(f, ref g);
+			Matrix transform = Matrix.Identity;
+			transform.M11 = 1f;
+			transform.M22 = -1f;
+			transform.M33 = 1f;
+			this.spriteRenderer.Begin(camera, ref transform);
 			this.ship.AddChild(this.updateContext);
-			EffectsManager.DrawParticles(e.GetPrimaryTarget());
+			EffectsManager.DrawParticles(session.GetPrimaryTarget());
 			this.spriteRenderer.End();
 			this.DrawHud(gameTime);
 		}
