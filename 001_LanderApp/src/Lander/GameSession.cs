@@ -183,7 +183,7 @@ namespace Lander
             return storage;
         }
 
-        public ControllerManager GetControllers()
+        public ControllerManager GetDelayedAction()
         {
             return controllers;
         }

@@ -219,7 +219,7 @@ namespace Lander
 
 			if (saveScore)
 			{
-				App.Input.GamerStorageManager gamer = GameSession.Instance.GetControllers().GetSlot(GameSession.Instance.optionalPlayer.Value);
+				App.Input.GamerStorageManager gamer = GameSession.Instance.GetDelayedAction().GetSlot(GameSession.Instance.optionalPlayer.Value);
 				string playerName;
 				if (gamer != null && gamer.Gamer != null)
 				{

@@ -46,7 +46,7 @@ namespace Lander
 
 		private void OnBuySelected(object sender, PlayerIndexEventArgs args)
 		{
-			App.Input.GamerStorageManager license = GameSession.Instance.GetControllers().GetSlot(GameSession.Instance.optionalPlayer.Value);
+			App.Input.GamerStorageManager license = GameSession.Instance.GetDelayedAction().GetSlot(GameSession.Instance.optionalPlayer.Value);
 			if (license.CanPurchaseContent)
 			{
 				try
