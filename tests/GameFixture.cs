@@ -60,7 +60,7 @@ namespace Tests
                 Content = new XmlContentManager(Game.Services, "Content");
             });
             // The tests' own drawing waits for the game's loading thread: MonoGame's effect cache is not for two threads at once.
-            if (!RunFramesUntil(() => ((Lander.AppGame)Game).ScreenManager.screens.OfType<Lander.TitleScreen>().Any(title => title.IsPaused)))
+            if (!RunFramesUntil(() => ((Lander.AppGame)Game).ScreenManager.screens.OfType<Lander.TitleScreen>().Any(title => title.IsLoaded)))
                 throw new TimeoutException("The game did not load.");
         }
 
@@ -101,13 +101,13 @@ namespace Tests
         /// <summary>
         /// The main menu, reached from the loaded title if the game is still there.
         /// </summary>
-        internal Lander.MainMenuScreen2 MainMenu()
+        internal Lander.MainMenuScreen MainMenu()
         {
-            Assert.True(RunFramesUntil(() => Screens.OfType<Lander.TitleScreen>().Any(title => title.IsPaused) || Screens.Last() is Lander.MainMenuScreen2));
-            if (!(Screens.Last() is Lander.MainMenuScreen2))
+            Assert.True(RunFramesUntil(() => Screens.OfType<Lander.TitleScreen>().Any(title => title.IsLoaded) || Screens.Last() is Lander.MainMenuScreen));
+            if (!(Screens.Last() is Lander.MainMenuScreen))
                 Press(Keys.Enter);
-            Assert.True(RunFramesUntil(() => Screens.Last() is Lander.MainMenuScreen2));
-            return (Lander.MainMenuScreen2)Screens.Last();
+            Assert.True(RunFramesUntil(() => Screens.Last() is Lander.MainMenuScreen));
+            return (Lander.MainMenuScreen)Screens.Last();
         }
 
         /// <summary>

@@ -25,16 +25,16 @@ namespace Tests.Moonlander
         public void EveryAssetHoldsWhatTheGameReadsFromIt()
         {
             // The game's loading thread has loaded the atlases, the effects and the music player once the title waits for Start.
-            Assert.True(game.RunFramesUntil(() => game.Screens.Any(screen => screen is MainMenuScreen2 || (screen is TitleScreen && ((TitleScreen)screen).IsPaused))));
+            Assert.True(game.RunFramesUntil(() => game.Screens.Any(screen => screen is MainMenuScreen || (screen is TitleScreen && ((TitleScreen)screen).IsLoaded))));
             game.Run(device =>
             {
                 GameSession session = GameSession.Instance;
                 // The sprites are used by the index of their name (GetSpriteItem(15), SpriteTypes.Ship...).
-                AssertSprites(session.GetHudRenderer(), UiSpriteAtlas.SpriteNames);
-                AssertSprites(session.GetBackgroundRenderer(), LanderHudScreen.SpriteTypeNames);
-                AssertSprites(session.GetTerrainRenderer(), HelpScreen.HelpSpriteNames);
+                AssertSprites(session.GetUiAtlas(), UiSpriteAtlas.SpriteNames);
+                AssertSprites(session.GetLanderAtlas(), LanderSpriteAtlas.SpriteTypeNames);
+                AssertSprites(session.GetHelpAtlas(), HelpSpriteAtlas.HelpSpriteNames);
 
-                SpriteMapResource lander = session.GetBackgroundRenderer().get_MapResource();
+                SpriteMapResource lander = session.GetLanderAtlas().get_MapResource();
                 foreach (string body in new[] { "ShipBody", "ShipFootLeft_C", "ShipFootRight_C", "LandingPad_C" })
                     Assert.All(lander.GetRigidBody(body).VertexLists, polygon => Assert.True(polygon.Count >= 3, body));
                 Assert.NotEmpty(lander.GetLocator("thrust_l").Location);

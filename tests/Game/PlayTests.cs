@@ -55,10 +55,10 @@ namespace Tests.Moonlander
         private void Play()
         {
             game.MainMenu();
-            while (((MainMenuScreen2)game.Screens.Last()).SelectedEntry != 0)
+            while (((MainMenuScreen)game.Screens.Last()).SelectedEntry != 0)
                 game.Press(Keys.Up);
             game.Press(Keys.Enter);
-            play = GameSession.Instance.GetStatistics();
+            play = GameSession.Instance.GetPlayScreen();
             Assert.Same(play, game.Screens.Last());
             ship = Field<ShipController>(play, "Spaceship");
             hud = Field<ShipHud>(play, "hud");
@@ -129,7 +129,7 @@ namespace Tests.Moonlander
                     game.Run(device => Hold(ship.ShipPosition.X + 700));
             }
             int left = (int)ship.ReserveFuel + (int)ship.MainFuel;
-            Assert.True(Step(() => play.IsSoundPlaying));
+            Assert.True(Step(() => play.IsTallyFinished));
             Assert.False(ship.IsCrashed);
             return left;
         }
@@ -154,18 +154,18 @@ namespace Tests.Moonlander
         private void Quit()
         {
             game.Press(Keys.Escape);
-            while (((PauseMenuScreen2)game.Screens.Last()).SelectedEntry != 2 - (hud.ShipCount > 0 ? 0 : 1))
+            while (((PauseMenuScreen)game.Screens.Last()).SelectedEntry != 2 - (hud.ShipCount > 0 ? 0 : 1))
                 game.Press(Keys.Down);
             game.Press(Keys.Enter);
             Assert.DoesNotContain(play, game.Screens);
-            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
         }
 
         [Fact]
         public void TheThrustersPushAndTurnTheShipBlowingExhaustFromTheirNozzlesAndTheAttitudeAndZoomAnswer()
         {
             Play();
-            Assert.Equal(new object[] { 1, -6f, 1, 0 }, new object[] { play.LevelNumber, Gravity, hud.ShipCount, hud.GetPlayerIndex() });
+            Assert.Equal(new object[] { 1, -6f, 1, 0 }, new object[] { play.LevelNumber, Gravity, hud.ShipCount, hud.GetScore() });
             game.Run(device => Hold(ship.ShipPosition.X));
 
             game.Press(Keys.Z);
@@ -195,18 +195,18 @@ namespace Tests.Moonlander
         {
             Play();
             int score = Land();
-            Assert.Equal(score, hud.GetPlayerIndex());
+            Assert.Equal(score, hud.GetScore());
             game.Press(Keys.Enter);
             Assert.Equal(new object[] { 2, -7f, false }, new object[] { play.LevelNumber, Gravity, ship.IsStillLanded });
 
             score += Land();
-            Assert.Equal(score, hud.GetPlayerIndex());
+            Assert.Equal(score, hud.GetScore());
             game.Press(Keys.Enter);
             Assert.DoesNotContain(play, game.Screens);
-            Assert.IsType<MainMenuScreen>(game.Screens.Last());
+            Assert.IsType<MessageBoxScreen>(game.Screens.Last());
             game.Press(Keys.Enter);
-            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
-            game.Run(device => GameSession.Instance.GetAchievements().ResetScores());
+            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
+            game.Run(device => GameSession.Instance.GetHighScoreScreen().ResetScores());
         }
 
         [Fact]
@@ -222,7 +222,7 @@ namespace Tests.Moonlander
             Crash();
             game.Press(Keys.Enter);
             Assert.DoesNotContain(play, game.Screens);
-            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
+            Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
         }
 
         [Fact]
@@ -248,7 +248,7 @@ namespace Tests.Moonlander
             Play();
             game.Run(device => Hold(ship.ShipPosition.X));
             game.Press(Keys.Escape);
-            Assert.Equal(new[] { true, false, false }, game.Highlighted(Assert.IsType<PauseMenuScreen2>(game.Screens.Last())));
+            Assert.Equal(new[] { true, false, false }, game.Highlighted(Assert.IsType<PauseMenuScreen>(game.Screens.Last())));
             Vector2 at = ship.ShipPosition;
             Step(() => false, 30);
             Assert.Equal(at, ship.ShipPosition);
@@ -278,7 +278,7 @@ namespace Tests.Moonlander
             try
             {
                 // The main menu thanks for the purchase.
-                Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
+                Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MessageBoxScreen));
                 game.Press(Keys.Enter);
                 Play();
                 Assert.Equal(5, hud.ShipCount);
@@ -291,18 +291,18 @@ namespace Tests.Moonlander
                 Assert.DoesNotContain(play, game.Screens);
                 Assert.IsType<ScoreScreen>(game.Screens.Last());
                 game.Press(Keys.Escape);
-                Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen2));
+                Assert.True(game.RunFramesUntil(() => game.Screens.Last() is MainMenuScreen));
             }
             finally
             {
                 Guide.SimulateTrialMode = true;
-                game.Run(device => GameSession.Instance.GetAchievements().ResetScores());
+                game.Run(device => GameSession.Instance.GetHighScoreScreen().ResetScores());
                 // A new main menu, made as a trial (the old one dropped its Buy! entry when the licence came).
                 game.Run(device =>
                 {
                     ScreenManager screens = ((AppGame)game.Game).ScreenManager;
-                    screens.RemoveScreen(screens.screens.OfType<MainMenuScreen2>().Single());
-                    screens.AddScreen(new MainMenuScreen2(), PlayerIndex.One);
+                    screens.RemoveScreen(screens.screens.OfType<MainMenuScreen>().Single());
+                    screens.AddScreen(new MainMenuScreen(), PlayerIndex.One);
                 });
             }
         }
