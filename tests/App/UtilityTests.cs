@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using App.Input;
 using Geometry;
 using Xunit;
@@ -16,7 +17,7 @@ namespace AppTests
         {
             EngineContext.Initialize(null, new JobScheduler(), null);
             var registry = new MarkerRegistry();
-            var marker = new KeyboardState2();
+            var marker = new KeyboardState();
 
             registry.AddMarker(marker);
             Assert.True(SpinWait.SpinUntil(() => !registry.IsEmpty(), 5000));

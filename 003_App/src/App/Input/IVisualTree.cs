@@ -1,3 +1,5 @@
+using Microsoft.Xna.Framework.Input;
+
 namespace App.Input
 {
     public delegate void DataEventHandler(
@@ -6,15 +8,15 @@ namespace App.Input
 
     public delegate void VisualChangedHandler(
         IVisualTree item,
-        KeyboardState2 currentVisual,
-        KeyboardState2 previousVisual,
+        KeyboardState currentVisual,
+        KeyboardState previousVisual,
         bool expired);
 
     public interface IVisualTree
     {
         event VisualChangedHandler VisualChanged;
 
-        KeyboardState2 GetCurrentVisual { get; }
+        KeyboardState GetCurrentVisual { get; }
 
         void Attach(KeyEventArgs node);
 

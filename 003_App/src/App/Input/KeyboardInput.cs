@@ -1,8 +1,10 @@
+using Microsoft.Xna.Framework.Input;
+
 namespace App.Input
 {
 	public sealed class KeyboardInput : IVisualTree
 	{
-		protected readonly KeyboardState2 state = new KeyboardState2();
+		protected readonly KeyboardState state = new KeyboardState();
 
 		public KeyboardInput()
 		{
@@ -18,7 +20,7 @@ namespace App.Input
 			}
 		}
 
-		public KeyboardState2 GetCurrentVisual
+		public KeyboardState GetCurrentVisual
 		{
 			get { return state; }
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Geometry;
+using Microsoft.Xna.Framework.Input;
 namespace App.Input
 {
 		public sealed class MarkerRegistry
@@ -9,20 +10,20 @@ namespace App.Input
 			public float OffsetY;
 			public float Width;
 			public float Height;
-			private List<KeyboardState2> markers = new List<KeyboardState2>();
-			private ObjectSet<KeyboardState2> markerSet = new ObjectSet<KeyboardState2>();
+			private List<KeyboardState> markers = new List<KeyboardState>();
+			private ObjectSet<KeyboardState> markerSet = new ObjectSet<KeyboardState>();
 			public bool IsEmpty()
 			{
 				return this.markers.Count == 0;
 			}
-			public void AddMarker(KeyboardState2 e)
+			public void AddMarker(KeyboardState e)
 			{
 				MarkerRegistry.AddState addState = new MarkerRegistry.AddState();
 				addState.owner = this;
 				addState.marker = e;
 				EngineContext.Timer.AddHandler(new Action(addState.ApplyAdd));
 			}
-			public void RemoveMarker(KeyboardState2 e)
+			public void RemoveMarker(KeyboardState e)
 			{
 				MarkerRegistry.RemoveState removeState = new MarkerRegistry.RemoveState();
 				removeState.owner = this;
@@ -32,7 +33,7 @@ namespace App.Input
 			private sealed class AddState
 			{
 				public MarkerRegistry owner;
-				public KeyboardState2 marker;
+				public KeyboardState marker;
 				public void ApplyAdd()
 				{
 					bool flag = !this.owner.markerSet.Contains(this.marker);
@@ -46,7 +47,7 @@ namespace App.Input
 			private sealed class RemoveState
 			{
 				public MarkerRegistry owner;
-				public KeyboardState2 marker;
+				public KeyboardState marker;
 				public void ApplyRemove()
 				{
 					bool flag = this.owner.markerSet.Contains(this.marker);
