@@ -7,12 +7,12 @@ namespace App.Input
         {
             return default(InputElement);
         }
-        public void Rumble(Microsoft.Xna.Framework.PlayerIndex playerIndex, float x, float y, Microsoft.Xna.Framework.Input.Buttons button)
+        public void ButtonPressedAt(Microsoft.Xna.Framework.PlayerIndex playerIndex, float x, float y, Microsoft.Xna.Framework.Input.Buttons button)
         {
             InputElement focused = null;
             bool moved = Manager.TryMoveFocus(playerIndex, x, y, button, ref focused);
         }
-        public void Rumble2(Microsoft.Xna.Framework.PlayerIndex playerIndex, float x, float y, Microsoft.Xna.Framework.Input.Buttons button)
+        public void ButtonReleasedAt(Microsoft.Xna.Framework.PlayerIndex playerIndex, float x, float y, Microsoft.Xna.Framework.Input.Buttons button)
         {
         }
         public void Bind(StickInput input)

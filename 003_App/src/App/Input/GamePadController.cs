@@ -359,11 +359,11 @@ public sealed class GamePadController
             {
                 stickInput.SetInput(CursorX, CursorY);
                 stickInput.PressedButtons = button;
-                inputSystem.Rumble(ControllingPlayer, CursorX, CursorY, button);
+                inputSystem.ButtonPressedAt(ControllingPlayer, CursorX, CursorY, button);
             }
             else if (IsReleased(button))
             {
-                inputSystem.Rumble2(ControllingPlayer, CursorX, CursorY, button);
+                inputSystem.ButtonReleasedAt(ControllingPlayer, CursorX, CursorY, button);
             }
 
             IInputSource source = inputSystem;

@@ -8,9 +8,9 @@ namespace App.Input
     {
         InputElement GetPadState(PlayerIndex player);
 
-        void Rumble(PlayerIndex player, float leftMotor, float rightMotor, Buttons buttons);
+        void ButtonPressedAt(PlayerIndex player, float x, float y, Buttons buttons);
 
-        void Rumble2(PlayerIndex player, float leftMotor, float rightMotor, Buttons buttons);
+        void ButtonReleasedAt(PlayerIndex player, float x, float y, Buttons buttons);
 
         void Bind(StickInput input);
 
