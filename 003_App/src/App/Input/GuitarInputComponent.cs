@@ -12,7 +12,7 @@ namespace App.Input
         private bool populated;
         private float probGridX;
         private float probGridY;
-        private bool[] aktif = new bool[10];
+        private bool[] fretHeld = new bool[10];
         public GuitarInputComponent() { }
         internal void SetNoteSink(ISequence e)
         {
@@ -30,69 +30,69 @@ namespace App.Input
             mainButtons.Remove(0);
             return false;
         }
-        private void NextFrame(ref InputSnapshot e, int f)
+        private void OnFretPressed(ref InputSnapshot e, int f)
         {
             if (!populated)
                 return;
             if (!checkReturnToGameButtons(ref e))
                 return;
             for (int probIndex = f + 1; probIndex < 10; probIndex++)
-                if (aktif[probIndex])
+                if (fretHeld[probIndex])
                     return;
             mainButtons.Seek(f + 1);
         }
-        private void previousFrame(ref InputSnapshot e, int f)
+        private void OnFretReleased(ref InputSnapshot e, int f)
         {
             if (!populated)
                 return;
             if (!checkReturnToGameButtons(ref e))
                 return;
             for (int probIndex = f + 1; probIndex < 10; probIndex++)
-                if (aktif[probIndex])
+                if (fretHeld[probIndex])
                     return;
             int probIndex2;
             for (probIndex2 = f - 1; probIndex2 >= 0; probIndex2--)
-                if (aktif[probIndex2])
+                if (fretHeld[probIndex2])
                     break;
             mainButtons.Seek(probIndex2 + 1);
         }
-        private bool renderColor(ref InputSnapshot e, Buttons f, Buttons g, int h, string i)
+        private bool UpdateUpperFret(ref InputSnapshot e, Buttons f, Buttons g, int h, string i)
         {
             GamePadState j = e.GamePad;
-            if (!aktif[h])
+            if (!fretHeld[h])
             {
                 if ((j.IsButtonDown(f) && e.IsPressed(g)) || (j.IsButtonDown(g) && e.IsPressed(f)))
                 {
-                    aktif[h] = true;
-                    NextFrame(ref e, h);
+                    fretHeld[h] = true;
+                    OnFretPressed(ref e, h);
                     return true;
                 }
             }
             else if (!j.IsButtonDown(f) || !j.IsButtonDown(g))
             {
-                aktif[h] = false;
-                previousFrame(ref e, h);
+                fretHeld[h] = false;
+                OnFretReleased(ref e, h);
                 return true;
             }
             return false;
         }
-        private bool dumpButton(ref InputSnapshot e, Buttons f, Buttons g, int h, string i)
+        private bool UpdateLowerFret(ref InputSnapshot e, Buttons f, Buttons g, int h, string i)
         {
             GamePadState j = e.GamePad;
-            if (!aktif[h])
+            if (!fretHeld[h])
             {
-                if (aktif[h + 5])
+                if (fretHeld[h + 5])
                     return false;
                 if (!e.IsPressed(f))
                     return false;
-                aktif[h] = true;
-                NextFrame(ref e, h);
+                fretHeld[h] = true;
+                OnFretPressed(ref e, h);
                 return true;
             }
             if (j.IsButtonDown(f))
                 return false;
-            aktif[h] = false;
-            previousFrame(ref e, h);
+            fretHeld[h] = false;
+            OnFretReleased(ref e, h);
             return true;
         }
         public override void ProcessInput(GameTime e, ref InputSnapshot f)
@@ -100,16 +100,16 @@ namespace App.Input
             base.ProcessInput(e, ref f);
             GamePadState g = f.GamePad;
             GamePadState h = f.PreviousGamePad;
-            renderColor(ref f, Buttons.A, Buttons.LeftStick, 5, "Upper Green A");
-            bool q = renderColor(ref f, Buttons.B, Buttons.LeftStick, 6, "Upper Red B");
-            renderColor(ref f, Buttons.Y, Buttons.LeftStick, 7, "Upper Yellow Y");
-            bool r = renderColor(ref f, Buttons.X, Buttons.LeftStick, 8, "Upper Blue X");
-            bool s = renderColor(ref f, Buttons.LeftShoulder, Buttons.LeftStick, 9, "Upper Orange");
-            bool t = dumpButton(ref f, Buttons.A, Buttons.LeftStick, 0, "Lower Green A");
-            dumpButton(ref f, Buttons.B, Buttons.LeftStick, 1, "Lower Red B");
-            dumpButton(ref f, Buttons.Y, Buttons.LeftStick, 2, "Lower Yellow Y");
-            dumpButton(ref f, Buttons.X, Buttons.LeftStick, 3, "Lower Blue X");
-            dumpButton(ref f, Buttons.LeftShoulder, Buttons.LeftStick, 4, "Lower Orange");
+            UpdateUpperFret(ref f, Buttons.A, Buttons.LeftStick, 5, "Upper Green A");
+            bool q = UpdateUpperFret(ref f, Buttons.B, Buttons.LeftStick, 6, "Upper Red B");
+            UpdateUpperFret(ref f, Buttons.Y, Buttons.LeftStick, 7, "Upper Yellow Y");
+            bool r = UpdateUpperFret(ref f, Buttons.X, Buttons.LeftStick, 8, "Upper Blue X");
+            bool s = UpdateUpperFret(ref f, Buttons.LeftShoulder, Buttons.LeftStick, 9, "Upper Orange");
+            bool t = UpdateLowerFret(ref f, Buttons.A, Buttons.LeftStick, 0, "Lower Green A");
+            UpdateLowerFret(ref f, Buttons.B, Buttons.LeftStick, 1, "Lower Red B");
+            UpdateLowerFret(ref f, Buttons.Y, Buttons.LeftStick, 2, "Lower Yellow Y");
+            UpdateLowerFret(ref f, Buttons.X, Buttons.LeftStick, 3, "Lower Blue X");
+            UpdateLowerFret(ref f, Buttons.LeftShoulder, Buttons.LeftStick, 4, "Lower Orange");
             int i;
             bool j = false;
             if (f.IsPressed(Buttons.DPadDown))
@@ -117,7 +117,7 @@ namespace App.Input
                 for (i = 10; i > 0;)
                 {
                     --i;
-                    if (!aktif[i])
+                    if (!fretHeld[i])
                         continue;
                     mainButtons.Push(i + 1);
                     j = true;
@@ -129,7 +129,7 @@ namespace App.Input
                     while (i > 0)
                     {
                         --i;
-                        if (aktif[i])
+                        if (fretHeld[i])
                             mainButtons.Push(i + 1);
                     }
             }
@@ -138,7 +138,7 @@ namespace App.Input
                 for (i = 10; i > 0;)
                 {
                     --i;
-                    if (!aktif[i])
+                    if (!fretHeld[i])
                         continue;
                     j = true;
                     mainButtons.Pop(i + 1);
@@ -150,7 +150,7 @@ namespace App.Input
                     while (i > 0)
                     {
                         --i;
-                        if (aktif[i])
+                        if (fretHeld[i])
                             mainButtons.Pop(i + 1);
                     }
             }
