@@ -61,17 +61,17 @@ namespace App.Input
             }
             /////  lets be optimistic and do this anyways.
 
-            CallTheShow();
+            RaiseProfileLoaded();
         }
 
         internal void ResetAndNotify()
         {
             ClearProfile();
 
-            CallTheShow();
+            RaiseProfileLoaded();
         }
 
-        private void CallTheShow()
+        private void RaiseProfileLoaded()
         {
             if(ProfileLoaded != null)
             {
@@ -101,11 +101,11 @@ namespace App.Input
 
         }
 
-        private void TryToExecute(Action augh)
+        private void TryToExecute(Action action)
         {
-            if (augh != null)
+            if (action != null)
             {
-                augh();
+                action();
             }
 
         }
@@ -172,7 +172,7 @@ namespace App.Input
                 {
                     Guide.BeginShowMessageBox("Storage Device Failure", "An unexpected error occurred while accessing the storage device.", ButtonsArray, 0,
                         Microsoft.Xna.Framework.GamerServices.MessageBoxIcon.Error,
-                        DeviceFaileAccessCallBack, null
+                        DeviceFailedAccessCallBack, null
                     );
 
 
@@ -187,23 +187,23 @@ namespace App.Input
         }
 
 
-        private void DeviceFaileAccessCallBack(IAsyncResult result)
+        private void DeviceFailedAccessCallBack(IAsyncResult result)
         {
             // don't care. 
         }
 
-        static int SignedInToGuide = 0;
-        public static bool IsStorageBusy { get => SignedInToGuide > 0 || Guide.IsVisible; }
+        static int StorageActionCount = 0;
+        public static bool IsStorageBusy { get => StorageActionCount > 0 || Guide.IsVisible; }
 
         private static void BeginStorageAction()
         {
             gEventStorageAccess.WaitOne();
             lock (gEventStorageAccess)
             {
-                DebugAssert.Assert(SignedInToGuide == 0);
+                DebugAssert.Assert(StorageActionCount == 0);
 
                 DebugLog.Log("Begin Storage Action");
-                Interlocked.Increment(ref SignedInToGuide);
+                Interlocked.Increment(ref StorageActionCount);
                 gEventStorageAccess.Reset();
             }
 
@@ -214,9 +214,9 @@ namespace App.Input
             lock (gEventStorageAccess)
             {
                 DebugLog.Log("End Storage Action");
-                DebugAssert.Assert(SignedInToGuide == 1);
+                DebugAssert.Assert(StorageActionCount == 1);
 
-                Interlocked.Decrement(ref SignedInToGuide);
+                Interlocked.Decrement(ref StorageActionCount);
                 gEventStorageAccess.Set();
             }
         }
@@ -400,10 +400,10 @@ namespace App.Input
 
         internal void QueueFileRead(PlayerIndex playerIndex, string container, string filename, StreamValidator openAndDo, Action uponFinishOrError)
         {
-            RequestStorageDevice(playerIndex, (StorageDevice device) => { return OnDoActionStorageDevice(device, container, filename, openAndDo); }, uponFinishOrError);
+            RequestStorageDevice(playerIndex, (StorageDevice device) => { return ReadFileOnDevice(device, container, filename, openAndDo); }, uponFinishOrError);
         }
 
-        private bool OnDoActionStorageDevice(StorageDevice device, string container, string filename, StreamValidator openAndDo)
+        private bool ReadFileOnDevice(StorageDevice device, string container, string filename, StreamValidator openAndDo)
         {
             using (StorageContainer directory = WaitForContainer(device, container))
             {
@@ -433,26 +433,26 @@ namespace App.Input
             string container, string filename)
             where Thing : class
         {
-            AsyncResult<Thing> goOutside = new AsyncResult<Thing>();
-            goOutside.IsCompleted = false;
+            AsyncResult<Thing> pending = new AsyncResult<Thing>();
+            pending.IsCompleted = false;
 
             QueueFileRead(playerIndex, container, filename,
-                (Stream streamin) => { bool result = goOutside.Load(streamin); goOutside.IsCompleted = true; return result; }, delegate
+                (Stream streamin) => { bool result = pending.Load(streamin); pending.IsCompleted = true; return result; }, delegate
                 {
-                    EventWaitHandle manualReset = goOutside.LoadedEvent;
-                    manualReset.Set(); goOutside.IsCompleted = true;
+                    EventWaitHandle manualReset = pending.LoadedEvent;
+                    manualReset.Set(); pending.IsCompleted = true;
                 });
 
 
-            return goOutside;
+            return pending;
         }
 
         internal void QueueFileWrite(PlayerIndex playerIndex, string container, string filename, StreamValidator openAndDo, Action uponFinishOrError)
         {
-            RequestStorageDevice(playerIndex, (StorageDevice device) => { return OnLoadActionStorage(device, container, filename, openAndDo); }, uponFinishOrError);
+            RequestStorageDevice(playerIndex, (StorageDevice device) => { return WriteFileOnDevice(device, container, filename, openAndDo); }, uponFinishOrError);
         }
 
-        private bool OnLoadActionStorage(StorageDevice device, string container, string filename, StreamValidator openAndDo)
+        private bool WriteFileOnDevice(StorageDevice device, string container, string filename, StreamValidator openAndDo)
         {
             using (StorageContainer directory = WaitForContainer(device, container))
             {
@@ -472,19 +472,19 @@ namespace App.Input
     where Thing : class
         {
 
-            AsyncResult<Thing> goOutside = new AsyncResult<Thing>();
-            goOutside.IsCompleted = false;
+            AsyncResult<Thing> pending = new AsyncResult<Thing>();
+            pending.IsCompleted = false;
 
-            QueueFileWrite(playerIndex, container, filename, (Stream streamin) => { bool result = loaded.Save(streamin); goOutside.IsCompleted = true; return result; },
+            QueueFileWrite(playerIndex, container, filename, (Stream streamin) => { bool result = loaded.Save(streamin); pending.IsCompleted = true; return result; },
                 delegate
                 {
-                    goOutside.LoadedEvent.Set();
-                    goOutside.IsCompleted = true;
+                    pending.LoadedEvent.Set();
+                    pending.IsCompleted = true;
                 }
                 );
 
 
-            return goOutside;
+            return pending;
         }
 
         private static StorageContainer WaitForContainer(StorageDevice device, String containerName)
