@@ -51,10 +51,8 @@ public sealed class GamePadController
             inputSourceMode = InputSource.Primary;
             controlMode = ControlMode.Relative;
 
-            GamePadController k = this;
-            StickInput l = new StickInput();
-            l.Player = playerIndex;
-            k.stickInput = l;
+            stickInput = new StickInput();
+            stickInput.Player = playerIndex;
         }
 
 
@@ -739,15 +737,15 @@ public sealed class GamePadController
             Vector2 crossProduct = new Vector2(-previousPosition.Y, previousPosition.X);
 
             float result = Vector2.Dot(currentPosition, crossProduct);
-            float adjacentOverHypotheneuse = (float)Math.Acos(dotProduct);
+            float angle = (float)Math.Acos(dotProduct);
 
             if (result > 0f)
             {
-                angularPosition += -adjacentOverHypotheneuse;
+                angularPosition += -angle;
             }
             else
             {
-                angularPosition += adjacentOverHypotheneuse;
+                angularPosition += angle;
             }
 
             while (angularPosition > AnalogSpinRate)
