@@ -12,13 +12,13 @@ namespace App.Input
         public static PlayerInputManager Instance;
 
         private IInputSource inputSource;
-        private GamePadController[] players = new GamePadController[4];
+        private GamePadController[] players = new GamePadController[PlayerCount];
 
         public PlayerInputManager(IInputSource source)
         {
             inputSource = source;
             Instance = this;
-            for (int index = 0; index < 4; index++)
+            for (int index = 0; index < PlayerCount; index++)
             {
                 players[index] = new GamePadController(inputSource, (PlayerIndex)index);
             }
@@ -31,7 +31,7 @@ namespace App.Input
 
         public void Update(GameTime gameTime)
         {
-            for (int index = 0; index < 4; index++)
+            for (int index = 0; index < PlayerCount; index++)
             {
                 players[index].Update(gameTime);
             }
