@@ -15,7 +15,7 @@ namespace App.Input
     public abstract class MenuBase : ISpriteBatch
     {
         public List<Element>[] ItemsByLayer;
-        private List<RevealingText>[] m_batchItems1;
+        private List<RevealingText>[] m_textItems;
         /// <summary>
         /// UI区域
         /// </summary>
@@ -51,11 +51,11 @@ namespace App.Input
         {
             m_renderTarget = target;
             ItemsByLayer = new List<Element>[count];
-            m_batchItems1 = new List<RevealingText>[count];
+            m_textItems = new List<RevealingText>[count];
             for (int i = 0; i < count; i++)
             {
                 ItemsByLayer[i] = new List<Element>();
-                m_batchItems1[i] = new List<RevealingText>();
+                m_textItems[i] = new List<RevealingText>();
             }
         }
         protected UniqueId2<MenuBase> Description = UniqueId2<MenuBase>.Next();
@@ -124,7 +124,7 @@ namespace App.Input
                 }
                 sbi.Render(this, gd, gameTime, isVisibleChanged);
             }
-            var textItems = m_batchItems1[translate];
+            var textItems = m_textItems[translate];
             for (int i = 0; i < textItems.Count; i++)
             {
                 var item = textItems[i];
@@ -301,7 +301,7 @@ namespace App.Input
         public RevealingText AddOverlay(int translate, int priority, Color color, byte byteSize, int alignx, int aligny)
         {
             RevealingText tb = new RevealingText(this, translate, priority, color, byteSize, alignx, aligny);
-            m_batchItems1[translate].Add(tb);
+            m_textItems[translate].Add(tb);
             return tb;
         }
 
