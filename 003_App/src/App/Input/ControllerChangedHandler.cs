@@ -1,6 +1,6 @@
 namespace App.Input
 {
-    public delegate void ChangedHandler2(object sender);
+    public delegate void PressedHandler(object sender);
 
     public delegate void ControllerChangedHandler(OrbitCamera controller);
 }

@@ -2,7 +2,7 @@ namespace App.Input
 {
     public sealed class KeyboardTracker
     {
-        private ChangedHandler2 pressedHandler = null;
+        private PressedHandler pressedHandler = null;
         private DataEventHandler releasedHandler = null;
         private DataEventHandler changedHandler = null;
         private System.EventHandler eventHandler = null;
@@ -13,28 +13,28 @@ namespace App.Input
         {
             eventBus.Subscribe("Input",new InputCallback(OnKeyEvent),null,5,Priority.High);
         }
-        public event ChangedHandler2 Pressed
+        public event PressedHandler Pressed
         {
             add
             {
-                ChangedHandler2 previous;
-                ChangedHandler2 current = pressedHandler;
+                PressedHandler previous;
+                PressedHandler current = pressedHandler;
                 do
                 {
                     previous = current;
-                    ChangedHandler2 combined = (ChangedHandler2)System.Delegate.Combine(previous,value);
-                    current = System.Threading.Interlocked.CompareExchange<ChangedHandler2>(ref pressedHandler,combined,previous);
+                    PressedHandler combined = (PressedHandler)System.Delegate.Combine(previous,value);
+                    current = System.Threading.Interlocked.CompareExchange<PressedHandler>(ref pressedHandler,combined,previous);
                 } while (current != previous);
             }
             remove
             {
-                ChangedHandler2 previous;
-                ChangedHandler2 current = pressedHandler;
+                PressedHandler previous;
+                PressedHandler current = pressedHandler;
                 do
                 {
                     previous = current;
-                    ChangedHandler2 combined = (ChangedHandler2)System.Delegate.Remove(previous,value);
-                    current = System.Threading.Interlocked.CompareExchange<ChangedHandler2>(ref pressedHandler,combined,previous);
+                    PressedHandler combined = (PressedHandler)System.Delegate.Remove(previous,value);
+                    current = System.Threading.Interlocked.CompareExchange<PressedHandler>(ref pressedHandler,combined,previous);
                 } while (current != previous);
             }
         }
