@@ -231,7 +231,7 @@ namespace App.Input
             var list = ItemsByLayer[node.Slot];
             list.Add(node);
         }
-        public virtual bool TryGetFocusable(PlayerIndex playerIndex, float x, float y, ref InputElement batchId)
+        public virtual bool TryGetFocusable(PlayerIndex playerIndex, float x, float y, ref InputElement focused)
         {
             if (m_rectangle.Left > x)
             {
@@ -258,7 +258,7 @@ namespace App.Input
 
                 if (sbi.HandleThumbstick(playerIndex, x, y))
                 {
-                    batchId = sbi;
+                    focused = sbi;
                     return true;
                 }
             }
