@@ -131,8 +131,8 @@ namespace App.Input
             var gamer = arguments.Gamer;
 
             var playerId = (int)gamer.PlayerIndex;
-            var playerIput = _playerInputStates[playerId];
-            playerIput.SetSignedInGamer(gamer);
+            var playerInput = _playerInputStates[playerId];
+            playerInput.SetSignedInGamer(gamer);
 
             _onInputDevicesChanged();
         }
