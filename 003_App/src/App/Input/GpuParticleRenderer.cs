@@ -56,19 +56,19 @@ namespace App.Input
             vertices = new VertexPositionColorTexture[Settings.MaxParticles * 4];
             vertexBuffers.Add(item);
             vertexBuffers.Add(item2);
-            int num = Settings.MaxParticles * 6;
-            indexBuffer = new IndexBuffer(e, IndexElementSize.SixteenBits, num, BufferUsage.None);
-            short[] array = new short[num];
+            int indexCount = Settings.MaxParticles * 6;
+            indexBuffer = new IndexBuffer(e, IndexElementSize.SixteenBits, indexCount, BufferUsage.None);
+            short[] array = new short[indexCount];
             for (int i = 0; i < Settings.MaxParticles; i++)
             {
-                int num2 = i * 4;
-                int num3 = i * 6;
-                array[num3] = (short)num2;
-                array[num3 + 1] = (short)(num2 + 1);
-                array[num3 + 2] = (short)(num2 + 2);
-                array[num3 + 3] = (short)(num2 + 2);
-                array[num3 + 4] = (short)(num2 + 3);
-                array[num3 + 5] = (short)num2;
+                int vertex = i * 4;
+                int index = i * 6;
+                array[index] = (short)vertex;
+                array[index + 1] = (short)(vertex + 1);
+                array[index + 2] = (short)(vertex + 2);
+                array[index + 3] = (short)(vertex + 2);
+                array[index + 4] = (short)(vertex + 3);
+                array[index + 5] = (short)vertex;
             }
             indexBuffer.SetData<short>(array);
             EffectParameterCollection parameters = Effect.Parameters;
@@ -101,17 +101,17 @@ namespace App.Input
 
         public void Emit(ref Bounds e)
         {
-            int num = NextIndex + 1;
-            if (num >= particles.Length)
+            int next = NextIndex + 1;
+            if (next >= particles.Length)
             {
-                num = 0;
+                next = 0;
             }
-            if (num == FirstIndex)
+            if (next == FirstIndex)
             {
                 return;
             }
             particles[NextIndex].Initialize(Settings, random, Elapsed, ref e);
-            NextIndex = num;
+            NextIndex = next;
         }
 
         public void EmitMany(ref Bounds e, int f)
@@ -140,19 +140,19 @@ namespace App.Input
             graphicsDevice.BlendState = AdditiveBlend;
             graphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
             graphicsDevice.RasterizerState = RasterizerState.CullNone;
-            int num = FirstIndex;
-            int num2 = FirstIndex * 4;
-            int num3 = FirstIndex * 6;
+            int particle = FirstIndex;
+            int startVertex = FirstIndex * 4;
+            int startIndex = FirstIndex * 6;
             if (dirty)
             {
                 this.bufferIndex %= 2;
-                while (num != this.NextIndex)
+                while (particle != this.NextIndex)
                 {
-                    this.particles[num].WriteVertices(this.Elapsed, this.Settings, this.vertices, num * 4);
-                    num++;
-                    if (num == this.particles.Length)
+                    this.particles[particle].WriteVertices(this.Elapsed, this.Settings, this.vertices, particle * 4);
+                    particle++;
+                    if (particle == this.particles.Length)
                     {
-                        num = 0;
+                        particle = 0;
                     }
                 }
                 this.dirty = false;
@@ -166,30 +166,30 @@ namespace App.Input
                 graphicsDevice.Indices = this.indexBuffer;
                 if (FirstIndex < NextIndex)
                 {
-                    int num7 = NextIndex - FirstIndex;
-                    int num8 = num7 * 4;
-                    vertexBuffer.SetData<VertexPositionColorTexture>(VertexPositionColorTexture.VertexDeclaration.VertexStride * num2, vertices, num2, num8, VertexPositionColorTexture.VertexDeclaration.VertexStride, SetDataOptions.Discard);
+                    int count = NextIndex - FirstIndex;
+                    int vertexCount = count * 4;
+                    vertexBuffer.SetData<VertexPositionColorTexture>(VertexPositionColorTexture.VertexDeclaration.VertexStride * startVertex, vertices, startVertex, vertexCount, VertexPositionColorTexture.VertexDeclaration.VertexStride, SetDataOptions.Discard);
                     graphicsDevice.SetVertexBuffer(vertexBuffer);
-                    graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, num2, num7 * 4, num3, num7 * 2);
+                    graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, startVertex, count * 4, startIndex, count * 2);
                 }
                 else
                 {
-                    int num4 = particles.Length - FirstIndex;
-                    int num5 = num4 * 4;
-                    vertexBuffer.SetData<VertexPositionColorTexture>(VertexPositionColorTexture.VertexDeclaration.VertexStride * num2, vertices, num2, num5, VertexPositionColorTexture.VertexDeclaration.VertexStride, SetDataOptions.Discard);
-                    int num6 = NextIndex * 4;
+                    int tailCount = particles.Length - FirstIndex;
+                    int tailVertexCount = tailCount * 4;
+                    vertexBuffer.SetData<VertexPositionColorTexture>(VertexPositionColorTexture.VertexDeclaration.VertexStride * startVertex, vertices, startVertex, tailVertexCount, VertexPositionColorTexture.VertexDeclaration.VertexStride, SetDataOptions.Discard);
+                    int headVertexCount = NextIndex * 4;
                     if (NextIndex > 0)
                     {
-                        vertexBuffer.SetData<VertexPositionColorTexture>(0, vertices, 0, num6, VertexPositionColorTexture.VertexDeclaration.VertexStride, SetDataOptions.NoOverwrite);
+                        vertexBuffer.SetData<VertexPositionColorTexture>(0, vertices, 0, headVertexCount, VertexPositionColorTexture.VertexDeclaration.VertexStride, SetDataOptions.NoOverwrite);
                     }
                     graphicsDevice.SetVertexBuffer(vertexBuffer);
-                    graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, num2, num5, num3, num4 * 2);
+                    graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, startVertex, tailVertexCount, startIndex, tailCount * 2);
                     if (NextIndex > 0)
                     {
-                        graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, num6, 0, NextIndex * 2);
+                        graphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, headVertexCount, 0, NextIndex * 2);
                     }
                 }
-                num++;
+                particle++;
             }
             this.EndDraw();
             if (FirstIndex == NextIndex)
