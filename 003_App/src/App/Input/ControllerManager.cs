@@ -12,7 +12,7 @@ namespace App.Input
         GamerStorageManager[] _playerInputStates;
 
         bool _reassigningPlayerDevices;
-        bool[] _lastKnownStartPressed = new bool[4];
+        bool[] _lastKnownStartPressed = new bool[GamePadController.MaxPlayerCount];
         public bool AllDisconnected;
 
         Action _onInputDevicesChanged;
