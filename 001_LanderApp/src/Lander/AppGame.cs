@@ -75,7 +75,7 @@ namespace Lander
 			session.LoadContent(ScreenManager);
 			MusicPlayer.Initialize(Content);
 			session.LoadTextures(ScreenManager);
-			EffectsManager.Initialize2(this, graphics, Content, session.GetMessageBus());
+			EffectsManager.Initialize(this, graphics, Content, session.GetMessageBus());
 			GC.Collect();
 			isLoaded = true;
 		}

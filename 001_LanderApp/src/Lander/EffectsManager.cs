@@ -15,7 +15,7 @@ using Guard = Geometry.Guard;
 using Logger = Geometry.TraceLog;
 using MessageBus = Geometry.PhasedDispatcher;
 using ParticleSystem = App.Input.GpuParticleRenderer;
-using RenderContext2 = App.Input.BatchContext;
+using App.Input;
 using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
@@ -90,7 +90,7 @@ namespace Lander
             Logger.Log(v);
         }
 
-        public static void Initialize2(Game game, GraphicsDeviceManager graphics, ContentManager content, MessageBus messageBus)
+        public static void Initialize(Game game, GraphicsDeviceManager graphics, ContentManager content, MessageBus messageBus)
         {
             dynamicManager = new DynamicAudioManager(messageBus);
             graphicsManager = graphics;
@@ -162,7 +162,7 @@ namespace Lander
             }
         }
 
-        public static void DrawParticles(RenderContext2 rc)
+        public static void DrawParticles(BatchContext rc)
         {
             for (int i = 0; i < FxParticleSystemCount; i++)
             {

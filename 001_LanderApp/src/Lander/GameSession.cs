@@ -14,7 +14,6 @@ using Daldevio.Engine.Resources;
 using Daldevio.LanderApp;
 using App.Input;
 using Geometry;
-using RenderContext2 = App.Input.BatchContext;
 using Camera = Geometry.AABox2;
 
 namespace Lander
@@ -49,8 +48,8 @@ namespace Lander
         private event Action<IVisibilityListener> visibilityChanged;
 
         private SpriteRenderer spriteRenderer;
-        private RenderContext2 primaryTarget;
-        private RenderContext2 secondaryTarget;
+        private BatchContext primaryTarget;
+        private BatchContext secondaryTarget;
         private UpdateContext updateContext;
         private UiSpriteAtlas uiAtlas;
         private LanderSpriteAtlas landerAtlas;
@@ -107,8 +106,8 @@ namespace Lander
         {
             GraphicsDevice device = screenManager.GraphicsDevice;
             spriteRenderer = new SpriteRenderer(device);
-            primaryTarget = new RenderContext2(device, new RenderContext(device));
-            secondaryTarget = new RenderContext2(device, new RenderContext(device));
+            primaryTarget = new BatchContext(device, new RenderContext(device));
+            secondaryTarget = new BatchContext(device, new RenderContext(device));
             updateContext = new UpdateContext(spriteRenderer);
             beamPass = new BeamPass(primaryTarget);
             uiAtlas = new UiSpriteAtlas();
@@ -212,12 +211,12 @@ namespace Lander
             return spriteRenderer;
         }
 
-        public RenderContext2 GetPrimaryTarget()
+        public BatchContext GetPrimaryTarget()
         {
             return primaryTarget;
         }
 
-        public RenderContext2 GetSecondaryTarget()
+        public BatchContext GetSecondaryTarget()
         {
             return secondaryTarget;
         }
@@ -379,10 +378,10 @@ namespace Lander
     /// </summary>
     internal sealed class BeamPass
     {
-        private readonly RenderContext2 target;
+        private readonly BatchContext target;
         private readonly App.Input.Camera worldCamera = new App.Input.Camera();
 
-        public BeamPass(RenderContext2 target)
+        public BeamPass(BatchContext target)
         {
             this.target = target;
         }

@@ -15,7 +15,6 @@ using FarseerPhysics.DemoBaseXNA;
 using Microsoft.Xna.Framework.GamerServices;
 using Daldevio.LanderApp;
 using App.Input;
-using RenderContext2 = App.Input.BatchContext;
 using Camera = Geometry.AABox2;
 using VectorSerializer = Geometry.StreamVectorExtensions;
 #endregion
@@ -31,7 +30,7 @@ namespace Lander
 
         private UpdateContext updateContext;
         private SpriteRenderer spriteRenderer;
-        private RenderContext2 primaryTarget;
+        private BatchContext primaryTarget;
         private LanderSpriteAtlas backgroundRenderer;
         private float explosionOffset;
         private float zoomLevel;

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Daldevio.Engine.Resources;
 using Microsoft.Xna.Framework;
 using ParticleBatch = App.Input.TexturedSpriteBatch;
-using RenderContext2 = App.Input.BatchContext;
+using App.Input;
 using ScaleRange = Geometry.FloatRange;
 
 namespace Lander
@@ -25,12 +25,12 @@ namespace Lander
 
     sealed class ParticleEmitter
     {
-        public RenderContext2 Context;
+        public BatchContext Context;
         public SpriteMapResource SpriteMap;
         public float HalfWidth, HalfHeight;
         public List<ParticleBurst> Bursts = new List<ParticleBurst>();
 
-        public ParticleEmitter(RenderContext2 device, SpriteMapResource sr, float _fHalfWidth, float _fHalfHeight)
+        public ParticleEmitter(BatchContext device, SpriteMapResource sr, float _fHalfWidth, float _fHalfHeight)
         {
             Context = device;
             SpriteMap = sr;

@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Daldevio.Engine.Resources;
-using RenderContext2 = App.Input.BatchContext;
+using App.Input;
 using ScaleRange = Geometry.FloatRange;
 
 namespace Lander
@@ -13,7 +13,7 @@ namespace Lander
         int m_iHeightCount;
         int m_iWidthCount;
 
-        public ParticleGrid(RenderContext2 device, SpriteMapResource sr, int iWidthCount, int iHeightCount)
+        public ParticleGrid(BatchContext device, SpriteMapResource sr, int iWidthCount, int iHeightCount)
         {
             this.m_iWidthCount = iWidthCount;
             this.m_iHeightCount = iHeightCount;
