@@ -1,17 +1,11 @@
 using System;
 using Geometry;
-using Span = Geometry.TriggerCommand;
-using Token = Geometry.Command;
-using Provider = Geometry.CommandManager;
-using Factory = Geometry.ScopeTag;
-using Callback = Geometry.EventAction;
-using Completion = Geometry.FloatProvider;
 
 namespace App.Input
 {
     public sealed class Tracer
     {
-        private Provider provider;
+        private CommandManager provider;
         private CommandRouter tracker;
 
         public Tracer(KeyboardTracker e)
@@ -19,7 +13,7 @@ namespace App.Input
             this.Initialize(e);
         }
 
-        public Provider Provider
+        public CommandManager Provider
         {
             get
             {
@@ -37,33 +31,33 @@ namespace App.Input
 
         private void Initialize(KeyboardTracker e)
         {
-            this.provider = new Provider();
+            this.provider = new CommandManager();
             this.tracker = new CommandRouter();
             this.tracker.CommandResolver = this.provider;
             this.tracker.InputSource = e;
             this.tracker.IsEnabled = true;
         }
 
-        private Span CreateCore(String e, KeyCombo f, UniqueId2<Factory> g, Callback h, Callback i, Callback j, Completion k)
+        private TriggerCommand CreateCore(String e, KeyCombo f, UniqueId2<ScopeTag> g, EventAction h, EventAction i, EventAction j, FloatProvider k)
         {
-            UniqueId2<Token> l = UniqueId2<Token>.Next();
+            UniqueId2<Command> l = UniqueId2<Command>.Next();
             this.Tracker.Bind(f, l);
-            Span m = new Span(l, e, g, h, i, j, k);
+            TriggerCommand m = new TriggerCommand(l, e, g, h, i, j, k);
             this.Provider.Register(m);
             return m;
         }
 
-        public Span Create(String e, KeyCombo f)
+        public TriggerCommand Create(String e, KeyCombo f)
         {
-            return this.CreateCore(e, f, UniqueId2<Factory>.Empty, null, null, null, null);
+            return this.CreateCore(e, f, UniqueId2<ScopeTag>.Empty, null, null, null, null);
         }
 
-        public Span Create(String e, KeyCombo f, UniqueId2<Factory> g)
+        public TriggerCommand Create(String e, KeyCombo f, UniqueId2<ScopeTag> g)
         {
             return this.CreateCore(e, f, g, null, null, null, null);
         }
 
-        public Span Create(String e, KeyCombo f, UniqueId2<Factory> g, Callback h, Callback i, Callback j, Completion k)
+        public TriggerCommand Create(String e, KeyCombo f, UniqueId2<ScopeTag> g, EventAction h, EventAction i, EventAction j, FloatProvider k)
         {
             if (h != null && i == null)
             {
@@ -77,12 +71,12 @@ namespace App.Input
             return this.CreateCore(e, f, g, h, i, j, k);
         }
 
-        public Span Create(String e, KeyCombo f, Callback g, Callback h, Callback i, Completion j)
+        public TriggerCommand Create(String e, KeyCombo f, EventAction g, EventAction h, EventAction i, FloatProvider j)
         {
-            return this.CreateCore(e, f, UniqueId2<Factory>.Empty, g, h, i, j);
+            return this.CreateCore(e, f, UniqueId2<ScopeTag>.Empty, g, h, i, j);
         }
 
-        public Span Create(String e, KeyCombo f, UniqueId2<Factory> g, Callback h, Callback i)
+        public TriggerCommand Create(String e, KeyCombo f, UniqueId2<ScopeTag> g, EventAction h, EventAction i)
         {
             if (h != null && i != null)
             {
@@ -92,41 +86,41 @@ namespace App.Input
             throw new ArgumentNullException("Both delegates must be valid.");
         }
 
-        public Span Create(String e, KeyCombo f, Callback g, Callback h)
+        public TriggerCommand Create(String e, KeyCombo f, EventAction g, EventAction h)
         {
-            return this.CreateCore(e, f, UniqueId2<Factory>.Empty, g, h, null, null);
+            return this.CreateCore(e, f, UniqueId2<ScopeTag>.Empty, g, h, null, null);
         }
 
-        public Span Create(String e, KeyCombo f, UniqueId2<Factory> g, Callback h)
+        public TriggerCommand Create(String e, KeyCombo f, UniqueId2<ScopeTag> g, EventAction h)
         {
             return this.CreateCore(e, f, g, null, null, h, null);
         }
 
-        public Span Create(String e, KeyCombo f, Callback g)
+        public TriggerCommand Create(String e, KeyCombo f, EventAction g)
         {
-            return this.CreateCore(e, f, UniqueId2<Factory>.Empty, null, null, g, null);
+            return this.CreateCore(e, f, UniqueId2<ScopeTag>.Empty, null, null, g, null);
         }
 
-        private Span CreateCore(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h, Callback i, Callback j, Callback k, Completion l)
+        private TriggerCommand CreateCore(UniqueId2<Command> e, String f, KeyCombo g, UniqueId2<ScopeTag> h, EventAction i, EventAction j, EventAction k, FloatProvider l)
         {
-            UniqueId2<Token> m = UniqueId2<Token>.Next();
+            UniqueId2<Command> m = UniqueId2<Command>.Next();
             this.Tracker.Bind(g, m);
-            Span n = new Span(m, f, h, i, j, k, l);
+            TriggerCommand n = new TriggerCommand(m, f, h, i, j, k, l);
             this.Provider.Register(e, n);
             return n;
         }
 
-        public Span Create(UniqueId2<Token> e, String f, KeyCombo g)
+        public TriggerCommand Create(UniqueId2<Command> e, String f, KeyCombo g)
         {
-            return this.CreateCore(e, f, g, UniqueId2<Factory>.Empty, null, null, null, null);
+            return this.CreateCore(e, f, g, UniqueId2<ScopeTag>.Empty, null, null, null, null);
         }
 
-        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h)
+        public TriggerCommand Create(UniqueId2<Command> e, String f, KeyCombo g, UniqueId2<ScopeTag> h)
         {
             return this.CreateCore(e, f, g, h, null, null, null, null);
         }
 
-        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h, Callback i, Callback j, Callback k, Completion l)
+        public TriggerCommand Create(UniqueId2<Command> e, String f, KeyCombo g, UniqueId2<ScopeTag> h, EventAction i, EventAction j, EventAction k, FloatProvider l)
         {
             if (i != null && j == null)
             {
@@ -140,12 +134,12 @@ namespace App.Input
             return this.CreateCore(e, f, g, h, i, j, k, l);
         }
 
-        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, Callback h, Callback i, Callback j, Completion k)
+        public TriggerCommand Create(UniqueId2<Command> e, String f, KeyCombo g, EventAction h, EventAction i, EventAction j, FloatProvider k)
         {
-            return this.CreateCore(e, f, g, UniqueId2<Factory>.Empty, h, i, j, k);
+            return this.CreateCore(e, f, g, UniqueId2<ScopeTag>.Empty, h, i, j, k);
         }
 
-        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h, Callback i, Callback j)
+        public TriggerCommand Create(UniqueId2<Command> e, String f, KeyCombo g, UniqueId2<ScopeTag> h, EventAction i, EventAction j)
         {
             if (i != null && j != null)
             {
@@ -155,19 +149,19 @@ namespace App.Input
             throw new ArgumentNullException("Both delegates must be valid.");
         }
 
-        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, Callback h, Callback i)
+        public TriggerCommand Create(UniqueId2<Command> e, String f, KeyCombo g, EventAction h, EventAction i)
         {
-            return this.CreateCore(e, f, g, UniqueId2<Factory>.Empty, h, i, null, null);
+            return this.CreateCore(e, f, g, UniqueId2<ScopeTag>.Empty, h, i, null, null);
         }
 
-        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, UniqueId2<Factory> h, Callback i)
+        public TriggerCommand Create(UniqueId2<Command> e, String f, KeyCombo g, UniqueId2<ScopeTag> h, EventAction i)
         {
             return this.CreateCore(e, f, g, h, null, null, i, null);
         }
 
-        public Span Create(UniqueId2<Token> e, String f, KeyCombo g, Callback h)
+        public TriggerCommand Create(UniqueId2<Command> e, String f, KeyCombo g, EventAction h)
         {
-            return this.CreateCore(e, f, g, UniqueId2<Factory>.Empty, null, null, h, null);
+            return this.CreateCore(e, f, g, UniqueId2<ScopeTag>.Empty, null, null, h, null);
         }
     }
 }
