@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Geometry;
-using Token = Geometry.Command;
-using Provider = Geometry.CommandManager;
-using Combiner = Geometry.Tick;
-using CommandChange = Geometry.Mode;
-using CommandInvocation = Geometry.InputEventArgs;
 
 namespace App.Input
 {
@@ -21,12 +16,12 @@ namespace App.Input
         private KeyCombo _currentCombo;
         private int _activeChordCount;
         private KeyboardTracker _inputSource;
-        private Provider _commandResolver;
+        private CommandManager _commandResolver;
         private bool _isEnabled;
         private List<InputKey> _pressedKeys = new List<InputKey>();
         private readonly KeyCombo[] _activeChords = new KeyCombo[3];
-        private Dictionary<KeyCombo, ObjectSet<UniqueId2<Token>>> _bindings = new Dictionary<KeyCombo, ObjectSet<UniqueId2<Token>>>();
-        private Combiner _invocationId = Combiner.Zero;
+        private Dictionary<KeyCombo, ObjectSet<UniqueId2<Command>>> _bindings = new Dictionary<KeyCombo, ObjectSet<UniqueId2<Command>>>();
+        private Tick _invocationId = Tick.Zero;
 
         public bool IsChordActive
         {
@@ -57,7 +52,7 @@ namespace App.Input
             }
         }
 
-        public Provider CommandResolver
+        public CommandManager CommandResolver
         {
             get { return _commandResolver; }
             set { _commandResolver = value; }
@@ -114,21 +109,21 @@ namespace App.Input
             _isChordActive = _currentCombo.IsUnique();
         }
 
-        public void Bind(KeyCombo combo, UniqueId2<Token> binding)
+        public void Bind(KeyCombo combo, UniqueId2<Command> binding)
         {
-            ObjectSet<UniqueId2<Token>> comboBindings;
+            ObjectSet<UniqueId2<Command>> comboBindings;
             if (!_bindings.TryGetValue(combo, out comboBindings))
             {
-                comboBindings = new ObjectSet<UniqueId2<Token>>();
+                comboBindings = new ObjectSet<UniqueId2<Command>>();
                 _bindings[combo] = comboBindings;
             }
 
             comboBindings.Add(binding);
         }
 
-        public void Unbind(KeyCombo combo, UniqueId2<Token> binding)
+        public void Unbind(KeyCombo combo, UniqueId2<Command> binding)
         {
-            ObjectSet<UniqueId2<Token>> comboBindings;
+            ObjectSet<UniqueId2<Command>> comboBindings;
             if (!_bindings.TryGetValue(combo, out comboBindings))
             {
                 throw new System.ArgumentException("InputKeyCombo not present in command map");
@@ -159,23 +154,23 @@ namespace App.Input
             InputSource.Changed -= OnKeyReleased;
         }
 
-        public bool TryResolveCommands(KeyCombo combo, CommandChange change, CommandEventArgs args, out IEnumerable<Token> commands)
+        public bool TryResolveCommands(KeyCombo combo, Mode change, CommandEventArgs args, out IEnumerable<Command> commands)
         {
-            ObjectSet<UniqueId2<Token>> comboBindings;
+            ObjectSet<UniqueId2<Command>> comboBindings;
             if (!_bindings.TryGetValue(combo, out comboBindings))
             {
                 commands = null;
                 return false;
             }
 
-            _invocationId = Combiner.Increment(_invocationId);
-            var invocation = new CommandInvocation(change, args.GetContext(), _invocationId);
+            _invocationId = Tick.Increment(_invocationId);
+            var invocation = new Geometry.InputEventArgs(change, args.GetContext(), _invocationId);
             return _commandResolver.TryGetCommands(comboBindings, invocation, out commands);
         }
 
-        private bool Dispatch(KeyCombo combo, CommandChange change, CommandEventArgs args)
+        private bool Dispatch(KeyCombo combo, Mode change, CommandEventArgs args)
         {
-            ObjectSet<UniqueId2<Token>> comboBindings;
+            ObjectSet<UniqueId2<Command>> comboBindings;
             if (!_bindings.TryGetValue(combo, out comboBindings))
             {
                 return false;
@@ -184,8 +179,8 @@ namespace App.Input
             bool handled = false;
             foreach (var binding in comboBindings)
             {
-                _invocationId = Combiner.Increment(_invocationId);
-                var invocation = new CommandInvocation(change, args.GetContext(), _invocationId);
+                _invocationId = Tick.Increment(_invocationId);
+                var invocation = new Geometry.InputEventArgs(change, args.GetContext(), _invocationId);
                 handled |= _commandResolver.DispatchInput(binding, invocation);
             }
 
@@ -209,7 +204,7 @@ namespace App.Input
             _lastPressedKey = key;
             RebuildCombo();
 
-            Dispatch(key, CommandChange.Off, args);
+            Dispatch(key, Mode.Off, args);
 
             if (!_currentCombo.Second.IsSet())
             {
@@ -218,7 +213,7 @@ namespace App.Input
 
             Guard.Assert(_activeChordCount < 3);
 
-            if (!Dispatch(_currentCombo, CommandChange.Off, args))
+            if (!Dispatch(_currentCombo, Mode.Off, args))
             {
                 return;
             }
@@ -244,13 +239,13 @@ namespace App.Input
 
             if (key.Matches(_lastPressedKey) && _currentCombo.IsUnique())
             {
-                if (!Dispatch(_currentCombo, CommandChange.Backward, args))
+                if (!Dispatch(_currentCombo, Mode.Backward, args))
                 {
-                    Dispatch(key, CommandChange.Backward, args);
+                    Dispatch(key, Mode.Backward, args);
                 }
             }
 
-            Dispatch(key, CommandChange.Forward, args);
+            Dispatch(key, Mode.Forward, args);
 
             if (_currentCombo.CountFilled > 1 && _activeChordCount > 0)
             {
@@ -258,7 +253,7 @@ namespace App.Input
                 {
                     if (_activeChords[index].Overlaps(key))
                     {
-                        Dispatch(_activeChords[index], CommandChange.Forward, args);
+                        Dispatch(_activeChords[index], Mode.Forward, args);
                         _activeChords[index].Reset();
                         _activeChordCount--;
                         _activeChords[index] = _activeChords[_activeChordCount];
