@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Geometry;
-using IIdentified = Geometry.IProducer;
-using RenderState = Geometry.SpatialElement;
 namespace App.Input
 {
 		public sealed class SceneIndex
@@ -53,7 +51,7 @@ namespace App.Input
 			private OrbitCamera world;
 			private CanvasHandler changed;
 			private ObjectSet<ushort> ids = new ObjectSet<ushort>();
-			private SortedList<SceneIndex.ScoreKey, RenderState> entries = new SortedList<SceneIndex.ScoreKey, RenderState>();
+			private SortedList<SceneIndex.ScoreKey, SpatialElement> entries = new SortedList<SceneIndex.ScoreKey, SpatialElement>();
 			public SceneIndex(OrbitCamera e)
 			{
 				SceneIndex.instance = this;
@@ -72,12 +70,12 @@ namespace App.Input
 			{
 				return this.entries.Count;
 			}
-			public void Add(RenderState e, double f)
+			public void Add(SpatialElement e, double f)
 			{
 				SceneIndex.ScoreKey key = new SceneIndex.ScoreKey(f);
 				this.entries.Add(key, e);
 			}
-			public void Remove(RenderState e)
+			public void Remove(SpatialElement e)
 			{
 				int num = this.entries.IndexOfValue(e);
 				bool flag = num >= 0;
@@ -86,7 +84,7 @@ namespace App.Input
 					this.entries.RemoveAt(num);
 				}
 			}
-			public bool Contains(IIdentified e)
+			public bool Contains(IProducer e)
 			{
 				ushort value = e.Priority;
 				bool result;
@@ -102,7 +100,7 @@ namespace App.Input
 				}
 				return result;
 			}
-			public void Register(IIdentified e)
+			public void Register(IProducer e)
 			{
 				ushort value = e.Priority;
 				ObjectSet<ushort> syncRoot;
@@ -116,7 +114,7 @@ namespace App.Input
 					Monitor.Exit(syncRoot);
 				}
 			}
-			public void Unregister(IIdentified e)
+			public void Unregister(IProducer e)
 			{
 				ushort value = e.Priority;
 				ObjectSet<ushort> syncRoot;
@@ -177,7 +175,7 @@ namespace App.Input
 			}
 			public void DrawEntries(BatchContext e)
 			{
-				IList<RenderState> il = this.entries.Values;
+				IList<SpatialElement> il = this.entries.Values;
 				int i = 0;
 				while (i < il.Count)
 				{

@@ -1,36 +1,30 @@
 using Microsoft.Xna.Framework;
 using Geometry;
-using SceneNode = Geometry.Emitter;
-using IIdentified = Geometry.IProducer;
-using ItemAddedHandler = Geometry.ProducerAction;
-using RenderState = Geometry.SpatialElement;
-using Combiner = Geometry.Tick;
-using MatrixMath = Geometry.MatrixHelper2;
 
 namespace App.Input
 {
-	public sealed class SceneNodeProxy : SceneNode
+	public sealed class SceneNodeProxy : Emitter
 	{
 		SceneIndex _sceneIndex;
-		readonly ItemAddedHandler _itemAddedHandler;
+		readonly ProducerAction _itemAddedHandler;
 
 		Matrix OriginalProjectionMatrix = Matrix.Identity;
 
 		bool isVisible = true;
 
-		readonly System.Collections.Generic.List<IIdentified> mCacheRendData = new System.Collections.Generic.List<IIdentified>();
+		readonly System.Collections.Generic.List<IProducer> mCacheRendData = new System.Collections.Generic.List<IProducer>();
 
 		public SceneNodeProxy(SceneIndex sceneIndex)
 		{
 			this._sceneIndex = sceneIndex;
 			this._sceneIndex.AddChanged(new CanvasHandler(SceneIndexChanged));
-			this._itemAddedHandler = new ItemAddedHandler(ItemAdded);
+			this._itemAddedHandler = new ProducerAction(ItemAdded);
 		}
 
 		void SceneIndexChanged(SceneIndex index)
 		{
 			Matrix current = index.World().GetTransform();
-			isVisible = MatrixMath.IsApproximatelyEqual(ref current, ref this.OriginalProjectionMatrix, 0.001f, 0.01f);
+			isVisible = MatrixHelper2.IsApproximatelyEqual(ref current, ref this.OriginalProjectionMatrix, 0.001f, 0.01f);
 			if (!isVisible)
 			{
 				this.OriginalProjectionMatrix = current;
@@ -52,29 +46,29 @@ namespace App.Input
 			return this._sceneIndex.IntersectsSphere(ref sphere);
 		}
 
-		public override void Add(RenderState state, float time)
+		public override void Add(SpatialElement state, float time)
 		{
 			this._sceneIndex.Add(state, time);
 		}
 
-		public override bool TryAccept(IIdentified item)
+		public override bool TryAccept(IProducer item)
 		{
 			return this._sceneIndex.Contains(item);
 		}
 
-		public override void Remove(RenderState state)
+		public override void Remove(SpatialElement state)
 		{
 			this._sceneIndex.Remove(state);
 		}
 
-		public override void Add(IIdentified item)
+		public override void Add(IProducer item)
 		{
 			this._sceneIndex.Register(item);
 			item.Produced += _itemAddedHandler;
 			base.RaiseItemAdded(item);
 		}
 
-		public override void Remove(IIdentified item)
+		public override void Remove(IProducer item)
 		{
 			this._sceneIndex.Unregister(item);
 			item.Produced -= _itemAddedHandler;
@@ -86,7 +80,7 @@ namespace App.Input
 			return this._sceneIndex.Ids();
 		}
 
-		void ItemAdded(IIdentified item)
+		void ItemAdded(IProducer item)
 		{
 			lock (mCacheRendData)
 			{
@@ -96,7 +90,7 @@ namespace App.Input
 
 		public void FlushQueue()
 		{
-			IIdentified[] items;
+			IProducer[] items;
 			lock (mCacheRendData)
 			{
 				if (mCacheRendData.Count == 0)
@@ -110,22 +104,22 @@ namespace App.Input
 			}
 		}
 
-		public Combiner GetGroup()
+		public Tick GetGroup()
 		{
 			return Input;
 		}
 
-		public void SetGroup(Combiner value)
+		public void SetGroup(Tick value)
 		{
 			Input = value;
 		}
 
-		public Combiner GetCullGroup()
+		public Tick GetCullGroup()
 		{
 			return Output;
 		}
 
-		public void SetCullGroup(Combiner value)
+		public void SetCullGroup(Tick value)
 		{
 			Output = value;
 		}

@@ -6,29 +6,22 @@ using System.Threading;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Geometry;
-using Scene = Geometry.ActorScene;
-using SceneNode = Geometry.Emitter;
-using IIdentified = Geometry.IProducer;
-using ItemAddedHandler = Geometry.ProducerAction;
-using FollowTarget = Geometry.Actor;
-using NodeHandler = Geometry.ActorAction;
-using Combiner = Geometry.Tick;
 
 namespace App.Input
 {
 	public class SceneViewBase : IDisposable
 	{	
 		private SpriteAnimator renderer;
-		private Scene renderContext;
+		private ActorScene renderContext;
 
 		private bool shuttingDown;
 		private SceneIndex engine;
 
 
 		protected SceneNodeProxy ActiveScene;
-		private ItemAddedHandler frameUpdated;
-		private ItemAddedHandler nodeChanged;
-		private readonly ItemAddedHandler queueHandler;
+		private ProducerAction frameUpdated;
+		private ProducerAction nodeChanged;
+		private readonly ProducerAction queueHandler;
 		private bool started;
 
 
@@ -38,19 +31,19 @@ namespace App.Input
 
 		private int frameInterval = 15;
 		private AutoResetEvent renderSignal = new AutoResetEvent(false);
-		private readonly ObjectSet<IIdentified> pendingActions = 
-			new ObjectSet<IIdentified>();
-		private readonly ObjectSet<IIdentified> changedNodes = 
-			new ObjectSet<IIdentified>();
-		private readonly ObjectSet<IIdentified> releasedNodes = 
-			new ObjectSet<IIdentified>();
-		private readonly ObjectSet<IIdentified> workBuffer = 
-			new ObjectSet<IIdentified>();
+		private readonly ObjectSet<IProducer> pendingActions = 
+			new ObjectSet<IProducer>();
+		private readonly ObjectSet<IProducer> changedNodes = 
+			new ObjectSet<IProducer>();
+		private readonly ObjectSet<IProducer> releasedNodes = 
+			new ObjectSet<IProducer>();
+		private readonly ObjectSet<IProducer> workBuffer = 
+			new ObjectSet<IProducer>();
 
 
 		public SceneViewBase(OrbitCamera camera, ViewportKey viewport)
         {
-			queueHandler = new ItemAddedHandler(QueueChangedNode);
+			queueHandler = new ProducerAction(QueueChangedNode);
 			camera.GetLens().Settings = new CameraSettings
 			{
 				X = 0.0f,
@@ -62,8 +55,8 @@ namespace App.Input
 			engine = new SceneIndex(camera);
 			ActiveScene = new SceneNodeProxy(engine);
 
-			ActiveScene.AddItemAdded(new ItemAddedHandler(OnFrameUpdated));
-			ActiveScene.AddItemRemoved(new ItemAddedHandler(OnNodeChanged));
+			ActiveScene.AddItemAdded(new ProducerAction(OnFrameUpdated));
+			ActiveScene.AddItemRemoved(new ProducerAction(OnNodeChanged));
 		}
 
 		public bool IsRendererIdle()
@@ -74,19 +67,19 @@ namespace App.Input
         {
 			return renderer;
 		}
-		public Scene GetRenderContext()
+		public ActorScene GetRenderContext()
         {
 			return renderContext;
 		}
-		public void SetRenderContext(Scene value)
+		public void SetRenderContext(ActorScene value)
         {
 			renderContext = value;
 		}
-		public Combiner GetRenderState()
+		public Tick GetRenderState()
         {
 			return ActiveScene.GetGroup();
 		}
-		public void SetRenderState(Combiner value)
+		public void SetRenderState(Tick value)
         {
 			ActiveScene.SetGroup(value);
 		}
@@ -94,28 +87,28 @@ namespace App.Input
         {
 			return engine;
 		}
-		public SceneNode GetScene()
+		public Emitter GetScene()
         {
 			return ActiveScene;
 		}
-		public void AddFrameUpdated(ItemAddedHandler handler)
+		public void AddFrameUpdated(ProducerAction handler)
         {
-			ItemAddedHandler current = frameUpdated;
-			ItemAddedHandler original;
+			ProducerAction current = frameUpdated;
+			ProducerAction original;
 			do
 			{
 				original = current;
-				ItemAddedHandler combined = (ItemAddedHandler)Delegate.Combine(original, handler);
+				ProducerAction combined = (ProducerAction)Delegate.Combine(original, handler);
 				current = System.Threading.Interlocked.CompareExchange(ref frameUpdated, combined, original);
 			} while (current != original);
 		}
-		public void RemoveFrameUpdated(ItemAddedHandler handler)
+		public void RemoveFrameUpdated(ProducerAction handler)
         {
-			ItemAddedHandler current = frameUpdated;
+			ProducerAction current = frameUpdated;
 			while (true)
 			{
-				ItemAddedHandler original = current;
-				ItemAddedHandler combined = (ItemAddedHandler)Delegate.Remove(original, handler);
+				ProducerAction original = current;
+				ProducerAction combined = (ProducerAction)Delegate.Remove(original, handler);
 				current = System.Threading.Interlocked.CompareExchange(ref frameUpdated, combined, original);
 				if (current == original)
 				{
@@ -123,13 +116,13 @@ namespace App.Input
 				}
 			}
 		}
-		public void AddNodeChanged(ItemAddedHandler handler)
+		public void AddNodeChanged(ProducerAction handler)
         {
-			ItemAddedHandler current = nodeChanged;
+			ProducerAction current = nodeChanged;
 			while (true)
 			{
-				ItemAddedHandler original = current;
-				ItemAddedHandler combined = (ItemAddedHandler)Delegate.Combine(original, handler);
+				ProducerAction original = current;
+				ProducerAction combined = (ProducerAction)Delegate.Combine(original, handler);
 				current = System.Threading.Interlocked.CompareExchange(ref nodeChanged, combined, original);
 				if (current == original)
 				{
@@ -137,13 +130,13 @@ namespace App.Input
 				}
 			}
 		}
-		public void RemoveNodeChanged(ItemAddedHandler handler)
+		public void RemoveNodeChanged(ProducerAction handler)
         {
-			ItemAddedHandler current = nodeChanged;
+			ProducerAction current = nodeChanged;
 			while (true)
 			{
-				ItemAddedHandler original = current;
-				ItemAddedHandler combined = (ItemAddedHandler)Delegate.Remove(original, handler);
+				ProducerAction original = current;
+				ProducerAction combined = (ProducerAction)Delegate.Remove(original, handler);
 				current = System.Threading.Interlocked.CompareExchange(ref nodeChanged, combined, original);
 				if (current == original)
 				{
@@ -152,18 +145,18 @@ namespace App.Input
 			}
 		}
 
-		private void OnNodeChanged(IIdentified item)
+		private void OnNodeChanged(IProducer item)
 		{
-			ItemAddedHandler handler = this.nodeChanged;
+			ProducerAction handler = this.nodeChanged;
 			if (handler == null)
 			{
 				return;
 			}
 			handler(item);
 		}
-		private void OnFrameUpdated(IIdentified item)
+		private void OnFrameUpdated(IProducer item)
 		{
-			ItemAddedHandler handler = this.frameUpdated;
+			ProducerAction handler = this.frameUpdated;
 			if (handler == null)
 			{
 				return;
@@ -226,7 +219,7 @@ namespace App.Input
 			{
 				return;
 			}
-			ActiveScene.SetCullGroup(Scene.SharedTick);
+			ActiveScene.SetCullGroup(ActorScene.SharedTick);
 			Microsoft.Xna.Framework.BoundingFrustum frustum;
 			engine.World().GetLens().GetFrustum(out frustum);
 			renderContext.CullActors(ActiveScene, ref frustum);
@@ -238,8 +231,8 @@ namespace App.Input
 				return;
 			}
 			renderContext.AddWaitHandle(renderSignal);
-			renderContext.ActorActivated += new NodeHandler(OnNodeAdded);
-			renderContext.ActorDeactivated += new NodeHandler(OnNodeRemoved);
+			renderContext.ActorActivated += new ActorAction(OnNodeAdded);
+			renderContext.ActorDeactivated += new ActorAction(OnNodeRemoved);
 			Microsoft.Xna.Framework.BoundingFrustum frustum;
 			engine.World().GetLens().GetFrustum(out frustum);
 			renderContext.CullActors(ActiveScene, ref frustum);
@@ -251,14 +244,14 @@ namespace App.Input
 				return;
 			}
 			renderContext.RemoveWaitHandle(renderSignal);
-			renderContext.ActorActivated -= new NodeHandler(OnNodeAdded);
-			renderContext.ActorDeactivated -= new NodeHandler(OnNodeRemoved);
+			renderContext.ActorActivated -= new ActorAction(OnNodeAdded);
+			renderContext.ActorDeactivated -= new ActorAction(OnNodeRemoved);
 		}
-		private void OnNodeAdded(FollowTarget node)
+		private void OnNodeAdded(Actor node)
 		{
 			node.AddProducedHandler(queueHandler);
 		}
-		private void OnNodeRemoved(FollowTarget node)
+		private void OnNodeRemoved(Actor node)
 		{
 			if (ActiveScene.TryAccept(node))
 			{
@@ -267,11 +260,11 @@ namespace App.Input
 					this.changedNodes.Add(node);
 				}
 			}
-			node.RemoveProducedHandler(new ItemAddedHandler(QueueChangedNode));
+			node.RemoveProducedHandler(new ProducerAction(QueueChangedNode));
 		}
-		private void QueueChangedNode(IIdentified item)
+		private void QueueChangedNode(IProducer item)
 		{
-			FollowTarget node = (FollowTarget)item;
+			Actor node = (Actor)item;
 			lock (this.changedNodes)
 			{
 				this.changedNodes.Add(node);
@@ -281,12 +274,12 @@ namespace App.Input
 		{
 			bool wasVisible = ActiveScene.IsActive();
 			ActiveScene.SetIsVisible(false);
-			ActiveScene.SetCullGroup(Scene.SharedTick);
+			ActiveScene.SetCullGroup(ActorScene.SharedTick);
 			lock (this.pendingActions)
 			{
 				if (this.pendingActions.Count > 0)
 				{
-					using (IEnumerator<IIdentified> items = this.pendingActions.EnumerateItems())
+					using (IEnumerator<IProducer> items = this.pendingActions.EnumerateItems())
 					{
 						while (items.MoveNext())
 						{
@@ -307,7 +300,7 @@ namespace App.Input
 			}
 			if (this.workBuffer.Count > 0)
 			{
-				using (IEnumerator<IIdentified> items = this.workBuffer.EnumerateItems())
+				using (IEnumerator<IProducer> items = this.workBuffer.EnumerateItems())
 				{
 					while (items.MoveNext())
 					{
@@ -326,7 +319,7 @@ namespace App.Input
 			}
 			if (this.workBuffer.Count > 0)
 			{
-				using (IEnumerator<IIdentified> items = this.workBuffer.EnumerateItems())
+				using (IEnumerator<IProducer> items = this.workBuffer.EnumerateItems())
 				{
 					while (items.MoveNext())
 					{
@@ -369,8 +362,8 @@ namespace App.Input
 		}
 		public void SyncRenderer()
 		{
-			renderer.MoveTo(renderContext.CurrentTick, Scene.SharedTick);
-			ActiveScene.SetCullGroup(Scene.SharedTick);
+			renderer.MoveTo(renderContext.CurrentTick, ActorScene.SharedTick);
+			ActiveScene.SetCullGroup(ActorScene.SharedTick);
 		}
 		public bool IsEnabled()
         {
@@ -387,16 +380,16 @@ namespace App.Input
 			ProcessQueues();
 			ActiveScene.FlushQueue();
 			SceneNodeProxy scene = ActiveScene;
-			scene.SetGroup(Combiner.Increment(scene.GetGroup()));
+			scene.SetGroup(Tick.Increment(scene.GetGroup()));
 			this.SetRenderState(ActiveScene.GetGroup());
-			FollowTarget.InvokeCompletionCallbacks();
+			Actor.InvokeCompletionCallbacks();
 		}
 		
 		public Vector2 ProjectToScreen(Vector3 position)
 		{
 			return engine.World().GetLens().ProjectToScreen(position);
 		}
-		public Vector2 ProjectNode(FollowTarget node)
+		public Vector2 ProjectNode(Actor node)
 		{
 			Vector3 translation = node.WorldTransform.Translation;
 			return engine.World().GetLens().ProjectToScreen(translation);
