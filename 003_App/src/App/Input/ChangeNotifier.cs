@@ -1,37 +1,31 @@
 using System;
 using Microsoft.Xna.Framework;
 using Geometry;
-using Subscriber = Geometry.ScheduledAction2;
-using ValueSource = Geometry.Group;
-using Host = Geometry.TickInterval;
-using Scene = Geometry.ActorScene;
-using Animator = Geometry.Node;
-using ChangedHandler = Geometry.Node.Handler;
 
 namespace App.Input
 {
     public sealed class ChangeNotifier
     {
-        public static readonly UniqueId2<ValueSource> EmptySource = default(UniqueId2<ValueSource>);
-        internal Subscriber Subject;
-        public readonly Host Host;
-        internal Scene Scheduler;
-        public readonly UniqueId2<Subscriber> Initial = default(UniqueId2<Subscriber>);
+        public static readonly UniqueId2<Group> EmptySource = default(UniqueId2<Group>);
+        internal ScheduledAction2 Subject;
+        public readonly TickInterval Interval;
+        internal ActorScene Scheduler;
+        public readonly UniqueId2<ScheduledAction2> Initial = default(UniqueId2<ScheduledAction2>);
 
-        public ChangeNotifier(Scene e, Host f)
+        public ChangeNotifier(ActorScene e, TickInterval f)
         {
             this.Scheduler = e;
-            this.Subject = new Subscriber(EmptySource, this.Initial);
-            ((NamedAction<UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Subject).AddHandler(new DataAction<Animator>(this.OnValueChanged));
-            this.Host = f;
+            this.Subject = new ScheduledAction2(EmptySource, this.Initial);
+            ((NamedAction<UniqueId2<ScheduledAction2>, UniqueId2<Group>, Node>)this.Subject).AddHandler(new DataAction<Node>(this.OnValueChanged));
+            this.Interval = f;
             return;
         }
 
         #region Events
 
-        public event ChangedHandler Changed;
+        public event Node.Handler Changed;
 
-        private void OnValueChanged(Animator e, Object f)
+        private void OnValueChanged(Node e, Object f)
         {
             if (Changed == null)
             {

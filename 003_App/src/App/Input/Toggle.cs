@@ -2,21 +2,16 @@ namespace App.Input
 {
     using Microsoft.Xna.Framework;
     using Geometry;
-    using Subscriber = Geometry.ScheduledAction2;
-    using ValueSource = Geometry.Group;
-    using Scene = Geometry.ActorScene;
-    using Animator = Geometry.Node;
-    using Combiner = Geometry.Tick;
 
     public sealed class Toggle
     {
         public readonly ChangeNotifier Notifier;
         internal ValueStore Store;
 
-        public Toggle(ChangeNotifier e, Animator f)
+        public Toggle(ChangeNotifier e, Node f)
         {
             this.Notifier = e;
-            this.Store = new ValueStore(e.Scheduler.GetChannel(Scene.Layer.Static), f);
+            this.Store = new ValueStore(e.Scheduler.GetChannel(ActorScene.Layer.Static), f);
             return;
         }
 
@@ -24,23 +19,23 @@ namespace App.Input
         {
             get
             {
-                return ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).IsEnabled;
+                return ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<ScheduledAction2>, UniqueId2<Group>, Node>)this.Store).IsEnabled;
             }
             set
             {
-                if (((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).IsEnabled == value)
+                if (((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<ScheduledAction2>, UniqueId2<Group>, Node>)this.Store).IsEnabled == value)
                 {
                     return;
                 }
 
-                ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).IsEnabled = value;
+                ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<ScheduledAction2>, UniqueId2<Group>, Node>)this.Store).IsEnabled = value;
                 if (value)
                 {
-                    ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).Schedule(this.Notifier.Subject, Combiner.Add(this.Notifier.Scheduler.CurrentTick, this.Notifier.Host), this.Notifier.Host);
+                    ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<ScheduledAction2>, UniqueId2<Group>, Node>)this.Store).Schedule(this.Notifier.Subject, Tick.Add(this.Notifier.Scheduler.CurrentTick, this.Notifier.Interval), this.Notifier.Interval);
                     return;
                 }
 
-                ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<Subscriber>, UniqueId2<ValueSource>, Animator>)this.Store).Reset();
+                ((ActionScheduler<UniqueId2<ValueStore>, UniqueId2<ScheduledAction2>, UniqueId2<Group>, Node>)this.Store).Reset();
             }
         }
     }
