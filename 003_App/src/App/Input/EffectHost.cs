@@ -2,7 +2,6 @@ namespace App.Input
 {
     using Geometry;
     using EngineResources;
-    using Scene = Geometry.ActorScene;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using System;
@@ -14,7 +13,7 @@ namespace App.Input
 
         public EffectHost()
         {
-            var scene = new Scene();
+            var scene = new ActorScene();
             camera = new OrbitCamera(scene, new FloatRange(1, 1000));
             camera.SetTargetDistance(1000);
             camera.SetDistanceSmoothing(0.1f);
@@ -34,7 +33,7 @@ namespace App.Input
             sceneView.Start();
         }
 
-        public Scene GetState() { return sceneView.GetRenderContext(); }
+        public ActorScene GetState() { return sceneView.GetRenderContext(); }
 
         public SceneViewControl GetRenderer() { return sceneView; }
 

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 using Daldevio.Engine.UI.Particles.GPUSimple;
-using Animator = Geometry.Node;
+using Geometry;
 
 namespace App.Input
 {
@@ -29,18 +29,18 @@ namespace App.Input
         public BlendState AdditiveBlend;
         public float ZOffset;
 
-        public GpuParticleRenderer(Game e, ContentManager f, string g, Animator h)
+        public GpuParticleRenderer(Game e, ContentManager f, string g, Node h)
         {
             ZOffset = 0.110f;
             content = f;
             settingsName = g;
-            h.AddMovedHandler(new Animator.Handler(OnTick));
+            h.AddMovedHandler(new Node.Handler(OnTick));
             LoadContent(e.GraphicsDevice);
         }
 
         private static Random random = new Random();
 
-        private void OnTick(Animator e)
+        private void OnTick(Node e)
         {
             Advance(0.0166666675f);
         }

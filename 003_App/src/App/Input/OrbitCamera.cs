@@ -1,9 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Geometry;
-using Scene = Geometry.ActorScene;
-using Animator = Geometry.Node;
-using FollowTarget = Geometry.Actor;
 
 namespace App.Input {
     public sealed class OrbitCamera {
@@ -17,13 +14,13 @@ namespace App.Input {
         CameraMode mode;
         
         public OrbitCamera (
-                Scene scene, 
+                ActorScene scene, 
                 FloatRange lensRange
             ) {
             pitch = 
                 targetPitch = 
                 InitialPitch;
-            animator = new Animator(scene.Body);
+            animator = new Node(scene.Body);
             animator.AddMovedHandler(this.OnUpdate);
             animator.AddAttachedHandler(this.OnRender);
             
@@ -472,12 +469,12 @@ namespace App.Input {
             RaiseUpdated();
         }
         
-        Animator animator;
+        Node animator;
         
         Vector3 lastPosition;
         
         bool dirty;
-        FollowTarget followTarget;
+        Actor followTarget;
         
         public ViewportKey GetViewport() {
             return viewport;
@@ -508,7 +505,7 @@ namespace App.Input {
         }
         
         void OnUpdate(
-                Animator sender
+                Node sender
             ) {
             if (followTarget != null) {
                 targetPivot = followTarget.WorldTransform.Translation;
@@ -573,7 +570,7 @@ namespace App.Input {
         }
         
         void OnRender(
-                Animator sender
+                Node sender
             ) {
         }
         
