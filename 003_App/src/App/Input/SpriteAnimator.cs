@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
-using Combiner = Geometry.Tick;
-using Host = Geometry.TickInterval;
+using Geometry;
 
 namespace App.Input
 {
@@ -50,17 +49,17 @@ namespace App.Input
 
         public int get_FrameCount() { return view.GetEngine().Count(); }
 
-        Combiner previousPosition;
-        Combiner currentPosition;
+        Tick previousPosition;
+        Tick currentPosition;
         uint stepCount;
         float stepRate;
-        Combiner targetPosition;
-        public Combiner get_Origin() { return view.GetRenderState(); }
-        public Combiner get_PreviousPosition() { return previousPosition; }
-        public Combiner get_CurrentPosition() { return currentPosition; }
+        Tick targetPosition;
+        public Tick get_Origin() { return view.GetRenderState(); }
+        public Tick get_PreviousPosition() { return previousPosition; }
+        public Tick get_CurrentPosition() { return currentPosition; }
         public uint get_StepCount() { return stepCount; }
         public float get_StepRate() { return stepRate; }
-        public Combiner get_TargetPosition() { return targetPosition; }
+        public Tick get_TargetPosition() { return targetPosition; }
 
         bool animating;
         public bool get_Animating() { return animating; }
@@ -89,10 +88,10 @@ namespace App.Input
         public bool get_Flipped() { return flipped; }
         public void set_Flipped(bool e) { flipped = e; }
 
-        public void MoveTo(Combiner e, Combiner f)
+        public void MoveTo(Tick e, Tick f)
         {
             targetPosition = f;
-            if (Combiner.IsEqual(previousPosition, Combiner.Zero))
+            if (Tick.IsEqual(previousPosition, Tick.Zero))
             {
                 //Must wait for 2 frames having fps to count.
                 previousPosition = currentPosition = e;
@@ -103,7 +102,7 @@ namespace App.Input
             {
                 previousPosition = currentPosition;
                 currentPosition = e;
-                stepCount = (uint) Host.ToInt64(Combiner.Subtract(currentPosition, previousPosition));
+                stepCount = (uint) TickInterval.ToInt64(Tick.Subtract(currentPosition, previousPosition));
                 stepRate = 1f / Math.Max(stepCount, 1u);
             }
         }
