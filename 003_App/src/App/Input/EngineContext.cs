@@ -1,4 +1,4 @@
-using StorageScheduler = Geometry.JobScheduler;
+using Geometry;
 
 namespace App.Input
 {
@@ -6,14 +6,14 @@ namespace App.Input
     {
         private static System.Threading.Thread uiThread = null;
         private static Microsoft.Xna.Framework.Graphics.GraphicsDevice graphicsDevice = null;
-        private static StorageScheduler content = null;
+        private static JobScheduler content = null;
         private static ControllerManager window = null;
         private static DeferredActionQueue timer = null;
         public static Microsoft.Xna.Framework.Graphics.GraphicsDevice GraphicsDevice
         {
             get { return graphicsDevice; }
         }
-        public static StorageScheduler Content
+        public static JobScheduler Content
         {
             get { return content; }
         }
@@ -25,7 +25,7 @@ namespace App.Input
         {
             get { return timer; }
         }
-        public static void Initialize(Microsoft.Xna.Framework.Graphics.GraphicsDevice device, StorageScheduler loader, ControllerManager controllers)
+        public static void Initialize(Microsoft.Xna.Framework.Graphics.GraphicsDevice device, JobScheduler loader, ControllerManager controllers)
         {
             graphicsDevice = device;
             content = loader;

@@ -7,11 +7,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using Geometry;
-using DebugAssert = Geometry.Guard;
-using DebugLog = Geometry.TraceLog;
-using StorageScheduler = Geometry.JobScheduler;
-using StorageCallback = Geometry.JobCompletedHandler;
-using StorageOperationState = Geometry.CallbackArgs;
 
 namespace App.Input
 {
@@ -200,9 +195,9 @@ namespace App.Input
             gEventStorageAccess.WaitOne();
             lock (gEventStorageAccess)
             {
-                DebugAssert.Assert(StorageActionCount == 0);
+                Guard.Assert(StorageActionCount == 0);
 
-                DebugLog.Log("Begin Storage Action");
+                TraceLog.Log("Begin Storage Action");
                 Interlocked.Increment(ref StorageActionCount);
                 gEventStorageAccess.Reset();
             }
@@ -213,8 +208,8 @@ namespace App.Input
         {
             lock (gEventStorageAccess)
             {
-                DebugLog.Log("End Storage Action");
-                DebugAssert.Assert(StorageActionCount == 1);
+                TraceLog.Log("End Storage Action");
+                Guard.Assert(StorageActionCount == 1);
 
                 Interlocked.Decrement(ref StorageActionCount);
                 gEventStorageAccess.Set();
@@ -223,7 +218,7 @@ namespace App.Input
 
         private static ManualResetEvent gEventStorageAccess = new ManualResetEvent(true);
 
-        private static System.Threading.Tasks.Task gStorageScheduler = StorageScheduler.EmptyHandle;
+        private static System.Threading.Tasks.Task gStorageScheduler = JobScheduler.EmptyHandle;
 
         private static uint gStorageJobId;
 
@@ -234,10 +229,10 @@ namespace App.Input
             state.Player = playerIndex;
             state.OnComplete = uponFinishOrError;
 
-            EngineContext.Content.Enqueue(gStorageScheduler, new StorageCallback(ExecuteStorageRequest), gStorageJobId++, state);
+            EngineContext.Content.Enqueue(gStorageScheduler, new JobCompletedHandler(ExecuteStorageRequest), gStorageJobId++, state);
         }
 
-        internal void ExecuteStorageRequest(uint job, StorageOperationState operationState)
+        internal void ExecuteStorageRequest(uint job, CallbackArgs operationState)
         {
             DeviceSelectionState state = (DeviceSelectionState)operationState;
             PlayerIndex playerIndex = state.Player;
@@ -502,7 +497,7 @@ namespace App.Input
             return container;
         }
 
-        private sealed class DeviceSelectionState : StorageOperationState, IDisposable
+        private sealed class DeviceSelectionState : CallbackArgs, IDisposable
         {
             public PlayerIndex Player;
             public DeviceFilter Filter;
