@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Geometry;
-using IParticlePool = Geometry.HandleAllocator;
 namespace App.Input
 {
 	public sealed partial class BeamRenderer
@@ -17,7 +16,7 @@ namespace App.Input
 		private void BuildVertices(Camera camera)
 		{
 			Vector3 eye = Matrix.Invert(camera.View).Translation;
-			IParticlePool allocator = this.pool;
+			HandleAllocator allocator = this.pool;
 			VertexData[] beams = ((HandleTable<VertexData>)this.pool).items;
 			Int32 activeCount = allocator.Count;
 			for (Int32 k = 0; k < activeCount; k++)

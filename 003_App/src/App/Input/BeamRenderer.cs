@@ -12,7 +12,6 @@ using Daldevio.Engine;
 using Daldevio.Engine.UI;
 using Daldevio.Engine.UI.Effects.Beam;
 using Geometry;
-using IParticlePool = Geometry.HandleAllocator;
 namespace App.Input
 {
 	public sealed partial class BeamRenderer : DrawableGameComponent
@@ -98,7 +97,7 @@ namespace App.Input
 
 		public void DrawBeams(Camera camera)
 		{
-			Int32 activeCount = ((IParticlePool)this.pool).Count;
+			Int32 activeCount = ((HandleAllocator)this.pool).Count;
 			if (activeCount == 0)
 			{
 				return;
@@ -126,7 +125,7 @@ namespace App.Input
 			{
 				for (Int32 index = 0; index < (Int32)this.pendingReleaseCount; index++)
 				{
-					((IParticlePool)this.pool).Release(this.pendingReleases[index]);
+					((HandleAllocator)this.pool).Release(this.pendingReleases[index]);
 				}
 				this.pendingReleaseCount = 0;
 			}
@@ -146,7 +145,7 @@ namespace App.Input
 
 		public unsafe UInt16 AddBeam(ref Vector3 start, ref Vector3 end)
 		{
-			UInt16 index = ((IParticlePool)this.pool).Allocate();
+			UInt16 index = ((HandleAllocator)this.pool).Allocate();
 			if (index == 65535)
 			{
 				return index;
@@ -175,7 +174,7 @@ namespace App.Input
 		{
 			if (index != 65535)
 			{
-				((IParticlePool)this.pool).Release(index);
+				((HandleAllocator)this.pool).Release(index);
 			}
 		}
 

@@ -10,8 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Geometry;
-using DebugAssert = Geometry.Guard;
-using IIdAllocator = Geometry.HandleAllocator;
 namespace App.Input
 {
     public sealed partial class TubeRenderer
@@ -69,7 +67,7 @@ namespace App.Input
             texture = t;
             Radius = w;
             var maxVertexCount = NumberOfTrianglesInTube;
-            DebugAssert.Assert(maxVertexCount <= (GraphicsAdapter.DefaultAdapter.IsProfileSupported(GraphicsProfile.HiDef) ? 1048575 : 65535));
+            Guard.Assert(maxVertexCount <= (GraphicsAdapter.DefaultAdapter.IsProfileSupported(GraphicsProfile.HiDef) ? 1048575 : 65535));
             const int NumberOfTubeVertices = NumberOfVertices;
             Vertices = new VertexPositionNormalTexture[NumberOfTubeVertices];
             SetupEffect();
@@ -110,7 +108,7 @@ namespace App.Input
             
         }
 
-        int ribbonCount { get { return ((IIdAllocator)ribbonInfos).Count; } }
+        int ribbonCount { get { return ((HandleAllocator)ribbonInfos).Count; } }
 
         void SetupEffect()
         {
@@ -266,7 +264,7 @@ namespace App.Input
                 cacheDirtyState = DirtyState[1];
                 for (int i = 0; i < rings.Length; i++)
                 {
-                    ringIndex = rings[i];DebugAssert.Assert(ringIndex < MaxRingCount);
+                    ringIndex = rings[i];Guard.Assert(ringIndex < MaxRingCount);
                     lastRing = ribbonInfo.Count - 1;
                     if (ringIndex != lastRing)
                     {
@@ -304,7 +302,7 @@ namespace App.Input
                             if (info.TubeVertexIndex > 1)
                             {
                                 var prevRing = lastTube.Segments[info.TubeVertexIndex - 2];
-                                DebugAssert.Assert(prevRing < MaxRingCount);
+                                Guard.Assert(prevRing < MaxRingCount);
                                 ringIndices.Add(prevRing); cacheRingIndices.Add(prevRing);
                                 dirtyState.Set(prevRing, true); cacheDirtyState.Set(prevRing, true);
                                 SetUpIndicesFor2Rings(prevRing, ringIndex);
@@ -327,8 +325,8 @@ namespace App.Input
         {
             lock (SyncRoot)
             {
-                ushort ribbonId = ((IIdAllocator)ribbonInfos).Allocate();
-                DebugAssert.Assert(currentRingCount < maxNumberOfSegmentsInTube);
+                ushort ribbonId = ((HandleAllocator)ribbonInfos).Allocate();
+                Guard.Assert(currentRingCount < maxNumberOfSegmentsInTube);
                 float ratio = (float)currentRingCount / (float)maxNumberOfSegmentsInTube;
                 HostRing tube = new HostRing(points, ribbonWidth, ratio, ribbonId);
                 int[] tubeRings = tube.Segments;
@@ -339,7 +337,7 @@ namespace App.Input
                     tubeInfo.TubeVertexIndex = (ushort)(i + 1);
                     int count = ribbonInfo.Count;
                     tubeInfo.RingIndex = tubeRings[i] = count;
-                    DebugAssert.Assert(ribbonInfo.Count < MaxRingCount);
+                    Guard.Assert(ribbonInfo.Count < MaxRingCount);
                     ribbonInfo.Add(tubeInfo);
                 }
                 Refresh(tube);
