@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DebugAssert = Geometry.Guard;
+using Geometry;
 
 namespace App.Input
 {
@@ -13,16 +13,16 @@ namespace App.Input
 
         public ActionQueue(DeferredActionQueue e)
         {
-            DebugAssert.NotNull(e);
+            Guard.NotNull(e);
             queue = e;
         }
 
         public void Dispose()
         {
-            DebugAssert.NotNull(actions);
+            Guard.NotNull(actions);
             lock (actions)
             {
-                DebugAssert.Assert(actions.Count == 0);
+                Guard.Assert(actions.Count == 0);
                 actions = null;
             }
             queue.RemoveHandler(Drain);
@@ -46,7 +46,7 @@ namespace App.Input
             lock (actions)
             {
 
-                DebugAssert.Assert(actions.Count > 0);
+                Guard.Assert(actions.Count > 0);
 
                 Action[] pending = actions.ToArray();
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Geometry;
-using DebugAssert = Geometry.Guard;
 
 namespace App.Input
 {
@@ -14,17 +13,17 @@ namespace App.Input
 
         public BatchDispatcher( DeferredActionQueue e,  Action<T> f)
         {
-            DebugAssert.NotNull( e );
-            DebugAssert.NotNull( f );
+            Guard.NotNull( e );
+            Guard.NotNull( f );
             Consumer = f;
             queue = e;
         }
 
         public void Dispose()
         {
-            DebugAssert.NotNull( buffer );
+            Guard.NotNull( buffer );
             lock( buffer ) {
-                DebugAssert.Assert( buffer.Count( ) == 0);
+                Guard.Assert( buffer.Count( ) == 0);
                 buffer = null;
             }
             queue.RemoveHandler(Drain);
@@ -45,7 +44,7 @@ namespace App.Input
         internal void Drain()
         {
             lock( buffer ) {
-                DebugAssert.Assert(buffer.Count() > 0);
+                Guard.Assert(buffer.Count() > 0);
                 T[] actions = buffer.ToArray();
                 buffer.Clear();
                 queue.RemoveHandler(Drain);

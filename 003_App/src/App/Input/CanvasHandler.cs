@@ -1,8 +1,8 @@
-using TransformMatrix = Geometry.AffineMatrix;
+using Geometry;
 
 namespace App.Input
 {
     public delegate void CanvasHandler(SceneIndex canvas);
 
-    public delegate void TransformHandler(ref TransformMatrix matrix);
+    public delegate void TransformHandler(ref AffineMatrix matrix);
 }

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Daldevio.Engine.Core.IO;
 using Geometry;
-using IContentLoader = Geometry.IResourceProvider;
 
 namespace App.Input
 {
@@ -330,7 +329,7 @@ namespace App.Input
         }
         public event Action<MenuBase> SelectionChanged;
 
-        internal virtual void LoadContent(IContentLoader ptr)
+        internal virtual void LoadContent(IResourceProvider ptr)
         {
 
         }

@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
-using TransformMatrix = Geometry.AffineMatrix;
+using Geometry;
 
 namespace App.Input
 {
@@ -76,7 +76,7 @@ namespace App.Input
             ViewportKey val2 = parent.Data;
             center.X -= (float)Math.IEEERemainder(center.X, (double)(parent.CurrentHandle.Width / val2.Width));
             center.Y -= (float)Math.IEEERemainder(center.Y, (double)(parent.CurrentHandle.Height / val2.Height));
-            Transform = new TransformMatrix(radius, 0f, 0f, radius, center.X, center.Y);
+            Transform = new AffineMatrix(radius, 0f, 0f, radius, center.X, center.Y);
         }
 
         protected override void NotifyParent()

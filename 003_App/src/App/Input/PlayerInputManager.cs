@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
-using TextNormalizer = Geometry.FileNameSanitizer;
+using Geometry;
 
 namespace App.Input
 {
@@ -49,7 +49,7 @@ namespace App.Input
                 callback = delegate (IAsyncResult result)
                 {
                     string text = Guide.EndShowKeyboardInput(result);
-                    string normalized = TextNormalizer.SanitizeFileName(text);
+                    string normalized = FileNameSanitizer.SanitizeFileName(text);
                     onResult(normalized);
                 };
                 IAsyncResult pending = Guide.BeginShowKeyboardInput(player, title, description, defaultText, callback, state);

@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
-using CurveMath = Geometry.ScalarMath;
+using Geometry;
 
 namespace App.Input
 {
@@ -57,7 +57,7 @@ namespace App.Input
             if (IsDirect)
             {
                 value -= (TargetX - InputX) * 0.005f;
-                value = CurveMath.Saturate(value);
+                value = ScalarMath.Saturate(value);
                 return true;
             }
             Vector2 direction = Direction;
@@ -75,7 +75,7 @@ namespace App.Input
                 }
                 else
                 {
-                    value = CurveMath.Saturate(mapped);
+                    value = ScalarMath.Saturate(mapped);
                 }
             }
             else
