@@ -30,7 +30,7 @@ namespace Tests.App
 
         private void Emit(float x, int count)
         {
-            Bounds at = new Bounds { Min = new Vector3(x, 50, 0), Max = Vector3.Zero };
+            EmitterState at = new EmitterState { Position = new Vector3(x, 50, 0), Velocity = Vector3.Zero };
             particles.EmitMany(ref at, count);
         }
 

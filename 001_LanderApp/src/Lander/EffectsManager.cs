@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using EngineCore;
 using EngineResources;
 using Microsoft.Xna.Framework.Graphics;
-using AudioEmitter = App.Input.Bounds;
 using DynamicAudioManager = Geometry.Node;
 using FxBeamRenderer = App.Input.BeamRenderer;
 using Guard = Geometry.Guard;
@@ -78,7 +77,7 @@ namespace Lander
         static FxBeamRenderer[] fxBeamSystems = new FxBeamRenderer[fxBeamSystemCount];
         static RotatedItemList<SoundVoice> fxSounds = new RotatedItemList<SoundVoice>(MaxSounds);
 
-        public static void TriggerEffect(ref SlotId slot, GamePhase phase, ref AudioEmitter emitter)
+        public static void TriggerEffect(ref SlotId slot, GamePhase phase, ref EmitterState emitter)
         {
             EffectTrigger handler = fxHandlers[(int)phase];
             handler.Trigger(ref slot, ref emitter);
@@ -191,12 +190,12 @@ namespace Lander
             }
         }
 
-        internal static void Play(ref SlotId slot, FxAudio audio, AudioEmitter emitter)
+        internal static void Play(ref SlotId slot, FxAudio audio, EmitterState emitter)
         {
             Play(ref slot, audio, ref emitter);
         }
 
-        internal static void Play(ref SlotId slot, FxAudio audio, ref AudioEmitter emitter)
+        internal static void Play(ref SlotId slot, FxAudio audio, ref EmitterState emitter)
         {
             if (slot.Value != NoSlot)
             {
@@ -275,7 +274,7 @@ namespace Lander
 
         abstract class EffectTrigger
         {
-            public abstract void Trigger(ref SlotId slot, ref AudioEmitter emitter);
+            public abstract void Trigger(ref SlotId slot, ref EmitterState emitter);
         }
 
         sealed class ImpactEffectTrigger : EffectTrigger
@@ -283,7 +282,7 @@ namespace Lander
             const int HeatParticles = 3;
             const int SmokeParticles = 2;
 
-            public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
+            public override void Trigger(ref SlotId slot, ref EmitterState emitter)
             {
                 fxParticleSystems[(int)FxParticleSystem.Exhaust01xHeat].EmitMany(ref emitter, HeatParticles);
                 fxParticleSystems[(int)FxParticleSystem.Exhaust01xSmoke].EmitMany(ref emitter, SmokeParticles);
@@ -294,7 +293,7 @@ namespace Lander
         {
             const int HeatParticles = 1;
 
-            public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
+            public override void Trigger(ref SlotId slot, ref EmitterState emitter)
             {
                 fxParticleSystems[(int)FxParticleSystem.Exhaust02xHeat].EmitMany(ref emitter, HeatParticles);
             }
@@ -305,7 +304,7 @@ namespace Lander
             const int ExplosionParticles = 5;
             const int SmokeParticles = 3;
 
-            public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
+            public override void Trigger(ref SlotId slot, ref EmitterState emitter)
             {
                 fxParticleSystems[(int)FxParticleSystem.Explosion].EmitMany(ref emitter, ExplosionParticles);
                 fxParticleSystems[(int)FxParticleSystem.ExplosionSmoke].EmitMany(ref emitter, SmokeParticles);
@@ -318,7 +317,7 @@ namespace Lander
             const int ExplosionParticles = 7;
             const int SmokeParticles = 3;
 
-            public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
+            public override void Trigger(ref SlotId slot, ref EmitterState emitter)
             {
                 fxParticleSystems[(int)FxParticleSystem.Explosion].EmitMany(ref emitter, ExplosionParticles);
                 fxParticleSystems[(int)FxParticleSystem.ExplosionSmoke].EmitMany(ref emitter, SmokeParticles);
@@ -520,7 +519,7 @@ namespace Lander
 
             static float FadeStep = 0.01f;
 
-            public SoundVoice(ushort handle, FxAudio effect, ref AudioEmitter emitter)
+            public SoundVoice(ushort handle, FxAudio effect, ref EmitterState emitter)
             {
                 this.handle = handle;
                 Start(effect, ref emitter);
@@ -550,14 +549,14 @@ namespace Lander
                 loopDelay = (int)(delay * channels);
             }
 
-            internal void Start(FxAudio effect, ref AudioEmitter emitter)
+            internal void Start(FxAudio effect, ref EmitterState emitter)
             {
                 finished = false;
                 paused = false;
                 stopRequested = false;
                 Effect = effect;
                 AudioResource resource = samples[(int)Effect];
-                volume = emitter.Radius * emitter.Radius;
+                volume = emitter.Volume * emitter.Volume;
                 previousVolume = 0f;
                 position = 0;
                 loopDelay = resource.LoopDelay;
@@ -569,14 +568,14 @@ namespace Lander
                 backgroundSound.RemoveVoice(handle);
             }
 
-            internal void Update(ref AudioEmitter emitter)
+            internal void Update(ref EmitterState emitter)
             {
                 if (paused)
                     fade = ScalarMath.Saturate(fade - FadeStep);
                 else
                     fade = ScalarMath.Saturate(fade + FadeStep);
 
-                volume = emitter.Radius * emitter.Radius * fade;
+                volume = emitter.Volume * emitter.Volume * fade;
             }
 
             internal bool Mix(AudioMixer mixer)

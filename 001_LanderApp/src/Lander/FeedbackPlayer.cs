@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using AudioEmitter = App.Input.Bounds;
+using App.Input;
 using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
@@ -30,7 +30,7 @@ namespace Lander
         /// <summary>
         /// The emitter the feedback sounds are played from.
         /// </summary>
-        private AudioEmitter _Emitter = new AudioEmitter() { Radius = 1f };
+        private EmitterState _Emitter = new EmitterState() { Volume = 1f };
 
         /// <summary>
         /// A vibration pulse of one motor.

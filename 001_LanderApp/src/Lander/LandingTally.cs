@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using App.Input;
-using AudioEmitter = App.Input.Bounds;
 
 namespace Lander
 {
@@ -21,7 +20,7 @@ namespace Lander
         private readonly TransformMenu layer;
         private readonly int font;
         private readonly SoundEmitterPool sounds = new SoundEmitterPool(2);
-        private AudioEmitter emitter = new AudioEmitter() { Radius = 1f };
+        private EmitterState emitter = new EmitterState() { Volume = 1f };
         private int current;
 
         private sealed class Item

@@ -9,7 +9,7 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 
 using Daldevio.Engine.Resources;
-using AudioEmitter = App.Input.Bounds;
+using App.Input;
 using ScalarMath = Geometry.ScalarMath;
 
 namespace Lander
@@ -504,11 +504,11 @@ namespace Lander
                 touchV += new Vector3(shipBody.LinearVelocity, 0);
                 if (depth > 0f && this.MainFuel > 0f)
                 {
-                    AudioEmitter d = new AudioEmitter
+                    EmitterState d = new EmitterState
                     {
-                        Radius = depth,
-                        Min = l0,
-                        Max = touchV,
+                        Volume = depth,
+                        Position = l0,
+                        Velocity = touchV,
                     };
                     this._audioQueue.Activate(SoundSlotThrusterBase + i, GamePhase.Running, ref d);
                 }
@@ -552,11 +552,11 @@ namespace Lander
 
             if (this.thrustBalance != 0f || this._thrusterTorque[0] > 0f || this._thrusterTorque[1] < 0f)
             {
-                var a = new AudioEmitter
+                var a = new EmitterState
                 {
-                    Radius = 0.1f,
-                    Min = new Vector3(shipBody.Position, 0),
-                    Max = new Vector3(shipBody.LinearVelocity, 0)
+                    Volume = 0.1f,
+                    Position = new Vector3(shipBody.Position, 0),
+                    Velocity = new Vector3(shipBody.LinearVelocity, 0)
                 };
                 this._audioQueue.Activate(SoundSlotAttitude, EffectsManager.FxAudio.Attitude, ref a);
                 return;
@@ -565,14 +565,14 @@ namespace Lander
             this._audioQueue.ResetSlot(SoundSlotAttitude);
         }
 
-        AudioEmitter MkAudioData(float makeVolume)
+        EmitterState MkAudioData(float makeVolume)
         {
             Body shipBody = this._shipBodyFixtureList[0].Body;
-            AudioEmitter d = new AudioEmitter
+            EmitterState d = new EmitterState
             {
-                Radius = makeVolume,
-                Min = new Vector3(shipBody.Position, 0),
-                Max = new Vector3(shipBody.LinearVelocity, 0)
+                Volume = makeVolume,
+                Position = new Vector3(shipBody.Position, 0),
+                Velocity = new Vector3(shipBody.LinearVelocity, 0)
             };
             return d;
         }
@@ -753,10 +753,10 @@ namespace Lander
             Body shipBody = this._shipBodyFixtureList[0].Body;
             this._audioQueue.ResetAll();
 
-            AudioEmitter a = new AudioEmitter
+            EmitterState a = new EmitterState
             {
-                Radius = 1.0f,
-                Min = new Vector3(shipBody.Position, 0),
+                Volume = 1.0f,
+                Position = new Vector3(shipBody.Position, 0),
             };
             this._audioQueue.Activate(SoundSlotCrash, GamePhase.Finished, ref a);
 

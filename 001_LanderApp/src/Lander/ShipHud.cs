@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 using Daldevio.Engine.Resources;
 using App.Input;
 using SpriteTypes = Lander.LanderSpriteAtlas.SpriteTypes;
-using AudioEmitter = App.Input.Bounds;
 
 namespace Lander
 {
@@ -37,7 +36,7 @@ namespace Lander
 
         private TransformMenu _camera;
         private SoundEmitterPool _soundPlayer;
-        private AudioEmitter _emitter;
+        private EmitterState _emitter;
         private ShipController _manager;
 
         public int ShipCount;
@@ -84,7 +83,7 @@ namespace Lander
                 session.GetRenderContext(),
                 1,
                 (SpriteMapRenderer)session.GetLanderAtlas());
-            _emitter.Radius = 1f;
+            _emitter.Volume = 1f;
             _soundPlayer = new SoundEmitterPool(SOUND_SLOTS);
 
             session.Phases.PhaseChanged += OnPhaseChanged;
@@ -294,15 +293,15 @@ namespace Lander
             _soundPlayer.ResetAll();
         }
 
-        private AudioEmitter CreateEmitter(float volume)
+        private EmitterState CreateEmitter(float volume)
         {
             Vector2 position = _manager.ShipPosition;
             Vector2 velocity = _manager.ShipLinearVelocity;
-            return new AudioEmitter()
+            return new EmitterState()
             { 
-                Radius = volume,
-                Min = new Vector3(position, 0),
-                Max = new Vector3(velocity, 0)
+                Volume = volume,
+                Position = new Vector3(position, 0),
+                Velocity = new Vector3(velocity, 0)
             };
         }
 

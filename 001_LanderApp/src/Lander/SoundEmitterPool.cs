@@ -1,4 +1,4 @@
-using AudioEmitter = App.Input.Bounds;
+using App.Input;
 
 namespace Lander
 {
@@ -66,25 +66,25 @@ namespace Lander
 			}
 		}
 
-		internal void Activate(int index, GamePhase phase, ref AudioEmitter emitter)
+		internal void Activate(int index, GamePhase phase, ref EmitterState emitter)
 		{
 			EffectsManager.TriggerEffect(ref Slots[index], phase, ref emitter);
 		}
 
-		internal void Activate(int index, EffectsManager.FxAudio effect, AudioEmitter emitter)
+		internal void Activate(int index, EffectsManager.FxAudio effect, EmitterState emitter)
 		{
 			EffectsManager.Play(ref Slots[index], effect, ref emitter);
 		}
 
-		internal void Activate(int index, EffectsManager.FxAudio effect, ref AudioEmitter emitter)
+		internal void Activate(int index, EffectsManager.FxAudio effect, ref EmitterState emitter)
 		{
 			EffectsManager.Play(ref Slots[index], effect, ref emitter);
 		}
 
 		internal void Activate(int index, EffectsManager.FxAudio effect, float volume)
 		{
-			AudioEmitter emitter = default(AudioEmitter);
-			emitter.Radius = volume;
+			EmitterState emitter = default(EmitterState);
+			emitter.Volume = volume;
 			EffectsManager.Play(ref Slots[index], effect, ref emitter);
 		}
 

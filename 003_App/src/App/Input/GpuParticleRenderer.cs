@@ -99,7 +99,7 @@ namespace App.Input
             dirty = true;
         }
 
-        public void Emit(ref Bounds e)
+        public void Emit(ref EmitterState e)
         {
             int next = NextIndex + 1;
             if (next >= particles.Length)
@@ -114,7 +114,7 @@ namespace App.Input
             NextIndex = next;
         }
 
-        public void EmitMany(ref Bounds e, int f)
+        public void EmitMany(ref EmitterState e, int f)
         {
             while (f-- > 0)
             {

@@ -21,12 +21,12 @@ namespace App.Input
         public float Time;
         public float Duration;
 
-        public void Initialize(ParticleSettings settings, Random random, float time, ref Bounds bounds)
+        public void Initialize(ParticleSettings settings, Random random, float time, ref EmitterState emitter)
         {
-            Position = bounds.Min;
+            Position = emitter.Position;
             float horizontal = MathHelper.Lerp(settings.MinHorizontalVelocity, settings.MaxHorizontalVelocity, (float)random.NextDouble());
             double angle = random.NextDouble() * MathHelper.TwoPi;
-            Velocity = bounds.Max + new Vector3(horizontal * (float)Math.Cos(angle), MathHelper.Lerp(settings.MinVerticalVelocity, settings.MaxVerticalVelocity, (float)random.NextDouble()), 0f);
+            Velocity = emitter.Velocity + new Vector3(horizontal * (float)Math.Cos(angle), MathHelper.Lerp(settings.MinVerticalVelocity, settings.MaxVerticalVelocity, (float)random.NextDouble()), 0f);
             Color = Color.Lerp(settings.MinColor, settings.MaxColor, (float)random.NextDouble());
             StartSize = MathHelper.Lerp(settings.MinStartSize, settings.MaxStartSize, (float)random.NextDouble());
             EndSize = MathHelper.Lerp(settings.MinEndSize, settings.MaxEndSize, (float)random.NextDouble());
