@@ -14,7 +14,6 @@ using Daldevio.Engine.Resources;
 using Daldevio.LanderApp;
 using App.Input;
 using Geometry;
-using Camera = Geometry.AABox2;
 
 namespace Lander
 {
@@ -32,7 +31,7 @@ namespace Lander
         public PlayerIndex? optionalPlayer;
         public PlayerIndex activePlayer;
         public GameModes Mode;
-        public Camera Camera;
+        public AABox2 Camera;
         public readonly string SaveDataFolder = "Moonlander";
 
         private readonly PhaseTracker phases = new PhaseTracker();

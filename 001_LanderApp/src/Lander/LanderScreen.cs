@@ -15,7 +15,7 @@ using FarseerPhysics.DemoBaseXNA;
 using Microsoft.Xna.Framework.GamerServices;
 using Daldevio.LanderApp;
 using App.Input;
-using Camera = Geometry.AABox2;
+using Geometry;
 using VectorSerializer = Geometry.StreamVectorExtensions;
 #endregion
 
@@ -850,7 +850,7 @@ namespace Lander
             public float MainFuel;
             public float SideBurnRate;
             public float MainBurnRate;
-            public Camera CameraState;
+            public AABox2 CameraState;
             public int ShipsLeft;
             public int ShipsUsed;
             public bool IsTrial;

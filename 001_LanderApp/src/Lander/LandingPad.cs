@@ -16,7 +16,7 @@ using Daldevio.Engine.Hidef;
 
 using Daldevio.Engine.Resources;
 using Daldevio.Framework;
-using Camera = Geometry.AABox2;
+using Geometry;
 using LandingChecker = Geometry.Intersection;
 using LandingResult = Geometry.Quality;
 using ScalarMath = Geometry.ScalarMath;
@@ -77,7 +77,7 @@ namespace Lander
 			screen.DrawTransformed( spriteIndex, frameCounter % 10 == 0 ? 1 : 0, 0, 0, ref transform, Color.White, 0, vertices );
 			screen.DrawNormalMapped( context.RenderState, vertices );
 
-			Camera camera = GameSession.Instance.Camera;
+			AABox2 camera = GameSession.Instance.Camera;
 			Vector2 offset = position - camera.Center;
 			Single distance = offset.Length();
 

@@ -5,7 +5,7 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using Microsoft.Xna.Framework;
-using Camera = Geometry.AABox2;
+using Geometry;
 
 namespace Lander
 {
@@ -17,7 +17,7 @@ namespace Lander
 
         private bool useCompound;
 
-        public Camera ViewTransform;
+        public AABox2 Bounds;
 
         private TerrainGenerator generator;
 
@@ -78,7 +78,7 @@ namespace Lander
                 }
             }
             TerrainSettings settings = this.generator.GetSettings();
-            this.ViewTransform = Camera.FromMinMax(this.GetOrigin(), new Vector2(this.GetOrigin().X + settings.Width, this.GetOrigin().Y + this.generator.GetMaxHeight()));
+            this.Bounds = AABox2.FromMinMax(this.GetOrigin(), new Vector2(this.GetOrigin().X + settings.Width, this.GetOrigin().Y + this.generator.GetMaxHeight()));
         }
 
         [System.Runtime.CompilerServices.SpecialName]
