@@ -8,14 +8,8 @@ using Microsoft.Xna.Framework.Content;
 using EngineCore;
 using EngineResources;
 using Microsoft.Xna.Framework.Graphics;
-using DynamicAudioManager = Geometry.Node;
-using FxBeamRenderer = App.Input.BeamRenderer;
-using Guard = Geometry.Guard;
-using Logger = Geometry.TraceLog;
-using MessageBus = Geometry.PhasedDispatcher;
-using ParticleSystem = App.Input.GpuParticleRenderer;
 using App.Input;
-using ScalarMath = Geometry.ScalarMath;
+using Geometry;
 
 namespace Lander
 {
@@ -68,13 +62,13 @@ namespace Lander
         static AudioResource[] samples;
         static short[][] zippedSamples;
 
-        static DynamicAudioManager dynamicManager;
+        static Node effectsNode;
         static GraphicsDeviceManager graphicsManager;
         static AudioMixer backgroundSound;
         static EffectTrigger[] fxHandlers = new EffectTrigger[4];
 
-        static ParticleSystem[] fxParticleSystems = new ParticleSystem[FxParticleSystemCount];
-        static FxBeamRenderer[] fxBeamSystems = new FxBeamRenderer[fxBeamSystemCount];
+        static GpuParticleRenderer[] fxParticleSystems = new GpuParticleRenderer[FxParticleSystemCount];
+        static BeamRenderer[] fxBeamSystems = new BeamRenderer[fxBeamSystemCount];
         static RotatedItemList<SoundVoice> fxSounds = new RotatedItemList<SoundVoice>(MaxSounds);
 
         public static void TriggerEffect(ref SlotId slot, GamePhase phase, ref EmitterState emitter)
@@ -86,12 +80,12 @@ namespace Lander
         [System.Diagnostics.Conditional("LOGTIMES")]
         static void Log(string v)
         {
-            Logger.Log(v);
+            TraceLog.Log(v);
         }
 
-        public static void Initialize(Game game, GraphicsDeviceManager graphics, ContentManager content, MessageBus messageBus)
+        public static void Initialize(Game game, GraphicsDeviceManager graphics, ContentManager content, PhasedDispatcher messageBus)
         {
-            dynamicManager = new DynamicAudioManager(messageBus);
+            effectsNode = new Node(messageBus);
             graphicsManager = graphics;
             fxHandlers[0] = new ExplosionEffectTrigger();
             fxHandlers[1] = new ImpactEffectTrigger();
@@ -100,12 +94,12 @@ namespace Lander
 
             for (int i = 0; i < FxParticleSystemCount; i++)
             {
-                fxParticleSystems[i] = new ParticleSystem(game, content, ((FxParticleSystem)i).ToString() + "Settings", dynamicManager);
+                fxParticleSystems[i] = new GpuParticleRenderer(game, content, ((FxParticleSystem)i).ToString() + "Settings", effectsNode);
             }
 
             for (int i = 0; i < fxBeamSystemCount; i++)
             {
-                fxBeamSystems[i] = new FxBeamRenderer(game, content, ((FxBeamSystem)i).ToString() + "Settings");
+                fxBeamSystems[i] = new BeamRenderer(game, content, ((FxBeamSystem)i).ToString() + "Settings");
                 fxBeamSystems[i].Initialize();
                 game.Components.Add(fxBeamSystems[i]);
             }
