@@ -1,5 +1,5 @@
 using FarseerPhysics.DemoBaseXNA.Screens;
-using PointerEventArgs = App.Input.ButtonBinding;
+using App.Input;
 
 namespace Lander
 {
@@ -26,19 +26,19 @@ namespace Lander
             entry.IsVisible = true;
         }
 
-        public void OnLicenseSelected(Sprite sprite, PointerEventArgs args)
+        public void OnLicenseSelected(Sprite sprite, ButtonBinding args)
         {
         }
 
-        public void OnGameSelected(Sprite sprite, PointerEventArgs args)
+        public void OnGameSelected(Sprite sprite, ButtonBinding args)
         {
         }
 
-        public void OnSupportSelected(Sprite sprite, PointerEventArgs args)
+        public void OnSupportSelected(Sprite sprite, ButtonBinding args)
         {
         }
 
-        public void OnFeedbackSelected(Sprite sprite, PointerEventArgs args)
+        public void OnFeedbackSelected(Sprite sprite, ButtonBinding args)
         {
         }
     }

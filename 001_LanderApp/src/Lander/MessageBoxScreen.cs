@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using App.Input;
-using PointerEventArgs = App.Input.ButtonBinding;
 
 namespace Lander
 {
@@ -117,17 +116,17 @@ namespace Lander
             base.Draw(gameTime);
         }
 
-        void PlayClicked(Sprite sender, PointerEventArgs e)
+        void PlayClicked(Sprite sender, ButtonBinding e)
         {
             Play(e.Player);
         }
 
-        void CancelClicked(Sprite sender, PointerEventArgs e)
+        void CancelClicked(Sprite sender, ButtonBinding e)
         {
             Cancel(e.Player);
         }
 
-        void StartClicked(Sprite sender, PointerEventArgs e)
+        void StartClicked(Sprite sender, ButtonBinding e)
         {
             Play(e.Player);
         }
