@@ -17,8 +17,6 @@ using Daldevio.Engine.Hidef;
 using Daldevio.Engine.Resources;
 using Daldevio.Framework;
 using Geometry;
-using LandingChecker = Geometry.Intersection;
-using LandingResult = Geometry.Quality;
 using ScalarMath = Geometry.ScalarMath;
 using VectorSerializer = Geometry.StreamVectorExtensions;
 #pragma warning disable 1591
@@ -94,9 +92,9 @@ namespace Lander
 
 			camera.Extents = camera.Extents * 0.7f;
 
-			switch ( LandingChecker.ClassifySegment( ref cameraPosition, ref position, ref camera, ref nearest, ref farthest ) )
+			switch ( Intersection.ClassifySegment( ref cameraPosition, ref position, ref camera, ref nearest, ref farthest ) )
 			{
-				case LandingResult.High:
+				case Quality.High:
 					{
 						SpriteItemResource lineItem = screen.get_Drawer().GetSpriteItem( (Int32)LanderSpriteAtlas.SpriteTypes.PadIndicator );
 
