@@ -16,7 +16,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Daldevio.LanderApp;
 using App.Input;
 using Geometry;
-using VectorSerializer = Geometry.StreamVectorExtensions;
 #endregion
 
 namespace Lander
@@ -754,15 +753,15 @@ namespace Lander
             IntSerializer.Deserialize(fileStream, out SaveInitials.Difficulty);
             IntSerializer.Deserialize(fileStream, out SaveInitials.Level);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.Strength);
-            VectorSerializer.ReadVector2(fileStream, out SaveInitials.Position);
-            VectorSerializer.ReadVector2(fileStream, out SaveInitials.Velocity);
+            StreamVectorExtensions.ReadVector2(fileStream, out SaveInitials.Position);
+            StreamVectorExtensions.ReadVector2(fileStream, out SaveInitials.Velocity);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.Rotation);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.AngularVelocity);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.ReserveFuel);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.MainFuel);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.SideBurnRate);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.MainBurnRate);
-            VectorSerializer.ReadBounds(fileStream, out SaveInitials.CameraState);
+            StreamVectorExtensions.ReadBounds(fileStream, out SaveInitials.CameraState);
             IntSerializer.Deserialize(fileStream, out SaveInitials.ShipsLeft);
             IntSerializer.Deserialize(fileStream, out SaveInitials.ShipsUsed);
             IntSerializer.Deserialize(fileStream, ref SaveInitials.IsTrial);
@@ -774,15 +773,15 @@ namespace Lander
             IntSerializer.Serialize(fileStream, (int)GameSession.Instance.Mode);
             IntSerializer.Serialize(fileStream, Level);
             IntSerializer.Serialize(fileStream, Gravity1.Strength);
-            VectorSerializer.WriteVector2(fileStream, Spaceship.ShipPosition);
-            VectorSerializer.WriteVector2(fileStream, Spaceship.ShipLinearVelocity);
+            StreamVectorExtensions.WriteVector2(fileStream, Spaceship.ShipPosition);
+            StreamVectorExtensions.WriteVector2(fileStream, Spaceship.ShipLinearVelocity);
             IntSerializer.Serialize(fileStream, Spaceship.ShipRotation);
             IntSerializer.Serialize(fileStream, Spaceship.ShipAngularVelocity);
             IntSerializer.Serialize(fileStream, Spaceship.ReserveFuel);
             IntSerializer.Serialize(fileStream, Spaceship.MainFuel);
             IntSerializer.Serialize(fileStream, Spaceship.sideBurnRate);
             IntSerializer.Serialize(fileStream, Spaceship.mainBurnRate);
-            VectorSerializer.WriteBounds(fileStream, GameSession.Instance.Camera);
+            StreamVectorExtensions.WriteBounds(fileStream, GameSession.Instance.Camera);
             IntSerializer.Serialize(fileStream, hud.ShipCount);
             IntSerializer.Serialize(fileStream, hud.GetScore());
             IntSerializer.Serialize(fileStream, successRecorded);

@@ -18,7 +18,6 @@ using Daldevio.Engine.Resources;
 using Daldevio.Framework;
 using Geometry;
 using ScalarMath = Geometry.ScalarMath;
-using VectorSerializer = Geometry.StreamVectorExtensions;
 #pragma warning disable 1591
 
 namespace Lander
@@ -142,7 +141,7 @@ namespace Lander
 
 		public void Serialize( Stream stream )
 		{
-			VectorSerializer.WriteVector2( stream, fixtures[ 0 ].Body.Position );
+			StreamVectorExtensions.WriteVector2( stream, fixtures[ 0 ].Body.Position );
 			IntSerializer.Serialize( stream, padId );
 		}
 

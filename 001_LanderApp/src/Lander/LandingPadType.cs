@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Microsoft.Xna.Framework;
-using VectorSerializer = Geometry.StreamVectorExtensions;
+using Geometry;
 
 #pragma warning disable 1591
 
@@ -20,7 +20,7 @@ namespace Lander
 		public IGameObject Deserialize( Stream stream )
 		{
 			Vector2 position = default( Vector2 );
-			VectorSerializer.ReadVector2( stream, out position );
+			StreamVectorExtensions.ReadVector2( stream, out position );
 
 			Int32 padId;
 			IntSerializer.Deserialize( stream, out padId );
