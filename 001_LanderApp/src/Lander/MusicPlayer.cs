@@ -9,8 +9,7 @@ using Daldevio.LanderApp;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
-using PlaybackState = Geometry.CallbackArgs;
-using ScalarMath = Geometry.ScalarMath;
+using Geometry;
 
 namespace Lander
 {
@@ -190,7 +189,7 @@ namespace Lander
             GameSession.Instance.GetScheduler().Enqueue(task, StartSong, 0u, inf);
         }
 
-        static void StartSong(uint instance, PlaybackState data)
+        static void StartSong(uint instance, CallbackArgs data)
         {
             var inf = (PendingTrack)data;
             StopMusic();
@@ -225,7 +224,7 @@ namespace Lander
         }
         #endregion
 
-        private sealed class PendingTrack : PlaybackState, IDisposable
+        private sealed class PendingTrack : CallbackArgs, IDisposable
         {
             public string Track;
             public bool Repeat;
