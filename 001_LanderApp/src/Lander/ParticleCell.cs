@@ -3,19 +3,18 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using Daldevio.Engine.Resources;
 using Microsoft.Xna.Framework;
-using ParticleBatch = App.Input.TexturedSpriteBatch;
 using App.Input;
-using ScaleRange = Geometry.FloatRange;
+using Geometry;
 
 namespace Lander
 {
     struct ParticleBurst
     {
         public int Count;
-        public ScaleRange SpeedRange;
+        public FloatRange SpeedRange;
         public float Curve;
 
-        public ParticleBurst(int _iCount, ScaleRange _ScaleRange, float _fCurve)
+        public ParticleBurst(int _iCount, FloatRange _ScaleRange, float _fCurve)
         {
             this.Count = _iCount;
             this.SpeedRange = _ScaleRange;
@@ -50,13 +49,13 @@ namespace Lander
 
     sealed class ParticleCell
     {
-        ParticleBatch m_ParticleBatch;
+        TexturedSpriteBatch m_ParticleBatch;
 
         public ParticleCell(ParticleEmitter emitter, int iRandSeed, int _iWidthPos, int _iHeightPos)
         {
             // create sprite batch
             int iTotalCount = emitter.GetTotalCount();
-            this.m_ParticleBatch = new ParticleBatch(emitter.Context, iTotalCount * 6);
+            this.m_ParticleBatch = new TexturedSpriteBatch(emitter.Context, iTotalCount * 6);
             this.m_ParticleBatch.Texture = emitter.SpriteMap.SpriteMap;
             this.m_ParticleBatch.DepthState = DepthStencilState.DepthRead;
             this.m_ParticleBatch.Blend = BlendState.NonPremultiplied;

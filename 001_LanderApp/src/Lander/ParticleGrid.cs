@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Daldevio.Engine.Resources;
 using App.Input;
-using ScaleRange = Geometry.FloatRange;
+using Geometry;
 
 namespace Lander
 {
@@ -19,8 +19,8 @@ namespace Lander
             this.m_iHeightCount = iHeightCount;
 
             m_Emitter = new ParticleEmitter(device, sr, 100, 100);
-            m_Emitter.Bursts.Add(new ParticleBurst(2500, new ScaleRange(0.005f, 0.02f), 50));
-            m_Emitter.Bursts.Add(new ParticleBurst(50, new ScaleRange(0.03f, 0.03f), 2));
+            m_Emitter.Bursts.Add(new ParticleBurst(2500, new FloatRange(0.005f, 0.02f), 50));
+            m_Emitter.Bursts.Add(new ParticleBurst(50, new FloatRange(0.03f, 0.03f), 2));
 
             m_CoordGrid = new ParticleCell[iWidthCount, iHeightCount];
 
