@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using App.Input;
-using ScalarMath = Geometry.ScalarMath;
+using Geometry;
 
 namespace Lander
 {

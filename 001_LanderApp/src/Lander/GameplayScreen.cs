@@ -4,7 +4,7 @@ using FarseerPhysics.DemoBaseXNA;
 using FarseerPhysics.DemoBaseXNA.ScreenSystem;
 using Daldevio.LanderApp;
 using App.Input;
-using Guard = Geometry.Guard;
+using Geometry;
 
 namespace Lander
 {

@@ -17,7 +17,6 @@ using Daldevio.Engine.Hidef;
 using Daldevio.Engine.Resources;
 using Daldevio.Framework;
 using Geometry;
-using ScalarMath = Geometry.ScalarMath;
 #pragma warning disable 1591
 
 namespace Lander

@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
-using ScalarMath = Geometry.ScalarMath;
+using Geometry;
 namespace Lander {
 	public struct ScreenTransitionState {
 		public bool IsActive;

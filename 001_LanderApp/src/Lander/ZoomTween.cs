@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
-using ScalarMath = Geometry.ScalarMath;
+using Geometry;
 
 namespace Lander
 {
