@@ -8,15 +8,8 @@ using Microsoft.Xna.Framework.Content;
 using EngineCore;
 using EngineResources;
 using Microsoft.Xna.Framework.Graphics;
-using AudioEmitter = App.Input.Bounds;
-using DynamicAudioManager = Geometry.Node;
-using FxBeamRenderer = App.Input.BeamRenderer;
-using Guard = Geometry.Guard;
-using Logger = Geometry.TraceLog;
-using MessageBus = Geometry.PhasedDispatcher;
-using ParticleSystem = App.Input.GpuParticleRenderer;
 using App.Input;
-using ScalarMath = Geometry.ScalarMath;
+using Geometry;
 
 namespace Lander
 {
@@ -69,16 +62,16 @@ namespace Lander
         static AudioResource[] samples;
         static short[][] zippedSamples;
 
-        static DynamicAudioManager dynamicManager;
+        static Node effectsNode;
         static GraphicsDeviceManager graphicsManager;
         static AudioMixer backgroundSound;
         static EffectTrigger[] fxHandlers = new EffectTrigger[4];
 
-        static ParticleSystem[] fxParticleSystems = new ParticleSystem[FxParticleSystemCount];
-        static FxBeamRenderer[] fxBeamSystems = new FxBeamRenderer[fxBeamSystemCount];
+        static GpuParticleRenderer[] fxParticleSystems = new GpuParticleRenderer[FxParticleSystemCount];
+        static BeamRenderer[] fxBeamSystems = new BeamRenderer[fxBeamSystemCount];
         static RotatedItemList<SoundVoice> fxSounds = new RotatedItemList<SoundVoice>(MaxSounds);
 
-        public static void TriggerEffect(ref SlotId slot, GamePhase phase, ref AudioEmitter emitter)
+        public static void TriggerEffect(ref SlotId slot, GamePhase phase, ref EmitterState emitter)
         {
             EffectTrigger handler = fxHandlers[(int)phase];
             handler.Trigger(ref slot, ref emitter);
@@ -87,12 +80,12 @@ namespace Lander
         [System.Diagnostics.Conditional("LOGTIMES")]
         static void Log(string v)
         {
-            Logger.Log(v);
+            TraceLog.Log(v);
         }
 
-        public static void Initialize(Game game, GraphicsDeviceManager graphics, ContentManager content, MessageBus messageBus)
+        public static void Initialize(Game game, GraphicsDeviceManager graphics, ContentManager content, PhasedDispatcher messageBus)
         {
-            dynamicManager = new DynamicAudioManager(messageBus);
+            effectsNode = new Node(messageBus);
             graphicsManager = graphics;
             fxHandlers[0] = new ExplosionEffectTrigger();
             fxHandlers[1] = new ImpactEffectTrigger();
@@ -101,12 +94,12 @@ namespace Lander
 
             for (int i = 0; i < FxParticleSystemCount; i++)
             {
-                fxParticleSystems[i] = new ParticleSystem(game, content, ((FxParticleSystem)i).ToString() + "Settings", dynamicManager);
+                fxParticleSystems[i] = new GpuParticleRenderer(game, content, ((FxParticleSystem)i).ToString() + "Settings", effectsNode);
             }
 
             for (int i = 0; i < fxBeamSystemCount; i++)
             {
-                fxBeamSystems[i] = new FxBeamRenderer(game, content, ((FxBeamSystem)i).ToString() + "Settings");
+                fxBeamSystems[i] = new BeamRenderer(game, content, ((FxBeamSystem)i).ToString() + "Settings");
                 fxBeamSystems[i].Initialize();
                 game.Components.Add(fxBeamSystems[i]);
             }
@@ -191,12 +184,12 @@ namespace Lander
             }
         }
 
-        internal static void Play(ref SlotId slot, FxAudio audio, AudioEmitter emitter)
+        internal static void Play(ref SlotId slot, FxAudio audio, EmitterState emitter)
         {
             Play(ref slot, audio, ref emitter);
         }
 
-        internal static void Play(ref SlotId slot, FxAudio audio, ref AudioEmitter emitter)
+        internal static void Play(ref SlotId slot, FxAudio audio, ref EmitterState emitter)
         {
             if (slot.Value != NoSlot)
             {
@@ -275,7 +268,7 @@ namespace Lander
 
         abstract class EffectTrigger
         {
-            public abstract void Trigger(ref SlotId slot, ref AudioEmitter emitter);
+            public abstract void Trigger(ref SlotId slot, ref EmitterState emitter);
         }
 
         sealed class ImpactEffectTrigger : EffectTrigger
@@ -283,7 +276,7 @@ namespace Lander
             const int HeatParticles = 3;
             const int SmokeParticles = 2;
 
-            public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
+            public override void Trigger(ref SlotId slot, ref EmitterState emitter)
             {
                 fxParticleSystems[(int)FxParticleSystem.Exhaust01xHeat].EmitMany(ref emitter, HeatParticles);
                 fxParticleSystems[(int)FxParticleSystem.Exhaust01xSmoke].EmitMany(ref emitter, SmokeParticles);
@@ -294,7 +287,7 @@ namespace Lander
         {
             const int HeatParticles = 1;
 
-            public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
+            public override void Trigger(ref SlotId slot, ref EmitterState emitter)
             {
                 fxParticleSystems[(int)FxParticleSystem.Exhaust02xHeat].EmitMany(ref emitter, HeatParticles);
             }
@@ -305,7 +298,7 @@ namespace Lander
             const int ExplosionParticles = 5;
             const int SmokeParticles = 3;
 
-            public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
+            public override void Trigger(ref SlotId slot, ref EmitterState emitter)
             {
                 fxParticleSystems[(int)FxParticleSystem.Explosion].EmitMany(ref emitter, ExplosionParticles);
                 fxParticleSystems[(int)FxParticleSystem.ExplosionSmoke].EmitMany(ref emitter, SmokeParticles);
@@ -318,7 +311,7 @@ namespace Lander
             const int ExplosionParticles = 7;
             const int SmokeParticles = 3;
 
-            public override void Trigger(ref SlotId slot, ref AudioEmitter emitter)
+            public override void Trigger(ref SlotId slot, ref EmitterState emitter)
             {
                 fxParticleSystems[(int)FxParticleSystem.Explosion].EmitMany(ref emitter, ExplosionParticles);
                 fxParticleSystems[(int)FxParticleSystem.ExplosionSmoke].EmitMany(ref emitter, SmokeParticles);
@@ -520,7 +513,7 @@ namespace Lander
 
             static float FadeStep = 0.01f;
 
-            public SoundVoice(ushort handle, FxAudio effect, ref AudioEmitter emitter)
+            public SoundVoice(ushort handle, FxAudio effect, ref EmitterState emitter)
             {
                 this.handle = handle;
                 Start(effect, ref emitter);
@@ -550,14 +543,14 @@ namespace Lander
                 loopDelay = (int)(delay * channels);
             }
 
-            internal void Start(FxAudio effect, ref AudioEmitter emitter)
+            internal void Start(FxAudio effect, ref EmitterState emitter)
             {
                 finished = false;
                 paused = false;
                 stopRequested = false;
                 Effect = effect;
                 AudioResource resource = samples[(int)Effect];
-                volume = emitter.Radius * emitter.Radius;
+                volume = emitter.Volume * emitter.Volume;
                 previousVolume = 0f;
                 position = 0;
                 loopDelay = resource.LoopDelay;
@@ -569,14 +562,14 @@ namespace Lander
                 backgroundSound.RemoveVoice(handle);
             }
 
-            internal void Update(ref AudioEmitter emitter)
+            internal void Update(ref EmitterState emitter)
             {
                 if (paused)
                     fade = ScalarMath.Saturate(fade - FadeStep);
                 else
                     fade = ScalarMath.Saturate(fade + FadeStep);
 
-                volume = emitter.Radius * emitter.Radius * fade;
+                volume = emitter.Volume * emitter.Volume * fade;
             }
 
             internal bool Mix(AudioMixer mixer)

@@ -16,11 +16,7 @@ using Daldevio.Engine.Hidef;
 
 using Daldevio.Engine.Resources;
 using Daldevio.Framework;
-using Camera = Geometry.AABox2;
-using LandingChecker = Geometry.Intersection;
-using LandingResult = Geometry.Quality;
-using ScalarMath = Geometry.ScalarMath;
-using VectorSerializer = Geometry.StreamVectorExtensions;
+using Geometry;
 #pragma warning disable 1591
 
 namespace Lander
@@ -77,7 +73,7 @@ namespace Lander
 			screen.DrawTransformed( spriteIndex, frameCounter % 10 == 0 ? 1 : 0, 0, 0, ref transform, Color.White, 0, vertices );
 			screen.DrawNormalMapped( context.RenderState, vertices );
 
-			Camera camera = GameSession.Instance.Camera;
+			AABox2 camera = GameSession.Instance.Camera;
 			Vector2 offset = position - camera.Center;
 			Single distance = offset.Length();
 
@@ -94,9 +90,9 @@ namespace Lander
 
 			camera.Extents = camera.Extents * 0.7f;
 
-			switch ( LandingChecker.ClassifySegment( ref cameraPosition, ref position, ref camera, ref nearest, ref farthest ) )
+			switch ( Intersection.ClassifySegment( ref cameraPosition, ref position, ref camera, ref nearest, ref farthest ) )
 			{
-				case LandingResult.High:
+				case Quality.High:
 					{
 						SpriteItemResource lineItem = screen.get_Drawer().GetSpriteItem( (Int32)LanderSpriteAtlas.SpriteTypes.PadIndicator );
 
@@ -144,7 +140,7 @@ namespace Lander
 
 		public void Serialize( Stream stream )
 		{
-			VectorSerializer.WriteVector2( stream, fixtures[ 0 ].Body.Position );
+			StreamVectorExtensions.WriteVector2( stream, fixtures[ 0 ].Body.Position );
 			IntSerializer.Serialize( stream, padId );
 		}
 
